@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class DiceGameBoardNodeConfig : ScriptableObject {
+    public float _jumpPower;
+    public float _jumpTime;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Shared float array asset for FloatArrayReference.
+/// </summary>
+[CreateAssetMenu]
+public class FloatArrayVariable : ScriptableObject
+{
+    public float[] _value;
+
+}

@@ -1,0 +1,6 @@
+namespace Spine {
+	/// <summary>
+	/// normal is 0, the default for unset blend modes.
+	/// </summary>
+	public enum BlendMode { normal, additive, multiply, screen };
+}

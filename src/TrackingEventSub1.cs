@@ -1,0 +1,77 @@
+using UnityEngine;
+
+/// <summary>
+/// Append only; inserting renumbers every later member.
+/// </summary>
+public enum TrackingEventSub1
+{
+	none,
+	session_complete,
+	email,
+	fb_request,
+	sms,
+	coins,
+	frame_rate,
+	download_time,
+	notification,
+	fb_feed,
+	error,
+	rate,
+	/// <summary>
+	/// adminFix and admin_fix are distinct members, with values 12 and 13.
+	/// </summary>
+	adminFix,
+	admin_fix,
+	loading_message,
+	download_update,
+	pachinko,
+	bundle,
+	fb_feed_sender,
+	fb_feed_clicker,
+	fb_request_sender,
+	fb_request_clicker,
+	promo,
+	fb_connect,
+	/// <summary>
+	/// loading_2 (24) is declared before loading_1 (25).
+	/// </summary>
+	loading_2,
+	loading_1,
+	chartboost,
+	survey,
+	daily,
+	blackjack,
+	voiceover,
+	info,
+	memory_warning,
+	dialog,
+	start,
+	result,
+	memory_warning_startup,
+	startup_time_native,
+	coin_store,
+	notification_register,
+	age_gate,
+	force_odds,
+	download,
+	changed_guid,
+	error_dialog,
+	fb_friend_invite,
+	faq_update,
+	full_screen_window,
+	incent_video,
+	interstitial,
+	offer_wall,
+	cloud_sync,
+	send,
+	fb_canvas_startup_time,
+	vip_points,
+	attributionchanged,
+	migration,
+	app_crash,
+	loyalty_stamps,
+	coin_store_gift,
+	ftue_hero,
+	ftue_slot_machine,
+	ftue_lobby,
+}
