@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZENLANIX.GameIcons;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections;
-using FC.Utils;
 
 /// <summary>
 /// ShouldRun always returns false, so ReelsHaveStopped is never reached through the flow. Init only

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using FC.Framework;
 
 /// <summary>
 /// Keeps the last log lines in memory and uploads them as a dump when exceptions are logged.

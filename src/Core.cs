@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FC.Framework;
 
 /// <summary>
 /// Service registry mapping a type to one registered instance.

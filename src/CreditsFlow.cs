@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using DG.Tweening;
-using FC.Utils;
 using UnityEngine;
 
 public class CreditsFlow : FlowMechanics, IRequireSlotMachine

@@ -1,4 +1,4 @@
-using BigWinText;
+using static BigWinText;
 using System.Collections;
 using UnityEngine;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using RemoteSaves;
+using static RemoteSaves;
 using ScratchCardAsset;
 using ScratchCardAsset.Core;
 using ScratchCardAsset.Core.Data;

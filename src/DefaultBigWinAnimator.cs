@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Holoville.HOTween;
-using BigWinText;
+using static BigWinText;
 
 /// <summary>
 /// Default big-win animation built on HOTween: scale in, slide down to hide, scale out.

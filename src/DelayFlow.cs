@@ -1,5 +1,4 @@
 using System.Collections;
-using FC.Utils;
 using UnityEngine;
 
 public class DelayFlow : FlowMechanics

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 using ZENLANIX;
-using TeldaRa;
 using Facebook.Unity;
 using Debug = ZENLANIX.Debug;
 

@@ -1,4 +1,3 @@
-using FC.Utils;
 
 public class EventFlow : FlowMechanics, IRequireSlotMachine
 {

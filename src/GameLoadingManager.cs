@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Zoom;
 using UnityEngine;
 using DG.Tweening;
 using TMPro;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Fabric;
 using UnityEngine;
-using FC.Analytics;
 
 [CreateAssetMenu]
 public class HeroCollectTuning : ScriptableObject {

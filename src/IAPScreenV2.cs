@@ -2,7 +2,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using Coffee.UIEffects;
 using DG.Tweening;
 using FC;
-using FC.ObjectPool;
 using System;
 using System.Collections;
 using System.Collections.Generic;

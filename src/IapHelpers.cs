@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System;
+using System.Linq;
 
 using UnityEngine.Purchasing;
-using ZENLANIX.DevOps; 
 
 public class GenericStoreProduct
 {

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Spine;
-using Stores;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
-using Com.FenleRex.MacPlugin;
 using DG.Tweening;
-using ZENLANIX.EventTracking;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using TMPro;
 using Debug=FC.Debug;
 using DG.Tweening;
 using UnityEngine;
-using CreditBalanceModel = TBB.CreditBalanceModel;
 
 
 public class MysteryGiftWindow : FullScreenWindow

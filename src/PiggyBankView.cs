@@ -2,7 +2,6 @@ using System;
 using ZENLANIX;
 using DG.Tweening;
 using System.Collections;
-using Stores;
 using UnityEngine;
 
 public class PiggyBankView : MonoBehaviour

@@ -2,7 +2,6 @@ using ZENLANIX;
 using DG.Tweening;
 using System.Collections;
 using System.Collections.Generic;
-using Stores;
 using UnityEngine;
 using Debug = ZENLANIX.Debug;
 

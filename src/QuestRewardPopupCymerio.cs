@@ -4,7 +4,6 @@ using DG.Tweening;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ZalmeTorStoreAPI;
 
 
 /// <summary>

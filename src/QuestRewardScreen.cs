@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Com.RoR.Client;
 
 /**
  *  On screen display for quest complete and reward.

@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Com.RoR.Client;
 
 /*
  * Reskinned quest reward window

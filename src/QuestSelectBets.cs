@@ -2,7 +2,6 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Com.RoR.Client;
 
 public class QuestSelectBets : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using TMPro;
-using Com.RoR.Client;
 
 public class QuestStarSelectItem : MonoBehaviour
 {

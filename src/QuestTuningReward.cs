@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Com.RoR.Client;
 
 public class QuestTuningReward : MonoBehaviour
 {

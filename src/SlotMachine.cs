@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using CodeStage.AntiCheat.ObscuredTypes;
-using EventFlow;
+using static EventFlow;
 
 [RequireComponent(typeof(UiManagerSlotMachine))]
 public class SlotMachine : MonoBehaviour

@@ -3,7 +3,6 @@ using System;
 using CodeStage.AntiCheat.ObscuredTypes;
 using com.adjust.sdk;
 using DeltaDNA;
-using ZENLANIX.Quest;
 
 /// <summary>
 /// Batches spins that share one bet into a single player_spin event; a batch is sent on a bet

@@ -2,7 +2,6 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Com.RoR.Client;
 
 //Gift shop upgrade window
 public class StoreUpgradeScreenCymerio : WindowV2, IStoreUpgradeWindow

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TormeLin.Requests;
 
 /// <summary>
 /// Static subscription state: _subs holds the SKUs the player is subscribed to, from tuning data,

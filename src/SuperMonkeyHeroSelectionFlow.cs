@@ -1,4 +1,3 @@
-using ZENLANIX.WonderWheels;
 
 /// <summary>
 /// Flow step that, once the reels stop, may open hero selection and holds the flow until it closes.

@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using FC.Data;
 
 /// <summary>
 /// Lobby window for hero supply runs: pick a hero per run type, confirm the fuel cost, then collect

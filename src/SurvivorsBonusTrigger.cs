@@ -1,10 +1,6 @@
 #define BIG_WIN_MANAGER_INCLUDED
 #define CUSTOM_RESPINS_INCLUDED
 using System.Collections.Generic;
-using ZENLANIX.DataReporter;
-using ZENLANIX.DataSequenceManagement.Services;
-using WonderWheels.Content.Mech.Games.IceBonus.Scripts;
-using WonderWheels.Content.Mech.Games.IceBonus.Scripts.Survivors;
 using Sirenix.Serialization;
 using UnityEngine;
 using UnityEngine.Events;

@@ -2,13 +2,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Core;
-using Core.AssetManager;
+using static Core;
 using ZENLANIX;
-using ZENLANIX.DataSequenceManagement.Services;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
-using UIManager;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using ZENLANIX;
-using Utilities;
 using TMPro;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CustomObjects;
-using ZENLANIX.UI;
 using UnityEngine.Events;
 
 public class ThemeAnimatonTester : MonoBehaviour

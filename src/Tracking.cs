@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using com.adjust.sdk;
 using DeltaDNA;
-using ZENLANIX.Quest;
 
 /// <summary>
 /// Sets up one-time milestones (spins, bet levels, levels, bonus games, machine unlocks, purchases,

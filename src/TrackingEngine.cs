@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using com.adjust.sdk;
-using ZENLANIX.Quest;
 
 public static class TrackingEngine
 {

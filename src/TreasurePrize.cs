@@ -1,5 +1,4 @@
 using UnityEngine;
-using Com.SelvaNo.Games.BubbleGirl;
 using System;
 using HutongGames.PlayMaker;
 

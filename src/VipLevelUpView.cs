@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using HighLimits;
 
 public class VipLevelUpView : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using TormeLin.Requests;
 
 public class VipPromoPanel : MonoBehaviour
 {

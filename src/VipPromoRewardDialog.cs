@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using TormeLin.Requests;
 
 /// <summary>
 /// Grants the VIP promo rewards once the player presses claim. It cannot be closed until the grant

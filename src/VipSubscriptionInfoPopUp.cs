@@ -1,5 +1,4 @@
 using FC;
-using SgLib;
 using System.Linq;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Spec;
 using UnityEngine;
 
 /// <summary>
