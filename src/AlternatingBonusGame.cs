@@ -182,7 +182,7 @@ public sealed class AlternatingBonusGame : CustomMechanics
 			symbolPositions.Add(p._position);
 		}
 
-		var paylineResult = new PaylineResult(_model, PaylineResultMatchType.Scatter, sv, reelPositions.Count);
+		var paylineResult = new PaylineResult(_model, PaylineResultMatchType.Scatter, sv, reelPositions.Count, false);
 
 		if (reelPositions.Count > 0 && symbolPositions.Count > 0)
 		{

@@ -33,9 +33,9 @@ public class AsynchronousLoadingManager : MonoBehaviour
 		}
 	}
 
-	public GameObjectLoadingRequest RequestGameObjectLoad(string resourceName, bool instantiateOnCompletion = true, Action<GameObject> callback = null, Func<UnityEngine.Object, bool> instantiateCheck = null, bool ignoreLock = false)
+	public GameObjectLoadingRequest RequestGameObjectLoad(string resourceName, bool instantiateOnCompletion = true, Action<GameObject> onLoaded = null, Func<UnityEngine.Object, bool> instantiateCheck = null, bool ignoreLock = false)
 	{
-		GameObjectLoadingRequest gameObjectLoadingRequest = new GameObjectLoadingRequest(resourceName, instantiateOnCompletion, callback, instantiateCheck, ignoreLock);
+		GameObjectLoadingRequest gameObjectLoadingRequest = new GameObjectLoadingRequest(resourceName, instantiateOnCompletion, onLoaded, instantiateCheck, ignoreLock);
 		LoadingNonAsync(gameObjectLoadingRequest);
 		return gameObjectLoadingRequest;
 	}

@@ -134,7 +134,7 @@ public class ConsoleLog : MonoBehaviour
         }
     }
 
-    public void SendLogDump(bool stackTrace, RemoteSaves.LogDumpType logDumpType)
+    public void SendLogDump(bool stackTrace, RemoteSaves.LogDumpType logDumpType = RemoteSaves.LogDumpType.GenericError)
     {
         if(stackTrace)
         {
@@ -142,7 +142,7 @@ public class ConsoleLog : MonoBehaviour
 	        AddMessage(StackTraceUtility.ExtractStackTrace());
         }
 
-        RemoteSaves.instance.UploadLogDump(GetLogDump(), logDumpType);
+        RemoteSaves.instance.UploadLogDump(GetLogDump(), logDumpType, null);
     }
 
     void Console_logCallback (string logMessage, string stackTrace, LogType type)

@@ -144,10 +144,10 @@ public class CreditsFlow : FlowMechanics, IRequireSlotMachine
 						// cancels it. SetUpdate(true) makes it run on unscaled time.
 						DOVirtual.DelayedCall(_settings._lastWinCountUpFor5OAKDelay, () =>
 						{
-							_lastWin.AddCredits(totalLastWin, false, giver: CreditBalanceModel.Giver.SlotMachineWin, animationTime: animationTime);
+							_lastWin.AddCredits(totalLastWin, false, giver: CreditBalanceModel.Giver.SlotMachineWin, timeOverride: animationTime);
 							if (!_model._gotBigWin)
 							{
-								_winBoxAnimation.PlayWinAnimation(animationTime, onComplete: OnWinboxAnimComplete);
+								_winBoxAnimation.PlayWinAnimation(animationTime, onCompleteCb: OnWinboxAnimComplete);
 							}
 							else
 							{
@@ -160,14 +160,14 @@ public class CreditsFlow : FlowMechanics, IRequireSlotMachine
 					{
 						if (!_model._gotBigWin)
 						{
-							_winBoxAnimation.PlayWinAnimation(animationTime, onComplete: OnWinboxAnimComplete);
+							_winBoxAnimation.PlayWinAnimation(animationTime, onCompleteCb: OnWinboxAnimComplete);
 						}
 						else
 						{
 							_winBoxAnimation.DarkenWinBox();
 						}
 
-						_lastWin.AddCredits(totalLastWin, false, giver: CreditBalanceModel.Giver.SlotMachineWin, animationTime: animationTime);
+						_lastWin.AddCredits(totalLastWin, false, giver: CreditBalanceModel.Giver.SlotMachineWin, timeOverride: animationTime);
 					}
 				}
 
@@ -188,12 +188,12 @@ public class CreditsFlow : FlowMechanics, IRequireSlotMachine
 					{
 						HelperMethods.CallAfterDelay(() =>
 						{
-							credits.AddCredits(payout, _slotMachine._gameplaySimulator, animationTime: animationTime);
+							credits.AddCredits(payout, _slotMachine._gameplaySimulator, timeOverride: animationTime);
 						}, freeSpinsSpewDelay);
 					}
 					else
 					{
-						credits.AddCredits(payout, _slotMachine._gameplaySimulator, animationTime: animationTime);
+						credits.AddCredits(payout, _slotMachine._gameplaySimulator, timeOverride: animationTime);
 					}
 				}
 			}

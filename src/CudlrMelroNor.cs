@@ -542,7 +542,7 @@ public static class CudlrMelroNor
   [Command("add facebook id", "registers a FB ID to your account", true)]
   public static void AddSocialNetworkId(string[] args)
   {
-    RemoteSaves.instance.RegisterSocialNetworkId(args[0], SocialNetworkType.Facebook);
+    RemoteSaves.instance.RegisterSocialNetworkId(args[0], SocialNetworkType.Facebook, null);
   }
 
   [Command("find sonic", "displays sonic's current position", true)]

@@ -231,7 +231,7 @@ public class CustomSpineBackground : MonoBehaviour
         }
     }
 
-    public void PlayBonusInTransition(int bonusGameId)
+    public void PlayBonusInTransition(int bonusGameId = 0)
     {
         PlayAnim(bonusGameId == 0 ? _bonusInAnimName : _bonusInAnimName2, 1f, false);
     }

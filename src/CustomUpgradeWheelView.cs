@@ -58,7 +58,7 @@ public class CustomUpgradeWheelView : CustomMechanicsView
             }
 
             //upgrade
-            prizes.Add(new BonusWheelPrize(BonusWheelPrizeType.Respin));
+            prizes.Add(new BonusWheelPrize(BonusWheelPrizeType.Respin, 0));
 
             wheel.SetSlicePrizes(prizes.ToArray());
             wheel.SetTargetSlice(_mechanic._wheelPicks[roundIndex]);

@@ -416,7 +416,7 @@ public class DownloadingAndErrorDialog : WindowV2
 		// CanHide refuses to hide until this flag is set, so only the dialog's own close paths can
 		// hide non-Info states.
 		_readyToClose = true;
-		TryHide(immediately: false);
+		TryHide(ignoreButtonBlock: false);
 		_testMode = false;
 	}
 

@@ -88,7 +88,7 @@ using UnityEngine;
 					}, ()=>{
 						return !WindowManager.instance.IsBlocked();
 					});
-				}, descrpition: "0 - spin"));
+				}, description: "0 - spin"));
 			}
 
 			if (_levelUp) {
@@ -110,7 +110,7 @@ using UnityEngine;
 						HideDialogueBox(false);
 					else
 						TryHide(false);
-				}, descrpition: "1 - level up"));
+				}, description: "1 - level up"));
 			}
 
 			if (_betArea) {
@@ -142,7 +142,7 @@ using UnityEngine;
 						HideDialogueBox(false);
 					else
 						TryHide(false);
-				}, descrpition: "2 - bet area"));
+				}, description: "2 - bet area"));
 			}
 
 			if (_coinStoreGift) {
@@ -165,7 +165,7 @@ using UnityEngine;
 					UiManager.instance.ShowIAPScreen(false);  // buy (open iap screen)
 
 					TryHide(false);
-				}, descrpition: "3 - store gift"));
+				}, description: "3 - store gift"));
 			}
 		}
 

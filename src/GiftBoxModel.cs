@@ -33,7 +33,7 @@ public class GiftBoxModel
         var quantity = gift.quantity;
         string extraData = string.IsNullOrEmpty(gift.extraData) ? string.Empty : gift.extraData;
 
-        if (prizeType == TreasurePrizeType.Unknown || quantity == 0)
+        if (prizeType == TreasurePrizeType.None || quantity == 0)
         {
             return result;
         }

@@ -51,7 +51,7 @@ public class GoldenAxeBigWinAnimation : MonoBehaviour
     {
         if (_slotMachine._model._gotBigWin)
         {
-            _animation.Show();
+            _animation.Show(null);
             _slotMachine._uiManagerSlotMachine.SetBetAreaAlpha(0f);
             // Results are held 0.3 s so the banner has started showing first.
             yield return new WaitForSeconds(0.3f);
@@ -60,13 +60,13 @@ public class GoldenAxeBigWinAnimation : MonoBehaviour
 
     private void BigWinOnStart(BigWinText.CustomBigWin.Message msg)
     {
-        _animation.Show();
+        _animation.Show(null);
         _slotMachine._uiManagerSlotMachine.SetBetAreaAlpha(0f);
     }
     
     private void BigWinOnHide()
     {
-        _animation.Hide();
+        _animation.Hide(null);
         _slotMachine._uiManagerSlotMachine.SetBetAreaAlpha(1f);
     }
 }

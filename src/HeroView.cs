@@ -417,7 +417,7 @@ public class HeroView : MonoBehaviour
     public void ShowHeroInfoWindow()
     {
         WindowManager.instance.TryShowWindow(new WindowRequest(_heroInfoWindow.gameObject, "hero-info-window"
-            , callback: (window) =>
+            , onCreated: (window) =>
             {
                 var heroInfoWindow = window.GetComponent<HeroInfoWindow>();
                 heroInfoWindow.Init(_id, _tuning, _pd);

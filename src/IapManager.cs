@@ -551,7 +551,7 @@ public class IapManager : MonoBehaviour, IStoreListener
                 // dialog.
                 if (UiManager.instance._currentFullScreenWindow == null || !UiManager.instance._currentFullScreenWindow.HasCustomPendingSkuMessage())
                 {
-                    UiManager.instance.ShowGenericDialog("Found Pending Purchase!", msg);
+                    UiManager.instance.ShowGenericDialog("Found Pending Purchase!", msg, null);
                 }
             }
         }
@@ -1202,7 +1202,7 @@ public class IapManager : MonoBehaviour, IStoreListener
         RunPendingIapCommand();
     }
 
-    public void AddCallbacks(Action<GenericStoreProduct> purchaseSuccessCb, Action<string> purchaseFailCb, Action queryInventoryCb)
+    public void AddCallbacks(Action<GenericStoreProduct> purchaseSuccessCb, Action<string> purchaseFailCb, Action queryInventoryCb = null)
     {
         // Removes the handlers first so that repeated AddCallbacks calls never subscribe the same
         // handler twice.
@@ -1221,7 +1221,7 @@ public class IapManager : MonoBehaviour, IStoreListener
         }
     }
 
-    public void RemoveCallbacks(Action<GenericStoreProduct> purchaseSuccessCb, Action<string> purchaseFailCb, Action queryInventoryCb)
+    public void RemoveCallbacks(Action<GenericStoreProduct> purchaseSuccessCb, Action<string> purchaseFailCb, Action queryInventoryCb = null)
     {
         if (purchaseSuccessCb != null)
         {

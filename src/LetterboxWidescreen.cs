@@ -117,7 +117,7 @@ public class LetterboxWidescreen : MonoBehaviour {
         SetLetterboxes(true, fadeTime, false);
     }
 
-    public void SetLetterboxes(bool state, float fadeTime, bool runCb) {
+    public void SetLetterboxes(bool state, float fadeTime = 0, bool runCb = true) {
         _capWidth = state;
         _canvasC.enabled = state;
         // Alpha is always reset, so enabling fades in from transparent. Disabling hides the canvas

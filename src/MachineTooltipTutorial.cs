@@ -36,7 +36,7 @@ public class MachineTooltipTutorial : MonoBehaviour
 			int i = 0;
 			for (int num = _tooltips.Length; i < num; i++)
 			{
-				_tooltips[i].StartAutoHide();
+				_tooltips[i].StartAutoHide(true);
 			}
 		}
 	}

@@ -93,7 +93,7 @@ public class MapProgressBonusView : CustomMechanicsView
 		var prizeType = string.Empty;
 		double totalCoins = 0;
 
-		if (_mechanic._currentMapStepPrize == MapProgressBonus.MapStepPrize.Wheel)
+		if (_mechanic._currentMapStepPrize == MapProgressBonus.MapProgressBonusType.Wheel)
 		{
 			var wheel = UnityEngine.Object.Instantiate(_wheel);
 			_wheelInstance = wheel.GetComponent<MapProgressBonusWheel>();
@@ -142,13 +142,13 @@ public class MapProgressBonusView : CustomMechanicsView
 
 			// A wheel prize gives its slice value as the free spin count; any other map step prize
 			// uses the big bonus free spin amount.
-			_sm._model._numFreeSpins = _mechanic._currentMapStepPrize == MapProgressBonus.MapStepPrize.Wheel ? (int)_mechanic._currentBonusWheelPrize.Value._value : _bigBonus._freeSpinsAmount;
+			_sm._model._numFreeSpins = _mechanic._currentMapStepPrize == MapProgressBonus.MapProgressBonusType.Wheel ? (int)_mechanic._currentBonusWheelPrize.Value._value : _bigBonus._freeSpinsAmount;
 			_sm._model.EnableFreeSpinMode(true);
 			_sm.ActivateFreeSpinMode();
 
 			MapProgressBonusBanner banner = null;
 			bool useFsButton = false;
-			if (_mechanic._currentMapStepPrize == MapProgressBonus.MapStepPrize.Wheel && _mechanic._currentBonusWheelPrize.Value._type == BonusWheelPrizeType.FreeSpins)
+			if (_mechanic._currentMapStepPrize == MapProgressBonus.MapProgressBonusType.Wheel && _mechanic._currentBonusWheelPrize.Value._type == BonusWheelPrizeType.FreeSpins)
 			{
 				var bigBonusBanner = _sm.GetMechanicsView<CustomFreeSpinsBanner>();
 				bigBonusBanner.ShowBanner(_sm._model._numFreeSpins, false);
@@ -159,7 +159,7 @@ public class MapProgressBonusView : CustomMechanicsView
 				var bannerObject = UnityEngine.Object.Instantiate(_banner);
 				banner = bannerObject.GetComponent<MapProgressBonusBanner>();
 				// END_ENUM is passed when the prize did not come from the wheel.
-				banner.Init(_mechanic._currentMapStepPrize, _mechanic._currentMapStepPrize == MapProgressBonus.MapStepPrize.Wheel ?
+				banner.Init(_mechanic._currentMapStepPrize, _mechanic._currentMapStepPrize == MapProgressBonus.MapProgressBonusType.Wheel ?
 					_mechanic._currentBonusWheelPrize.Value._type : BonusWheelPrizeType.END_ENUM);
 			}
 
@@ -274,7 +274,7 @@ public class MapProgressBonusView : CustomMechanicsView
 			}
 		}
 
-		if(_mechanic._currentMapStepPrize == MapProgressBonus.MapStepPrize.Wheel)
+		if(_mechanic._currentMapStepPrize == MapProgressBonus.MapProgressBonusType.Wheel)
 		{
 			// Only coin and jackpot prizes report coins and tournament points; other prize types
 			// report 0.

@@ -204,7 +204,7 @@ public class MiniGameBase : MonoBehaviour, iWindow
         {   
 			// When the lobby is showing or the UI has not loaded, Start is put off until the theme
 			// load begins, and DelayedStart then calls Start again.
-			if (UiManager.instance._state == UiManager.State.LobbyLoaded || !UiManager.instance._loaded)
+			if (UiManager.instance._state == UiState.Lobby || !UiManager.instance._loaded)
 			{
 				// in this case, we need to start the theme load early and wait for it to finish so that the bonus game assets
 				// don't compete during loading. this is true in cases where bonus game flow is triggered from the lobby simulator,
@@ -303,7 +303,7 @@ public class MiniGameBase : MonoBehaviour, iWindow
 	public void HideWindow() // Done by WindowManager
 	{
         BrainForPausing.instance.EndFpsTracking();
-        BrainForPausing.instance.StartFpsTracking(SlotMachine.instance._themeId, (SlotMachine.instance.IsSpecialSpinningOrWonSpecialSpins() || SlotMachine.instance._inFreeSpinModeOrWonFreeSpins) ? BrainForPausing.MachineFeature.FreeSpin : BrainForPausing.MachineFeature.Base);
+        BrainForPausing.instance.StartFpsTracking(SlotMachine.instance._themeId, (SlotMachine.instance.IsSpecialSpinningOrWonSpecialSpins() || SlotMachine.instance._inFreeSpinModeOrWonFreeSpins) ? BrainForPausing.MachineFeature.FreeSpin : BrainForPausing.MachineFeature.Spin);
 
         if (!_shown)
 			return;
@@ -384,7 +384,7 @@ public class MiniGameBase : MonoBehaviour, iWindow
 	/// Pays out and closes the game. _endingGame makes repeat calls do nothing. Winnings fall back
 	/// to the credit balance total when _totalWinnings is zero.
 	/// </summary>
-	protected IEnumerator EndGame(float delay, bool addCoinsToBank = true, System.Action afterDelayCb = null)
+	protected IEnumerator EndGame(float delay = 0, bool addCoinsToBank = true, System.Action afterDelayCb = null)
 	{
 		if (SlotMachine.instance == null)
 			yield break;		

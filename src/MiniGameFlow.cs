@@ -83,7 +83,7 @@ public class MiniGameFlow : FlowMechanics, IRequireSlotMachine, IRequireUiManage
 			tpCash._quantity = prize;
 			tpCash._type = TreasurePrizeType.CoinVariableAmount;
 			// Passes a coin prize to the end-of-minigame handling, as if the game had been played.
-			SlotMachine.instance.RunOnEndMinigame(null, tpCash);
+			SlotMachine.instance.RunOnEndMinigame(null, tpCash, true);
 			DebugGameplayTracker.instance._bonusIndex = -1;
 			return false;
 		}

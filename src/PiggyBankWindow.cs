@@ -279,11 +279,11 @@ public class PiggyBankWindow : WindowV2
 
 		Brain.instance._credits.AddCredits(usd, false, CreditBalanceModel.Giver.Other, GameSettings.instance._isClassic ? _model.PiggyBankCoinTotal / 17 : 0);
 
-		UiManager.instance.ShowIAPPostPurchase(usd, vipPoints);
+		UiManager.instance.ShowIAPPostPurchase(usd, vipPoints, null);
 
 		_doingPurchase = false;
 
-		DataPersister.instance.SaveToServer();
+		DataPersister.instance.SaveToServer(true, true, false);
 
 		_cancelShowingCoinstore = true;
 		TryHide(false);

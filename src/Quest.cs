@@ -601,7 +601,7 @@ public class Quest {
 		}
 	}
 
-	public void AddProgress(double progress, double bet, bool includeBonus = true) {
+	public void AddProgress(double progress, double bet = double.MaxValue, bool includeBonus = true) {
 		// A bet below the quest's minimum adds nothing.
 		if (IsValidBet(bet)) {
 			if (includeBonus) {

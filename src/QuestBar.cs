@@ -135,7 +135,7 @@ public class QuestBar : MonoBehaviour
         if (!_sliderShowing)
             return;
 
-        if (_currentQuest == null || _currentQuest._type == Quest.Type.NONE)
+        if (_currentQuest == null || _currentQuest._type == Quest.Type.None)
             return;
 
         // Uses the big variant only when the bonus level index rose since the last bet change. For
@@ -170,7 +170,7 @@ public class QuestBar : MonoBehaviour
         if (!_sliderShowing)
             return;
 
-        if (_currentQuest == null || _currentQuest._type == Quest.Type.NONE)
+        if (_currentQuest == null || _currentQuest._type == Quest.Type.None)
             return;
 
         // Mirror of bet-up: the big variant only when the bonus level index dropped.
@@ -247,7 +247,7 @@ public class QuestBar : MonoBehaviour
 
     void OnQuestStart(Quest quest)
     {
-        if (quest._type == Quest.Type.NONE)
+        if (quest._type == Quest.Type.None)
         {
             // A NONE quest hides the bar and registers no handlers, so OnQuestEnd must not expect
             // to run for it.
@@ -334,7 +334,7 @@ public class QuestBar : MonoBehaviour
 
         Quest quest = QuestManager.instance.GetCurrentQuest();
         // No overview for an empty or already completed quest.
-        if (quest._type != Quest.Type.NONE && !quest.IsComplete())
+        if (quest._type != Quest.Type.None && !quest.IsComplete())
         {
             QuestManager.instance.ShowQuestOverview();
         }

@@ -253,7 +253,7 @@ using UnityEngine;
 				{ReelSpinSFX.Riser4, new List<FCSoundClip> {scallywag._lights_SFX_Riser_4}},
 				{ReelSpinSFX.BonusLand, scallywag._defaultBonusSymbolHits.ToList ()},
 				{ReelSpinSFX.ScatterTrigger, new List<FCSoundClip> {scallywag._lights_bonus_trigger}},
-				{ReelSpinSFX.NormalStop, scallywag._lights_normal_stop._audioClip == null ? scallywag._normal_stop_random.ToList () : new List<FCSoundClip> {scallywag._lights_normal_stop}},
+				{ReelSpinSFX.NormalReelStop, scallywag._lights_normal_stop._audioClip == null ? scallywag._normal_stop_random.ToList () : new List<FCSoundClip> {scallywag._lights_normal_stop}},
 				{ReelSpinSFX.Shing, new List<FCSoundClip> {scallywag._lights_shing}},
 				{ReelSpinSFX.WildLand, new List<FCSoundClip> {scallywag._defaultWildSymbolHit}},
 				{ReelSpinSFX.Nudge1, new List<FCSoundClip> {scallywag._lights_nudge_1}},

@@ -50,4 +50,9 @@ public enum ReelSpinSFX
 	Build3,
 	Build4,
 	Build5,
+	Riser1,
+	Riser2,
+	Riser3,
+	Riser4,
+	VOFreeSpins,
 }

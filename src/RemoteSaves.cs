@@ -1874,7 +1874,7 @@ public class RemoteSaves : MonoBehaviour
             yield return new WaitForSeconds(UnityEngine.Random.Range(2f,5f));
 
             // quick and dirty check to shut down these retries
-            if (UiManager.instance.GetCurrentGameState() == UiManager.GameState.LobbyScreen)
+            if (UiManager.instance.GetCurrentGameState() == GameState.Lobby)
             {
                 StartCoroutine(GetTournamentsCor(cb, findMyTournaments, retries + 1));
             }

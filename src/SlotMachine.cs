@@ -582,7 +582,7 @@ public class SlotMachine : MonoBehaviour
         {
             StartIntro();
         }
-        BrainForPausing.instance.StartFpsTracking(_themeId);
+        BrainForPausing.instance.StartFpsTracking(_themeId, BrainForPausing.MachineFeature.Spin);
     }
 
     private void StartIntro()
@@ -1672,14 +1672,15 @@ public class SlotMachine : MonoBehaviour
             }
 
             bool useTopRain = false;
+            float power = CoinPileController.WinToPower(_model._currentSpinResultSummary._totalPayout, _model._lastBetAmount);
 
             if (useTopRain)
             {
-                pile.EmitTop();
+                pile.EmitTop(power);
             }
             else
             {
-                pile.Explode();
+                pile.Explode(power);
             }
 
             FCSoundClip coinClip = null;

@@ -389,7 +389,7 @@ public class SurvivorsBonusWheel : BonusWheelBaseV2
     /// Only the first call per survivor has any effect. Later calls, including ones with a
     /// different enable value, are ignored until Init rebuilds the array.
     /// </summary>
-    public void SetSurvivorEnabled(Int32 survivor, Boolean enable, Boolean teamUp)
+    public void SetSurvivorEnabled(Int32 survivor, Boolean enable, Boolean teamUp = false)
     {
         if (!_survivorsActivated[survivor])
         {
@@ -452,7 +452,7 @@ public class SurvivorsBonusWheel : BonusWheelBaseV2
         _survivorSettings[survivor].portraitVFXPlayer.Play(true);
     }
     
-    public void UpdateWinnings(Double delta, Boolean jackpot)
+    public void UpdateWinnings(Double delta, Boolean jackpot = false)
     {
         StartCoroutine(UpdateWinningsRoutine(delta, jackpot));
     }

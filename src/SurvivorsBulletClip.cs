@@ -57,7 +57,7 @@ public class SurvivorsBulletClip : MonoBehaviour
         }
     }
 
-    public void SetBulletCount(int count, bool animate)
+    public void SetBulletCount(int count, bool animate = true)
     {
         StartCoroutine(SetBulletCountRoutine(count, animate));
     }

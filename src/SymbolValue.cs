@@ -48,4 +48,6 @@ public enum SymbolValue {
 	Hi_Special14,
 
 	END_ENUM,
+
+	Undefined = -1,
 }

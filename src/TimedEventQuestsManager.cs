@@ -780,18 +780,18 @@ public class TimedEventQuestsManager : MonoBehaviour
 	public void ShowDialog(string eventId, Action<WindowV2> onCreatedCb, bool force = false)
 	{
 		GameObject prefab = _eventAssetBundles[IN_GAME_ASSET_BUNDLE_PREFIX + eventId]._assetBundle.LoadAsset<GameObject>(DIALOG_PREFIX + eventId);
-		WindowManager.instance.TryShowWindow(new WindowRequest(prefab, DIALOG_PREFIX+eventId, 0, onCreatedCb), force ? BusyBehaviour.Replace : BusyBehaviour.Queue);
+		WindowManager.instance.TryShowWindow(new WindowRequest(prefab, DIALOG_PREFIX+eventId, 0, onCreatedCb), force ? BusyBehaviour.ForceShow : BusyBehaviour.Queue);
 	}
 
 	public void ShowRewardPopup(string eventId, Action<WindowV2> onCreatedCb, bool force = false)
 	{
-		WindowManager.instance.TryShowWindow(GameSettings.instance._footprint.coinStorePostPurchase, onCreatedCb, force ? BusyBehaviour.Replace : BusyBehaviour.Queue);
+		WindowManager.instance.TryShowWindow(GameSettings.instance._footprint.coinStorePostPurchase, onCreatedCb, force ? BusyBehaviour.ForceShow : BusyBehaviour.Queue);
 	}
 
 	public void ShowMapCompletePopup(string eventId, Action<WindowV2> onCreatedCb, bool force = false)
 	{
 		GameObject prefab = _eventAssetBundles[ASSET_BUNDLE_PREFIX + eventId]._assetBundle.LoadAsset<GameObject>(MAP_COMPLETE_PREFIX + eventId);
-		WindowManager.instance.TryShowWindow(new WindowRequest(prefab, MAP_COMPLETE_PREFIX+eventId, 0, onCreatedCb), force ? BusyBehaviour.Replace : BusyBehaviour.Queue);
+		WindowManager.instance.TryShowWindow(new WindowRequest(prefab, MAP_COMPLETE_PREFIX+eventId, 0, onCreatedCb), force ? BusyBehaviour.ForceShow : BusyBehaviour.Queue);
 	}
 
 	public void LoadEventAssetBundles(UITileNew tile, string eventId, Action<DownloadRequest> errorCb, Action completeCb)
@@ -849,7 +849,7 @@ public class TimedEventQuestsManager : MonoBehaviour
 		// promos.
 		bool isPromo = download._theme.Contains(ASSET_BUNDLE_PREFIX);
 		//Check that we are not anywhere where we don't want to interrupt
-		if (!QuestsInProgress && isPromo && (WindowManager.instance.IsBlocked() || UiManager.instance._inStateTransition || UiManager.instance._state != UiManager.MenuType.Lobby))
+		if (!QuestsInProgress && isPromo && (WindowManager.instance.IsBlocked() || UiManager.instance._inStateTransition || UiManager.instance._state != UiState.Lobby))
 		{
 			//This can happen if an in progress event filled a time window gap
 			if(download._assetBundle != null)

@@ -66,4 +66,8 @@ public enum TrackingEventType
 	supply_run,
 	hero_collect,
     dice_game,
+	cloud_sync_success,
+	cloud_sync_fail,
+	player_spin,
+	player_highlight,
 }

@@ -329,7 +329,7 @@ public sealed class TreasurePrize : MonoBehaviour {
       GiveMaxBetModel(_brain, _quantity);
 
       // Moves the machine to bet index 0 after the bet amounts are refreshed.
-      SlotMachine.instance.ChangeBetIndex(0, force:false);
+      SlotMachine.instance.ChangeBetIndex(0, dropToLowestIfOutOfRange:false);
 
       if (_view != null) {
         // Shows the top bet for the next level, which assumes the refresh unlocks that level's

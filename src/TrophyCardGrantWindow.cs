@@ -102,7 +102,7 @@ public class TrophyCardGrantWindow : WindowV2 {
     [HideInInspector]
     public double _coinAmount = 0;
     [HideInInspector]
-    public BusyBehaviour _busyBehaviour = BusyBehaviour.WaitInQueue;
+    public BusyBehaviour _busyBehaviour = BusyBehaviour.Queue;
 
     int _rewardedTrophyIndex = 0;
     bool _hasTrophiesToShow = false;
@@ -404,13 +404,13 @@ public class TrophyCardGrantWindow : WindowV2 {
     }
 
     public void ShowCardWindow() {
-        // With WaitInQueue the collection window is queued right away. Any other behaviour opens
+        // With Queue the collection window is queued right away. Any other behaviour opens
         // it only after this window has hidden.
-        if (_busyBehaviour == BusyBehaviour.WaitInQueue) {
+        if (_busyBehaviour == BusyBehaviour.Queue) {
             UiManager.instance.ShowCollectableCardWindow(_busyBehaviour);
         }
         AddOnHideCallback(v2 => {
-            if (_busyBehaviour != BusyBehaviour.WaitInQueue) {
+            if (_busyBehaviour != BusyBehaviour.Queue) {
                 UiManager.instance.ShowCollectableCardWindow(_busyBehaviour);
             }
 
@@ -601,5 +601,5 @@ public class TrophyCardGrantWindow : WindowV2 {
         UiManager.instance.UnloadAssets(0.5f, true);
     }
 
-    public enum GrantType { SpinCards, LevelUp, Event, StarChest, DailyCardQuest, WeeklyChallenge }
+    public enum GrantType { SpinCards, LevelUp, Event, StarChest, DailyCardQuest, WeeklyChallenge, FreeCards }
 }

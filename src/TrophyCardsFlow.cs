@@ -13,7 +13,7 @@ public class TrophyCardsFlow : FlowMechanics {
             UiManager.instance.ShowTrophyCardTutorialWindow(false);
         }
         else {
-            UiManager.instance.ShowTrophyCardGrantWindow(CardManagerModel.GotRandomSpinCards ? TrophyCardGrantWindow.GrantType.RandomCards : TrophyCardGrantWindow.GrantType.FreeCards);
+            UiManager.instance.ShowTrophyCardGrantWindow(CardManagerModel.GotRandomSpinCards ? TrophyCardGrantWindow.GrantType.SpinCards : TrophyCardGrantWindow.GrantType.FreeCards);
         }
 
         // Waits for any window to close, not only the one opened here.

@@ -587,7 +587,7 @@ public class WindowManager : MonoBehaviour
         _backClickButton.enabled = window._tryCloseFromBackClick;
         _backClickBlock.raycastTarget = window._blockBackClicks;
 
-        if (window._blackLayerStyle != WindowV2.BlackLayerStyle.None)
+        if (window._blackLayerStyle != UiManager.BlackLayer.Style.None)
         {
             UiManager.instance.AddBlackLayer(window._blackLayerStyle, 0.2f, 0f, window._blackAlpha);
         }
@@ -812,7 +812,7 @@ public class WindowManager : MonoBehaviour
             _backClickBlock.gameObject.SetActive(false);
         }
 
-        if (window._blackLayerStyle != WindowV2.BlackLayerStyle.None)
+        if (window._blackLayerStyle != UiManager.BlackLayer.Style.None)
         {
             UiManager.instance.RemoveBlackLayer();
         }
