@@ -16,17 +16,17 @@ public class BigWinAnimator : MonoBehaviour
 	/// <summary>
 	/// Default yields nothing, so a caller awaiting it continues in the same frame.
 	/// </summary>
-	public virtual IEnumerator In(BigWinText.CustomBigWin.Message msg, Transform bigWinT)
+	public virtual IEnumerator In(BigWinText.CustomBigWin.Message message, Transform panel)
 	{
 		yield break;
 	}
 
-	public virtual IEnumerator Idle(BigWinText.CustomBigWin.Message msg, Transform bigWinT, bool clicked)
+	public virtual IEnumerator Idle(BigWinText.CustomBigWin.Message message, Transform panel, bool userClicked)
 	{
 		yield break;
 	}
 
-	public virtual IEnumerator Out(BigWinText.CustomBigWin.Message msg, Transform bigWinT, float animTime)
+	public virtual IEnumerator Out(BigWinText.CustomBigWin.Message message, Transform panel, float outTime)
 	{
 		yield break;
 	}

@@ -1690,6 +1690,7 @@ public class BigWinText:MonoBehaviour, IRequireSlotMachine, IRequireGameSettings
 				FreeSpinsStart,
 				FreeSpinsSummary,
 				BonusGame,
+				Tournament,
 			}
 
 			public MessageType _messageType;

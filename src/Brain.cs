@@ -8,8 +8,6 @@ using UnityAndroidInputReachability;
 using Vectrosity;
 
 using ZENLANIX;
-using AssemblyCSharp;
-using ConsoleUtils;
 
 
 public class Brain : MonoBehaviour

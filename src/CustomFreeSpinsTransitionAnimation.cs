@@ -81,7 +81,7 @@ public class CustomFreeSpinsTransitionAnimation : MonoBehaviour
         _reelsNormalPos = _reelsRoot.localPosition.y;
 
         var reelans = _slotMachine._model._currentSpinResultSummary._freeSpinsPaylines;
-        _paylines.ShowPaylineResults(reelans, false, showMuliplier: true, showTreasFound: false, showPaylines: true);
+        _paylines.ShowPaylineResults(reelans, false, showAllWins: true);
 
         yield return new WaitForSeconds(_paylineDelay);
 

@@ -735,7 +735,7 @@ public class CustomInstaPayRespinsView : MonoBehaviour
         {
             CreditBalance.instanceLastWin.AddCredits(
                 prizeAmount, 
-                hasAnimation: true
+                immediately: false
             );
             Destroy(trail.gameObject);
         });

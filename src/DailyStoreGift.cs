@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using ObjectExtensionMethods;
 using UnityEngine;
 
 /// <summary>

@@ -68,7 +68,7 @@ public class DefaultBigWinAnimator : BigWinAnimator
 
     public override IEnumerator Idle(CustomBigWin.Message msg, Transform bigWinT, bool clicked)
     {
-        BigWinText.BigWinText bigWin = Core.Get<BigWinText.BigWinText>();
+        BigWinText bigWin = Core.Get<BigWinText>();
         BigWinTextSkin skin = bigWin._customBigWinSkin;
         float animationTime = 0.5f;
         // Relative offset; the position property is tweened with the relative flag set.

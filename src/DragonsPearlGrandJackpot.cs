@@ -33,7 +33,7 @@ public class DragonsPearlGrandJackpot : CustomSingleSymbolReelJackpotBanner
         // The loop is queued to start once the intro has played for _animInTime.
         _anim.state.AddAnimation(0, _animLoop, true, _animInTime);
 
-        Core.Get<BigWinText>().StartCoins(true, new Vector3(512f, 0f, 0f));
+        Core.Get<BigWinText>().StartCoins(true, new Vector3(512f, 0f, 0f), null);
 
         AudioPlayer.instance.PlaySoundEffect(_triggerSound);
         yield return new WaitForSeconds(_animInTime);

@@ -170,7 +170,7 @@ using UnityEngine;
 		}
 
 		void ShowDialogWithInfo(DialogInfo info) {
-			ShowDialogueBox(info._pos, info._text, size: info._size);
+			ShowDialogueBox(info._pos, info._text, resize: true, newSizeDelta: info._size);
 			// An empty button text hides the okay button.
 			_okayButton.gameObject.SetActive(info._buttonText.IsNotEmpty());
 			_okayButtonText.text = info._buttonText;

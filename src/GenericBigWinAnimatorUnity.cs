@@ -84,7 +84,7 @@ public class GenericBigWinAnimatorUnity : BigWinAnimator
 		_hideStarted = false;
 		_hideAnimComplete = false;
 
-		if (msg._source == BigWinText.CustomBigWin.Message.Source.BigWin)
+		if (msg._source == BigWinText.CustomBigWin.Message.Source.Win)
 		{
 			_bigWinTextsRoot.SetActive(true);
 

@@ -29,7 +29,7 @@ public class GenericKeyValueCollection : Dictionary<string, string>
 	    return Int32.Parse(this[key]);
     }
 
-    public int GetIntOrDefault(string key, int defaultValue)
+    public int GetIntOrDefault(string key, int defaultValue = 0)
     {
 		int i = defaultValue;
         if (TryGetInt(key, out i))
@@ -50,7 +50,7 @@ public class GenericKeyValueCollection : Dictionary<string, string>
 	    return Double.Parse(this[key]);
     }
 
-    public double GetDoubleOrDefault(string key, double defaultValue)
+    public double GetDoubleOrDefault(string key, double defaultValue = 0)
     {
 		double d = defaultValue;
         if (TryGetDouble(key, out d))

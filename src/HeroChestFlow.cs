@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using FC;
-using Player = FC.Data.Player;
 
 public class HeroChestFlow : FlowMechanics
 {

@@ -50,7 +50,7 @@ public class HeroCollectDataCollector : MonoBehaviour
 				() =>
 				{
 					// Slot machine ready
-					return SlotMachine.instance._state == SlotMachine.State.NONE && !SlotMachine.instance._inFreeSpinModeOrWonFreeSpins;
+					return SlotMachine.instance._state == SlotMachine.State.Idle && !SlotMachine.instance._inFreeSpinModeOrWonFreeSpins;
 				});
 			}
 			// One pump chump

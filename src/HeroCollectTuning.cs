@@ -12,6 +12,20 @@ public struct IntRange
 {
 	public int _min;
 	public int _max;
+
+	public IntRange(int min, int max)
+	{
+		_min = min;
+		_max = max;
+	}
+
+	/// <summary>
+	/// Random.Range's int form leaves out the max unless includeMax is set.
+	/// </summary>
+	public int GetRandomValue(bool includeMax = false)
+	{
+		return UnityEngine.Random.Range(_min, includeMax ? _max + 1 : _max);
+	}
 }
 
 /// <summary>
@@ -22,6 +36,22 @@ public struct FloatRange
 {
 	public float _min;
 	public float _max;
+
+	public FloatRange(float min, float max)
+	{
+		_min = min;
+		_max = max;
+	}
+
+	public float GetRandomValue()
+	{
+		return UnityEngine.Random.Range(_min, _max);
+	}
+
+	public float GetLength()
+	{
+		return _max - _min;
+	}
 }
 
 public enum HeroRarity

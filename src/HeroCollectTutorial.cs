@@ -269,7 +269,7 @@ public class HeroCollectTutorial : TutorialBaseWindow
                                                                            {
                                                                              _alphaImage.color = _origAlphaColor;
 
-                                                                             RevealArea(_heroMainWindow._freeChestButtonTf, new Vector2(0, 40));
+                                                                             RevealArea((RectTransform)_heroMainWindow._freeChestButtonTf, new Vector2(0, 40));
                                                                              Vector3 offset = new Vector3(0, -130, 0);
                                                                              // The dialogue box button is shown only for this
                                                                              // reminder and hidden again on exit.
@@ -513,7 +513,7 @@ public class HeroCollectTutorial : TutorialBaseWindow
 
                                               HelperMethods.CallAfterCondition(() =>
                                                                                {
-                                                                                 RevealArea(_supplyRunWindow._rewardRoot);
+                                                                                 RevealArea((RectTransform)_supplyRunWindow._rewardRoot);
 
                                                                                  // Unblock clicking buttons
                                                                                  _btBlock.gameObject.SetActive(false);

@@ -328,13 +328,11 @@ public class HeroView : MonoBehaviour
     {
         _xpCounter.OnReParent();
         _xpCounter.AddCredits(amt,
-                              isDelayed            : false,
-                              playSfx              : false,
+                              immediately          : false,
+                              playCoinSounds       : false,
                               CreditBalanceModel.Giver.Other,
                               ""                   , 0d,
-                              customDelayDuration  : countUpTime,
-                              disableVfx           : false,
-                              useEarlierHighestBalance: false);
+                              timeOverride         : countUpTime);
     }
 	
 	/// <summary>

@@ -405,7 +405,7 @@ public class MiniGameBase : MonoBehaviour, iWindow
 			CreditBalance lastWin = CreditBalance.instanceLastWin;
 			double creditsToAdd = _totalWinnings;
 			float animTime = SlotMachine.instance._isAutoSpinning ? 0.5f : 1f;
-			lastWin.AddCredits(creditsToAdd, false, false, CreditBalanceModel.Giver.SlotMachineWin, animationTime : animTime);			
+			lastWin.AddCredits(creditsToAdd, false, false, CreditBalanceModel.Giver.SlotMachineWin, timeOverride : animTime);			
 			InformationMessages.instance.ForceLastWinCountUp();
 		}
 		
@@ -459,7 +459,7 @@ public class MiniGameBase : MonoBehaviour, iWindow
 
 				CreditBalance.instanceTotalCredits.AddCredits(captionSummary._totalPayout,
 					false, false, CreditBalanceModel.Giver.SlotMachineWin,
-					animationTime : CreditBalance.AnimationTimeForWinAmountSpew(captionSummary._totalPayout, 0.0d, bigWinOverride, bigWinType));
+					timeOverride : CreditBalance.AnimationTimeForWinAmountSpew(captionSummary._totalPayout, 0.0d, bigWinOverride, bigWinType));
 			}
 
 			if (_spewAfterCongrats)

@@ -355,7 +355,7 @@ public class MultiStagePickGameView : MiniGameBase
         yield return new WaitForSeconds(1f);
 
         //Start BigWin Coins
-        _bigWin.StartCoins(isSingleAnim: true, _multiplierCollectButton.transform.position, new BigWinTextTitle(), 0, _coinFountainSortingLayer, _coinFoutainOrderInLayer);
+        _bigWin.StartCoins(inBonusGame: true, _multiplierCollectButton.transform.position, new BigWinTextTitle(), 0, _coinFountainSortingLayer, _coinFoutainOrderInLayer);
         if(FCSoundClip.IsValid(_finalWinMusic))
             AudioPlayer.instance.PlaySoundEffect(_finalWinMusic);
 

@@ -118,9 +118,8 @@ public class PickItem : MonoBehaviour
 
                 balance.AddCredits(
                     prizeAmount,
-                    give: CreditBalanceModel.Giver.SlotMachineWin,
-                    useCountUpTime: true,
-                    countupTime: _parentView.CreditCountUpTime(prizeAmount)
+                    giver: CreditBalanceModel.Giver.SlotMachineWin,
+                    timeOverride: _parentView.CreditCountUpTime(prizeAmount)
                 );
                 _parentView._coinPile.Explode(1f, transform.position);
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using CodeStage.AntiCheat;
+using ObscuredTypes = CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -906,7 +906,7 @@ public static class PromoManager
             PromoInfo promoInfo = PromoManager.GetCoinStorePromo();
             // Assumes a valid coin store promo exists once _coinStores is non-empty.
             // GetCoinStorePromo returns null when none is currently valid.
-            DownloadManager.instance.DownloadPromo(promoInfo._url, DownloadRequestSource.PromoShow);
+            DownloadManager.instance.DownloadPromo(promoInfo._url, DownloadRequestSource.PromoShow, null);
         };
 
         Func<bool> checkIfReady = () =>

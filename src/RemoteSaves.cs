@@ -795,7 +795,7 @@ public class RemoteSaves : MonoBehaviour
             }
             else
             {
-                var saveResponse = EncryptedMessage.DecryptMessageV2<SaveResponse>(post.text, fromServer: false);
+                var saveResponse = EncryptedMessage.DecryptMessageV2<SaveResponse>(post.text, utf8: false);
                 if (saveResponse != null)
                 {
                     if (saveResponse.deviceId == HelperMethods.DeviceId)

@@ -9,8 +9,6 @@ using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 using FC;
-using FormulaBall;
-using FormulaBall.Link;
 
 using LitJson;
 

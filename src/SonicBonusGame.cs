@@ -1205,7 +1205,7 @@ public class SonicBonusGame : MiniGameBase
 
     private IEnumerator ScoreTallyUp()
     {
-        Core.Get<BigWinText>().StartCoins(true, new Vector3(512, 0, 0));
+        Core.Get<BigWinText>().StartCoins(true, new Vector3(512, 0, 0), null);
 
         // Without a jackpot the count-up can be cut short by a force advance. The jackpot path
         // always waits out the full count-up and then requires an advance.

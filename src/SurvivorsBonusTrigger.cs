@@ -203,7 +203,7 @@ public class SurvivorsBonusTrigger : CustomMechanics
         {
             _bonusPoints = _startBonusPoints;
             // Stored as the string "true" while the flag is read with a bool getter.
-            DataPersister.instance._data.genericKeyValueCollection.SafeSet(HAS_PLAYED_KEY, "true");
+            DataPersister.instance._data.genericKeyValueCollection.Set(HAS_PLAYED_KEY, "true");
         }
     }
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using ZENLANIX;
-using FCData;
 
 /// <summary>
 /// Survivor selection screen: it blocks the slot UI, maps the chosen survivor to a symbol, and

@@ -643,7 +643,7 @@ public class SymbolAnimation : MonoBehaviour
     }
 
     public event Action<SymbolAnimation, ReelSymbol, PaylineController.PaylineAnimationState> OnPlaySpecial;
-    public void PlaySpecialAnimation1(ReelSymbol symbol, PaylineController.PaylineAnimationState state)
+    public void PlaySpecialAnimation1(ReelSymbol symbol, PaylineController.PaylineAnimationState state = null)
     {
         _isPlaying = true;
 

@@ -9,7 +9,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 
 using UnityEngine.Events;
 using Facebook.Unity;
-using DataMappings;
 
 public class TimedEventQuestsManager : MonoBehaviour
 {

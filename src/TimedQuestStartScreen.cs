@@ -47,7 +47,7 @@ public class TimedQuestStartScreen : WindowV2
 			Append(_spinText.DOFade(1, fadeInTime).SetEase(Ease.OutQuint)).
 			Append(_spinText.DOFade(0, 0.3f).SetEase(Ease.InQuint)).
 			OnComplete(() => {
-				TryHide(animated: false);
+				TryHide();
 			});
 	}
 	

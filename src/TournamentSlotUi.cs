@@ -135,7 +135,7 @@ public class TournamentSlotUi : MonoBehaviour
 
     private void OnBigWinStart(BigWinText.CustomBigWin.Message message)
     {
-        if (message._source == BigWinText.CustomBigWin.Source.Tournament)
+        if (message._source == BigWinText.CustomBigWin.Message.Source.Tournament)
             PlayBigWinAnim();
     }
 

@@ -242,7 +242,7 @@ public class Tracking
 
 			Adjust.trackEvent(event_);
 
-			DDNA.Instance.RecordEvent(new GameEvent(ev.ToString())
+			DDNA.Instance.RecordEvent(new DeltaDNA.GameEvent(ev.ToString())
 				.AddParam("playerBank", (double)DataPersister.instance._data.numCoins)
 				.AddParam("playerLevel", (int)DataPersister.instance._data.xpLevel)
 			);

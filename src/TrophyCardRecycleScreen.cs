@@ -1,4 +1,3 @@
-using FCToolbox;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;

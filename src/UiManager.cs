@@ -988,7 +988,7 @@ public class UiManager : MonoBehaviour {
                     HelperMethods.CallAfterDelay(() => {
                         LobbyTopBar.instance.ResetCreditsCanvasSorting();
                         ppd._canClose = true;
-                        ppd.TryHide(good: true);
+                        ppd.TryHide();
                     }, ppd._autoCloseDelay);
                 });
 

@@ -54,6 +54,6 @@ public class VipLevelUpWindow : WindowV2
         coinPileController.SetTarget(inboxTargetPos);
 
         const float oneTimeOnly = 1f;
-        coinPileController.Explode(oneTimeOnly, _creditAmountText.transform.position, selectionCriteria: "FSW");
+        coinPileController.Explode(oneTimeOnly, _creditAmountText.transform.position, layer: "FSW");
     }
 }

@@ -75,14 +75,14 @@ public class WeeklyChallengeView : MonoBehaviour {
 
 		Quest q = Quest.Empty;
 		if(DailyChallengeManager._questDict.TryGetValue(Quest.Type.WeeklyMinorReward, out q)) {
-			_minorRewardPts = Mathf.RoundToInt(q._dcX);
+			_minorRewardPts = Mathf.RoundToInt((float)q._dcX);
 		} else {
 			_minorRewardPts = 500;
 			FC.Debug.LogError("WeeklyChallengeView.Init: could not find minor reward");
 		}
 
 		if(DailyChallengeManager._questDict.TryGetValue(Quest.Type.WeeklyMajorReward, out q)) {
-			_majorRewardPts = Mathf.RoundToInt(q._dcX);
+			_majorRewardPts = Mathf.RoundToInt((float)q._dcX);
 		} else {
 			_majorRewardPts = 1000;
 			FC.Debug.LogError("WeeklyChallengeView.Init: could not find major reward");

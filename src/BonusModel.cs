@@ -1,0 +1,6 @@
+/// <summary>
+/// The brain's slot for the bonus game model (Brain._bonusModel).
+/// </summary>
+public class BonusModel
+{
+}

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+
+/// <summary>
+/// Debug panel that runs the loaded machine in the gameplay simulator (auto-spinning without
+/// animations) and keeps bankroll statistics: spins, bet, won, and bonus game wins per bonus.
+/// While a run is going, mechanics settle bonus games by calculation and report the wins here.
+/// </summary>
+public class DebugGameplayTracker : MonoBehaviour
+{
+    [Serializable]
+    public class BankrollConfig
+    {
+        public bool _increaseMinBetForQuest = true;
+        public int _spinsPerRun = 1000;
+    }
+
+    public class BankrollStats
+    {
+        public int _spins;
+        public double _totalBet;
+        public double _totalWon;
+        public int _currentBonusGame;
+        public readonly Dictionary<int, double> _bonusWins = new Dictionary<int, double>();
+        public readonly Dictionary<int, int> _bonusCounts = new Dictionary<int, int>();
+
+        /// <summary>
+        /// Bonus wins reported from now on count for this bonus game.
+        /// </summary>
+        public void SetCurrentBonusGame(int bonusGame)
+        {
+            _currentBonusGame = bonusGame;
+        }
+
+        public void AddBonusWin(double win)
+        {
+            double total;
+            _bonusWins.TryGetValue(_currentBonusGame, out total);
+            _bonusWins[_currentBonusGame] = total + win;
+            int count;
+            _bonusCounts.TryGetValue(_currentBonusGame, out count);
+            _bonusCounts[_currentBonusGame] = count + 1;
+        }
+
+        public double GetReturnToPlayer()
+        {
+            return _totalBet > 0 ? _totalWon / _totalBet : 0;
+        }
+
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.AppendFormat("spins {0:N0}  bet {1:N0}  won {2:N0}  RTP {3:P2}", _spins, _totalBet, _totalWon, GetReturnToPlayer());
+            foreach (KeyValuePair<int, double> kvp in _bonusWins)
+            {
+                sb.AppendFormat("\nbonus {0}: {1}x, {2:N0}", kvp.Key, _bonusCounts[kvp.Key], kvp.Value);
+            }
+            return sb.ToString();
+        }
+    }
+
+    public static DebugGameplayTracker instance;
+
+    public BankrollConfig _bankrollConfig = new BankrollConfig();
+    public TextBoxProxy _statsText;
+
+    /// <summary>
+    /// The run of a bonus game being calculated (0..99 when averaging over 100), -1 outside.
+    /// </summary>
+    [NonSerialized] public int _bonusIndex = -1;
+
+    /// <summary>
+    /// Bonus games are averaged over 100 calculated runs instead of one.
+    /// </summary>
+    public bool _bonus100;
+
+    /// <summary>
+    /// Quests complete through their normal flow during a run instead of the quick check.
+    /// </summary>
+    public bool _showQuestFlow;
+
+    public BankrollStats _bankrollStats { get; private set; }
+
+    bool _running;
+    SlotMachine _slotMachine;
+
+    void Awake()
+    {
+        instance = this;
+        _bankrollStats = new BankrollStats();
+    }
+
+    void OnDestroy()
+    {
+        StopRun();
+        if (instance == this)
+        {
+            instance = null;
+        }
+    }
+
+    /// <summary>
+    /// True while a run drives the machine; with anyRun, also while one was started but the
+    /// simulator is not spinning.
+    /// </summary>
+    public static bool StatsRun(bool anyRun = false)
+    {
+        if (instance == null || !instance._running)
+        {
+            return false;
+        }
+        return anyRun || (SlotMachine.instance != null && SlotMachine.instance._gameplaySimulator);
+    }
+
+    public static bool ShowQuestFlow()
+    {
+        return instance != null && instance._showQuestFlow;
+    }
+
+    public void AddBonusGameWin(double win)
+    {
+        _bankrollStats.AddBonusWin(win);
+    }
+
+    /// <summary>
+    /// Starts a run of _spinsPerRun spins on the loaded machine.
+    /// </summary>
+    public void StartRun()
+    {
+        _slotMachine = SlotMachine.instance;
+        if (_running || _slotMachine == null)
+        {
+            return;
+        }
+        _bankrollStats = new BankrollStats();
+        _running = true;
+        _slotMachine._gameplaySimulator = true;
+        _slotMachine.OnAfterSpinResultCalculation += OnSpinResult;
+        _slotMachine.SetAutoSpin(true);
+        _slotMachine.TrySpinAgain();
+    }
+
+    public void StopRun()
+    {
+        if (!_running)
+        {
+            return;
+        }
+        _running = false;
+        if (_slotMachine != null)
+        {
+            _slotMachine.OnAfterSpinResultCalculation -= OnSpinResult;
+            _slotMachine.SetAutoSpin(false);
+            _slotMachine._gameplaySimulator = false;
+        }
+        FC.Debug.Log("DebugGameplayTracker: run done. " + _bankrollStats);
+    }
+
+    public void ToggleBonus100()
+    {
+        _bonus100 = !_bonus100;
+    }
+
+    public void ToggleQuestFlow()
+    {
+        _showQuestFlow = !_showQuestFlow;
+    }
+
+    void OnSpinResult(List<PaylineResult> results, SpinResultSummary summary)
+    {
+        if (summary == null || _slotMachine == null || _slotMachine._model == null)
+        {
+            return;
+        }
+        if (summary._spinType == SlotMachineModel.SpinType.Paid)
+        {
+            _bankrollStats._spins++;
+            _bankrollStats._totalBet += _slotMachine._model._lastBetAmount;
+        }
+        _bankrollStats._totalWon += summary._totalPayout;
+        if (_bankrollStats._spins >= _bankrollConfig._spinsPerRun)
+        {
+            StopRun();
+        }
+    }
+
+    void Update()
+    {
+        if (_statsText != null)
+        {
+            _statsText.text = (_running ? "RUNNING\n" : string.Empty) + _bankrollStats;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the DOTween tweening library (DG.Tweening): the ease, loop and path enums.
+namespace DG.Tweening
+{
+    public enum Ease
+    {
+        Unset,
+        Linear,
+        InSine, OutSine, InOutSine,
+        InQuad, OutQuad, InOutQuad,
+        InCubic, OutCubic, InOutCubic,
+        InQuart, OutQuart, InOutQuart,
+        InQuint, OutQuint, InOutQuint,
+        InExpo, OutExpo, InOutExpo,
+        InCirc, OutCirc, InOutCirc,
+        InElastic, OutElastic, InOutElastic,
+        InBack, OutBack, InOutBack,
+        InBounce, OutBounce, InOutBounce
+    }
+
+    public enum LoopType
+    {
+        Restart,
+        Yoyo,
+        Incremental
+    }
+
+    public enum PathType
+    {
+        Linear,
+        CatmullRom
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): the product type and the results and failure reasons the store reports.
+namespace UnityEngine.Purchasing
+{
+	public enum ProductType { Consumable, NonConsumable, Subscription }
+
+	public enum PurchaseProcessingResult { Complete, Pending }
+
+	public enum PurchaseFailureReason
+	{
+		PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid,
+		UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown,
+	}
+
+	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+}

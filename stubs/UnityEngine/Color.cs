@@ -1,0 +1,149 @@
+// Stand-in for Unity's engine (UnityEngine): Color, an RGBA float colour with Unity's maths and named colours.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Color : IEquatable<Color>
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+        public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return r;
+                    case 1: return g;
+                    case 2: return b;
+                    case 3: return a;
+                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: r = value; break;
+                    case 1: g = value; break;
+                    case 2: b = value; break;
+                    case 3: a = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
+                }
+            }
+        }
+
+        public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
+        public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
+        public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
+        public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
+        public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
+        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
+        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
+        public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+        public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
+
+        public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
+        public static Color LerpUnclamped(Color a, Color b, float t)
+        {
+            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+        }
+
+        public static Color HSVToRGB(float H, float S, float V) { return HSVToRGB(H, S, V, true); }
+        public static Color HSVToRGB(float H, float S, float V, bool hdr)
+        {
+            Color white = Color.white;
+            if (S == 0f)
+            {
+                white.r = V;
+                white.g = V;
+                white.b = V;
+                return white;
+            }
+            if (V == 0f)
+            {
+                white.r = 0f;
+                white.g = 0f;
+                white.b = 0f;
+                return white;
+            }
+            float h = H * 6f;
+            int sector = (int)Math.Floor(h);
+            float f = h - sector;
+            float p = V * (1f - S);
+            float q = V * (1f - S * f);
+            float t = V * (1f - S * (1f - f));
+            switch (sector)
+            {
+                case -1: white.r = V; white.g = p; white.b = q; break;
+                case 0: white.r = V; white.g = t; white.b = p; break;
+                case 1: white.r = q; white.g = V; white.b = p; break;
+                case 2: white.r = p; white.g = V; white.b = t; break;
+                case 3: white.r = p; white.g = q; white.b = V; break;
+                case 4: white.r = t; white.g = p; white.b = V; break;
+                case 5: white.r = V; white.g = p; white.b = q; break;
+                case 6: white.r = V; white.g = t; white.b = p; break;
+            }
+            if (!hdr)
+            {
+                white.r = Mathf.Clamp01(white.r);
+                white.g = Mathf.Clamp01(white.g);
+                white.b = Mathf.Clamp01(white.b);
+            }
+            return white;
+        }
+
+        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
+        {
+            float max = Mathf.Max(rgbColor.r, Mathf.Max(rgbColor.g, rgbColor.b));
+            float min = Mathf.Min(rgbColor.r, Mathf.Min(rgbColor.g, rgbColor.b));
+            float delta = max - min;
+            V = max;
+            S = max > 0f ? delta / max : 0f;
+            if (delta <= 0f)
+            {
+                H = 0f;
+                return;
+            }
+            float h;
+            if (max == rgbColor.r) h = (rgbColor.g - rgbColor.b) / delta;
+            else if (max == rgbColor.g) h = 2f + (rgbColor.b - rgbColor.r) / delta;
+            else h = 4f + (rgbColor.r - rgbColor.g) / delta;
+            h /= 6f;
+            if (h < 0f) h += 1f;
+            H = h;
+        }
+
+        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
+        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
+        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
+        public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
+        public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
+        public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
+        public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
+        public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
+
+        public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
+        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+
+        public override bool Equals(object other) { return other is Color && Equals((Color)other); }
+        public bool Equals(Color other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
+        public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
+
+        public override string ToString() { return ToString("F3"); }
+        public string ToString(string format)
+        {
+            return string.Format("RGBA({0}, {1}, {2}, {3})", r.ToString(format, CultureInfo.InvariantCulture), g.ToString(format, CultureInfo.InvariantCulture), b.ToString(format, CultureInfo.InvariantCulture), a.ToString(format, CultureInfo.InvariantCulture));
+        }
+    }
+}

@@ -1,0 +1,51 @@
+// Stand-in for Unity's engine (UnityEngine): Input; the host has no keyboard, mouse or touch screen attached, so nothing is ever pressed.
+using System;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        static readonly Touch[] _touches = new Touch[0];
+
+        public static bool GetKey(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyUp(KeyCode key) { return false; }
+        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButtonUp(int button) { return false; }
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static int touchCount { get { return _touches.Length; } }
+
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= _touches.Length) throw new ArgumentException("Index out of bounds.");
+            return _touches[index];
+        }
+    }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public enum TouchPhase
+    {
+        Began = 0,
+        Moved = 1,
+        Stationary = 2,
+        Ended = 3,
+        Canceled = 4,
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Escape = 27,
+        Space = 32,
+        A = 97,
+        R = 114,
+        RightArrow = 275,
+        LeftArrow = 276,
+    }
+}
