@@ -40,7 +40,8 @@ public class DarkSymbolsWhenNotInPaylines : MonoBehaviour
 		}
 		ReelManagerView.instance.ForEachSymbol((symbol, reel, row) =>
 		{
-			SymbolPosition position = new SymbolPosition(reel, row);
+			// The callback's index counts the hidden cell above the visible rows.
+			SymbolPosition position = new SymbolPosition(reel, row - 1);
 			bool winning = false;
 			for (int i = 0; i < results.Count && !winning; i++)
 			{

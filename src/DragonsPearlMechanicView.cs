@@ -384,9 +384,7 @@ public class DragonsPearlMechanicView : MonoBehaviour
 				if (jpSymbol.HasMultiplier())
 				{
 					jpSymbolsWithMultiplier.Add(jpSymbol);
-					// Unlike the first pass, this uses s without the offset, so the two
-					// ForEachSymbol overloads index symbols differently.
-					multiplierReels.Add(_reels[reelId][s]);
+					multiplierReels.Add(_reels[reelId][s - 1]);
 					multiplierSymbols.Add(symbol as ReelSymbol2D);
 				}
 			}

@@ -167,24 +167,41 @@ public class ReelManagerView : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Calls the action for every cell with its reel and its index in GetSymbols(reel,
-	/// includeHidden).
+	/// Calls the action for every visible cell (every cell with includeHidden) with its reel and
+	/// its index s in the reel's full symbol array GetSymbols(reel, true), where the hidden cell
+	/// above comes first: visible rows have s from 1, so callers index visible-only arrays with
+	/// s - 1.
 	/// </summary>
 	public void ForEachSymbol(Action<ReelSymbol, int, int> action, bool includeHidden = false)
 	{
 		for (int reel = 0; reel < _reels.Count; reel++)
 		{
-			ReelSymbol[] symbols = GetSymbols(reel, includeHidden);
+			ReelSymbol[] symbols = GetSymbols(reel, true);
+			int visibleCount = GetSymbols(reel, false).Length;
 			for (int s = 0; s < symbols.Length; s++)
 			{
-				action(symbols[s], reel, s);
+				if (includeHidden || (s >= 1 && s <= visibleCount))
+				{
+					action(symbols[s], reel, s);
+				}
 			}
 		}
 	}
 
+	/// <summary>
+	/// Unlike the form with the symbol, calls the action with the reel and the index in
+	/// GetSymbols(reel, includeHidden): the visible row from 0 by default.
+	/// </summary>
 	public void ForEachSymbol(Action<int, int> action, bool includeHidden = false)
 	{
-		ForEachSymbol((symbol, reel, s) => action(reel, s), includeHidden);
+		for (int reel = 0; reel < _reels.Count; reel++)
+		{
+			int count = GetSymbols(reel, includeHidden).Length;
+			for (int s = 0; s < count; s++)
+			{
+				action(reel, s);
+			}
+		}
 	}
 
 	public void ForEachSymbol(Action<ReelSymbol> action, bool includeHidden = false)
