@@ -81,6 +81,7 @@ public class AudioPlayer : MonoBehaviour
     void Awake()
     {
         instance = this;
+        DontDestroyOnLoad(gameObject);
     }
 
     void OnDestroy()

@@ -113,6 +113,8 @@ public class GameSettings : MonoBehaviour
 	private void Awake()
 	{
 		instance = this;
+		DontDestroyOnLoad(gameObject);
+		Core.Register(this);
 		if (_footprint == null)
 		{
 			TextAsset footprint = Resources.Load<TextAsset>(FOOTPRINT_RESOURCE);

@@ -101,7 +101,7 @@ public class GenericKeyValueCollection : Dictionary<string, string>
 
 	public void Add<TValue>(string key, TValue value)
 	{
-		Add(key, value.ToString());
+		base.Add(key, value.ToString());
     }
 
 	public void Set<TValue>(string key, TValue value)

@@ -42,7 +42,7 @@ namespace UnityEngine
             return bundle;
         }
 
-        public static AssetBundle LoadFromFile(string path)
+        internal static AssetBundle LoadFromFile(string path)
         {
             if (!File.Exists(path))
             {
@@ -87,11 +87,9 @@ namespace UnityEngine
             return asset;
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
+        public AssetBundleRequest LoadAssetAsync(string name)
         {
-            AssetBundleRequest request = new AssetBundleRequest(LoadAsset(name, type));
+            AssetBundleRequest request = new AssetBundleRequest(LoadAsset(name, typeof(Object)));
             EngineLoop.AddAsync(request);
             return request;
         }

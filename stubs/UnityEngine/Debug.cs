@@ -11,28 +11,14 @@ namespace UnityEngine
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 
-        public static void LogException(Exception exception) { LogException(exception, null); }
-
-        public static void LogException(Exception exception, Object context)
+        public static void LogException(Exception exception)
         {
             if (exception == null) return;
             Emit(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition) Emit(LogType.Assert, "Assertion failed", StackTraceUtility.ExtractStackTrace());
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition) Emit(LogType.Assert, message == null ? "Null" : message.ToString(), StackTraceUtility.ExtractStackTrace());
         }
 
         static void Write(LogType type, object message)

@@ -94,7 +94,7 @@ namespace UnityEngine
             foreach (Component c in src._components)
             {
                 if (c is Transform || c._destroyed) continue;
-                Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
+                Component copy = (Component)EngineLoop.CreateScriptInstance(c.GetType());
                 copy._gameObject = go;
                 go._components.Add(copy);
                 map[c] = copy;

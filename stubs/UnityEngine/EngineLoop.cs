@@ -145,6 +145,24 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) { _gameObjects.Add(go); }
 
+        /// <summary>Creates a script object; when its constructor (field initializers) throws, the exception is logged and the object is made without it, as Unity logs and goes on.</summary>
+        internal static object CreateScriptInstance(Type type)
+        {
+            try
+            {
+                return Activator.CreateInstance(type, true);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+                Object o = (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                o._instanceId = Object.NewInstanceId();
+                o.name = "";
+                if (o is Behaviour) ((Behaviour)o)._enabled = true;
+                return o;
+            }
+        }
+
         internal static void ScriptableCreated(ScriptableObject so)
         {
             _scriptables.Add(so);
@@ -271,11 +289,11 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Debug.LogException(e.InnerException ?? e, target);
+                Debug.LogException(e.InnerException ?? e);
             }
             catch (Exception e)
             {
-                Debug.LogException(e, target);
+                Debug.LogException(e);
             }
             return null;
         }
@@ -293,7 +311,7 @@ namespace UnityEngine
                 if (m == null) continue;
                 any = true;
                 try { m.Invoke(mb, m.GetParameters().Length == 0 ? null : new object[] { value }); }
-                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, mb); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             }
             return any;
         }
@@ -614,7 +632,7 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e)
                 {
-                    Debug.LogException(e, c._owner);
+                    Debug.LogException(e);
                     End(c, false);
                     return;
                 }

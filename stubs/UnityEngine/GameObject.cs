@@ -103,8 +103,8 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type need in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (need != null && GetComponent(need) == null) AddComponent(need);
-            Component c = (Component)Activator.CreateInstance(componentType, true);
+                    if (need != null && !need.IsAbstract && !need.IsInterface && GetComponent(need) == null) AddComponent(need);
+            Component c = (Component)EngineLoop.CreateScriptInstance(componentType);
             c._gameObject = this;
             _components.Add(c);
             EngineLoop.ComponentAdded(c);

@@ -74,9 +74,7 @@ namespace UnityEngine
             EngineLoop.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        public static void DestroyImmediate(Object obj)
         {
             if (IsNull(obj)) return;
             EngineLoop.DestroyNow(obj);
@@ -106,11 +104,6 @@ namespace UnityEngine
             List<T> list = new List<T>();
             foreach (Object o in EngineLoop.LiveObjects(typeof(T), false)) list.Add((T)o);
             return list.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return new List<Object>(EngineLoop.LiveObjects(type, false)).ToArray();
         }
     }
 }

@@ -34,11 +34,9 @@ namespace UnityEngine
             return asset;
         }
 
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
+        public static ResourceRequest LoadAsync(string path)
         {
-            ResourceRequest request = new ResourceRequest(Load(path, type));
+            ResourceRequest request = new ResourceRequest(Load(path, typeof(Object)));
             EngineLoop.AddAsync(request);
             return request;
         }

@@ -5,10 +5,10 @@ namespace UnityEngine
     {
         static int _width = 1920;
         static int _height = 1080;
+        static bool _fullScreen = true;
 
         public static int width { get { return _width; } }
         public static int height { get { return _height; } }
-        public static bool fullScreen { get; set; } = true;
         public static float dpi { get { return 96f; } }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToPortrait { get; set; }
@@ -21,7 +21,7 @@ namespace UnityEngine
         {
             _width = width;
             _height = height;
-            fullScreen = fullscreen;
+            _fullScreen = fullscreen;
         }
     }
 
@@ -44,8 +44,6 @@ namespace UnityEngine
     public static class QualitySettings
     {
         static int _level = 3;
-
-        public static int GetQualityLevel() { return _level; }
 
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { _level = index; }
     }

@@ -9,7 +9,7 @@ namespace UnityEngine
 
         public static ScriptableObject CreateInstance(Type type)
         {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+            ScriptableObject so = (ScriptableObject)EngineLoop.CreateScriptInstance(type);
             EngineLoop.ScriptableCreated(so);
             return so;
         }

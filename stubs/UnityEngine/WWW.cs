@@ -30,8 +30,6 @@ namespace UnityEngine
 
         public WWW(string url, byte[] postData) : this(url, postData ?? new byte[0], null, null) { }
 
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData ?? new byte[0], headers, null) { }
-
         WWW(string url, byte[] postData, Dictionary<string, string> headers, string bundleCacheKey)
         {
             _url = url;
