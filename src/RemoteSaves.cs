@@ -68,6 +68,7 @@ public class RemoteSaves : MonoBehaviour
     {
         get
         {
+            if (_server == ServerType.Local) return SAVE_HOST;
             if (_s3Server == S3ServerType.Cloudfront)
                 return S3_CLOUDFRONT;
             else if (_s3Server == S3ServerType.S3)

@@ -1,0 +1,33 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+	/// <summary>
+	/// A button's click call as a saved prefab keeps it (a persistent listener): when the object
+	/// wakes, the named method of the target joins the button's onClick. A copy of the prefab
+	/// calls its own copy of the target.
+	/// </summary>
+	public class PersistentCall : MonoBehaviour
+	{
+		public Component _target;
+		public string _method;
+
+		void Awake()
+		{
+			Component target = _target;
+			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, null));
+		}
+
+		/// <summary>Makes a click on the button call target's method (public, no arguments).</summary>
+		public static void Add(Button button, Component target, string method)
+		{
+			PersistentCall call = button.gameObject.AddComponent<PersistentCall>();
+			call._target = target;
+			call._method = method;
+		}
+	}
+}

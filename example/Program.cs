@@ -1,0 +1,62 @@
+using System;
+using System.Globalization;
+using UnityEngine;
+
+namespace Example
+{
+	/// <summary>
+	/// Boots the game to the lobby, then reads lines: "tap &lt;path&gt;" taps an object,
+	/// "wait &lt;seconds&gt;" runs frames, "quit" ends, any other line goes to the game's debug
+	/// console. Without input it stops once the game is loaded.
+	/// </summary>
+	public static class Program
+	{
+		const float SecondsAfterLine = 1f;
+
+		public static int Main(string[] args)
+		{
+			try
+			{
+				if (!GameStart.Boot())
+				{
+					Console.Out.WriteLine("start: the game did not finish loading");
+					return 1;
+				}
+				Console.Out.WriteLine("start: loaded. type: tap <path>, wait <seconds>, quit, or a console command");
+				string line;
+				while ((line = Console.In.ReadLine()) != null)
+				{
+					line = line.Trim();
+					if (line.Length == 0)
+						continue;
+					if (line == "quit")
+						break;
+					if (line.StartsWith("tap "))
+					{
+						GameStart.Tap(line.Substring(4).Trim());
+						GameStart.Wait(SecondsAfterLine);
+					}
+					else if (line.StartsWith("wait "))
+					{
+						float seconds;
+						if (float.TryParse(line.Substring(5).Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+							GameStart.Wait(seconds);
+						else
+							Console.Out.WriteLine("start: wait takes seconds, e.g. wait 2.5");
+					}
+					else
+					{
+						GameStart.Command(line);
+						GameStart.Wait(SecondsAfterLine);
+					}
+				}
+				return 0;
+			}
+			finally
+			{
+				Application.Quit();
+				GameStart.Shutdown();
+			}
+		}
+	}
+}
