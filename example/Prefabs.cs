@@ -75,6 +75,8 @@ namespace Example
 			Build.Serialized(footprint);
 			GameObject globalAudio = Build.Child(settings.gameObject, "Global Audio");
 			settings._globalAudio = globalAudio.AddComponent<AudioPlayerGlobalAudio>();
+			// one big win sound a win type (big, mega, epic), blank
+			settings._globalAudio._rangedBigWinSounds = new[] { new GenericBigWinSounds.RangedSound(), new GenericBigWinSounds.RangedSound(), new GenericBigWinSounds.RangedSound() };
 			settings._footprint = footprint;
 			settings._useServerSpins = true;
 			SlotMachineLobbyConfig theme = ScriptableObject.CreateInstance<SlotMachineLobbyConfig>();
@@ -258,6 +260,7 @@ namespace Example
 			text._customBigWin._messageBox = Build.Text(banner, "Message");
 			text._customBigWin._extraText = Build.Text(banner, "Extra");
 			text._customBigWin._fxRays = new ParticleSystem[0];
+			text._customBigWin._fader = Build.Child<SpriteRenderer>(go, "Fader");
 		}
 
 		/// <summary>The coin reward window: the amount won, a collect button and a close button.</summary>

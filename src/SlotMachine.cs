@@ -1541,6 +1541,14 @@ public class SlotMachine : MonoBehaviour
 
             WindowManager.instance.RestoreQueue();
 
+            // the end of spin sequence is done: the machine takes the next spin
+            _isHandlingEndOfSpin = false;
+            ChangeState(State.Idle);
+            UiManager.instance.SetSlotMachineButtonStatusForSpin(true);
+            EmitOnEndOfSpinSequenceDone();
+            UiManager.instance.CheckForOptions();
+            TrySpinAgain();
+
             yield break;
         }
 

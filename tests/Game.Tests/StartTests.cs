@@ -10,7 +10,7 @@ namespace Game.Tests
 	public class StartTests : TestEngine
 	{
 		[Fact]
-		public void BootReachesTheLobbyWhereConsoleCoinsAndATileTapWork()
+		public void BootReachesTheLobbyWhereConsoleCoinsATileTapAndSpinsWork()
 		{
 			try
 			{
@@ -28,6 +28,20 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
 				Assert.Equal(UiState.SlotMachine, UiManager.instance._state);
+
+				// two spins as a player taps them: each takes the bet, pays the win the game computes
+				// and brings the machine back to Idle
+				SlotMachine machine = SlotMachine.instance;
+				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+				double expected = (double)DataPersister.instance._data.numCoins;
+				for (int i = 0; i < 2; i++)
+				{
+					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+					Assert.Equal(SlotMachine.State.Spinning, machine._state);
+					Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
+					expected += machine._model._currentSpinResultSummary._totalPayout - (double)machine._model._lastBetAmount;
+					Assert.Equal(expected, (double)DataPersister.instance._data.numCoins);
+				}
 			}
 			finally
 			{
