@@ -160,9 +160,12 @@ public class ClueBonusGameModel
 		var last = first;
 		for (int pick = 0; WinIndex(last) < 0; pick++)
 		{
-			// Past MAX_PICKS (weights that hardly ever give clues) the leading panel is given
-			// clues until it completes.
-			var prize = pick < MAX_PICKS ? Draw(last, forced) : PrizeForPanel(forced >= 0 ? forced : LeadingPanel(last));
+			// Once the chests left are just enough for the leading panel (the forced one, when
+			// set) to complete, or past MAX_PICKS, that panel is given clues until it completes,
+			// so the game ends by the board's last chest.
+			int leader = forced >= 0 ? forced : LeadingPanel(last);
+			bool lastChests = _numChests - pick <= _numToComplete - last._clues[leader];
+			var prize = pick < MAX_PICKS && !lastChests ? Draw(last, forced) : PrizeForPanel(leader);
 			var step = new Step
 			{
 				_prize = prize,

@@ -92,8 +92,8 @@ public class DailyGiftController : MonoBehaviour
 
     public DateTime _nextCollectionTime = DateTime.MinValue;
     /// <summary>
-    /// Converted to UTC before comparing with server local time, so a value stored as local and one
-    /// stored as UTC give different ready times.
+    /// In UTC, so a value stored as local and one stored as UTC compare alike with the server's UTC
+    /// time.
     /// </summary>
     public DateTime _NextCollectionTime { get { return _nextCollectionTime.ToUniversalTime();} }
 
@@ -159,7 +159,7 @@ public class DailyGiftController : MonoBehaviour
                 }
             }
 
-            return ServerTimeManager.instance.GetServerTimeLocal() >= _NextCollectionTime;
+            return ServerTimeManager.instance.GetServerTimeUtcNow() >= _NextCollectionTime;
         }
     }
 
@@ -363,7 +363,7 @@ public class DailyGiftController : MonoBehaviour
 
     public TimeSpan TimeToNextGift()
     {
-        return _NextCollectionTime - ServerTimeManager.instance.GetServerTimeLocal();
+        return _NextCollectionTime - ServerTimeManager.instance.GetServerTimeUtcNow();
     }
 
     /// <summary>

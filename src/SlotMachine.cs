@@ -444,6 +444,7 @@ public class SlotMachine : MonoBehaviour
 
     public void LoadSlotMachine()
     {
+        WindowManager.instance.AddWindowBlock("SlotMachine Loading");
         OffScreenCameras.instance.InitForTheme(_themeConfig);
 
         // UI rendering children are rebuilt for each theme, so SetChildRendering toggles only the

@@ -647,7 +647,7 @@ public class VipManagerModel
 
     public float GetDailyGiftMultiplierForVipLevel(int level)
     {
-        return -1;
+        return _vipLevels[level]._freeGiftMultiplier;
     }
 
     public float GetCurrentDailyGiftMultiplier()
