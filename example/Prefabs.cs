@@ -10,7 +10,7 @@ namespace Example
 	/// fixed names "game-settings" and "AudioPlayer"), and those the scene refers to. Each is built
 	/// with the game's own components and the references the game reads; art is left blank.
 	/// </summary>
-	public static class Prefabs
+	public static partial class Prefabs
 	{
 		public const string GameSettingsName = "game-settings";
 		public const string AudioPlayerName = "AudioPlayer";
@@ -21,6 +21,7 @@ namespace Example
 		static readonly Dictionary<string, GameObject> _prefabs = new Dictionary<string, GameObject>();
 
 		public static PrefabFootprintConfig Footprint { get; private set; }
+		public static global::GameSettings Settings { get; private set; }
 		public static GameObject ImportantStuff { get; private set; }
 		public static ReelSpinManager ReelSpinManager { get; private set; }
 		public static GameObject UiManager { get; private set; }
@@ -55,7 +56,7 @@ namespace Example
 			SlotMachine(footprint.slotMachine);
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
-			Theme(ThemeId);
+			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -79,17 +80,35 @@ namespace Example
 			settings._globalAudio._rangedBigWinSounds = new[] { new GenericBigWinSounds.RangedSound(), new GenericBigWinSounds.RangedSound(), new GenericBigWinSounds.RangedSound() };
 			settings._footprint = footprint;
 			settings._useServerSpins = true;
-			SlotMachineLobbyConfig theme = ScriptableObject.CreateInstance<SlotMachineLobbyConfig>();
-			theme.name = ThemeId;
-			theme._id = ThemeId;
-			theme._name = ThemeId;
-			Build.Serialized(theme);
-			settings._asset._themes._value = new[] { theme };
+			settings._asset._themes._value = new SlotMachineLobbyConfig[0];
+			settings._themeSpecificSettings = new ThemeSpecificSettings[0];
+			Settings = settings;
+		}
+
+		/// <summary>
+		/// A theme as the game has it: its entry in the lobby's themes with the level that unlocks
+		/// it, its lobby card, and its machine with the symbols and its mechanics (the common flow
+		/// steps, then what mechanics adds to the container).
+		/// </summary>
+		public static SlotMachineThemeConfig AddTheme(string themeId, int unlockLevel, ReelsConfig.ReelsConfiguration layout, SymbolValue[] symbols, System.Action<GameObject> mechanics)
+		{
+			SlotMachineLobbyConfig lobby = ScriptableObject.CreateInstance<SlotMachineLobbyConfig>();
+			lobby.name = themeId;
+			lobby._id = themeId;
+			lobby._name = themeId;
+			Build.Serialized(lobby);
+			List<SlotMachineLobbyConfig> themes = new List<SlotMachineLobbyConfig>(Settings._asset._themes._value);
+			themes.Add(lobby);
+			Settings._asset._themes._value = themes.ToArray();
 			ThemeSpecificSettings lobbyTheme = new ThemeSpecificSettings();
-			lobbyTheme._theme = theme;
+			lobbyTheme._theme = lobby;
 			lobbyTheme._unlockCondition = UnlockCondition.Level;
-			lobbyTheme._unlockLevel = 1;
-			settings._themeSpecificSettings = new[] { lobbyTheme };
+			lobbyTheme._unlockLevel = unlockLevel;
+			List<ThemeSpecificSettings> specific = new List<ThemeSpecificSettings>(Settings._themeSpecificSettings);
+			specific.Add(lobbyTheme);
+			Settings._themeSpecificSettings = specific.ToArray();
+			LobbyCard(themeId);
+			return Theme(themeId, layout, symbols, mechanics);
 		}
 
 		static void AudioPlayer()
@@ -215,7 +234,6 @@ namespace Example
 			lobby._tileRoot = scroll.transform;
 			lobby._tilePrefab = Tile("lobby-tile");
 			lobby._promoTilePrefab = Tile("lobby-promo-tile");
-			LobbyCard(ThemeId);
 		}
 
 		/// <summary>A lobby tile: its art root and the download status it shows.</summary>
@@ -334,17 +352,17 @@ namespace Example
 		/// A theme's machine ("slot machine - &lt;id&gt;"): its symbols and the tuning the project
 		/// ships for it (Resources/themes/&lt;id&gt;: paylines, payouts, reel strips).
 		/// </summary>
-		static void Theme(string themeId)
+		static SlotMachineThemeConfig Theme(string themeId, ReelsConfig.ReelsConfiguration layout, SymbolValue[] values, System.Action<GameObject> mechanics)
 		{
 			GameObject go = Prefab("slot machine - " + themeId.ToLower());
 			SlotMachineThemeConfig theme = go.AddComponent<SlotMachineThemeConfig>();
 			theme._id = themeId;
 			theme._name = themeId;
-			theme._reelConfigId = ReelsConfig.ReelsConfiguration.Reels3x5;
+			theme._reelConfigId = layout;
 			theme._tuningConfig = Resources.Load<TextAsset>("themes/" + themeId.ToLower());
 			theme._config = new SlotMachineThemeConfig.NewConfig();
 			List<Symbol> symbols = new List<Symbol>();
-			foreach (SymbolValue value in new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter })
+			foreach (SymbolValue value in values)
 			{
 				Symbol symbol = new Symbol();
 				symbol._value = value;
@@ -354,6 +372,9 @@ namespace Example
 			theme._symbols = symbols.ToArray();
 			theme._paytableOnlySymbols = new Symbol[0];
 			theme._customMechanicsContainer = Mechanics(themeId);
+			if (mechanics != null)
+				mechanics(theme._customMechanicsContainer);
+			return theme;
 		}
 
 		/// <summary>

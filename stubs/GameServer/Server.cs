@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-	public sealed class Server : IDisposable
+	public sealed partial class Server : IDisposable
 	{
 		private sealed class StoredSave
 		{
@@ -383,6 +383,21 @@ namespace GameServer
 			foreach (string extension in new[] { ".json", ".txt" })
 			{
 				string file = Path.Combine(_dataFolder, name + extension);
+				if (File.Exists(file))
+					return File.ReadAllText(file);
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A data file of the server's own (promos, tournaments, gifts...), shipped in the Server
+		/// folder beside the game's Resources (name.json or name.txt), or null.
+		/// </summary>
+		private string ServerDataText(string name)
+		{
+			foreach (string extension in new[] { ".json", ".txt" })
+			{
+				string file = Path.Combine(Path.GetDirectoryName(_dataFolder), "Server", name + extension);
 				if (File.Exists(file))
 					return File.ReadAllText(file);
 			}

@@ -12,7 +12,7 @@ namespace Game.Tests
 		[Fact]
 		public void BootReachesTheLobbyWhereConsoleCoinsATileTapAndSpinsWork()
 		{
-			try
+			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
 				Assert.NotNull(UiManager.instance);
@@ -42,11 +42,7 @@ namespace Game.Tests
 					expected += machine._model._currentSpinResultSummary._totalPayout - (double)machine._model._lastBetAmount;
 					Assert.Equal(expected, (double)DataPersister.instance._data.numCoins);
 				}
-			}
-			finally
-			{
-				GameStart.Shutdown();
-			}
+			});
 		}
 	}
 }
