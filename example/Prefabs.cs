@@ -78,8 +78,13 @@ namespace Example
 			settings._globalAudio = globalAudio.AddComponent<AudioPlayerGlobalAudio>();
 			// one big win sound a win type (big, mega, epic), blank
 			settings._globalAudio._rangedBigWinSounds = new[] { new GenericBigWinSounds.RangedSound(), new GenericBigWinSounds.RangedSound(), new GenericBigWinSounds.RangedSound() };
+			// the free spins summary's count-up and sound, a blank clip
+			settings._soundSettings._congratulations = ScriptableObject.CreateInstance<RangedWinVariable>();
+			settings._soundSettings._congratulations._countUpTime = new FloatReference { _useConstant = true, _constantValue = settings._animationSettings._bigWinAnimationTime };
+			settings._soundSettings._congratulations._clip = new FCSoundClipReference { _useConstant = true, _constantValue = new FCSoundClip { _audioClip = AudioClip.Create("congratulations", 1, 1, 44100, false) } };
 			settings._footprint = footprint;
 			settings._useServerSpins = true;
+			settings._useInformationMessages = true;
 			settings._asset._themes._value = new SlotMachineLobbyConfig[0];
 			settings._themeSpecificSettings = new ThemeSpecificSettings[0];
 			Settings = settings;
@@ -379,7 +384,9 @@ namespace Example
 
 		/// <summary>
 		/// A theme's mechanics: the spin flow and the steps it runs once the reels stop (credits,
-		/// paylines, small and big wins, quests, tournament points).
+		/// paylines, small and big wins, quests, tournament points), with the free spins start
+		/// ordered first (it resets the free spin win that the trigger's credits then go to) and
+		/// the free spins end last (it takes the last free spin's credits into the total).
 		/// </summary>
 		static GameObject Mechanics(string themeId)
 		{
@@ -391,6 +398,8 @@ namespace Example
 			Build.Child<BigWinFlow>(go, "Big Win");
 			Build.Child<QuestsFlow>(go, "Quests");
 			Build.Child<TournamentPointsFlow>(go, "Tournament Points");
+			Build.Child<FreeSpinsStartFlow>(go, "Free Spins Start").executionOrder = -1;
+			Build.Child<FreeSpinsEndFlow>(go, "Free Spins End").executionOrder = 1;
 			return go;
 		}
 

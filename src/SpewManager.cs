@@ -61,13 +61,14 @@ public class SpewManager : MonoBehaviour
     /// Coins fly for delay seconds from origin (plus the offset) to target (the balance's coin
     /// target when zero) while the balance counts win up over the same time (a win of 0 is only
     /// the flight, for amounts the caller has already added). With playSound the coin loop sound
-    /// plays meanwhile.
+    /// plays meanwhile. The machine is asked to spin again when the count-up and when the loop
+    /// ends, so whichever ends last lets free spins and auto spins go on.
     /// </summary>
     public void SpewCoinsLoop(float delay, Transform origin, Vector3 originOffsetSourceTransform, CreditBalance currentCreditsObject, Vector3 target, double win = 0, bool usingPowerUpCoins = false, bool fromSpecialOffer = false, string popParameter = "", bool playSound = true)
     {
         if (currentCreditsObject != null && win > 0)
         {
-            currentCreditsObject.AddCredits(win, false, false, CreditBalanceModel.Giver.SlotMachineWin, popParameter ?? string.Empty, 0, delay);
+            currentCreditsObject.AddCredits(win, false, false, CreditBalanceModel.Giver.SlotMachineWin, popParameter ?? string.Empty, 0, delay, false, true);
         }
         if (_disabling)
         {
@@ -117,6 +118,10 @@ public class SpewManager : MonoBehaviour
             elapsed += interval;
         }
         _coinsLoopRunning = false;
+        if (SlotMachine.instance != null)
+        {
+            SlotMachine.instance.TrySpinAgain();
+        }
     }
 
     /// <summary>

@@ -531,7 +531,7 @@ public class SymbolCollectionManagerModel
 		}
 	}
 
-	private SymbolSpriteData[][] BuildBoard(int[] positions, OrderedReels reels)
+	internal SymbolSpriteData[][] BuildBoard(int[] positions, OrderedReels reels)
 	{
 		SymbolSpriteData[][] board = new SymbolSpriteData[_numReels][];
 		for (int reel = 0; reel < board.Length; reel++)

@@ -61,6 +61,7 @@ namespace GameServer
 		{
 			if (_listener != null)
 				return;
+			Spins.Attach();
 			for (int attempt = 0; ; attempt++)
 			{
 				int port = FreePort();
@@ -346,22 +347,8 @@ namespace GameServer
 			if (wantQuests)
 				response.ql = ShippedText("quests");
 			if (spinsTheme != null)
-				response.s = DealSpins(spinsTheme);
+				response.s = Spins.Deal(spinsTheme, SpinsPerRequest);
 			return Encrypt(response);
-		}
-
-		/// <summary>
-		/// Spins for the theme a save asks them for, by theme id (Base64 of the block); null for a
-		/// theme whose tuning the project does not ship.
-		/// </summary>
-		private Dictionary<string, string> DealSpins(string themeId)
-		{
-			Spins spins = Spins.ForTheme(_dataFolder, themeId);
-			if (spins == null)
-				return null;
-			Dictionary<string, string> dealt = new Dictionary<string, string>();
-			dealt[themeId] = Convert.ToBase64String(spins.Deal(SpinsPerRequest));
-			return dealt;
 		}
 
 		/// <summary>A reply as DecryptMessageV2 reads it: the JSON's checksum, then the JSON, encrypted.</summary>

@@ -1,92 +1,147 @@
-// Stand-in for the game's server: deals a theme's spins (stops and expected win ratio) from the theme tuning the project ships, as a block the game's ServerSpin reads.
+// Stand-in for the game's server: deals the spins of the theme the machine has loaded (stops, expected win ratio, the free spins a board starts), each board worked out by the game's own spin resolution.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using Newtonsoft.Json.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
 
 namespace GameServer
 {
 	/// <summary>
-	/// Deals paid spins of a lines theme: every reel stops at a random strip position, and the
-	/// record carries the board's win as a multiple of the bet: each line's best run from the
-	/// first reel (a wild standing in for any regular symbol) and the symbols paid anywhere, the
-	/// table values divided by the number of lines.
-	/// Boards that would start a feature (three or more scatters or bonus symbols) are dealt
-	/// again, so every spin stands alone.
+	/// Deals a theme's spins as they fall, as blocks ServerSpin and ServerSpinSet read. Every reel
+	/// stops at a random position of its strip, and the record's expected ratio is what the game's
+	/// own resolution (the machine's model, its resolver and the mechanics hooked to it) pays for
+	/// that board, as a multiple of the bet: lines, ways or island pays, substitutions, groups,
+	/// combinations, symbols paid anywhere and multipliers alike. A board that wins free spins
+	/// carries them chained after it (free records, tag FreeSpins), each dealt on the reels and with
+	/// the model in the free-spin state the game plays it in, retriggers adding theirs; a board
+	/// that wins the bonus game is tagged Bonus. Beside the theme's block comes its feature set
+	/// (&lt;id&gt;_Features, paid spins that start a feature) for forced features.
+	/// The model is the game's, so the dealing runs on the game's frame loop, between spins, and
+	/// only for the theme the machine has loaded; a request for any other theme gets none, and
+	/// the game asks again once it loads that theme.
 	/// </summary>
-	public sealed class Spins
+	public sealed class Spins : MonoBehaviour
 	{
-		private const int FeatureCount = 3;
-
-		private readonly SymbolValue[][] _strips;
-		private readonly List<int[]> _lines = new List<int[]>();
-		private readonly List<KeyValuePair<SymbolValue, double[]>> _linePays = new List<KeyValuePair<SymbolValue, double[]>>();
-		private readonly List<KeyValuePair<SymbolValue, double[]>> _anyPays = new List<KeyValuePair<SymbolValue, double[]>>();
-		private readonly int _rows;
-		private readonly Random _random = new Random();
-
-		private Spins(JObject tuning)
+		private sealed class Request
 		{
-			JArray reels = (JArray)tuning["reels"]["reel"];
-			_strips = new SymbolValue[reels.Count][];
-			for (int reel = 0; reel < reels.Count; reel++)
-			{
-				JArray strip = (JArray)reels[reel];
-				_strips[reel] = new SymbolValue[strip.Count];
-				for (int i = 0; i < strip.Count; i++)
-					_strips[reel][i] = Symbol(strip[i]);
-			}
-			foreach (JArray line in (JArray)tuning["paylines"])
-				_lines.Add(line.ToObject<int[]>());
-			foreach (JObject payout in (JArray)tuning["payouts"])
-			{
-				string mode = (string)payout["mode"];
-				if (payout["symbol"] == null || payout["group"] != null || payout["combination"] != null)
-					continue;
-				KeyValuePair<SymbolValue, double[]> pays = new KeyValuePair<SymbolValue, double[]>(Symbol(payout["symbol"]), payout["pays"].ToObject<double[]>());
-				if (mode == "OnAny")
-					_anyPays.Add(pays);
-				else
-					_linePays.Add(pays);
-			}
-			foreach (int[] line in _lines)
-				foreach (int row in line)
-					_rows = Math.Max(_rows, row + 1);
+			public string ThemeId;
+			public int Count;
+			public Dictionary<string, string> Dealt;
+			public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
 		}
 
-		/// <summary>The dealer for a theme, from its tuning file (themes/&lt;id&gt;.json); null when there is none.</summary>
-		public static Spins ForTheme(string dataFolder, string themeId)
+		private const int FeatureSpins = 10;
+		private const int FeatureBoards = 1000;
+
+		private static readonly PropertyInfo FreeSpinning = typeof(SlotMachineModel).GetProperty("_isFreeSpinningOrWonFreeSpins");
+		private static readonly Queue<Request> _requests = new Queue<Request>();
+		private static Spins _instance;
+
+		private readonly System.Random _random = new System.Random();
+
+		/// <summary>Puts the dealer on the game's frame loop; call on the main thread.</summary>
+		public static void Attach()
 		{
-			string file = Path.Combine(dataFolder, "themes", themeId.ToLowerInvariant() + ".json");
-			if (!File.Exists(file))
-				return null;
-			JObject tuning = JObject.Parse(File.ReadAllText(file));
-			if (tuning["reels"] == null || tuning["reels"]["reel"] == null || tuning["paylines"] == null || tuning["payouts"] == null)
-				return null;
-			return new Spins(tuning);
+			if (_instance != null)
+				return;
+			GameObject go = new GameObject("game server spins");
+			DontDestroyOnLoad(go);
+			_instance = go.AddComponent<Spins>();
 		}
 
-		/// <summary>count paid spins: the records, then the block's checksum (ServerSpin's own).</summary>
-		public byte[] Deal(int count)
+		/// <summary>
+		/// count paid spins of the theme and its feature set, Base64 of each block by id; null when
+		/// the machine has another theme (or none), or the frame loop does not come round in a minute.
+		/// </summary>
+		public static Dictionary<string, string> Deal(string themeId, int count)
+		{
+			Request request = new Request { ThemeId = themeId, Count = count };
+			lock (_requests)
+				_requests.Enqueue(request);
+			request.Done.Wait(TimeSpan.FromMinutes(1));
+			return request.Dealt;
+		}
+
+		private void Update()
+		{
+			SlotMachine machine = SlotMachine.instance;
+			if (machine != null && machine._state != SlotMachine.State.Idle)
+				return;
+			while (true)
+			{
+				Request request;
+				lock (_requests)
+				{
+					if (_requests.Count == 0)
+						return;
+					request = _requests.Dequeue();
+				}
+				SlotMachineModel model = machine == null ? null : machine._model;
+				if (model != null && model._themeConfig != null && model._themeConfig._serverSpinId == request.ThemeId)
+					request.Dealt = DealOn(model, request.ThemeId, request.Count);
+				request.Done.Set();
+			}
+		}
+
+		/// <summary>The blocks, dealt on the model; its spin state is put back afterwards.</summary>
+		private Dictionary<string, string> DealOn(SlotMachineModel model, string themeId, int count)
+		{
+			bool freeSpinning = model._isFreeSpinningOrWonFreeSpins;
+			int freeSpins = model._numFreeSpins;
+			SlotMachineModel.SpinType spinType = model._spinType;
+			double bet = model._lastBetAmount;
+			try
+			{
+				model._lastBetAmount = model.GetBetAmount();
+				SetState(model, false, 0);
+				int width = model._reelsConfig._NumReels + (model._symbolCollectionManagerModel.GetReelsConfig()._useBigSymbols ? 1 : 0);
+				Dictionary<string, string> dealt = new Dictionary<string, string>();
+				dealt[themeId] = Convert.ToBase64String(Block(model, width, count, count, false, out _));
+				int features;
+				byte[] featureBlock = Block(model, width, FeatureSpins, FeatureBoards, true, out features);
+				if (features > 0)
+					dealt[themeId + "_Features"] = Convert.ToBase64String(featureBlock);
+				return dealt;
+			}
+			finally
+			{
+				SetState(model, freeSpinning, freeSpins);
+				model._spinType = spinType;
+				model._lastBetAmount = bet;
+			}
+		}
+
+		/// <summary>
+		/// Up to count paid spins (of boards dealt at most; with featuresOnly the boards that start
+		/// no feature are left out), each followed by its free spins, then the block's checksum.
+		/// </summary>
+		private byte[] Block(SlotMachineModel model, int width, int count, int boards, bool featuresOnly, out int dealt)
 		{
 			List<byte> bytes = new List<byte>();
-			for (int i = 0; i < count; i++)
+			dealt = 0;
+			for (int board = 0; board < boards && dealt < count; board++)
 			{
-				byte[] stops;
-				SymbolValue[][] board;
-				do
+				SetState(model, false, 0);
+				SpinResultSummary summary;
+				byte[] stops = Spin(model, width, out summary);
+				ServerSpin.SpecialSpinTag tag = summary._freeSpins > 0 ? ServerSpin.SpecialSpinTag.FreeSpins
+					: summary._minigamePlays > 0 ? ServerSpin.SpecialSpinTag.Bonus : ServerSpin.SpecialSpinTag.None;
+				if (featuresOnly && tag == ServerSpin.SpecialSpinTag.None)
+					continue;
+				Record(bytes, true, tag, model, summary, stops);
+				dealt++;
+				// free spins as the game plays them: each takes one off the count before its board
+				// is resolved, and a retrigger adds its own
+				for (int left = summary._freeSpins; left > 0; )
 				{
-					stops = new byte[_strips.Length];
-					for (int reel = 0; reel < stops.Length; reel++)
-						stops[reel] = (byte)_random.Next(_strips[reel].Length);
-					board = Board(stops);
+					left--;
+					SetState(model, true, left);
+					SpinResultSummary free;
+					byte[] freeStops = Spin(model, width, out free);
+					Record(bytes, false, ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops);
+					left += free._freeSpins;
 				}
-				while (StartsFeature(board));
-
-				bytes.Add(1); // paid spin, no extra parts
-				bytes.Add(0); // no special tag
-				bytes.AddRange(BitConverter.GetBytes((int)Math.Round(WinRatio(board) * 100.0)));
-				bytes.AddRange(stops);
 			}
 			bytes.AddRange(new byte[8]);
 			byte[] block = bytes.ToArray();
@@ -95,89 +150,36 @@ namespace GameServer
 			return block;
 		}
 
-		private SymbolValue[][] Board(byte[] stops)
+		private static void SetState(SlotMachineModel model, bool freeSpinning, int freeSpinsLeft)
 		{
-			SymbolValue[][] board = new SymbolValue[_strips.Length][];
-			for (int reel = 0; reel < board.Length; reel++)
-			{
-				board[reel] = new SymbolValue[_rows];
-				for (int row = 0; row < _rows; row++)
-					board[reel][row] = _strips[reel][(stops[reel] + row) % _strips[reel].Length];
-			}
-			return board;
+			FreeSpinning.SetValue(model, freeSpinning);
+			model._numFreeSpins = freeSpinsLeft;
+			model._spinType = freeSpinning ? SlotMachineModel.SpinType.FreeSpin : SlotMachineModel.SpinType.Paid;
 		}
 
-		private static bool StartsFeature(SymbolValue[][] board)
+		/// <summary>Random stops on the reels the model spins now, and the summary of that board.</summary>
+		private byte[] Spin(SlotMachineModel model, int width, out SpinResultSummary summary)
 		{
-			int scatters = 0;
-			int bonus = 0;
-			foreach (SymbolValue[] reel in board)
-				foreach (SymbolValue symbol in reel)
-				{
-					if (symbol == SymbolValue.Hi_Scatter || symbol == SymbolValue.Hi_Expanding_Scatter)
-						scatters++;
-					else if (symbol == SymbolValue.Hi_Bonus)
-						bonus++;
-				}
-			return scatters >= FeatureCount || bonus >= FeatureCount;
+			SymbolCollectionManagerModel symbols = model._symbolCollectionManagerModel;
+			OrderedReels reels = symbols.GetReelsConfig();
+			byte[] stops = new byte[width];
+			int[] positions = new int[model._reelsConfig._NumReels];
+			for (int reel = 0; reel < width && reel < reels._NumReels; reel++)
+				stops[reel] = (byte)_random.Next(reels.GetStripLength(reel));
+			for (int reel = 0; reel < positions.Length; reel++)
+				positions[reel] = stops[reel];
+			SymbolSpriteData[][] board = symbols.BuildBoard(positions, reels);
+			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
+			return stops;
 		}
 
-		private double WinRatio(SymbolValue[][] board)
+		/// <summary>A record: flags (1 paid), tag, the win ratio times 100, the stops.</summary>
+		private static void Record(List<byte> bytes, bool paid, ServerSpin.SpecialSpinTag tag, SlotMachineModel model, SpinResultSummary summary, byte[] stops)
 		{
-			double total = 0;
-			foreach (int[] line in _lines)
-			{
-				double best = 0;
-				for (int t = 0; t < _linePays.Count; t++)
-				{
-					SymbolValue target = _linePays[t].Key;
-					int count = 0;
-					bool real = false;
-					for (int reel = 0; reel < line.Length && reel < board.Length; reel++)
-					{
-						SymbolValue symbol = board[reel][line[reel]];
-						if (symbol == target)
-							real = true;
-						else if (!(IsWild(symbol) && !IsWild(target) && !IsSpecial(target)))
-							break;
-						count++;
-					}
-					double[] pays = _linePays[t].Value;
-					double pay = real && count > 0 && count <= pays.Length ? pays[count - 1] : 0;
-					best = Math.Max(best, pay);
-				}
-				total += best;
-			}
-			foreach (KeyValuePair<SymbolValue, double[]> any in _anyPays)
-			{
-				int count = 0;
-				foreach (SymbolValue[] reel in board)
-					foreach (SymbolValue symbol in reel)
-						if (symbol == any.Key)
-							count++;
-				if (count > 0 && count <= any.Value.Length)
-					total += any.Value[count - 1];
-			}
-			return _lines.Count > 0 ? total / _lines.Count : 0;
-		}
-
-		private static bool IsWild(SymbolValue symbol)
-		{
-			return symbol == SymbolValue.Hi_Wild || symbol == SymbolValue.Hi_Expanding_Wild;
-		}
-
-		private static bool IsSpecial(SymbolValue symbol)
-		{
-			return symbol == SymbolValue.None || symbol == SymbolValue.Hi_Scatter || symbol == SymbolValue.Hi_Bonus
-				|| symbol == SymbolValue.Xp_Star || symbol == SymbolValue.Hi_Expanding_Scatter
-				|| symbol == SymbolValue.Tournament_Symbol || symbol == SymbolValue.Jackpot_Symbol;
-		}
-
-		private static SymbolValue Symbol(JToken token)
-		{
-			if (token.Type == JTokenType.Integer)
-				return (SymbolValue)(int)token;
-			return (SymbolValue)Enum.Parse(typeof(SymbolValue), (string)token, true);
+			bytes.Add((byte)(paid ? 1 : 0));
+			bytes.Add((byte)tag);
+			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
+			bytes.AddRange(stops);
 		}
 	}
 }

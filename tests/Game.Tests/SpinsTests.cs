@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The spins the server stand-in deals, played through the start.
+	/// </summary>
+	public class SpinsTests : TestEngine
+	{
+		[Fact]
+		public void ADealtFreeSpinTriggerRunsToItsSummary()
+		{
+			Fresh.Run(() =>
+			{
+				List<string> errors = new List<string>();
+				Application.logMessageReceived += (message, stack, type) =>
+				{
+					if (type == LogType.Exception || message.Contains("ismatch"))
+						errors.Add(message);
+				};
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				SlotMachine machine = SlotMachine.instance;
+				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying && ServerSpinsManager.HasSpinsForTheme, 30f));
+				errors.Clear();
+
+				// the first dealt spin that starts free spins, played next
+				int index = 0;
+				while (ServerSpinsManager.GetSpinAtIndex(index)._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins)
+					index++;
+				ServerSpin trigger = ServerSpinsManager.GetSpinAtIndex(index);
+				int chained = 0;
+				for (ServerSpin spin = trigger._nextSpin; spin != null; spin = spin._nextSpin)
+					chained++;
+				GameStart.Command("sssi " + index);
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+
+				// it plays its chain of free spins, shows the summary, then takes paid spins again
+				bool summary = false;
+				Assert.True(GameStart.RunUntil(() =>
+				{
+					summary |= machine._state == SlotMachine.State.FreeSpinsSummary;
+					return machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning;
+				}, 600f));
+				Assert.Equal(chained, machine._model._freeSpinCnt);
+				Assert.Null(ServerSpinsManager.GetCurrentSpin()._nextSpin);
+				Assert.True(summary);
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
+				Assert.Equal(SlotMachineModel.SpinType.Paid, machine._model._spinType);
+				Assert.Empty(errors);
+				Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());
+			});
+		}
+	}
+}
