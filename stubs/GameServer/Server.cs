@@ -267,7 +267,7 @@ namespace GameServer
 			int idx = 13;
 			bool wantTuning = body[idx++] != 0;
 			bool wantPromos = body[idx++] != 0;
-			idx++; // piggy bank: no piggy bank data is shipped
+			bool wantPiggyBank = body[idx++] != 0;
 			idx++; // first save
 			bool wantTournaments = body[idx++] != 0;
 			bool wantGifts = body[idx++] != 0;
@@ -338,7 +338,9 @@ namespace GameServer
 			if (wantTuning)
 				response.t = Tuning();
 			if (wantPromos)
-				response.p = new PromoInfo[0];
+				response.p = Promos();
+			if (wantPiggyBank)
+				response.b = PiggyBank(save);
 			if (wantTournaments)
 				response.tl = new Tournament[0];
 			if (wantGifts)

@@ -15,7 +15,7 @@ namespace UnityEngine.Purchasing
 		public ProductType type { get; private set; }
 	}
 
-	/// <summary>What a store would say about a product; with no store there is no price to give.</summary>
+	/// <summary>What the store says about a product: its localized price and currency.</summary>
 	public class ProductMetadata
 	{
 		public ProductMetadata(string localizedPriceString, string isoCurrencyCode)
@@ -30,11 +30,11 @@ namespace UnityEngine.Purchasing
 
 	public class Product
 	{
-		internal Product(ProductDefinition definition, bool availableToPurchase)
+		internal Product(ProductDefinition definition, bool availableToPurchase, string price = "", string currency = "")
 		{
 			this.definition = definition;
 			this.availableToPurchase = availableToPurchase;
-			metadata = new ProductMetadata("", "");
+			metadata = new ProductMetadata(price, currency);
 		}
 
 		public ProductDefinition definition { get; private set; }

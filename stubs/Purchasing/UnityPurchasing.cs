@@ -1,11 +1,16 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing.UnityPurchasing): initializes with the configured catalogue on a later frame.
+using System.Globalization;
+using Newtonsoft.Json.Linq;
+
 namespace UnityEngine.Purchasing
 {
 	public static class UnityPurchasing
 	{
 		/// <summary>
 		/// On the next frame the listener gets OnInitialized with the products configured in the
-		/// builder (OnInitializeFailed(NoProductsAvailable) when there are none).
+		/// builder (OnInitializeFailed(NoProductsAvailable) when there are none), each at the price
+		/// the store's product catalogue (Resources/IAPProductCatalog) lists for it, in US dollars;
+		/// a product the catalogue does not list is unavailable.
 		/// </summary>
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
@@ -15,15 +20,31 @@ namespace UnityEngine.Purchasing
 				return;
 			}
 
+			TextAsset catalogueFile = Resources.Load<TextAsset>("IAPProductCatalog");
+			JObject catalogue = catalogueFile == null ? new JObject() : JObject.Parse(catalogueFile.text);
 			Product[] products = new Product[builder.products.Count];
 			for (int i = 0; i < products.Length; i++)
-				products[i] = new Product(builder.products[i], true);
+			{
+				string price = Price(catalogue, builder.products[i].id);
+				products[i] = new Product(builder.products[i], price != null, price ?? "", "USD");
+			}
 			StandInStoreController controller = new StandInStoreController(listener, new ProductCollection(products));
 			PurchasingCallbacks.Post(() =>
 			{
 				StandInStoreController.current = controller;
 				listener.OnInitialized(controller, new StandInExtensionProvider());
 			});
+		}
+
+		/// <summary>"$0.99" for a product the catalogue prices at 0.99, null for one it does not list.</summary>
+		private static string Price(JObject catalogue, string id)
+		{
+			foreach (JToken product in catalogue["products"] ?? new JArray())
+			{
+				if ((string)product["id"] == id)
+					return "$" + ((decimal)product["googlePrice"]["num"]).ToString("0.00", CultureInfo.InvariantCulture);
+			}
+			return null;
 		}
 	}
 }
