@@ -56,6 +56,7 @@ namespace Example
 			SlotMachine(footprint.slotMachine);
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
+			RegisterStore(footprint);
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
 
 			foreach (GameObject prefab in _prefabs.Values)
