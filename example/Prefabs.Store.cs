@@ -14,6 +14,7 @@ namespace Example
 	{
 		static void RegisterStore(PrefabFootprintConfig footprint)
 		{
+			Settings._usePiggyBank = true;
 			GameObject topBar = Get(footprint.topBar);
 			ArgumentCall.Add(topBar.transform.Find("Buy Button").GetComponent<Button>(), typeof(global::UiManager), "AddCreditsButton", topBar.transform.Find("Buy Button"));
 			LobbyBottomBar bottomBar = Get(footprint.bottomBar).GetComponent<LobbyBottomBar>();

@@ -1,0 +1,38 @@
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The store, promotions and piggy bank through the start: every purchase is answered unpaid.</summary>
+	public class StoreTests : TestEngine
+	{
+		[Fact]
+		public void BuyButtonsOpenTheStoreWhosePackagesAreDeclinedUnpaid()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.RunUntil(() => PromoManager.GetCoinStorePromo() != null, 30f));
+				Assert.Equal("$0.99", IapManager.instance.GetPriceForSku("coins1"));
+				double coins = (double)DataPersister.instance._data.numCoins;
+				foreach (string button in new[] { "bottom-bar(Clone)/Buy Button", "top-bar(Clone)/Buy Button" })
+				{
+					Assert.True(GameStart.Tap(button));
+					Assert.True(GameStart.RunUntil(() => IAPScreenV2.instance != null && IAPScreenV2.instance._isShown, 10f));
+					Assert.Equal(6, IAPScreenV2.instance._coinPackagesRoot.childCount);
+					for (int i = 0; i < 2; i++)
+					{
+						Assert.True(GameStart.Tap("coin-store(Clone)/Root/Coins/coin-store-package(Clone)/Buy Button"));
+						Assert.True(IAPScreenV2.instance.IsBlocked());
+						Assert.True(GameStart.RunUntil(() => !IAPScreenV2.instance.IsBlocked(), 10f));
+					}
+					Assert.True(GameStart.Tap("coin-store(Clone)/Root/Close Button"));
+					Assert.True(GameStart.RunUntil(() => IAPScreenV2.instance == null, 10f));
+				}
+				Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
+				Assert.Equal(0, DataPersister.instance._data.numPurchases);
+			});
+		}
+	}
+}
