@@ -4,9 +4,9 @@ using System.Text;
 using UnityEngine;
 
 /// <summary>
-/// Debug panel that runs the loaded machine in the gameplay simulator (auto-spinning without
-/// animations) and keeps bankroll statistics: spins, bet, won, and bonus game wins per bonus.
-/// While a run is going, mechanics settle bonus games by calculation and report the wins here.
+/// Debug panel of the gameplay simulator's bankroll statistics: spins, bet, won, and bonus game
+/// wins per bonus. While a run is going, mechanics settle bonus games by calculation and report
+/// the wins here.
 /// </summary>
 public class DebugGameplayTracker : MonoBehaviour
 {
@@ -14,7 +14,6 @@ public class DebugGameplayTracker : MonoBehaviour
     public class BankrollConfig
     {
         public bool _increaseMinBetForQuest = true;
-        public int _spinsPerRun = 1000;
     }
 
     public class BankrollStats
@@ -84,7 +83,6 @@ public class DebugGameplayTracker : MonoBehaviour
     public BankrollStats _bankrollStats { get; private set; }
 
     bool _running;
-    SlotMachine _slotMachine;
 
     void Awake()
     {
@@ -94,7 +92,6 @@ public class DebugGameplayTracker : MonoBehaviour
 
     void OnDestroy()
     {
-        StopRun();
         if (instance == this)
         {
             instance = null;
@@ -122,68 +119,6 @@ public class DebugGameplayTracker : MonoBehaviour
     public void AddBonusGameWin(double win)
     {
         _bankrollStats.AddBonusWin(win);
-    }
-
-    /// <summary>
-    /// Starts a run of _spinsPerRun spins on the loaded machine.
-    /// </summary>
-    public void StartRun()
-    {
-        _slotMachine = SlotMachine.instance;
-        if (_running || _slotMachine == null)
-        {
-            return;
-        }
-        _bankrollStats = new BankrollStats();
-        _running = true;
-        _slotMachine._gameplaySimulator = true;
-        _slotMachine.OnAfterSpinResultCalculation += OnSpinResult;
-        _slotMachine.SetAutoSpin(true);
-        _slotMachine.TrySpinAgain();
-    }
-
-    public void StopRun()
-    {
-        if (!_running)
-        {
-            return;
-        }
-        _running = false;
-        if (_slotMachine != null)
-        {
-            _slotMachine.OnAfterSpinResultCalculation -= OnSpinResult;
-            _slotMachine.SetAutoSpin(false);
-            _slotMachine._gameplaySimulator = false;
-        }
-        FC.Debug.Log("DebugGameplayTracker: run done. " + _bankrollStats);
-    }
-
-    public void ToggleBonus100()
-    {
-        _bonus100 = !_bonus100;
-    }
-
-    public void ToggleQuestFlow()
-    {
-        _showQuestFlow = !_showQuestFlow;
-    }
-
-    void OnSpinResult(List<PaylineResult> results, SpinResultSummary summary)
-    {
-        if (summary == null || _slotMachine == null || _slotMachine._model == null)
-        {
-            return;
-        }
-        if (summary._spinType == SlotMachineModel.SpinType.Paid)
-        {
-            _bankrollStats._spins++;
-            _bankrollStats._totalBet += _slotMachine._model._lastBetAmount;
-        }
-        _bankrollStats._totalWon += summary._totalPayout;
-        if (_bankrollStats._spins >= _bankrollConfig._spinsPerRun)
-        {
-            StopRun();
-        }
     }
 
     void Update()

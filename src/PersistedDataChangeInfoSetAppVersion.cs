@@ -6,8 +6,6 @@ using System;
 /// </summary>
 public class PersistedDataChangeInfoSetAppVersion : PersistedDataChangeInfoBase
 {
-	public const int APP_VERSION = 154;
-
 	/// <summary>
 	/// lpds keeps one bit per day, bit 0 being lpd; older days shift up and fall off after 32.
 	/// </summary>
@@ -19,7 +17,7 @@ public class PersistedDataChangeInfoSetAppVersion : PersistedDataChangeInfoBase
 	public static void Commit(PersistedData pd)
 	{
 		var change = new PersistedDataChangeInfoSetAppVersion();
-		change._appVersion = DataPersister._clientGameVersionOverride > 0 ? DataPersister._clientGameVersionOverride : APP_VERSION;
+		change._appVersion = DataPersister._clientGameVersionOverride > 0 ? DataPersister._clientGameVersionOverride : AppVersion._VersionNumber;
 		change._date = (ServerTimeManager.instance != null ? ServerTimeManager.instance.GetServerTimeLocal(false) : DateTime.Now).Date;
 		change.Apply(pd);
 	}

@@ -38,26 +38,6 @@ public class SaveGameWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Copies the current save files into a slot.
-    /// </summary>
-    public void SaveGame(int slot)
-    {
-        string path = GetSlotPath(slot);
-        Directory.CreateDirectory(path);
-        DataPersister.instance.SaveData();
-        if (!DataPersister.instance.CopySaves(path, false))
-        {
-            FC.Debug.LogError("SaveGameWindow: saving to slot " + slot + " failed");
-            return;
-        }
-        SaveGameNode.SaveData info = new SaveGameNode.SaveData();
-        info.SetData();
-        info.slot = slot;
-        File.WriteAllText(Path.Combine(path, INFO_FILE), HelperMethods.WriteJson(info));
-        Refresh();
-    }
-
-    /// <summary>
     /// Puts a slot's save files in place and resets the game onto them.
     /// </summary>
     public void LoadGame(int slot)

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: answers the game's requests on 127.0.0.1 at a free port, keeps the saves it is sent and serves the tuning the project ships, speaking the game's protocol through the game's own message classes.
+// Stand-in for the game's server: answers the game's requests on 127.0.0.1 at a free port, keeps the saves it is sent and serves the tuning the project ships (it accepts each set of save changes sent to /verify without replaying it on the save), speaking the game's protocol through the game's own message classes.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -214,7 +214,7 @@ namespace GameServer
 		private string Answer(string path, byte[] body, NameValueCollection form, NameValueCollection query)
 		{
 			if (path.StartsWith("/versions/"))
-				return "0,0";
+				return ServerDataText("versions/" + Path.GetFileNameWithoutExtension(path));
 			if (path.StartsWith("/leaderboard/"))
 				return Leaderboard(path.Substring("/leaderboard".Length), form);
 			switch (path)
@@ -464,7 +464,7 @@ namespace GameServer
 			return JsonWriter.Serialize(response);
 		}
 
-		/// <summary>Accepts a set of save changes: the reply confirms the last change id it was sent.</summary>
+		/// <summary>Accepts a set of save changes unchecked: the reply confirms the last change id it was sent.</summary>
 		private string Verify(byte[] body)
 		{
 			PersistedDataChangeSet changes = EncryptedMessage.DecryptMessage<PersistedDataChangeSet>(Encoding.UTF8.GetString(body));

@@ -46,7 +46,7 @@ namespace UnityEngine.Purchasing
 		/// id, and returns what the listener answered. Throws when nothing is initialized or the id
 		/// is not in the catalogue.
 		/// </summary>
-		public static PurchaseProcessingResult DeliverTestPurchase(string productId, string transactionId, string receipt)
+		internal static PurchaseProcessingResult DeliverTestPurchase(string productId, string transactionId, string receipt)
 		{
 			if (current == null)
 				throw new System.InvalidOperationException("Unity Purchasing is not initialized");

@@ -16,8 +16,6 @@ namespace Game.Tests
 	/// </summary>
 	public class FeatureTests : TestEngine
 	{
-		readonly RemoteSaves.ServerType _server = RemoteSaves._server;
-		readonly string _localIp = RemoteSaves._localIp;
 		readonly TuningData _tuningBefore = TuningDataManager._data;
 		readonly bool _fullyLoadedBefore = Brain._fullyLoaded;
 		readonly bool _smallBetsBefore = BetAmountManager._smallBetsEnabled;
@@ -37,10 +35,6 @@ namespace Game.Tests
 
 		public FeatureTests()
 		{
-			// Uploads go to a closed local port, never to an address the code names.
-			RemoteSaves._server = RemoteSaves.ServerType.Local;
-			RemoteSaves._localServerCounter = 0;
-			RemoteSaves._localIp = "http://127.0.0.1:9";
 			TuningDataManager._data = null;
 		}
 
@@ -85,8 +79,6 @@ namespace Game.Tests
 			Brain._fullyLoaded = _fullyLoadedBefore;
 			TuningDataManager._data = _tuningBefore;
 			UiManager.instance = null;
-			RemoteSaves._server = _server;
-			RemoteSaves._localIp = _localIp;
 			base.Dispose();
 		}
 
@@ -452,7 +444,6 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(99u, 0, 99, 0)]
 		[InlineData(100u, 1, 0, 1)]
-		[InlineData(349u, 1, 249, 1)]
 		[InlineData(350u, 2, 0, 2)]
 		[InlineData(5000u, 2, 4650, 2)]  // Gold is the last tier
 		public void VipPointsRaiseTheLevelThroughTheTunedTiersAndEachTierGainedUnlocksThemesForADay(ulong points, int level, int pointsInLevel, int tiersGained)

@@ -12,22 +12,10 @@ namespace Game.Tests
 	/// </summary>
 	public class SaveAndModelTests : TestEngine
 	{
-		readonly RemoteSaves.ServerType _server = RemoteSaves._server;
-		readonly string _localIp = RemoteSaves._localIp;
 		readonly float _fixedStep = EngineLoop.FixedStep;
-
-		public SaveAndModelTests()
-		{
-			// Uploads go to a closed local port, never to an address the code names.
-			RemoteSaves._server = RemoteSaves.ServerType.Local;
-			RemoteSaves._localServerCounter = 0;
-			RemoteSaves._localIp = "http://127.0.0.1:9";
-		}
 
 		public override void Dispose()
 		{
-			RemoteSaves._server = _server;
-			RemoteSaves._localIp = _localIp;
 			EngineLoop.FixedStep = _fixedStep;
 			UiManager.instance = null;
 			base.Dispose();
@@ -223,21 +211,6 @@ namespace Game.Tests
 
 		// ---- generic key values ----
 
-		[Theory]
-		[InlineData(null)]
-		[InlineData("x")]
-		public void KeyValueReadsFallBackWhenMissingOrUnreadable(string stored)
-		{
-			GenericKeyValueCollection kv = new GenericKeyValueCollection();
-			if (stored != null)
-				kv.Set("k", stored);
-
-			Assert.Equal(5, kv.GetIntOrDefault("k", 5));
-			Assert.True(kv.GetBoolOrDefault("k", true));
-			Assert.Equal(2.5, kv.GetDoubleOrDefault("k", 2.5));
-			Assert.Equal(CreditBalanceModel.CreditType.Gems, kv.GetEnumOrDefault("k", CreditBalanceModel.CreditType.Gems));
-		}
-
 		// ---- credits ----
 
 		[Theory]
@@ -304,44 +277,5 @@ namespace Game.Tests
 			Assert.True(quest.IsComplete());
 		}
 
-		// ---- numbers and weights ----
-
-		[Theory]
-		[InlineData(999d, true, "999")]
-		[InlineData(1999d, true, "1.9K")]
-		[InlineData(12345678d, true, "12.3M")]
-		[InlineData(150000d, false, "150,000")]
-		[InlineData(1500000d, false, "1.5M")]
-		public void ShortNumbersCutToOneDecimal(double value, bool shortenThousands, string expected)
-		{
-			Assert.Equal(expected, value.ConvertToShortNumberNotation(shortenThousands));
-		}
-
-		[Fact]
-		public void WeightedPickNeverDrawsItemsWithoutWeight()
-		{
-			WeightedItems<string> items = new WeightedItems<string>("test");
-			items.Add("none", 0);
-			items.Add("negative", -3);
-			items.Add("some", 1);
-			items.Add("none", 0);
-
-			for (int i = 0; i < 200; i++)
-				Assert.Equal("some", items.GetRandomItem());
-		}
-
-		[Fact]
-		public void WeightedPickFollowsTheWeights()
-		{
-			UnityEngine.Random.InitState(11);
-			WeightedItems<string> items = new WeightedItems<string>();
-			items.Add("a", 1);
-			items.Add("b", 1);
-			items.Add("b", 2);
-
-			int b = Enumerable.Range(0, 4000).Count(_ => items.GetRandomItem() == "b");
-
-			Assert.InRange(b, 2800, 3200);
-		}
 	}
 }

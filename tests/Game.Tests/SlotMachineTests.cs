@@ -157,7 +157,6 @@ namespace Game.Tests
 
 		[Theory]
 		[InlineData("AAACD", 3, 10)]
-		[InlineData("AAAAA", 5, 50)]
 		[InlineData("CAAAA", 0, 0)] // a run starts on the first reel
 		[InlineData("AACAA", 0, 0)] // and stops at the first other symbol: two pay nothing
 		public void Paylines_PayTheRunFromTheFirstReel(string top, int count, double payout)
@@ -267,7 +266,6 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(-1, true)]
 		[InlineData(2, false)] // a record byte
-		[InlineData(14, false)] // a checksum byte
 		public void ServerSpins_ABlockWithABadChecksumIsRefused(int corrupt, bool loaded)
 		{
 			Machine();

@@ -20,6 +20,10 @@ namespace Game.Tests
 			Directory.CreateDirectory(_dataPath);
 			Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", _dataPath);
 			EngineLoop.Reset();
+			// Requests go to a closed port on this machine, never to an address the code names.
+			RemoteSaves._server = RemoteSaves.ServerType.Local;
+			RemoteSaves._localServerCounter = 0;
+			RemoteSaves._localIp = "http://127.0.0.1:9";
 		}
 
 		public virtual void Dispose()

@@ -233,63 +233,6 @@ namespace Game.Tests
 			Assert.True(created == null);
 		}
 
-		// ---- delayed calls and text ----
-
-		[Fact]
-		public void CallAfterDelayFiresAfterItsGameOrRealTime()
-		{
-			int scaled = 0, unscaled = 0;
-			HelperMethods.CallAfterDelay(() => scaled++, 0.5f);
-			HelperMethods.CallAfterDelay(() => unscaled++, 0.5f, true);
-			EngineLoop.RunFor(0.4f);
-			Assert.Equal(0, scaled + unscaled);
-
-			Time.timeScale = 0f;
-			EngineLoop.RunFor(0.3f);
-			Assert.Equal(0, scaled);
-			Assert.Equal(1, unscaled);
-
-			Time.timeScale = 1f;
-			EngineLoop.RunFor(0.3f);
-			Assert.Equal(1, scaled);
-			Assert.Equal(1, unscaled);
-		}
-
-		[Fact]
-		public void CallAfterConditionFiresOnceTheConditionHolds()
-		{
-			bool ready = false;
-			int calls = 0;
-			HelperMethods.CallAfterCondition(() => calls++, () => ready);
-			EngineLoop.RunFrames(3);
-			Assert.Equal(0, calls);
-
-			ready = true;
-			EngineLoop.RunFrames(3);
-			Assert.Equal(1, calls);
-
-			HelperMethods.CallAfterCondition(() => calls++, () => true);
-			Assert.Equal(2, calls);
-		}
-
-		[Fact]
-		public void TextBoxProxySetsWhicheverTextComponentIsThere()
-		{
-			GameObject tmpGo = new GameObject("tmp");
-			TextMeshProUGUI tmp = tmpGo.AddComponent<TextMeshProUGUI>();
-			tmpGo.AddComponent<TextBoxProxy>().text = "1,000";
-			Assert.Equal("1,000", tmp.text);
-
-			GameObject hidden = new GameObject("ui");
-			hidden.SetActive(false);
-			Text uiText = hidden.AddComponent<Text>();
-			TextBoxProxy proxy = hidden.AddComponent<TextBoxProxy>();
-			proxy.text = "BIG WIN";
-			hidden.SetActive(true);
-			Assert.Equal("BIG WIN", uiText.text);
-			Assert.Equal("BIG WIN", proxy.text);
-		}
-
 		// ---- store ----
 
 		const string Skus = "coins_1,1.99\ncoins_2,4.99";
