@@ -29,6 +29,8 @@ namespace Example
 			CoinStore(footprint.coinStore);
 			RewardDialog(footprint.coinStorePostPurchase);
 			Prefab(footprint.spinner, true).AddComponent<Spinner>();
+			DownloadingAndError(footprint.downloadingAndError);
+			StoreUpgrade(footprint.storeUpgradeScreen);
 			Promo("promo-sale", false);
 			Promo("promo-vip", true);
 			PiggyBankWindow("PiggyBankWindow - mobius");
@@ -76,11 +78,56 @@ namespace Example
 			store._packagePrefabCoins = row;
 		}
 
-		static void CloseButton(GameObject root, WindowV2 window)
+		static GameObject CloseButton(GameObject root, WindowV2 window)
 		{
-			GameObject close = Build.Child(root, "Close Button");
-			close.AddComponent<Image>();
-			PersistentCall.Add(close.AddComponent<WindowButton>(), window, "CloseButton");
+			return WindowCall(root, "Close Button", window, "CloseButton");
+		}
+
+		static GameObject WindowCall(GameObject parent, string name, Component target, string method)
+		{
+			GameObject button = Build.Child(parent, name);
+			button.AddComponent<Image>();
+			PersistentCall.Add(button.AddComponent<WindowButton>(), target, method);
+			return button;
+		}
+
+		/// <summary>
+		/// The dialog shown while data the game needs is downloading (the store opened before its
+		/// promo arrived) or on an error: title, text, progress, one or two buttons and a close X.
+		/// </summary>
+		static void DownloadingAndError(string name)
+		{
+			GameObject go = Prefab(name, true);
+			GameObject root = Build.Child(go, "Root");
+			root.AddComponent<Canvas>();
+			DownloadingAndErrorDialog dialog = go.AddComponent<DownloadingAndErrorDialog>();
+			dialog._root = root.transform;
+			dialog._rootCg = root.AddComponent<CanvasGroup>();
+			dialog._title = Build.Text(root, "Title");
+			dialog._mainText = Build.Text(root, "Text");
+			dialog._errorText = Build.Text(root, "Error");
+			dialog._progressBar = Build.Child<Image>(root, "Progress");
+			dialog._closeButtonX = CloseButton(root, dialog);
+			dialog._allButtons = Build.Child(root, "Buttons");
+			dialog._oneButtons = Build.Child(dialog._allButtons, "One");
+			dialog._oneButtonText = Build.Text(WindowCall(dialog._oneButtons, "Button", dialog, "OnPress1Button"), "Label");
+			dialog._twoButtons = Build.Child(dialog._allButtons, "Two");
+			dialog._twoButtonText1 = Build.Text(WindowCall(dialog._twoButtons, "Button 1", dialog, "OnPress2Button1"), "Label");
+			dialog._twoButtonText2 = Build.Text(WindowCall(dialog._twoButtons, "Button 2", dialog, "OnPress2Button2"), "Label");
+		}
+
+		/// <summary>The store upgrade a quest prize brings: its amount, stay here or take a look at the store.</summary>
+		static void StoreUpgrade(string name)
+		{
+			GameObject go = Prefab(name, true);
+			GameObject root = Build.Child(go, "Root");
+			root.AddComponent<Canvas>();
+			StoreUpgradeScreenCymerio screen = go.AddComponent<StoreUpgradeScreenCymerio>();
+			screen._root = root.transform;
+			screen._rootCg = root.AddComponent<CanvasGroup>();
+			Build.Set(screen, "_amountText", Build.Text(root, "Amount"));
+			WindowCall(root, "Stay Here Button", screen, "StayHereClicked");
+			WindowCall(root, "Take A Look Button", screen, "TakeALookClicked");
 		}
 
 		/// <summary>

@@ -9,8 +9,8 @@ namespace UnityEngine.Purchasing
 		/// <summary>
 		/// On the next frame the listener gets OnInitialized with the products configured in the
 		/// builder (OnInitializeFailed(NoProductsAvailable) when there are none), each at the price
-		/// the store's product catalogue (Resources/IAPProductCatalog) lists for it, in US dollars;
-		/// a product the catalogue does not list is unavailable.
+		/// the store's product catalogue (Resources/IAPProductCatalog) lists for it, in US dollars
+		/// (no price for one it does not list).
 		/// </summary>
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
@@ -24,10 +24,7 @@ namespace UnityEngine.Purchasing
 			JObject catalogue = catalogueFile == null ? new JObject() : JObject.Parse(catalogueFile.text);
 			Product[] products = new Product[builder.products.Count];
 			for (int i = 0; i < products.Length; i++)
-			{
-				string price = Price(catalogue, builder.products[i].id);
-				products[i] = new Product(builder.products[i], price != null, price ?? "", "USD");
-			}
+				products[i] = new Product(builder.products[i], true, Price(catalogue, builder.products[i].id), "USD");
 			StandInStoreController controller = new StandInStoreController(listener, new ProductCollection(products));
 			PurchasingCallbacks.Post(() =>
 			{
@@ -36,7 +33,7 @@ namespace UnityEngine.Purchasing
 			});
 		}
 
-		/// <summary>"$0.99" for a product the catalogue prices at 0.99, null for one it does not list.</summary>
+		/// <summary>"$0.99" for a product the catalogue prices at 0.99, "" for one it does not list.</summary>
 		private static string Price(JObject catalogue, string id)
 		{
 			foreach (JToken product in catalogue["products"] ?? new JArray())
@@ -44,7 +41,7 @@ namespace UnityEngine.Purchasing
 				if ((string)product["id"] == id)
 					return "$" + ((decimal)product["googlePrice"]["num"]).ToString("0.00", CultureInfo.InvariantCulture);
 			}
-			return null;
+			return "";
 		}
 	}
 }
