@@ -100,6 +100,7 @@ namespace Example
 			GameObject go = Prefab(name, true);
 			GameObject root = Build.Child(go, "Root");
 			root.AddComponent<Canvas>();
+			root.AddComponent<CanvasScaler>();
 			DownloadingAndErrorDialog dialog = go.AddComponent<DownloadingAndErrorDialog>();
 			dialog._root = root.transform;
 			dialog._rootCg = root.AddComponent<CanvasGroup>();
