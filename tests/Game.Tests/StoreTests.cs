@@ -34,5 +34,21 @@ namespace Game.Tests
 				Assert.Equal(0, DataPersister.instance._data.numPurchases);
 			});
 		}
+
+		[Fact]
+		public void PromosArriveFromTheServerAndTheLobbyShowsTheTilePromo()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.RunUntil(() => PromoManager.GetAllPromos() != null, 30f));
+				GameStart.Command("promo list");
+				Assert.Equal("vip-data", PromoManager.GetVipDataPromo()._id);
+				Assert.Contains(PromoManager.GetActivePromos(), p => p._id == "sale" && p.InActiveTime());
+				Assert.Equal(9.99f, SubscriptionManager.GetDataForSku("sub2").GetIAPPackageData().dollarPrice);
+				GameObject tile = GameObject.Find("Canvas/tiled-lobby(Clone)/Scroll/lobby-promo-tile(Clone)");
+				Assert.Equal("gold-rush", tile.GetComponent<TimedEventQuestPromoTile>().eventName);
+			});
+		}
 	}
 }
