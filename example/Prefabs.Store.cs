@@ -6,8 +6,8 @@ using UnityEngine.UI;
 namespace Example
 {
 	/// <summary>
-	/// The store: the buy buttons' calls, the coin store and its packages, the purchase spinner,
-	/// the post-purchase window, the promo windows that promo packages hold, the lobby's promo
+	/// The store: the buy buttons' calls, the coin store and its packages, the post-purchase and
+	/// store upgrade windows, the promo windows that promo packages hold, the lobby's promo
 	/// tile, and the piggy bank's window (held by the piggy-bank package) and its lobby button.
 	/// </summary>
 	public static partial class Prefabs
@@ -28,8 +28,6 @@ namespace Example
 
 			CoinStore(footprint.coinStore);
 			RewardDialog(footprint.coinStorePostPurchase);
-			Prefab(footprint.spinner, true).AddComponent<Spinner>();
-			DownloadingAndError(footprint.downloadingAndError);
 			StoreUpgrade(footprint.storeUpgradeScreen);
 			Promo("promo-sale", false);
 			Promo("promo-vip", true);
@@ -89,32 +87,6 @@ namespace Example
 			button.AddComponent<Image>();
 			PersistentCall.Add(button.AddComponent<WindowButton>(), target, method);
 			return button;
-		}
-
-		/// <summary>
-		/// The dialog shown while data the game needs is downloading (the store opened before its
-		/// promo arrived) or on an error: title, text, progress, one or two buttons and a close X.
-		/// </summary>
-		static void DownloadingAndError(string name)
-		{
-			GameObject go = Prefab(name, true);
-			GameObject root = Build.Child(go, "Root");
-			root.AddComponent<Canvas>();
-			root.AddComponent<CanvasScaler>();
-			DownloadingAndErrorDialog dialog = go.AddComponent<DownloadingAndErrorDialog>();
-			dialog._root = root.transform;
-			dialog._rootCg = root.AddComponent<CanvasGroup>();
-			dialog._title = Build.Text(root, "Title");
-			dialog._mainText = Build.Text(root, "Text");
-			dialog._errorText = Build.Text(root, "Error");
-			dialog._progressBar = Build.Child<Image>(root, "Progress");
-			dialog._closeButtonX = CloseButton(root, dialog);
-			dialog._allButtons = Build.Child(root, "Buttons");
-			dialog._oneButtons = Build.Child(dialog._allButtons, "One");
-			dialog._oneButtonText = Build.Text(WindowCall(dialog._oneButtons, "Button", dialog, "OnPress1Button"), "Label");
-			dialog._twoButtons = Build.Child(dialog._allButtons, "Two");
-			dialog._twoButtonText1 = Build.Text(WindowCall(dialog._twoButtons, "Button 1", dialog, "OnPress2Button1"), "Label");
-			dialog._twoButtonText2 = Build.Text(WindowCall(dialog._twoButtons, "Button 2", dialog, "OnPress2Button2"), "Label");
 		}
 
 		/// <summary>The store upgrade a quest prize brings: its amount, stay here or take a look at the store.</summary>

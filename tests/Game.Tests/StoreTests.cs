@@ -50,5 +50,35 @@ namespace Game.Tests
 				Assert.Equal("gold-rush", tile.GetComponent<TimedEventQuestPromoTile>().eventName);
 			});
 		}
+
+		[Fact]
+		public void SpinsFillThePiggyBankWhoseWindowShowsTheTotalAndBreakingItIsDeclined()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				SlotMachine machine = SlotMachine.instance;
+				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+				PersistedData data = DataPersister.instance._data;
+				double total = data.piggyBankTotal;
+				Assert.Equal(5000, total);
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
+				total += (double)machine._model._lastBetAmount * 0.1f;
+				Assert.Equal(total, (double)data.piggyBankTotal, 6);
+
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Piggy Bank"));
+				Assert.True(GameStart.RunUntil(() => PiggyBankWindow.instance != null && PiggyBankWindow.instance._isShown, 30f));
+				Assert.Equal("<sprite=0>" + total.ToString("N0"), PiggyBankWindow.instance._coinText.text);
+				double coins = (double)data.numCoins;
+				Assert.True(GameStart.Tap("PiggyBankWindow - mobius(Clone)/Root/Break Button"));
+				GameStart.Wait(3f);
+				Assert.Equal(total, (double)data.piggyBankTotal, 6);
+				Assert.Equal(0, data.piggyBankBreaks);
+				Assert.Equal(coins, (double)data.numCoins);
+			});
+		}
 	}
 }
