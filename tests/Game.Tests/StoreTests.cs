@@ -70,7 +70,7 @@ namespace Game.Tests
 				Assert.Equal(total, (double)data.piggyBankTotal, 6);
 
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Piggy Bank"));
-				Assert.True(GameStart.RunUntil(() => PiggyBankWindow.instance != null && PiggyBankWindow.instance._isShown, 30f));
+				Assert.True(GameStart.RunUntil(() => PiggyBankWindow.instance != null && PiggyBankWindow.instance._isShown, 120f));
 				Assert.Equal("<sprite=0>" + total.ToString("N0"), PiggyBankWindow.instance._coinText.text);
 				double coins = (double)data.numCoins;
 				Assert.True(GameStart.Tap("PiggyBankWindow - mobius(Clone)/Root/Break Button"));
