@@ -103,7 +103,7 @@ public class TournamentDataManager : MonoBehaviour
 
 		if (_data != null)
 		{
-			if (DateTime.UtcNow >= Tournament.ToUtc(_data.endTime))
+			if (ServerTimeManager.instance.GetServerTimeUtcNow() >= Tournament.ToUtc(_data.endTime))
 			{
 				EndTournament(true);
 			}
@@ -146,7 +146,7 @@ public class TournamentDataManager : MonoBehaviour
 			return;
 		}
 
-		var now = DateTime.UtcNow;
+		var now = ServerTimeManager.instance.GetServerTimeUtcNow();
 		var running = new List<Tournament>();
 		for (int i = 0; i < tournaments.Length; i++)
 		{
@@ -193,7 +193,7 @@ public class TournamentDataManager : MonoBehaviour
 			return;
 		}
 
-		var now = DateTime.UtcNow;
+		var now = ServerTimeManager.instance.GetServerTimeUtcNow();
 		for (int i = 0; i < _tournaments.Length; i++)
 		{
 			var t = _tournaments[i];
@@ -248,7 +248,7 @@ public class TournamentDataManager : MonoBehaviour
 		{
 			return null;
 		}
-		var now = DateTime.UtcNow;
+		var now = ServerTimeManager.instance.GetServerTimeUtcNow();
 		for (int i = 0; i < _tournaments.Length; i++)
 		{
 			var t = _tournaments[i];
@@ -301,7 +301,7 @@ public class TournamentDataManager : MonoBehaviour
 	public bool TournamentActive(bool requireRunning = false)
 	{
 		var data = _model._data;
-		return data != null && (!requireRunning || data.IsRunning(DateTime.UtcNow));
+		return data != null && (!requireRunning || data.IsRunning(ServerTimeManager.instance.GetServerTimeUtcNow()));
 	}
 
 	public bool CanPlayInTournament(bool includeProgressive = true)
@@ -309,7 +309,7 @@ public class TournamentDataManager : MonoBehaviour
 		var data = _model._data;
 		return data != null
 		       && TournamentDataManagerModel.TournamentsUnlocked()
-		       && data.IsRunning(DateTime.UtcNow)
+		       && data.IsRunning(ServerTimeManager.instance.GetServerTimeUtcNow())
 		       && (includeProgressive || !data.IsProgressiveTournament());
 	}
 
@@ -501,6 +501,17 @@ public class TournamentDataManager : MonoBehaviour
 		{
 			TournamentStarted(tournament);
 		}
+
+		// A guest is asked to connect so the leaderboard can show their name; a bet below the
+		// tournament's minimum is offered the raise.
+		if (!SocialNetworkFacebook._loggedIn)
+		{
+			UiManager.instance.ShowTournamentFacebookIdentityScreen();
+		}
+		if (CanPlayInTournament(false) && !IsBettingInTournament(false))
+		{
+			UiManager.instance.ShowTournamentBetDialog();
+		}
 	}
 
 	/// <summary>
@@ -535,7 +546,7 @@ public class TournamentDataManager : MonoBehaviour
 			return;
 		}
 
-		var now = DateTime.UtcNow;
+		var now = ServerTimeManager.instance.GetServerTimeUtcNow();
 		foreach (var kvp in _joined)
 		{
 			var joined = kvp.Value;
@@ -589,7 +600,7 @@ public class TournamentDataManager : MonoBehaviour
 		else
 		{
 			joined._finalRequested = false;
-			joined._retryTime = DateTime.UtcNow.AddSeconds(FINAL_RETRY_SECONDS);
+			joined._retryTime = ServerTimeManager.instance.GetServerTimeUtcNow().AddSeconds(FINAL_RETRY_SECONDS);
 		}
 	}
 

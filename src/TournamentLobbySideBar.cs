@@ -56,7 +56,7 @@ public class TournamentLobbySideBar : MonoBehaviour
 		{
 			return;
 		}
-		var now = System.DateTime.UtcNow;
+		var now = ServerTimeManager.instance.GetServerTimeUtcNow();
 		for (int i = 0; i < tournaments.Length; i++)
 		{
 			if (tournaments[i] == null || !tournaments[i].IsRunning(now))

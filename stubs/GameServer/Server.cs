@@ -216,7 +216,7 @@ namespace GameServer
 			if (path.StartsWith("/versions/"))
 				return "0,0";
 			if (path.StartsWith("/leaderboard/"))
-				return Leaderboard(path.Substring("/leaderboard".Length), form);
+				return Leaderboard(path.Substring("/leaderboard".Length), form, query);
 			switch (path)
 			{
 				case "/time":
@@ -340,9 +340,11 @@ namespace GameServer
 			if (wantPromos)
 				response.p = new PromoInfo[0];
 			if (wantTournaments)
-				response.tl = new Tournament[0];
+				response.tl = TournamentList(guid, 0);
 			if (wantGifts)
 				response.gi = new FreeGiftResponse { freeGifts = new List<FreeGifts>() };
+			if (wantGifts)
+				TournamentGifts(guid, response.gi);
 			if (wantQuests)
 				response.ql = ShippedText("quests");
 			if (spinsTheme != null)
@@ -478,42 +480,6 @@ namespace GameServer
 			response.rid = changes.rid;
 			response.SetHash();
 			return JsonWriter.Serialize(response);
-		}
-
-		/// <summary>No tournaments run here: lists are empty and a posted score is taken as final.</summary>
-		private static string Leaderboard(string api, NameValueCollection form)
-		{
-			switch (api)
-			{
-				case "/postscorefinal":
-					TournamentUserScore score = new TournamentUserScore();
-					score.guid = form["g"];
-					score.key = form["k"];
-					score.score = Double(form["s"]);
-					score.final = true;
-					score.rid = Int(form["rid"]);
-					score.SetHash();
-					return JsonWriter.Serialize(score);
-				case "/postscore":
-					LeaderboardResponse board = new LeaderboardResponse();
-					board.p = Double(form["s"]);
-					board.l = new LeaderboardRank[0];
-					return JsonWriter.Serialize(board);
-				case "/postprogressivescore":
-					ProgressiveTournamentResponse progressive = new ProgressiveTournamentResponse();
-					progressive.n = form["k"];
-					progressive.p = Double(form["s"]);
-					progressive.t = new Tournament[0];
-					return JsonWriter.Serialize(progressive);
-				case "/list":
-				case "/myscores":
-				case "/scores":
-				case "/payout":
-				case "/payoutwithkey":
-				case "/results":
-					return "[]";
-			}
-			return null;
 		}
 
 		private static int Int(string value)
