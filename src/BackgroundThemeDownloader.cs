@@ -32,7 +32,7 @@ public static class BackgroundThemeDownloader
             {
                 continue;
             }
-            bool playable = GameSettings.instance._allThemesUnlocked || (pd.unlockedMachines != null && pd.unlockedMachines.Contains(theme._id));
+            bool playable = GameSettings.instance._allThemesUnlocked || Brain.instance._vipManagerModel.AllThemesUnlocked || (pd.unlockedMachines != null && pd.unlockedMachines.Contains(theme._id));
             if (!playable || DownloadManager.instance.IsThemeDownloaded(theme._id))
             {
                 continue;

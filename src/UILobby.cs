@@ -379,7 +379,7 @@ public class UILobby : MonoBehaviour
 
     bool IsThemeLocked(string themeId)
     {
-        if (GameSettings.instance == null || GameSettings.instance._allThemesUnlocked || DataPersister.instance == null || DataPersister.instance._data == null)
+        if (GameSettings.instance == null || GameSettings.instance._allThemesUnlocked || Brain.instance._vipManagerModel.AllThemesUnlocked || DataPersister.instance == null || DataPersister.instance._data == null)
         {
             return false;
         }

@@ -348,7 +348,7 @@ namespace Game.Tests
 			return new Tournament
 			{
 				key = "t-1", theme = theme, supportedThemes = theme, type = Tournament.TYPE_TIMED, pointsStyle = style, pointsRatio = 2,
-				minBetAmount = minBet, antePercent = ante, startTime = DateTime.UtcNow.AddHours(-1), endTime = DateTime.UtcNow.AddHours(1),
+				minBetAmount = minBet, antePercent = ante, startTime = ServerTimeManager.instance.GetServerTimeUtcNow().AddHours(-1), endTime = ServerTimeManager.instance.GetServerTimeUtcNow().AddHours(1),
 			};
 		}
 
