@@ -58,6 +58,8 @@ namespace Example
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			RegisterTournaments(footprint);
+			RegisterVip(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -145,6 +147,7 @@ namespace Example
 			ui._backToLobbyLoadingText = backToLobbyText;
 			ui._debugText = debugText;
 			ui._blackLayers = new global::UiManager.BlackLayer[0];
+			ui._hintManager = go.AddComponent<LoadingScreenHintManager>();
 			return go;
 		}
 
