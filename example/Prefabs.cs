@@ -144,6 +144,7 @@ namespace Example
 			ui._backToLobbyLoadingText = backToLobbyText;
 			ui._debugText = debugText;
 			ui._blackLayers = new global::UiManager.BlackLayer[0];
+			ui._hintManager = go.AddComponent<LoadingScreenHintManager>();
 			return go;
 		}
 
