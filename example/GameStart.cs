@@ -37,6 +37,7 @@ namespace Example
 			EngineLoop.Reset();
 
 			Server = new GameServer.Server(Path.Combine(Application.dataPath, "Resources"), SystemInfo.deviceUniqueIdentifier);
+			Server.SavesFolder = Environment.GetEnvironmentVariable("GAME_SERVER_SAVES_PATH");
 			Server.Start();
 			RemoteSaves._server = RemoteSaves.ServerType.Local;
 			RemoteSaves._localServerCounter = 0;

@@ -854,7 +854,7 @@ public class DataPersister
 
 		if ( doSave )
 		{
-			// Only the startup path passes true; cloud replacement saves on its own afterwards.
+			// The startup path and a reset's new data pass true; cloud replacement saves on its own afterwards.
 			SaveToServer(true, false, false);
 		}
 

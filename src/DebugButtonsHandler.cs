@@ -573,13 +573,15 @@ public class DebugButtonsHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Uploads the save as if a Facebook account was just connected, so a save already on the
-    /// server for it comes back through the cloud sync; waits until that is settled.
+    /// Uploads the save as a start's first save, as if a Facebook account was just connected, so
+    /// a newer save on the server for it comes back through the cloud sync; waits until that is
+    /// settled.
     /// </summary>
     public static IEnumerator ForceCloudSyncCor()
     {
         UiManager._facebookConnectedCloudSync = 2;
-        DataPersister.instance.SaveData(true, false, false);
+        RemoteSaves._firstSave = true;
+        DataPersister.instance.SaveToServer(true, true, false);
         float start = Time.realtimeSinceStartup;
         while (UiManager._facebookConnectedCloudSync != 0 && Time.realtimeSinceStartup - start < CLOUD_SYNC_TIMEOUT)
         {

@@ -769,7 +769,7 @@ public class UiManager : MonoBehaviour {
 
             DataPersister.instance.SetupNewData();
 
-            DataPersister.instance.OnDataLoaded(false);
+            DataPersister.instance.OnDataLoaded(true);
 
             TuningDataManager.instance._tuningDataDownloaded = false;
             ServerSpinsManager.ResetNeedSpinsThemeId();

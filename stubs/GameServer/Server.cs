@@ -246,8 +246,9 @@ namespace GameServer
 				case "/friend/savefriendinvites":
 				case "/utd/user":
 				case "/utd/events":
-				case "/personalpromo/adddatehouroffset":
 					return "0";
+				case "/personalpromo/adddatehouroffset":
+					return HourOffset(query);
 			}
 			return null;
 		}
@@ -268,7 +269,7 @@ namespace GameServer
 			bool wantTuning = body[idx++] != 0;
 			bool wantPromos = body[idx++] != 0;
 			idx++; // piggy bank: no piggy bank data is shipped
-			idx++; // first save
+			bool firstSave = body[idx++] != 0;
 			bool wantTournaments = body[idx++] != 0;
 			bool wantGifts = body[idx++] != 0;
 			string spinsTheme = null;
@@ -308,7 +309,7 @@ namespace GameServer
 			}
 
 			string knownGuid;
-			if (string.IsNullOrEmpty(guid) && _guidByDevice.TryGetValue(deviceId, out knownGuid) && _saves.ContainsKey(knownGuid))
+			if (string.IsNullOrEmpty(guid) && firstSave && _guidByDevice.TryGetValue(deviceId, out knownGuid) && _saves.ContainsKey(knownGuid))
 			{
 				StoredSave existing = _saves[knownGuid];
 				response.saveVersion = existing.Version;
@@ -322,9 +323,11 @@ namespace GameServer
 					response.gr = NewGuidResponse(guid, false, deviceId, null, 0);
 				}
 				StoredSave stored;
-				if (_saves.TryGetValue(guid, out stored) && version < stored.Version)
+				if (_saves.TryGetValue(guid, out stored) && version + 1 < stored.Version)
 				{
 					response.saveVersion = -2;
+					if (firstSave)
+						response.gr = NewGuidResponse(guid, true, deviceId, stored.Checksum + stored.Json, 0);
 				}
 				else
 				{
@@ -332,6 +335,7 @@ namespace GameServer
 					_saves[guid] = stored;
 					_guidByDevice[deviceId] = guid;
 					response.saveVersion = stored.Version;
+					StoreSaves();
 				}
 			}
 
@@ -439,6 +443,7 @@ namespace GameServer
 			}
 			if (!string.IsNullOrEmpty(snId))
 				_guidBySnId[snId] = guid;
+			StoreSaves();
 			return GuidReply(guid, false, deviceId, null, 0);
 		}
 
