@@ -215,6 +215,8 @@ namespace GameServer
 		{
 			if (path.StartsWith("/versions/"))
 				return ServerDataText("versions/" + Path.GetFileNameWithoutExtension(path));
+			if (path.StartsWith("/packages/") || path.StartsWith("/promos-2/"))
+				return Package(path);
 			if (path.StartsWith("/leaderboard/"))
 				return Leaderboard(path.Substring("/leaderboard".Length), form);
 			switch (path)

@@ -1,4 +1,4 @@
-// Stand-in for UTNotifications (UTNotifications.Manager): keeps scheduled and cancelled notifications in lists and hands due ones to the game on the frame loop; no push provider here.
+// Stand-in for UTNotifications (UTNotifications.Manager): keeps scheduled and cancelled notifications in lists and hands due ones to the game on the frame loop's time; no push provider here.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -81,7 +81,7 @@ namespace UTNotifications
 		public void ScheduleNotification(int triggerInSeconds, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1, ICollection<Button> buttons = null)
 		{
 			_scheduled.RemoveAll(n => n.id == id);
-			_scheduled.Add(new ScheduledNotification(id, title, text, userData, notificationProfile, badgeNumber, DateTime.UtcNow.AddSeconds(triggerInSeconds)));
+			_scheduled.Add(new ScheduledNotification(id, title, text, userData, notificationProfile, badgeNumber, Time.realtimeSinceStartup + triggerInSeconds));
 		}
 
 		public void CancelAllNotifications()
@@ -100,7 +100,7 @@ namespace UTNotifications
 		{
 			if (!_initialized || _scheduled.Count == 0)
 				return;
-			DateTime now = DateTime.UtcNow;
+			float now = Time.realtimeSinceStartup;
 			List<ReceivedNotification> due = null;
 			for (int i = 0; i < _scheduled.Count; i++)
 			{

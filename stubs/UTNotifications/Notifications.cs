@@ -38,9 +38,9 @@ namespace UTNotifications
 		public readonly IDictionary<string, string> userData;
 		public readonly string notificationProfile;
 		public readonly int badgeNumber;
-		public readonly DateTime triggerTime;
+		public readonly float triggerTime;
 
-		public ScheduledNotification(int id, string title, string text, IDictionary<string, string> userData, string notificationProfile, int badgeNumber, DateTime triggerTime)
+		public ScheduledNotification(int id, string title, string text, IDictionary<string, string> userData, string notificationProfile, int badgeNumber, float triggerTime)
 		{
 			this.id = id;
 			this.title = title;

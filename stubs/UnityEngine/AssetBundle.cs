@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine): AssetBundle, a shipped bundle file (a zip of data files) whose prefabs come from the host's registered resources.
+// Stand-in for Unity's engine (UnityEngine): AssetBundle, a shipped bundle file (a zip of data files, or a text naming the assets it holds, one a line) whose prefabs come from the host's registered resources.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +10,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, byte[]> _entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        HashSet<string> _named;
 
         AssetBundle() { }
 
@@ -39,6 +40,8 @@ namespace UnityEngine
                     return null;
                 }
             }
+            else if (data != null)
+                bundle._named = new HashSet<string>(System.Text.Encoding.UTF8.GetString(data).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
             return bundle;
         }
 
@@ -65,7 +68,7 @@ namespace UnityEngine
 
         public Object LoadAsset(string name, Type type)
         {
-            if (_destroyed || name == null) return null;
+            if (_destroyed || name == null || (_named != null && !_named.Contains(name))) return null;
             Object registered = EngineLoop.FindResource(this.name + "/" + name) ?? EngineLoop.FindResource(name);
             Object match = Resources.Match(registered, type);
             if (match != null) return match;

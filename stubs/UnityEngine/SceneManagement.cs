@@ -102,6 +102,12 @@ namespace UnityEngine.SceneManagement
 
         static void Load(string name, int buildIndex, LoadSceneMode mode)
         {
+            Action build = buildIndex >= 0 && buildIndex < _registered.Count ? _registered[buildIndex].Value : null;
+            if (build == null)
+            {
+                Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+                return;
+            }
             Record rec = new Record { Handle = _nextHandle++, BuildIndex = buildIndex, Name = name };
             if (mode == LoadSceneMode.Single)
             {
@@ -109,8 +115,6 @@ namespace UnityEngine.SceneManagement
                 _active = rec;
             }
             _loaded.Add(rec);
-            Action build = buildIndex >= 0 && buildIndex < _registered.Count ? _registered[buildIndex].Value : null;
-            if (build == null) return;
             Record keep = _active;
             _active = rec;
             try { build(); }

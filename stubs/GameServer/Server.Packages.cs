@@ -1,0 +1,15 @@
+// Stand-in for the game's server: the theme and promo packages it hosts, shipped under Assets/Server (packages/..., promos-2/...).
+using System.IO;
+
+namespace GameServer
+{
+	public sealed partial class Server
+	{
+		/// <summary>A package the server hosts (its file under the Server folder, by its request path), or null.</summary>
+		private string Package(string path)
+		{
+			string file = Path.Combine(Path.GetDirectoryName(_dataFolder), "Server", path.TrimStart('/'));
+			return File.Exists(file) ? File.ReadAllText(file) : null;
+		}
+	}
+}
