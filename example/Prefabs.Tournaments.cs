@@ -53,18 +53,6 @@ namespace Example
 			Press(unlock.gameObject, "Play Button", unlock, "PlayOnButtonPressed");
 		}
 
-		/// <summary>A window as the window manager shows it: a root with a canvas, and its buttons under it.</summary>
-		static T Window<T>(string name) where T : WindowV2
-		{
-			GameObject go = Prefab(name, true);
-			GameObject root = Build.Child(go, "Root");
-			root.AddComponent<Canvas>();
-			T window = go.AddComponent<T>();
-			window._root = root.transform;
-			window._rootCg = root.AddComponent<CanvasGroup>();
-			return window;
-		}
-
 		/// <summary>A button whose click calls target's method, as a saved prefab's button does.</summary>
 		static GameObject Press(GameObject parent, string name, Component target, string method)
 		{

@@ -60,6 +60,8 @@ namespace Example
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
+			RegisterDialogs(footprint);
+			RegisterSaves(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -447,6 +449,22 @@ namespace Example
 			balance._textBox = text;
 			balance._coinTarget = go.transform;
 			return balance;
+		}
+
+		/// <summary>
+		/// A window as the game's windows are saved: the component on the prefab and a root with
+		/// its canvas and canvas group, which the window shows and hides.
+		/// </summary>
+		static T Window<T>(string name) where T : WindowV2
+		{
+			GameObject go = Prefab(name, true);
+			GameObject root = Build.Child(go, "Root");
+			root.AddComponent<Canvas>();
+			CanvasGroup group = root.AddComponent<CanvasGroup>();
+			T window = go.AddComponent<T>();
+			window._root = root.transform;
+			window._rootCg = group;
+			return window;
 		}
 
 		/// <summary>A button as the game wraps it: a UI button under the game's wrapper.</summary>
