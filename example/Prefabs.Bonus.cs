@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+	/// <summary>
+	/// The themes that carry the game's bonus games: their trigger symbols (Hi_Bonus) in the
+	/// strips and paytable, MiniGameFlow (or the feature's own flow) in their mechanics, and the
+	/// bonus game prefabs with the components, children, buttons and pick items the games read.
+	/// </summary>
+	public static partial class Prefabs
+	{
+		/// <summary>The theme whose bonus game (a MiniGameSelector) offers the pick, wheel, clue and pachinko games.</summary>
+		public const string BonusThemeId = "Treasure";
+
+		static readonly SymbolValue[] BonusSymbols = { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Bonus };
+
+		static void RegisterBonus(PrefabFootprintConfig footprint)
+		{
+			SlotMachineThemeConfig theme = AddTheme(BonusThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, BonusSymbols, container => Build.Child<MiniGameFlow>(container, "Mini Game"));
+			theme._miniGameFromResources = true;
+			// the congratulations banner a bonus game ends with counts its win up for 2 s
+			RangedWinVariable congratulations = ScriptableObject.CreateInstance<RangedWinVariable>();
+			Build.Serialized(congratulations);
+			congratulations._countUpTime._useConstant = true;
+			congratulations._countUpTime._constantValue = 2f;
+			Settings._soundSettings._congratulations = congratulations;
+			TreasurePrize coinPrize = Prefab("bonus-coin-prize").AddComponent<TreasurePrize>();
+			coinPrize._type = TreasurePrizeType.CoinVariableAmount;
+
+			GameObject go = Prefab("bonus game - " + BonusThemeId, true);
+			MiniGameSelector selector = go.AddComponent<MiniGameSelector>();
+			selector._genericCoinPrize = coinPrize;
+			selector._mainPanel = Build.Child(go, "Panel");
+			selector._minigames = new List<MiniGameSelector.MinigameEntry>();
+			selector._buttons = new List<MiniGameSelectorButton>();
+			SelectorGame(selector, "Pick", ProgressivePickGamePrefab(coinPrize));
+		}
+
+		/// <summary>A game the selector offers, and its button on the selector's panel.</summary>
+		static void SelectorGame(MiniGameSelector selector, string name, GameObject game)
+		{
+			MiniGameSelector.MinigameEntry entry = new MiniGameSelector.MinigameEntry();
+			entry._name = name;
+			entry._game = game;
+			selector._minigames.Add(entry);
+			GameObject button = Build.Child(selector._mainPanel, name);
+			button.AddComponent<Image>();
+			MiniGameSelectorButton selectorButton = button.AddComponent<MiniGameSelectorButton>();
+			selectorButton._gameName = name;
+			PersistentCall.Add(button.AddComponent<Button>(), selectorButton, "OnClickEvent");
+			selector._buttons.Add(selectorButton);
+		}
+
+		static Button UiButton(GameObject parent, string name)
+		{
+			GameObject go = Build.Child(parent, name);
+			go.AddComponent<Image>();
+			return go.AddComponent<Button>();
+		}
+
+		static TextAsset BonusData(string name)
+		{
+			return Resources.Load<TextAsset>("themes/" + name);
+		}
+
+		/// <summary>The progressive pick game: chests on six spots, three lives, the prize reveal.</summary>
+		static GameObject ProgressivePickGamePrefab(TreasurePrize coinPrize)
+		{
+			GameObject go = Prefab("bonus game - progressive pick", true);
+			ProgressivePickGame game = go.AddComponent<ProgressivePickGame>();
+			game._genericCoinPrize = coinPrize;
+			game._configWeights = BonusData("treasure-pick");
+			GameObject chests = Build.Child(go, "Chests");
+			game._chestPositions = new Transform[6];
+			for (int i = 0; i < game._chestPositions.Length; i++)
+				game._chestPositions[i] = Build.Child(chests, "Chest " + (i + 1)).transform;
+			GameObject lives = Build.Child(go, "Lives");
+			game._lifeIcons = new[] { Build.Child(lives, "Life 1"), Build.Child(lives, "Life 2"), Build.Child(lives, "Life 3") };
+			game._winningsText = Build.Text(go, "Winnings");
+
+			GameObject chest = Prefab("progressive-pick-chest", true);
+			ProgressivePickChest chestView = chest.AddComponent<ProgressivePickChest>();
+			chestView._t = chest.transform;
+			chestView._uGUIButton = chest.AddComponent<Button>();
+			chest.AddComponent<Image>();
+			chestView._canvasGroup = chest.AddComponent<CanvasGroup>();
+			game._chestPrefab = chestView;
+
+			GameObject prize = Prefab("progressive-pick-prize", true);
+			ProgressivePickPrize prizeView = prize.AddComponent<ProgressivePickPrize>();
+			List<ProgressivePickPrize.PrizeVisual> visuals = new List<ProgressivePickPrize.PrizeVisual>();
+			foreach (ProgressivePick.PrizeType type in new[] { ProgressivePick.PrizeType.Coins, ProgressivePick.PrizeType.Multiplier, ProgressivePick.PrizeType.Skull, ProgressivePick.PrizeType.Grail })
+			{
+				ProgressivePickPrize.PrizeVisual visual = new ProgressivePickPrize.PrizeVisual();
+				visual._tag = type.ToString();
+				visual._root = Build.Child<Image>(prize, type.ToString()).gameObject;
+				visuals.Add(visual);
+			}
+			prizeView._visuals = visuals.ToArray();
+			prizeView._amountText = Build.Text(prize, "Amount");
+			prizeView._countText = Build.Text(prize, "Count");
+			game._prizePrefab = prizeView;
+			return go;
+		}
+	}
+}
