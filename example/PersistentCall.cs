@@ -14,12 +14,15 @@ namespace Example
 	{
 		public Component _target;
 		public string _method;
+		public UnityEngine.Object _argument;
 
 		void Awake()
 		{
 			Component target = _target;
-			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, null));
+			UnityEngine.Object argument = _argument;
+			Type[] types = argument != null ? new[] { argument.GetType() } : Type.EmptyTypes;
+			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, types, null);
+			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, argument != null ? new object[] { argument } : null));
 		}
 
 		/// <summary>Makes a click on the button call target's method (public, no arguments).</summary>
@@ -28,6 +31,13 @@ namespace Example
 			PersistentCall call = button.gameObject.AddComponent<PersistentCall>();
 			call._target = target;
 			call._method = method;
+		}
+
+		/// <summary>Makes a click call target's method with the one object argument the saved call names.</summary>
+		public static void Add(Button button, Component target, string method, UnityEngine.Object argument)
+		{
+			Add(button, target, method);
+			button.GetComponent<PersistentCall>()._argument = argument;
 		}
 	}
 }

@@ -36,6 +36,7 @@ namespace Example
 			selector._minigames = new List<MiniGameSelector.MinigameEntry>();
 			selector._buttons = new List<MiniGameSelectorButton>();
 			SelectorGame(selector, "Pick", ProgressivePickGamePrefab(coinPrize));
+			SelectorGame(selector, "Wheel", WheelGamePrefab(coinPrize));
 		}
 
 		/// <summary>A game the selector offers, and its button on the selector's panel.</summary>
@@ -102,6 +103,70 @@ namespace Example
 			prizeView._amountText = Build.Text(prize, "Amount");
 			prizeView._countText = Build.Text(prize, "Count");
 			game._prizePrefab = prizeView;
+			return go;
+		}
+	
+		/// <summary>
+		/// The wheel game and its wheel: twelve slices on a body the code turns, each with a
+		/// trigger at its rim that the pointer's peg feels passing, the spin button and the win
+		/// shown until collected.
+		/// </summary>
+		static GameObject WheelGamePrefab(TreasurePrize coinPrize)
+		{
+			const float rim = 200f;
+			GameObject go = Prefab("bonus game - wheel", true);
+			BonusWheelGame game = go.AddComponent<BonusWheelGame>();
+			game._genericCoinPrize = coinPrize;
+			game._configWeights = BonusData("treasure-wheel");
+
+			GameObject wheelGo = Prefab("bonus wheel", true);
+			game._bonusWheelPrefab = wheelGo;
+			BonusWheel wheel = wheelGo.AddComponent<BonusWheel>();
+			wheel._cameraTransform = Build.Child(wheelGo, "Camera").transform;
+			wheel._offscreenY = -800f;
+			wheel._showTime = 0.5f;
+			wheel._spinButtonY = 100f;
+			wheel._showSpinButtonImmediately = true;
+			wheel._preSpinVFX = Build.Child(wheelGo, "Pre Spin");
+			wheel._duringSpinVFX = Build.Child(wheelGo, "During Spin");
+			wheel._postSpinVFX = Build.Child(wheelGo, "Post Spin");
+			wheel._lastVisibleSliceClockwise = 9;
+			wheel._lastVisibleSliceCounterClockwise = 3;
+			wheel._spinRoot = Build.Child<Rigidbody2D>(wheelGo, "Wheel");
+			wheel._spinRoot.gravityScale = 0f;
+			wheel._spinRoot.angularDrag = 0f;
+			BoxCollider2D peg = Build.Child<BoxCollider2D>(wheelGo, "Peg");
+			peg.transform.localPosition = new Vector3(0f, rim, 0f);
+			peg.size = new Vector2(10f, 10f);
+			peg.isTrigger = true;
+			wheel._spinSpeed = 300f;
+			wheel._spinUp = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			wheel._spinDown = new[] { AnimationCurve.Linear(0f, 1f, 1f, 0f) };
+			wheel._stopOffsetMin = 3;
+			wheel._stopOffsetMax = 5;
+			wheel._spinHoldTime = 1f;
+			Button spin = UiButton(wheelGo, "Spin Button");
+			wheel._spinButton = (RectTransform)spin.transform;
+			PersistentCall.Add(spin, wheel, "Spin", spin);
+
+			GameObject slice = Prefab("bonus wheel slice", true);
+			BonusWheelSlice sliceView = slice.AddComponent<BonusWheelSlice>();
+			sliceView._slice = slice.AddComponent<Image>();
+			sliceView._amountTextNormal = Build.Text(slice, "Amount");
+			sliceView._amountTextSpecial = Build.Text(slice, "Special Amount");
+			sliceView._amountTextJackpot = Build.Text(slice, "Jackpot Amount");
+			sliceView._freeSpinsImage = Build.Child(slice, "Free Spins");
+			sliceView._respinImage = Build.Child(slice, "Respin");
+			BoxCollider2D edge = slice.AddComponent<BoxCollider2D>();
+			edge.offset = new Vector2(0f, rim);
+			edge.size = new Vector2(60f, 20f);
+			wheel._slicePrefab = sliceView;
+
+			BonusWheelGameController controller = wheelGo.AddComponent<BonusWheelGameController>();
+			controller._winRoot = Build.Child(wheelGo, "Win");
+			controller._winText = Build.Text(controller._winRoot, "Amount");
+			controller._showTime = 15f;
+			PersistentCall.Add(UiButton(controller._winRoot, "Collect Button"), controller, "Collect");
 			return go;
 		}
 	}

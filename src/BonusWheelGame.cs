@@ -76,7 +76,8 @@ public class BonusWheelGame : MiniGameBase
 
 		// Credits are added right away, before the wheel animates. The spin end only closes the
 		// game.
-		Brain.instance._credits.AddCredits(_totalWinnings, false, CreditBalanceModel.Giver.SlotMachineWin, 0, false);
+		_genericCoinPrize.SetQuantity(_totalWinnings, true);
+		HandlePrizes(SyncType.Model);
 
 		_trackingName = "WheelBonusGame";
 		_trackingVal1 = _totalWinnings;

@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Sits on a bonus wheel and holds the end of the bonus game while the wheel's final win is on
-/// show: from the end of the last spin until the player collects (or _showTime passes).
+/// Sits on a bonus wheel: shows the wheel once the game has set it up, holds the end of the bonus
+/// game while the wheel's final win is on show (from the end of the last spin until the player
+/// collects or _showTime passes), then hides the wheel.
 /// </summary>
 public class BonusWheelGameController : MonoBehaviour
 {
@@ -27,6 +28,19 @@ public class BonusWheelGameController : MonoBehaviour
 		if (_winRoot != null)
 		{
 			_winRoot.SetActive(false);
+		}
+	}
+
+	/// <summary>
+	/// The game sets the wheel up without showing it (prizes, then the winning slices); the wheel
+	/// shows itself once that is done.
+	/// </summary>
+	void Start()
+	{
+		BonusWheelBase wheel = _wheel as BonusWheelBase;
+		if (wheel != null)
+		{
+			wheel.Show();
 		}
 	}
 
@@ -58,6 +72,10 @@ public class BonusWheelGameController : MonoBehaviour
 		if (_winRoot != null)
 		{
 			_winRoot.SetActive(false);
+		}
+		if (_wheel != null)
+		{
+			_wheel.Hide();
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine): rigidbodies, colliders, joints, collisions and the Physics settings; nothing is simulated and no collisions are reported.
+// Stand-in for Unity's engine (UnityEngine): 3D rigidbodies, colliders, joints, collisions and the Physics settings; nothing in 3D is simulated and no 3D collisions are reported (2D: Physics2D.cs).
 using System;
 
 namespace UnityEngine
@@ -58,42 +58,6 @@ namespace UnityEngine
         }
     }
 
-    public class Rigidbody2D : Component
-    {
-        [SerializeField] private Vector2 m_Velocity;
-        [SerializeField] private float m_AngularVelocity;
-        [SerializeField] private float m_Rotation;
-
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-
-        public Vector2 position
-        {
-            get { return transform.position; }
-            set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        }
-
-        // Asleep while slower than Unity's default 2D sleep tolerances (0.01 units/s, 2 degrees/s).
-        public bool IsSleeping()
-        {
-            return m_Velocity.magnitude < 0.01f && Mathf.Abs(m_AngularVelocity) < 2f;
-        }
-
-        public float angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
-
-        // Degrees about z.
-        public float rotation { get { return m_Rotation; } set { m_Rotation = value; } }
-
-        public void MoveRotation(float angle)
-        {
-            m_Rotation = angle;
-            if (transform != null)
-            {
-                Vector3 euler = transform.eulerAngles;
-                transform.eulerAngles = new Vector3(euler.x, euler.y, angle);
-            }
-        }
-    }
-
     public class Collider : Component
     {
         [SerializeField] private bool m_Enabled = true;
@@ -108,17 +72,6 @@ namespace UnityEngine
         public Vector3 size { get { return m_Size; } set { m_Size = value; } }
     }
 
-    public class Collider2D : Behaviour
-    {
-    }
-
-    public class BoxCollider2D : Collider2D
-    {
-        [SerializeField] private Vector2 m_Size = Vector2.one;
-
-        public Vector2 size { get { return m_Size; } set { m_Size = value; } }
-    }
-
     public class Collision
     {
         internal Rigidbody m_Rigidbody;
@@ -130,10 +83,6 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
         public Transform transform { get { return m_Rigidbody != null ? m_Rigidbody.transform : (m_Collider != null ? m_Collider.transform : null); } }
         public GameObject gameObject { get { return m_Rigidbody != null ? m_Rigidbody.gameObject : (m_Collider != null ? m_Collider.gameObject : null); } }
-    }
-
-    public class Collision2D
-    {
     }
 
     [Serializable]
