@@ -37,6 +37,7 @@ namespace Example
 			selector._buttons = new List<MiniGameSelectorButton>();
 			SelectorGame(selector, "Pick", ProgressivePickGamePrefab(coinPrize));
 			SelectorGame(selector, "Wheel", WheelGamePrefab(coinPrize));
+			SelectorGame(selector, "Clue", ClueGamePrefab(coinPrize));
 		}
 
 		/// <summary>A game the selector offers, and its button on the selector's panel.</summary>
@@ -167,6 +168,74 @@ namespace Example
 			controller._winText = Build.Text(controller._winRoot, "Amount");
 			controller._showTime = 15f;
 			PersistentCall.Add(UiButton(controller._winRoot, "Collect Button"), controller, "Collect");
+			return go;
+		}
+	
+		/// <summary>
+		/// The clue game: three prize panels with their clue slots, twelve chests on pick buttons,
+		/// the bump marker and the end screen with its collect button.
+		/// </summary>
+		static GameObject ClueGamePrefab(TreasurePrize coinPrize)
+		{
+			const int prizes = 3, chests = 12;
+			GameObject go = Prefab("bonus game - clue", true);
+			ClueBonusGame game = go.AddComponent<ClueBonusGame>();
+			game._genericCoinPrize = coinPrize;
+			game._configWeights = BonusData("treasure-clue");
+			game._uiRoot = (RectTransform)go.transform;
+			game._gameAreaRoot = Build.Child(go, "Game Area").transform;
+			game._introRoot = Build.Child(go, "Intro").transform;
+			game._panelsRoot = Build.Child(game._gameAreaRoot.gameObject, "Panels").transform;
+			game._panelsSprite = new Sprite[prizes];
+			game._panelsColors = new[] { Color.red, Color.green, Color.blue };
+			game._pickSVX = new FCSoundClip[5];
+			game._trailVFX = new ParticleSystem[prizes];
+			game._landVFX = new ParticleSystem[prizes];
+			game._winVFX = new ParticleSystem[prizes];
+			game._bumpSprite = Build.Child(game._gameAreaRoot.gameObject, "Bump").transform;
+			game._prizeViewsRoot = Build.Child(game._gameAreaRoot.gameObject, "Prizes").transform;
+			GameObject board = Build.Child(game._gameAreaRoot.gameObject, "Board");
+			game._pickButtons = new PickGameButton[chests];
+			for (int i = 0; i < chests; i++)
+			{
+				Button pick = UiButton(board, "Pick " + (i + 1));
+				game._pickButtons[i] = pick.gameObject.AddComponent<PickGameButton>();
+				game._pickButtons[i]._button = pick;
+			}
+
+			GameObject panel = Prefab("clue panel", true);
+			ClueBonusGamePanel panelView = panel.AddComponent<ClueBonusGamePanel>();
+			panelView._text = Build.Text(panel, "Amount");
+			panelView._bumpPos = Build.Child(panel, "Bump Position").transform;
+			panelView._background = panel.AddComponent<Image>();
+			panelView._clueSlotsRoot = Build.Child(panel, "Clues").transform;
+			panelView._clueSlotPrefab = Prefab("clue slot", true).AddComponent<Image>();
+			game._panelPrefab = panelView;
+
+			GameObject chest = Prefab("clue chest", true);
+			ProgressivePickChest chestView = chest.AddComponent<ProgressivePickChest>();
+			chestView._canvasGroup = chest.AddComponent<CanvasGroup>();
+			game._chestPrefab = chestView;
+			GameObject prize = Prefab("clue prize", true);
+			ProgressivePickPrize prizeView = prize.AddComponent<ProgressivePickPrize>();
+			List<ProgressivePickPrize.PrizeVisual> visuals = new List<ProgressivePickPrize.PrizeVisual>();
+			foreach (ClueBonusGameModel.Prize type in new[] { ClueBonusGameModel.Prize.FirstPrize, ClueBonusGameModel.Prize.SecondPrize, ClueBonusGameModel.Prize.ThirdPrize, ClueBonusGameModel.Prize.Wild, ClueBonusGameModel.Prize.Bump })
+			{
+				ProgressivePickPrize.PrizeVisual visual = new ProgressivePickPrize.PrizeVisual();
+				visual._tag = type.ToString();
+				visual._root = Build.Child<Image>(prize, type.ToString()).gameObject;
+				visuals.Add(visual);
+			}
+			prizeView._visuals = visuals.ToArray();
+			game._prizePrefab = prizeView;
+
+			GameObject end = Build.Child(go, "End Screen");
+			end.SetActive(false);
+			game._endScreenRoot = end.transform;
+			game._endScreenCoins = Build.Text(end, "Coins");
+			Button collect = UiButton(end, "Collect Button");
+			PersistentCall.Add(collect, game, "CollectButtonPressed");
+			game._endScreenButton = collect.gameObject;
 			return go;
 		}
 	}
