@@ -14,6 +14,9 @@ namespace Example
 		/// <summary>The theme whose bonus game (a MiniGameSelector) offers the pick, wheel, clue and pachinko games.</summary>
 		public const string BonusThemeId = "Treasure";
 
+		/// <summary>The theme whose AlternatingBonusGame picks the bonus game by the symbol beside two bonus wilds.</summary>
+		public const string AlternatingThemeId = "Alternate";
+
 		static readonly SymbolValue[] BonusSymbols = { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Bonus };
 
 		static void RegisterBonus(PrefabFootprintConfig footprint)
@@ -38,6 +41,22 @@ namespace Example
 			SelectorGame(selector, "Pick", ProgressivePickGamePrefab(coinPrize));
 			SelectorGame(selector, "Wheel", WheelGamePrefab(coinPrize));
 			SelectorGame(selector, "Clue", ClueGamePrefab(coinPrize));
+
+			// two bonus wilds on reels 1-3 with Hi_Special2 on reel 4 start the wheel, with
+			// Hi_Special3 on reel 5 the pick game, with Hi_Special1 on reel 3 free spins
+			AddTheme(AlternatingThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Bonus, SymbolValue.Hi_Special1, SymbolValue.Hi_Special2, SymbolValue.Hi_Special3 }, container =>
+			{
+				AlternatingBonusGame alternating = Build.Child<AlternatingBonusGame>(container, "Alternating Bonus");
+				alternating._lastWildBonusReel = 2;
+				alternating._scatterReel = 2;
+				alternating._bonus1Reel = 3;
+				alternating._bonus2Reel = 4;
+				alternating._bonus1Prefab = Get("bonus game - wheel");
+				alternating._bonus1Type = SlotMachineBonusGameType.Wheel;
+				alternating._bonus2Prefab = Get("bonus game - progressive pick");
+				alternating._bonus2Type = SlotMachineBonusGameType.ProgressivePick;
+				Build.Child<MiniGameFlow>(container, "Mini Game");
+			});
 		}
 
 		/// <summary>A game the selector offers, and its button on the selector's panel.</summary>
