@@ -17,6 +17,9 @@ namespace Example
 		/// <summary>The theme whose AlternatingBonusGame picks the bonus game by the symbol beside two bonus wilds.</summary>
 		public const string AlternatingThemeId = "Alternate";
 
+		/// <summary>The theme whose CustomUpgradeWheel spins an upgrade wheel on three wheel scatters.</summary>
+		public const string UpgradeThemeId = "Upgrade";
+
 		static readonly SymbolValue[] BonusSymbols = { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Bonus };
 
 		static void RegisterBonus(PrefabFootprintConfig footprint)
@@ -57,6 +60,22 @@ namespace Example
 				alternating._bonus2Type = SlotMachineBonusGameType.ProgressivePick;
 				Build.Child<MiniGameFlow>(container, "Mini Game");
 			});
+
+			// exactly three Hi_Special1 spin the upgrade wheel; its rounds' picks come with the spin
+			SlotMachineThemeConfig upgrade = AddTheme(UpgradeThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Special1 }, container =>
+			{
+				CustomUpgradeWheel wheel = Build.Child<CustomUpgradeWheel>(container, "Upgrade Wheel");
+				wheel._wheelSymbolValue = SymbolValue.Hi_Special1;
+				wheel._triggerCount = 3;
+				wheel._wheelData = new[] { new CustomUpgradeWheel.WheelInfo { _multipliers = new double[] { 2, 5, 10 } }, new CustomUpgradeWheel.WheelInfo { _multipliers = new double[] { 20, 50 } } };
+				wheel._jackpotMultiplier = 100;
+				MechanicViewFlow view = Build.Child<MechanicViewFlow>(container, "Upgrade Wheel View");
+				view._mechanicViewName = typeof(CustomUpgradeWheelView).Name;
+				view._blocking = true;
+				view.executionOrder = -1;
+			});
+			upgrade._themeSpecificUIObjectPrefab = Prefab("upgrade - ui");
+			upgrade._themeSpecificUIObjectPrefab.AddComponent<CustomUpgradeWheelView>()._wheelPrefab = UpgradeWheelPrefab();
 		}
 
 		/// <summary>A game the selector offers, and its button on the selector's panel.</summary>
@@ -256,6 +275,23 @@ namespace Example
 			PersistentCall.Add(collect, game, "CollectButtonPressed");
 			game._endScreenButton = collect.gameObject;
 			return go;
+		}
+	
+		/// <summary>The upgrade wheel: a body the code turns to each round's slice, its slices made from the wheel slice prefab.</summary>
+		static BonusUpgradeWheel UpgradeWheelPrefab()
+		{
+			GameObject go = Prefab("upgrade wheel", true);
+			BonusUpgradeWheel wheel = go.AddComponent<BonusUpgradeWheel>();
+			wheel._slicePrefab = Get("bonus wheel slice").GetComponent<BonusWheelSlice>();
+			wheel._spinRoot = Build.Child<Rigidbody2D>(go, "Wheel");
+			wheel._spinRoot.gravityScale = 0f;
+			wheel._spinUpTime = new FloatRange(0.5f, 1f);
+			wheel._speed = 360f;
+			wheel._minSpinTime = 2f;
+			wheel._spinUp = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			wheel._spinDown = AnimationCurve.Linear(0f, 1f, 2f, 0f);
+			wheel._spinDownOffset = 2f;
+			return wheel;
 		}
 	}
 }
