@@ -1,4 +1,4 @@
-// Stand-in for the Spine runtime (Spine.AnimationState): keeps the animation set per track, advances it by the frame's time and raises Start, Complete and End (no art, so no keyed events).
+// Stand-in for the Spine runtime (Spine.AnimationState): keeps the animation set per track, advances it by the frame's time and raises Start, Event (the events the skeleton's data keys in it), Complete and End.
 using System.Collections.Generic;
 
 namespace Spine
@@ -15,6 +15,7 @@ namespace Spine
 		public event CompleteDelegate Complete;
 
 		private readonly List<TrackEntry> _tracks = new List<TrackEntry>();
+		internal Spine.Unity.SkeletonDataAsset _data;
 		private float _timeScale = 1f;
 
 		public float TimeScale
@@ -34,7 +35,7 @@ namespace Spine
 		public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
 		{
 			ExpandToIndex(trackIndex);
-			TrackEntry entry = new TrackEntry(new Animation(animationName, Animation.DefaultDuration), loop);
+			TrackEntry entry = new TrackEntry(FindAnimation(animationName), loop);
 			SetCurrent(trackIndex, entry);
 			return entry;
 		}
@@ -46,7 +47,7 @@ namespace Spine
 		/// </summary>
 		public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
 		{
-			TrackEntry entry = new TrackEntry(new Animation(animationName, Animation.DefaultDuration), loop);
+			TrackEntry entry = new TrackEntry(FindAnimation(animationName), loop);
 			TrackEntry last = ExpandToIndex(trackIndex);
 			if (last != null)
 			{
@@ -114,9 +115,9 @@ namespace Spine
 		}
 
 		/// <summary>
-		/// Raises Complete when a track reached its end (or, looping, passed the end of another
-		/// loop). Event is raised for events keyed in the animation; the plain animations here have
-		/// none.
+		/// Raises Event for each event keyed in the animation that the track passed since the last
+		/// apply, then Complete when a track reached its end (or, looping, passed the end of
+		/// another loop).
 		/// </summary>
 		public void Apply(Skeleton skeleton)
 		{
@@ -132,6 +133,14 @@ namespace Spine
 				bool loop = current.loop;
 				if (!loop && time > endTime)
 					time = endTime;
+				foreach (KeyValuePair<float, string> e in current.animation._events)
+				{
+					float from = loop && endTime > 0f && lastTime >= 0f ? lastTime % endTime : lastTime;
+					float to = loop && endTime > 0f ? time % endTime : time;
+					bool passed = from <= to ? from < e.Key && e.Key <= to : from < e.Key || e.Key <= to;
+					if (passed && Event != null)
+						Event(this, i, new Event(new EventData(e.Value)));
+				}
 
 				bool completed = loop
 					? endTime > 0f && lastTime % endTime > time % endTime
@@ -146,6 +155,11 @@ namespace Spine
 
 				current.lastTime = current.time;
 			}
+		}
+
+		private Animation FindAnimation(string name)
+		{
+			return _data != null ? _data.FindAnimation(name) : new Animation(name, Animation.DefaultDuration);
 		}
 
 		private TrackEntry ExpandToIndex(int index)

@@ -37,6 +37,7 @@ public class SkeletonAnimation : SkeletonRenderer
 	{
 		base.Reset();
 		state = new Spine.AnimationState();
+		state._data = skeletonDataAsset;
 		if (!string.IsNullOrEmpty(_animationName))
 		{
 			state.SetAnimation(0, _animationName, loop);
