@@ -62,6 +62,7 @@ namespace Example
 			RegisterVip(footprint);
 			RegisterDialogs(footprint);
 			RegisterSaves(footprint);
+			RegisterBonus(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
