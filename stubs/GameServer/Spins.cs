@@ -15,7 +15,9 @@ namespace GameServer
 	/// combinations, symbols paid anywhere and multipliers alike. A board that wins free spins
 	/// carries them chained after it (free records, tag FreeSpins), each dealt on the reels and with
 	/// the model in the free-spin state the game plays it in, retriggers adding theirs; a board
-	/// that wins the bonus game is tagged Bonus. Beside the theme's block comes its feature set
+	/// that wins the bonus game is tagged Bonus. The mechanics resolve a board as they do without
+	/// a server spin, and what they draw for it goes in the record (the upgrade wheel's picks; the
+	/// other mechanics' fields are not dealt). Beside the theme's block comes its feature set
 	/// (&lt;id&gt;_Features, paid spins that start a feature) for forced features.
 	/// The model is the game's, so the dealing runs on the game's frame loop, between spins, and
 	/// only for the theme the machine has loaded; a request for any other theme gets none, and
@@ -78,9 +80,15 @@ namespace GameServer
 					request = _requests.Dequeue();
 				}
 				SlotMachineModel model = machine == null ? null : machine._model;
-				if (model != null && model._themeConfig != null && model._themeConfig._serverSpinId == request.ThemeId)
-					request.Dealt = DealOn(model, request.ThemeId, request.Count);
-				request.Done.Set();
+				try
+				{
+					if (model != null && model._themeConfig != null && model._themeConfig._serverSpinId == request.ThemeId)
+						request.Dealt = DealOn(model, request.ThemeId, request.Count);
+				}
+				finally
+				{
+					request.Done.Set();
+				}
 			}
 		}
 
@@ -91,8 +99,10 @@ namespace GameServer
 			int freeSpins = model._numFreeSpins;
 			SlotMachineModel.SpinType spinType = model._spinType;
 			double bet = model._lastBetAmount;
+			bool serverSpins = ServerSpinsManager._useServerSpinsOverride;
 			try
 			{
+				ServerSpinsManager._useServerSpinsOverride = false;
 				model._lastBetAmount = model.GetBetAmount();
 				SetState(model, false, 0);
 				int width = model._reelsConfig._NumReels + (model._symbolCollectionManagerModel.GetReelsConfig()._useBigSymbols ? 1 : 0);
@@ -109,6 +119,7 @@ namespace GameServer
 				SetState(model, freeSpinning, freeSpins);
 				model._spinType = spinType;
 				model._lastBetAmount = bet;
+				ServerSpinsManager._useServerSpinsOverride = serverSpins;
 			}
 		}
 
@@ -173,13 +184,25 @@ namespace GameServer
 			return stops;
 		}
 
-		/// <summary>A record: flags (1 paid), tag, the win ratio times 100, the stops.</summary>
+		/// <summary>
+		/// A record: flags (1 paid, 8 extra fields), tag, the win ratio times 100, the stops, and
+		/// the upgrade wheel's picks (field 2) when it turned.
+		/// </summary>
 		private static void Record(List<byte> bytes, bool paid, ServerSpin.SpecialSpinTag tag, SlotMachineModel model, SpinResultSummary summary, byte[] stops)
 		{
-			bytes.Add((byte)(paid ? 1 : 0));
+			CustomUpgradeWheel wheel = model.GetCustomMechanics<CustomUpgradeWheel>();
+			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
+			bytes.Add((byte)((paid ? 1 : 0) | (picks ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
+			if (!picks)
+				return;
+			bytes.Add(1);
+			bytes.Add(2);
+			bytes.Add((byte)wheel._wheelPicks.Count);
+			foreach (int pick in wheel._wheelPicks)
+				bytes.Add((byte)pick);
 		}
 	}
 }

@@ -51,12 +51,27 @@ namespace Game.Tests
 				Assert.Equal(chained, machine._model._freeSpinCnt);
 				Assert.Null(ServerSpinsManager.GetCurrentSpin()._nextSpin);
 				Assert.True(summary);
+				NextPlainSpin(index + 1);
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
 				Assert.Equal(SlotMachineModel.SpinType.Paid, machine._model._spinType);
 				Assert.Empty(errors);
 				Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());
 			});
+		}
+
+		/// <summary>
+		/// Makes the first dealt spin from index on (from the one after the paid spin played last
+		/// by default) that starts no feature the one played next, for the tests of plain spins
+		/// (about one dealt spin in ten starts free spins).
+		/// </summary>
+		public static void NextPlainSpin(int index = -1)
+		{
+			if (index < 0)
+				index = ServerSpinsManager.GetCurrentSpin() == null ? 0 : ServerSpinsManager.GetCurrentSpin()._idx + 1;
+			while (ServerSpinsManager.GetSpinAtIndex(index)._specialSpinTag != ServerSpin.SpecialSpinTag.None)
+				index++;
+			ServerSpinsManager.SetIndex(index);
 		}
 	}
 }

@@ -36,6 +36,7 @@ namespace Game.Tests
 				double expected = (double)DataPersister.instance._data.numCoins;
 				for (int i = 0; i < 2; i++)
 				{
+					SpinsTests.NextPlainSpin();
 					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 					Assert.Equal(SlotMachine.State.Spinning, machine._state);
 					Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));

@@ -64,6 +64,7 @@ namespace Game.Tests
 				PersistedData data = DataPersister.instance._data;
 				double total = data.piggyBankTotal;
 				Assert.Equal(5000, total);
+				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
 				total += (double)machine._model._lastBetAmount * 0.1f;

@@ -25,6 +25,7 @@ namespace Game.Tests
 			for (int i = 0; i < count; i++)
 			{
 				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && machine._state == SlotMachine.State.Idle, 60f));
+				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap(Spin));
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
 			}
