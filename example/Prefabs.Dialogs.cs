@@ -33,6 +33,7 @@ namespace Example
 
 			DownloadingAndErrorDialog error = Window<DownloadingAndErrorDialog>(footprint.downloadingAndError);
 			GameObject root = error._root.gameObject;
+			root.AddComponent<CanvasScaler>();
 			error._title = Build.Text(root, "Title");
 			error._mainText = Build.Text(root, "Main Text");
 			error._errorText = Build.Text(root, "Error Text");

@@ -51,7 +51,7 @@ public class UpdateDialog : WindowV2
 
     public void UpdatePressed()
     {
-        ReviewScreen.DoNativeRateAppFlow();
+        Application.OpenURL("market://details?id=" + Application.identifier);
     }
 
     public void LaterPressed()

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Clear save, cloud sync and a theme download, through the start.</summary>
+	public class SavesTests : TestEngine
+	{
+		[Fact]
+		public void ClearSaveGivesANewPlayerWhoseSavesReachTheServer()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				string oldGuid = DataPersister.instance._data.guid;
+				GameStart.Command("grant coins 500");
+				GameStart.Wait(1f);
+				GameStart.Command("clear save");
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("reward-dialog(Clone)/Root/Collect Button"));
+				Assert.True(GameStart.RunUntil(() => DataPersister.instance._data.guid.IsNotEmpty() && DataPersister.instance._data.guid != oldGuid, 30f));
+
+				string guid = DataPersister.instance._data.guid;
+				Assert.NotEqual(oldGuid, guid);
+				Assert.Equal(1000000d, (double)DataPersister.instance._data.numCoins);
+				Assert.NotNull(GameStart.Server.GetSaveJson(guid));
+			});
+		}
+
+		[Fact]
+		public void ForceCloudSyncOffersTheNewerCloudSaveAndLoadsIt()
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_SAVES_PATH", Path.Combine(_dataPath, "server"));
+			try
+			{
+				Fresh.Run(() =>
+				{
+					Assert.True(GameStart.Boot());
+					GameStart.Wait(2f);
+					string cloud = GameStart.Server.GetSaveJson(DataPersister.instance._data.guid);
+					// this device's copy falls behind the cloud's, with coins of its own
+					DataPersister.instance._data.versionNumber -= 2;
+					DataPersister.instance._data.numCoins += 12345;
+					GameStart.Command("force cloud sync");
+					GameStart.Wait(1f);
+					Assert.True(GameStart.RunUntil(() => CloudSyncDialog.instance != null, 10f));
+					Assert.True(GameStart.Tap("cloud-sync(Clone)/Root/Cloud Button"));
+					Assert.True(GameStart.RunUntil(() => !UiManager.instance._getNewestSave, 30f));
+					Assert.Equal(JsonFx.Json.JsonReader.Deserialize<PersistedData>(cloud).numCoins, DataPersister.instance._data.numCoins);
+				});
+				// a second start on a new device folder finds the save the server kept, offers it and loads it
+				Fresh.Run(() =>
+				{
+					// the loading waits for the player's answer
+					Assert.False(GameStart.Boot(20f));
+					Assert.NotNull(DownloadingAndErrorDialog.GetInstance(DownloadingAndErrorDialog.DialogState.DownloadedSaveReadyToLoad));
+					Assert.True(GameStart.Tap("downloading-and-error(Clone)/Root/Buttons/One Button/Button"));
+					Assert.True(GameStart.RunUntil(() => GameStart.Loaded, 30f));
+					Assert.NotNull(GameStart.Server.GetSaveJson(DataPersister.instance._data.guid));
+				});
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("GAME_SERVER_SAVES_PATH", null);
+			}
+		}
+
+		[Fact]
+		public void ADownloadableThemeOpensFromItsPackage()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.RunUntil(() => DownloadManager.instance.IsThemeDownloaded(Prefabs.ThemeId), 10f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-" + Prefabs.DownloadThemeId + "(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				Assert.Equal(Prefabs.DownloadThemeId, SlotMachine.instance._themeConfig._id);
+				Assert.NotNull(SlotMachine.instance._themeConfig._assetBundle);
+			});
+		}
+	}
+}
