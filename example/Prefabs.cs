@@ -57,6 +57,7 @@ namespace Example
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			RegisterThemes(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -345,7 +346,20 @@ namespace Example
 				reels._Reels[i] = new ReelsConfig.Reel();
 			reels._SlotMachineExtras._objects = new[] { ui };
 			global::ReelsConfigData data = Prefab(name).AddComponent<global::ReelsConfigData>();
-			data._configs = new[] { reels };
+			data._configs = new[] { reels, Layout(ReelsConfig.ReelsConfiguration.Reels4x5, 4, 5, ui), Layout(ReelsConfig.ReelsConfiguration.Reels3x3, 3, 3, ui),
+				Layout(ReelsConfig.ReelsConfiguration.Reels5x5, 5, 5, ui), Layout(ReelsConfig.ReelsConfiguration.Reels3x6, 3, 6, ui), Layout(ReelsConfig.ReelsConfiguration.Reels4x6, 4, 6, ui) };
+		}
+
+		/// <summary>A layout of rows by reels, with the machine UI as its extra.</summary>
+		static ReelsConfig Layout(ReelsConfig.ReelsConfiguration configuration, int rows, int numReels, GameObject ui)
+		{
+			ReelsConfig reels = new ReelsConfig();
+			reels._configuration = configuration;
+			reels._Reels = new ReelsConfig.Reel[numReels];
+			for (int i = 0; i < numReels; i++)
+				reels._Reels[i] = new ReelsConfig.Reel { _NumSymbolsVisible = rows };
+			reels._SlotMachineExtras._objects = new[] { ui };
+			return reels;
 		}
 
 		/// <summary>
