@@ -16,6 +16,12 @@ namespace Example
 			Hospital();
 			Survivors();
 			Shinobi();
+			DragonsPearl();
+			SuperMonkeyBall();
+			Cymerio();
+			Zeus();
+			Buffalo();
+			KingArthur();
 		}
 
 		static SymbolValue[] Symbols(params SymbolValue[] extra)
@@ -234,6 +240,216 @@ namespace Example
 			Build.Set(view._anim, "_inTime", 0.5f);
 			Build.Set(view._anim, "_autoDestruct", true);
 			Wired(view);
+		}
+	
+		/// <summary>
+		/// Dragon's Pearl: six pearls (jackpot symbols) start the hold-and-spin whose pearls carry
+		/// prizes and multipliers; the scatter jackpots pay on the same symbol.
+		/// </summary>
+		static void DragonsPearl()
+		{
+			SlotMachineThemeConfig theme = AddTheme("DragonsPearl", 1, ReelsConfig.ReelsConfiguration.Reels3x5, Symbols(SymbolValue.Jackpot_Symbol), container =>
+			{
+				DragonsPearlMechanic pearl = Build.Child<DragonsPearlMechanic>(container, "Dragons Pearl");
+				pearl._triggerCount = 6;
+				pearl._prizes = new[] { new CustomSingleSymbolReelJackpotRespins.PrizeWeight { _multiplier = 1 }, new CustomSingleSymbolReelJackpotRespins.PrizeWeight { _prizeType = CustomSingleSymbolReelJackpotRespins.JpSymbolPrizeType.Mini, _multiplier = 5 } };
+				pearl._fullBoardMultiplier = 100;
+				pearl._multiplierChance = 0.5f;
+				CustomScatterJackpots jackpots = Build.Child<CustomScatterJackpots>(container, "Scatter Jackpots");
+				jackpots._triggerCount = 7;
+				jackpots._jackpotMultipliers = new double[] { 20, 50 };
+				jackpots._minBetUnlock = new[] { 0, 100 };
+				Build.Child<CustomAnimationsBoardState>(container, "Animations Board State");
+				Build.Child<DebugSpinsAvgs>(container, "Debug Spins Averages")._logOnEndOfSpin = true;
+				Build.Child<DragonsPearlRespinFlow>(container, "Respins").executionOrder = -5;
+			});
+			GameObject ui = SpecificUi(theme);
+			ui.AddComponent<DarkSymbolsWhenNotInPaylines>();
+			DragonsPearlMechanicView view = ui.AddComponent<DragonsPearlMechanicView>();
+			view._trailPowerRange = new FloatRange[5];
+			view._numSymbolsToSpin = 10;
+			view._spinTime = 1f;
+			ReelsConfigAsset reels = ScriptableObject.CreateInstance<ReelsConfigAsset>();
+			reels._reelsConfig = new ReelsConfig();
+			reels._reelsConfig._Reels = new[] { new ReelsConfig.Reel { _NumSymbolsVisible = 1 } };
+			reels._reelsConfig._ReelPrefab = Prefab("single symbol reel").AddComponent<ReelControllerSingleSymbol>();
+			view._reelConfig = reels;
+			view._symbolPrefab = Prefab("single symbol").AddComponent<ReelSymbol2D>();
+			view._jackpotSymbolVfx = Prefab("jackpot land vfx").AddComponent<RespinJpLandVfx>();
+			view._multiplierVfx = Prefab("jackpot multiplier vfx").AddComponent<DragonsPearlJpMultiplierVfx>();
+			view._trailStartVfx = Prefab("trail start vfx");
+			view._trailVfx = Prefab("trail vfx");
+			view._messageBarVfxPrefab = Prefab("message bar vfx");
+			view._messageBarImage = Prefab("message bar", true).AddComponent<UnityEngine.UI.Image>();
+			view._grandJackpot = Prefab("grand jackpot banner").AddComponent<CustomSingleSymbolReelJackpotBanner>();
+			Wired(view);
+			foreach (Symbol symbol in theme._symbols)
+				if (symbol._value == SymbolValue.Jackpot_Symbol)
+					Wired(symbol._symbolAnimation.gameObject.AddComponent<DragonsPearlJackpotSymbol>());
+		}
+
+		/// <summary>
+		/// Super Monkey Ball: bananas on the lines pay bonus credits and points, the insta-pay
+		/// respins pay their jackpots at once, and the fruit falls, bonus trigger and hero
+		/// selection views run after the reels stop.
+		/// </summary>
+		static void SuperMonkeyBall()
+		{
+			SlotMachineThemeConfig theme = AddTheme("SMB1", 1, ReelsConfig.ReelsConfiguration.Reels3x5, Symbols(SymbolValue.Mid3, SymbolValue.Hi_Special1), container =>
+			{
+				CustomBonusPoints points = Build.Child<CustomBonusPoints>(container, "Bonus Points");
+				points._bonusCreditSymbols = new List<SymbolValue> { SymbolValue.Mid3 };
+				points._bonusPointsSymbols = new List<SymbolValue> { SymbolValue.Mid3 };
+				points._pointsPerSymbol = new List<float> { 1f };
+				CustomInstaPayRespins respins = Build.Child<CustomInstaPayRespins>(container, "Insta Pay Respins");
+				respins._jackpots = new[] { new CustomInstaPayRespins.JackpotInfo { _multiplier = 10 } };
+				CustomAllSymbolTypeReplace fruitFall = Build.Child<CustomAllSymbolTypeReplace>(container, "Fruit Fall");
+				fruitFall._typeToReplace = SymbolType.Low;
+				fruitFall._typesToReplaceWith = new[] { SymbolValue.Mid1 };
+				Build.Child<CustomRespins>(container, "Respins");
+				Build.Child<CustomInstaPayRespinsFlow>(container, "Insta Pay Respins View").executionOrder = -7;
+				Build.Child<SuperMonkeyBallFruitFallFlow>(container, "Fruit Fall View").executionOrder = -6;
+				Build.Child<SuperMonkeyBonusTriggerViewFlow>(container, "Bonus Trigger View").executionOrder = -5;
+				Build.Child<SuperMonkeyHeroSelectionFlow>(container, "Hero Selection").executionOrder = 5;
+			});
+			GameObject ui = SpecificUi(theme);
+			ui.AddComponent<DarkSymbolsWhenNotInPaylines>();
+			Wired(ui.AddComponent<CustomInstaPayRespinsView>());
+			Wired(ui.AddComponent<SuperMonkeyBallFruitFall>());
+			Wired(ui.AddComponent<SuperMonkeyBonusTriggerView>());
+		}
+
+		/// <summary>
+		/// Cymerio (six reels): sized symbols grow over the board, a whole reel may shift to
+		/// wilds, and the spinning reels read their own strips.
+		/// </summary>
+		static void Cymerio()
+		{
+			SlotMachineThemeConfig theme = AddTheme("Cymerio", 1, ReelsConfig.ReelsConfiguration.Reels3x6, Symbols(), container =>
+			{
+				CustomReelShift shift = Build.Child<CustomReelShift>(container, "Reel Shift");
+				shift._percentChance = 20;
+				shift._eachReelWeight = new[] { 1, 1, 1, 1, 1, 1 };
+				shift._reelReplacementType = CustomReelShiftReplacementType.Wilds;
+				Build.Child<CustomSpinningReels>(container, "Spinning Reels")._spinningReels = SlotMachineSpinResolverModel.NamedReelsType.special_reel;
+				CustomRandomSymbolsWithConditions random = Build.Child<CustomRandomSymbolsWithConditions>(container, "Random Symbols");
+				Build.Child<CustomSizedSymbolsFlow>(container, "Sized Symbols").executionOrder = -6;
+				Build.Child<CymerioCustomSizedSymbolsViewFlow>(container, "Cymerio Sized Symbols").executionOrder = -5;
+			});
+			GameObject ui = SpecificUi(theme);
+			Build.Set(ui.AddComponent<CustomSizedSymbols>(), "_patterns", new List<CustomSizedSymbols.Pattern> { new CustomSizedSymbols.Pattern { _name = "2x2", _symbol = SymbolValue.Mid1, _width = 2, _height = 2 } });
+			Wired(ui.AddComponent<CustomSizedSymbolsView>());
+			Wired(ui.AddComponent<CymerioCustomSizedSymbolsView>());
+		}
+
+		/// <summary>
+		/// Mighty Zeus (4x6): wilds multiply the wins they make, more so in free spins and in the
+		/// big bonus, with the reveal animation.
+		/// </summary>
+		static void Zeus()
+		{
+			SlotMachineThemeConfig theme = AddTheme("Zeus", 2, ReelsConfig.ReelsConfiguration.Reels4x6, Symbols(), container =>
+			{
+				WildsMultiplier wilds = Build.Child<WildsMultiplier>(container, "Wilds Multiplier");
+				wilds._multiplierLogic = WildsMultiplier.MultiplierLogic.ConstantMultiplier;
+				wilds._constantMulitplier = 2;
+				Build.Child<FreeSpinsMultipliers>(container, "Free Spins Multipliers");
+				CustomWildMultiplierBigBonus bigBonus = Build.Child<CustomWildMultiplierBigBonus>(container, "Big Bonus");
+				bigBonus._winRanges = new[] { 0f, 10f };
+				bigBonus._weightsPerWinRangeRaw = new[] { "1\n1", "1\n1" };
+				bigBonus._multiplierValuesRaw = "2,3";
+				bigBonus._namedReel = SlotMachineSpinResolverModel.NamedReelsType.special_reel;
+				bigBonus._freeSpinsAmount = 5;
+				Build.Child<WildMultiplierRevealAnimationFlow>(container, "Wild Multiplier Reveal").executionOrder = -5;
+			});
+			Wired(SpecificUi(theme).AddComponent<WildMultiplierRevealAnimation>());
+		}
+
+		/// <summary>
+		/// Buffalo Charge (4x5 ways): the server's wild reels and wilds, scatter pays, free spins
+		/// by scatter count, combination pays and coin rewards.
+		/// </summary>
+		static void Buffalo()
+		{
+			SlotMachineThemeConfig theme = AddTheme("Buffalo", 1, ReelsConfig.ReelsConfiguration.Reels4x5, Symbols(SymbolValue.Hi_Special1), container =>
+			{
+				Build.Child<CustomBuffaloWilds>(container, "Buffalo Wilds");
+				Build.Child<CustomScatterPayout>(container, "Scatter Payout");
+				CustomFreeSpinsSimple freeSpins = Build.Child<CustomFreeSpinsSimple>(container, "Free Spins");
+				freeSpins._baseGame = new[] { new CustomFreeSpinsSimple.FreeSpinConfig { _scatterCount = 3, _freeSpins = 8 }, new CustomFreeSpinsSimple.FreeSpinConfig { _scatterCount = 4, _freeSpins = 15 } };
+				freeSpins._freeGame = freeSpins._baseGame;
+				CustomCombinationPayouts combinations = Build.Child<CustomCombinationPayouts>(container, "Combinations");
+				CustomCombinationPayouts.Combination mixed = new CustomCombinationPayouts.Combination();
+				mixed._name = "any mid";
+				mixed._payouts = new CodeStage.AntiCheat.ObscuredTypes.ObscuredDouble[] { 0, 0, 10, 20, 40 };
+				mixed._symbols = new List<CustomCombinationPayouts.Combination.SymbolGroup> { new CustomCombinationPayouts.Combination.SymbolGroup { _s = new List<SymbolValue> { SymbolValue.Mid1, SymbolValue.Mid2 } } };
+				combinations._combinations.Add(mixed);
+				Build.Child<CustomCoinRewards>(container, "Coin Rewards")._coinsPerSymbol = 1;
+			});
+			theme._use1024Paylines = true;
+		}
+
+		/// <summary>
+		/// Secrets of Camelot (3x3): random wilds, the free spins' reel set picked by symbol, the
+		/// free spins' reward symbols and bonus bar, reel reposition, collectible bonus symbols,
+		/// and the general flow steps (delay, event, mux, review, symbol land, stop and partial
+		/// animations, locked reels, transitions, expanding symbols).
+		/// </summary>
+		static void KingArthur()
+		{
+			SlotMachineThemeConfig theme = AddTheme("KingArthur", 3, ReelsConfig.ReelsConfiguration.Reels3x3, Symbols(SymbolValue.Mid4, SymbolValue.Mid5, SymbolValue.Hi_Special1), container =>
+			{
+				Build.Child<CustomRandomSymbols>(container, "Random Wilds")._triggerChance = 0.2f;
+				CustomFreeSpinsReelStripPick pick = Build.Child<CustomFreeSpinsReelStripPick>(container, "Reel Strip Pick");
+				pick._symbolWeights = new[] { new SymbolValueWeightPair { _symbolValue = SymbolValue.Mid4 }, new SymbolValueWeightPair { _symbolValue = SymbolValue.Mid5 } };
+				CustomFreeSpinSymbolReward reward = Build.Child<CustomFreeSpinSymbolReward>(container, "Free Spin Symbol Reward");
+				reward._rewardSymbol = SymbolValue.Hi_Special1;
+				reward._coinRewardForSymbol = 50;
+				reward._rewardsSymbolCountPerReel = new[] { 1, 1, 1 };
+				CustomReelReposition reposition = Build.Child<CustomReelReposition>(container, "Reel Reposition");
+				reposition._replaceValue = SymbolValue.Hi_Special1;
+				CustomBonusFromSymbols bonus = Build.Child<CustomBonusFromSymbols>(container, "Bonus From Symbols");
+				bonus._collectibleSymbol = SymbolValue.Mid5;
+				bonus._pointsForTrigger = 100;
+				bonus._pointsKey = "CAMELOT_POINTS";
+				bonus._bonusAmountKey = "CAMELOT_BONUS";
+				Build.Child<CustomFreeSpinsReelStripPickViewFlow>(container, "Reel Strip Pick View").executionOrder = -9;
+				Build.Child<BonusBarFlow>(container, "Bonus Bar").executionOrder = -8;
+				Build.Child<CustomBonusFromSymbolsViewFlow>(container, "Bonus From Symbols View").executionOrder = -7;
+				Build.Child<ExpandingSymbolsViewFlow>(container, "Expanding Symbols").executionOrder = -6;
+				Build.Child<ExpandingSymbolsExtraDelayFlow>(container, "Expanding Symbols Delay").executionOrder = -6;
+				Build.Child<SymbolLandAnimationFlow>(container, "Symbol Land").executionOrder = -5;
+				Build.Child<CustomSymbolStopAnimationFlow>(container, "Symbol Stop Animation").executionOrder = -5;
+				Build.Child<CustomPartialAnimationsFlow>(container, "Partial Animations").executionOrder = -5;
+				Build.Child<CustomLockedReelSymbolSwapViewFlow>(container, "Locked Reel Symbol Swap").executionOrder = -4;
+				Build.Child<CustomSymbolsLockingReelsViewFlow>(container, "Symbols Locking Reels").executionOrder = -4;
+				Build.Child<CustomFreeSpinsTransitionAnimationFlow>(container, "Free Spins Transition").executionOrder = -4;
+				DelayFlow delay = Build.Child<DelayFlow>(container, "Delay");
+				delay.executionOrder = -3;
+				EventFlow events = Build.Child<EventFlow>(container, "Event");
+				events.executionOrder = -3;
+				MuxFlow mux = Build.Child<MuxFlow>(container, "Mux");
+				mux.executionOrder = -2;
+				mux._settings._mechanics.Add(Build.Child<DelayFlow>(mux.gameObject, "Mux Delay"));
+				Build.Child<ReviewPopupFlow>(container, "Review Popup").executionOrder = 6;
+			});
+			GameObject ui = SpecificUi(theme);
+			Wired(ui.AddComponent<CustomFreeSpinsReelStripPickView>());
+			Wired(ui.AddComponent<CustomUIPlugins>());
+			Wired(ui.AddComponent<CustomFreeSpinSymbolRewardView>());
+			FillBar bar = Wired(ui.AddComponent<FillBar>());
+			bar._progress = Build.Child<ProgressBar>(ui, "Progress");
+			bar._progress.GetComponent<ProgressBar>()._barT = bar._progress.transform;
+			Wired(ui.AddComponent<BonusPanel>());
+			Wired(ui.AddComponent<CustomSpineBackgroundWrapper>());
+			Wired(ui.AddComponent<CustomBonusFromSymbolsView>());
+			Wired(ui.AddComponent<ExpandingSymbolsView>());
+			Wired(ui.AddComponent<CustomSymbolStopAnimation>());
+			Wired(ui.AddComponent<CustomPartialSymbolAnimationManager>());
+			Wired(ui.AddComponent<CustomLockedReelSymbolSwapView>());
+			Wired(ui.AddComponent<CustomSymbolsLockingReelsView>());
+			Wired(ui.AddComponent<CustomFreeSpinsTransitionAnimation>());
+			Wired(Build.Child<SymbolLandAnimation>(ui, "Symbol Land Animation"));
 		}
 	}
 }
