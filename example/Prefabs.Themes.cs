@@ -285,7 +285,7 @@ namespace Example
 			Wired(view);
 			foreach (Symbol symbol in theme._symbols)
 				if (symbol._value == SymbolValue.Jackpot_Symbol)
-					Wired(symbol._symbolAnimation.gameObject.AddComponent<DragonsPearlJackpotSymbol>());
+					Wired(symbol._symbolAnimation.gameObject.AddComponent<DragonsPearlJackpotSymbol>())._faceColors = new[] { Color.white };
 		}
 
 		/// <summary>
@@ -367,7 +367,7 @@ namespace Example
 
 		/// <summary>
 		/// Buffalo Charge (4x5 ways): the server's wild reels and wilds, scatter pays, free spins
-		/// by scatter count, combination pays and coin rewards.
+		/// by scatter count, combination pays, coin rewards, and free spins whose count sets the wild multiplier.
 		/// </summary>
 		static void Buffalo()
 		{
@@ -385,6 +385,9 @@ namespace Example
 				mixed._symbols = new List<CustomCombinationPayouts.Combination.SymbolGroup> { new CustomCombinationPayouts.Combination.SymbolGroup { _s = new List<SymbolValue> { SymbolValue.Mid1, SymbolValue.Mid2 } } };
 				combinations._combinations.Add(mixed);
 				Build.Child<CustomCoinRewards>(container, "Coin Rewards")._coinsPerSymbol = 1;
+				WildsMultiplier wilds = Build.Child<WildsMultiplier>(container, "Wilds Multiplier");
+				wilds._multiplierLogic = WildsMultiplier.MultiplierLogic.DependsOnNumberOfFreeSpins;
+				Build.Child<FreeSpinsWithMultipliers>(container, "Free Spins With Multipliers");
 			});
 			theme._use1024Paylines = true;
 		}
@@ -434,10 +437,17 @@ namespace Example
 				Build.Child<ReviewPopupFlow>(container, "Review Popup").executionOrder = 6;
 			});
 			GameObject ui = SpecificUi(theme);
+			ui.AddComponent<DarkSymbolsWhenNotInPaylines>();
 			Wired(ui.AddComponent<CustomFreeSpinsReelStripPickView>());
 			Wired(ui.AddComponent<CustomUIPlugins>());
 			Wired(ui.AddComponent<CustomFreeSpinSymbolRewardView>());
-			FillBar bar = Wired(ui.AddComponent<FillBar>());
+			FillBar bar = ui.AddComponent<FillBar>();
+			bar._fxProgressBar = Build.Child<FxProgressBar>(ui, "Fx Progress Bar");
+			bar._fxProgressBar._SpriteOutlineMaskGameObject = new GameObject("Outline Mask", typeof(RectTransform));
+			bar._fxProgressBar._SpriteOutlineMaskGameObject.AddComponent<UnityEngine.UI.Image>();
+			bar._fxProgressBar._SpriteOutlineMaskGameObject.transform.SetParent(bar._fxProgressBar.transform, false);
+			Wired(bar._fxProgressBar);
+			Wired(bar);
 			bar._progress = Build.Child<ProgressBar>(ui, "Progress");
 			bar._progress.GetComponent<ProgressBar>()._barT = bar._progress.transform;
 			Wired(ui.AddComponent<BonusPanel>());
