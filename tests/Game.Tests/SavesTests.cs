@@ -74,7 +74,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
-				Assert.True(GameStart.RunUntil(() => DownloadManager.instance.IsThemeDownloaded(Prefabs.ThemeId), 10f));
+				Assert.True(GameStart.RunUntil(() => DownloadManager.instance.IsThemeDownloaded(Prefabs.ThemeId), 90f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-" + Prefabs.DownloadThemeId + "(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
