@@ -63,6 +63,7 @@ namespace Example
 			RegisterDialogs(footprint);
 			RegisterSaves(footprint);
 			RegisterBonus(footprint);
+			RegisterGifts(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);

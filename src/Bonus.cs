@@ -2,9 +2,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The hourly bonus of the lobby: it is ready hourlyCollectTime seconds after the last
-/// collection, pays the tuned hourly amount (more for returning players) with a coin spew from the
-/// given origin, and shows the time left until the next one.
+/// The hourly bonus of the lobby: it is ready hourlyCollectTime seconds (of the server's clock)
+/// after the last collection, pays the tuned hourly amount (more for returning players) with a coin
+/// spew from the given origin, shows the pinata, and shows the time left until the next one.
 /// </summary>
 public class Bonus : MonoBehaviour
 {
@@ -30,7 +30,7 @@ public class Bonus : MonoBehaviour
 	public bool _CollectingBonus { get; private set; }
 
 	/// <summary>
-	/// True while a collection is being shown to the player.
+	/// True while a collection's pinata window is shown to the player.
 	/// </summary>
 	public bool _showingBonus { get; private set; }
 
@@ -70,7 +70,7 @@ public class Bonus : MonoBehaviour
 			{
 				return false;
 			}
-			return !_CollectingBonus && DateTime.UtcNow >= _nextCollectionTime;
+			return !_CollectingBonus && ServerTimeManager.instance.GetServerTimeUtcNow() >= _nextCollectionTime;
 		}
 	}
 
@@ -94,7 +94,7 @@ public class Bonus : MonoBehaviour
 			_timerText.text = "COLLECT!";
 			return;
 		}
-		TimeSpan left = _nextCollectionTime - DateTime.UtcNow;
+		TimeSpan left = _nextCollectionTime - ServerTimeManager.instance.GetServerTimeUtcNow();
 		if (left < TimeSpan.Zero)
 		{
 			left = TimeSpan.Zero;
@@ -103,7 +103,8 @@ public class Bonus : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Pays the bonus when it is ready, restarts the timer and saves; the coins spew from origin.
+	/// Pays the bonus when it is ready, restarts the timer and saves; the coins spew from origin,
+	/// and the pinata window (the footprint's hourly bonus window) is shown until it hides.
 	/// </summary>
 	public void GetBonus(Transform origin, CoinSpewType spewType)
 	{
@@ -122,17 +123,14 @@ public class Bonus : MonoBehaviour
 			amount *= TuningDataManager._data.hourlyReturningMultiplier;
 		}
 
-		pd.cardCollectStartTime = HelperMethods.ConvertToUnixTimestamp(DateTime.UtcNow);
+		pd.cardCollectStartTime = HelperMethods.ConvertToUnixTimestamp(ServerTimeManager.instance.GetServerTimeUtcNow());
 		Brain.instance._credits.AddCredits(amount, false, CreditBalanceModel.Giver.SlotMachineWin);
 		DataPersister.instance.SaveData(true);
 
 		Transform from = origin != null ? origin : _coinSource;
 		SpewManager.instance.SpewFakeCoins(amount, 0.1f, from, Vector3.zero, CreditBalance.instanceTotalCredits, 1f, true, null, spewType);
-		HelperMethods.CallAfterDelay(() =>
-		{
-			_CollectingBonus = false;
-			_showingBonus = false;
-		}, _collectTime, false);
+		HelperMethods.CallAfterDelay(() => _CollectingBonus = false, _collectTime, false);
+		WindowManager.instance.TryShowWindow(GameSettings.instance._footprint.hourlyBonusWindow, window => window.AddOnHideCallback(w => _showingBonus = false), BusyBehaviour.Queue, 0);
 	}
 
 	public void UnloadPinataAssets()

@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the full-screen windows that are instantiated straight from a prefab. The window
-/// registers with UiManager when it wakes and waits until the subclass calls DoneLoading; it then
+/// registers with UiManager when it wakes and shows once it has started (DoneLoading); it then
 /// runs BeforeShow, the open animation (a FullScreenWindowAnimator on the object, if any) and
 /// AfterShow. Hide runs BeforeClose and the close animation, then destroys the object; OnDestroy
 /// hands the UI back. The back key first asks Advance, which returns true to keep the window
@@ -61,6 +61,7 @@ public class FullScreenWindow : MonoBehaviour, iWindow
 
     public virtual void Start()
     {
+        DoneLoading();
     }
 
     /// <summary>

@@ -238,6 +238,10 @@ public static class PinataUpgradeManager
         //determine if this is a normal or an epic pinata
         epic = Random.value < 0.2f; //TUNING
 
+        if (_forcePinataRank >= 0 && _forcePinataRank < _data.unlockedPinatas.Count)
+        {
+            return _data.unlockedPinatas[_forcePinataRank];
+        }
         int r;
         int startPinataRank = DataPersister.instance._log.startPinata;
         // A saved start rank past the unlocked count is ignored and a fresh random pick is stored.

@@ -228,7 +228,7 @@ namespace GameServer
 				case "/saves/addsnid":
 					return RegisterSocialNetworkId(form);
 				case "/gifts/claimgift":
-					return GuidReply(form["giftGuid"], false, form["deviceId"], null, 0);
+					return ClaimGift(form);
 				case "/devicenotification/register":
 					return GuidReply(form["guid"], false, form["deviceId"], form["snId"], 0);
 				case "/winnotification/winnotifs":
@@ -350,9 +350,7 @@ namespace GameServer
 			if (wantTournaments)
 				response.tl = TournamentList(guid, 0);
 			if (wantGifts)
-				response.gi = new FreeGiftResponse { freeGifts = new List<FreeGifts>() };
-			if (wantGifts)
-				TournamentGifts(guid, response.gi);
+				response.gi = GiftList(guid);
 			if (wantQuests)
 				response.ql = ShippedText("quests");
 			if (spinsTheme != null)
