@@ -64,6 +64,7 @@ namespace Example
 			RegisterSaves(footprint);
 			RegisterBonus(footprint);
 			RegisterThemes(footprint);
+			RegisterGifts(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
