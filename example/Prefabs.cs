@@ -63,6 +63,7 @@ namespace Example
 			RegisterDialogs(footprint);
 			RegisterSaves(footprint);
 			RegisterBonus(footprint);
+			RegisterBonus2(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);

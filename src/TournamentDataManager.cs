@@ -764,7 +764,8 @@ public class TournamentDataManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Claims the oldest progressive jackpot gift and returns its amount, or 0 when there is none.
+	/// Claims the oldest progressive jackpot gift into the saved balance (the jackpot window shows
+	/// it) and returns its amount, or 0 when there is none.
 	/// </summary>
 	public double TryClaimProgressiveGift()
 	{
@@ -777,6 +778,7 @@ public class TournamentDataManager : MonoBehaviour
 				continue;
 			}
 			double amount = (ulong)gift.quantity;
+			Brain.instance._credits.AddCredits(amount, false, CreditBalanceModel.Giver.SlotMachineWin);
 			gift.ClaimGiftComplete(true, false);
 			return amount;
 		}
