@@ -13,6 +13,41 @@ namespace Example
 		static void RegisterBonus2(PrefabFootprintConfig footprint)
 		{
 			ProgressiveWheel(footprint);
+			SuperMonkeyBonus();
+		}
+
+		/// <summary>
+		/// Gives a theme the start builds its bonus game: Hi_Bonus among its symbols (three start
+		/// the game), MiniGameFlow in its mechanics and its prefab "bonus game - &lt;id&gt;".
+		/// </summary>
+		static GameObject ThemeBonus(string themeId)
+		{
+			SlotMachineThemeConfig theme = Get("slot machine - " + themeId.ToLower()).GetComponent<SlotMachineThemeConfig>();
+			List<Symbol> symbols = new List<Symbol>(theme._symbols);
+			symbols.Add(new Symbol { _value = SymbolValue.Hi_Bonus, _name = SymbolValue.Hi_Bonus.ToString() });
+			theme._symbols = symbols.ToArray();
+			theme._miniGameFromResources = true;
+			Build.Child<MiniGameFlow>(theme._customMechanicsContainer, "Mini Game");
+			return Prefab("bonus game - " + themeId, true);
+		}
+
+		/// <summary>Super Monkey Ball's bonus: the ball rolls down the course into a goal drawn by weight.</summary>
+		static void SuperMonkeyBonus()
+		{
+			GameObject go = ThemeBonus("SMB1");
+			SuperMonkeyBonus3d game = go.AddComponent<SuperMonkeyBonus3d>();
+			game._genericCoinPrize = Get("bonus-coin-prize").GetComponent<TreasurePrize>();
+			GameObject course = Build.Child(go, "Course");
+			game._ball = Build.Child(course, "Ball").transform;
+			game._goals = new Transform[3];
+			for (int i = 0; i < game._goals.Length; i++)
+			{
+				game._goals[i] = Build.Child(course, "Goal " + (i + 1)).transform;
+				game._goals[i].localPosition = new Vector3((i - 1) * 200f, -400f, 0f);
+			}
+			game._goalMultipliers = new[] { 5f, 20f, 10f };
+			game._goalWeights = new[] { 5, 1, 3 };
+			game._winText = Build.Text(go, "Win");
 		}
 
 		/// <summary>
@@ -21,14 +56,8 @@ namespace Example
 		/// </summary>
 		static void ProgressiveWheel(PrefabFootprintConfig footprint)
 		{
-			SlotMachineThemeConfig theme = Get("slot machine - " + ProgressiveThemeId.ToLower()).GetComponent<SlotMachineThemeConfig>();
-			List<Symbol> symbols = new List<Symbol>(theme._symbols);
-			symbols.Add(new Symbol { _value = SymbolValue.Hi_Bonus, _name = SymbolValue.Hi_Bonus.ToString() });
-			theme._symbols = symbols.ToArray();
-			theme._miniGameFromResources = true;
-			theme._canOverrideJackpot = true;
-			Build.Child<MiniGameFlow>(theme._customMechanicsContainer, "Mini Game");
-			GameObject go = Prefab("bonus game - " + ProgressiveThemeId, true);
+			GameObject go = ThemeBonus(ProgressiveThemeId);
+			Get("slot machine - " + ProgressiveThemeId.ToLower()).GetComponent<SlotMachineThemeConfig>()._canOverrideJackpot = true;
 			BonusWheelGame game = go.AddComponent<BonusWheelGame>();
 			game._genericCoinPrize = Get("bonus-coin-prize").GetComponent<TreasurePrize>();
 			game._configWeights = BonusData("treasure-wheel");

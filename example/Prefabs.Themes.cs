@@ -300,7 +300,7 @@ namespace Example
 				CustomBonusPoints points = Build.Child<CustomBonusPoints>(container, "Bonus Points");
 				points._bonusCreditSymbols = new List<SymbolValue> { SymbolValue.Mid3 };
 				points._bonusPointsSymbols = new List<SymbolValue> { SymbolValue.Mid3 };
-				points._pointsPerSymbol = new List<float> { 1f };
+				points._pointsPerSymbol = new List<float> { 1f, 1f, 1f, 1f, 1f };
 				CustomInstaPayRespins respins = Build.Child<CustomInstaPayRespins>(container, "Insta Pay Respins");
 				respins._jackpots = new[] { new CustomInstaPayRespins.JackpotInfo { _multiplier = 10 } };
 				CustomAllSymbolTypeReplace fruitFall = Build.Child<CustomAllSymbolTypeReplace>(container, "Fruit Fall");
