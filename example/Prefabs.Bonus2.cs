@@ -14,6 +14,26 @@ namespace Example
 		{
 			ProgressiveWheel(footprint);
 			SuperMonkeyBonus();
+			BonusChoice();
+		}
+
+		/// <summary>
+		/// Dragon's Pearl's bonus choice: won free spins offer the dialog, which keeps them or
+		/// trades them for one respin on the bonus reels (the console's `dp choice` sets the
+		/// simulator's answer).
+		/// </summary>
+		static void BonusChoice()
+		{
+			GameObject container = Get("slot machine - dragonspearl").GetComponent<SlotMachineThemeConfig>()._customMechanicsContainer;
+			BonusChoiceDialogFlow flow = Build.Child<BonusChoiceDialogFlow>(container, "Bonus Choice");
+			flow.executionOrder = -6;
+			GameObject go = Prefab("bonus choice", true);
+			go.AddComponent<Canvas>();
+			BonusChoiceDialog dialog = go.AddComponent<BonusChoiceDialog>();
+			dialog._freeSpinsText = Build.Text(go, "Free Spins");
+			PersistentCall.Add(UiButton(go, "Free Spins Button"), dialog, "ChooseFreeSpins");
+			PersistentCall.Add(UiButton(go, "Respins Button"), dialog, "ChooseRespins");
+			flow._bonusChosePrefab = dialog;
 		}
 
 		/// <summary>
