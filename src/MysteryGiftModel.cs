@@ -36,6 +36,8 @@ public static class MysteryGiftModel
 		{
 			TuningDataManager.instance.AddOnGotTuningDataCallback(GotTuningData);
 			Brain.instance._xp._onLevelIncreased += OnLevelIncreased;
+			// A level reached that holds a gift opens the window to collect it.
+			Brain.instance._xp._onLevelIncreased += lvl => MysteryGiftWindow.TryShowForCollecting();
 		}
 	}
 

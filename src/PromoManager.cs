@@ -845,7 +845,14 @@ public static class PromoManager
     }
 
     static void LobbyPopupsBeforePromos()
-    {}
+    {
+        // the vip popups go before the promos, the sync one first
+        VipManagerModel vipModel = Brain.instance._vipManagerModel;
+        if (!vipModel.ConditionallyShowVipSyncPopUp())
+        {
+            vipModel.ConditionallyShowDecayWarning();
+        }
+    }
 
     static void LobbyPopupsAfterPromos()
     {

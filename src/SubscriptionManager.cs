@@ -54,6 +54,8 @@ public static class SubscriptionManager
                 _subData.Add(c._sku, c);
             }
         }
+
+        SetupVipData();
     }
 
     private static void SetupVipData()
@@ -64,6 +66,12 @@ public static class SubscriptionManager
         }
         
         _vipLevelSkus.Clear();
+
+        // Each subscription SKU of the promo belongs to the level GetVipLevelForSku gives it.
+        foreach (string sku in _subData.Keys)
+        {
+            Brain.instance._vipManagerModel._vipLevels[GetVipLevelForSku(sku)._levelIndex]._subscriptionSku = sku;
+        }
 
         foreach (VipLevelInfo vipInfo in Brain.instance._vipManagerModel._vipLevels)
         {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// VIP through the start: the bottom bar's VIP button and a tier gained.
+	/// VIP through the start: the bottom bar's VIP button, a tier gained, the subscriptions.
 	/// </summary>
 	public class VipTests : TestEngine
 	{
@@ -31,6 +31,47 @@ namespace Game.Tests
 				Assert.Equal(coins + vip.GetCurrentVipLevelInfo()._vipLevelUpCoinReward * LevelTuningManager.GetCoinMultiplierForLevel() * vip.GetCurrentCoinPackageMultiplier(), (double)DataPersister.instance._data.numCoins, 0);
 				Assert.True(vip.AllThemesUnlocked);
 				Assert.Equal(1.1f, vip.GetCurrentDailyGiftMultiplier(), 3);
+
+				// Zeus unlocks at level 2: it opens at level 1 while all machines are unlocked
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("vip-level-up(Clone)/Root/Close Button"));
+				Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("lobbycard-Zeus(Clone)") != null, 10f));
+				Assert.True(GameStart.Tap("lobbycard-Zeus(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeConfig._id == "Zeus", 60f));
+			});
+		}
+
+		[Fact]
+		public void VipScreenOffersTheSubscriptionsWhosePurchaseIsDeclinedUnpaid()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.RunUntil(() => SubscriptionManager.GetDataForSku("sub2") != null, 30f));
+				Assert.Equal(new[] { "sub1", "sub2", null }, Array.ConvertAll(Brain.instance._vipManagerModel._vipLevels, l => l._subscriptionSku));
+				double coins = (double)DataPersister.instance._data.numCoins;
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/VIP Button"));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("vip-main(Clone)/Subscriptions Button"));
+				Assert.True(GameStart.RunUntil(() => UnityEngine.Object.FindObjectOfType<VipSubscriptionWindow>() != null, 10f));
+				GameStart.Wait(1f);
+				string node = "vip-subscription-window(Clone)/Root/Nodes/vip-subscription-node(Clone)/";
+				Assert.Equal("$4.99 per month", UnityEngine.GameObject.Find(node + "Info/Price").GetComponent<TextBoxProxy>().text);
+				Assert.True(GameStart.Tap(node + "Unlocked/Subscribe Button"));
+				GameStart.Wait(3f);
+				Assert.True(GameStart.Tap("vip-subscription-window(Clone)/Root/Close Button"));
+				GameStart.Wait(1f);
+
+				// the VIP screen's own offer goes through the purchase popup
+				Assert.True(GameStart.Tap("vip-main(Clone)/Subscription/Available/Subscribe Button"));
+				Assert.True(GameStart.Tap("vip-subscription-purchase-popup(Clone)/Root/Buy Button"));
+				GameStart.Wait(3f);
+				Assert.True(GameStart.Tap("vip-subscription-purchase-popup(Clone)/Root/Close Button"));
+				GameStart.Wait(1f);
+				Assert.Null(UnityEngine.GameObject.Find("vip-subscription-purchase-popup(Clone)"));
+				Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
+				Assert.Equal(0, DataPersister.instance._data.numPurchases);
+				Assert.False(SubscriptionManager.HasSubscriptionForSku("sub1"));
 			});
 		}
 	}
