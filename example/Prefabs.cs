@@ -60,6 +60,8 @@ namespace Example
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
+			RegisterCards(footprint);
+			RegisterHeroes(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -395,6 +397,8 @@ namespace Example
 			Build.Child<BigWinFlow>(go, "Big Win");
 			Build.Child<QuestsFlow>(go, "Quests");
 			Build.Child<TournamentPointsFlow>(go, "Tournament Points");
+			Build.Child<TrophyCardsFlow>(go, "Trophy Cards");
+			Build.Child<HeroChestFlow>(go, "Hero Chests");
 			return go;
 		}
 

@@ -47,6 +47,7 @@ public static class CardManagerModel
 	private static bool _initialized;
 	private static bool _gotRandomSpinCards;
 	private static bool _gotTutorialCards;
+	private static double _tutorialSpin;
 
 	static CardManagerModel()
 	{
@@ -471,8 +472,9 @@ public static class CardManagerModel
 	}
 
 	/// <summary>
-	/// Adds one copy of a card; trophies it completes are listed for the grant window, and the
-	/// season is marked complete when its last trophy is.
+	/// Adds one copy of a card; trophies it completes pay their prize into the balance and are
+	/// listed for the grant window (which shows the prize), and the season pays its prize and is
+	/// marked complete when its last trophy is.
 	/// </summary>
 	private static void GrantCard(CollectableCard card)
 	{
@@ -494,11 +496,13 @@ public static class CardManagerModel
 				if (trophy._requiredCards.Contains(number) && IsTrophyCompleted(trophy) && !LastTrophiesCompleted.Contains(trophy))
 				{
 					LastTrophiesCompleted.Add(trophy);
+					Brain.instance._credits.AddCredits(trophy._completionReward);
 				}
 			}
 			if (!seasonWasComplete && IsSeasonComplete)
 			{
 				_justCompletedSeason = true;
+				Brain.instance._credits.AddCredits(GetSeasonPrizeAmount());
 			}
 		}
 	}
@@ -540,7 +544,8 @@ public static class CardManagerModel
 	}
 
 	/// <summary>
-	/// The first time the collection is unlocked, the tutorial cards are given.
+	/// The first time the collection is unlocked, the tutorial cards are given; true for the rest
+	/// of that spin (the tutorial shows once, the cards come with the next grant shown).
 	/// </summary>
 	public static bool GotTutorialCards
 	{
@@ -549,9 +554,10 @@ public static class CardManagerModel
 			if (!_gotTutorialCards && !IsLocked && !Data.genericKeyValueCollection.GetBoolOrDefault(KEY_TUTORIAL_GIVEN, false))
 			{
 				Data.genericKeyValueCollection.Set(KEY_TUTORIAL_GIVEN, true);
+				_tutorialSpin = Data.numSpins;
 				_gotTutorialCards = GetRandomCards(GetInt("tutorialCards", 3), GetString("tutorialDropTable", "tutorial"), true).Count > 0;
 			}
-			return _gotTutorialCards;
+			return _gotTutorialCards && Data.numSpins == _tutorialSpin;
 		}
 	}
 
