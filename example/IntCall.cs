@@ -29,4 +29,33 @@ namespace Example
 			call._argument = argument;
 		}
 	}
+
+	/// <summary>
+	/// A button's click call to the game's manager of a type in the scene (the UI manager), with
+	/// the method's default arguments, where a prefab's button reaches a manager's window.
+	/// </summary>
+	public class SceneCall : MonoBehaviour
+	{
+		public System.Type _targetType;
+		public string _method;
+
+		void Awake()
+		{
+			GetComponent<Button>().onClick.AddListener(() =>
+			{
+				System.Reflection.MethodInfo method = _targetType.GetMethod(_method);
+				object[] args = new object[method.GetParameters().Length];
+				for (int i = 0; i < args.Length; i++)
+					args[i] = method.GetParameters()[i].DefaultValue;
+				method.Invoke(FindObjectOfType(_targetType), args);
+			});
+		}
+
+		public static void Add(Button button, System.Type targetType, string method)
+		{
+			SceneCall call = button.gameObject.AddComponent<SceneCall>();
+			call._targetType = targetType;
+			call._method = method;
+		}
+	}
 }

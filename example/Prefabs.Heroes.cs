@@ -6,7 +6,8 @@ namespace Example
 	/// <summary>
 	/// Hero collect: the hero window (the collectable card window) with its chests, heroes, extras
 	/// chest and supply run slots, the chest grant and chest collect windows, the hero info and
-	/// feature info windows, and the bottom bar's heroes button that opens it.
+	/// feature info windows, and the bottom bar's heroes and cards buttons that open it and its
+	/// recycle button that opens the trophy cards' recycle screen.
 	/// </summary>
 	public static partial class Prefabs
 	{
@@ -24,6 +25,8 @@ namespace Example
 			bar._heroesButton = heroes.transform;
 			Build.Set(bar, "_cardCollectionLockIcon", Build.Child(heroes.gameObject, "Lock").transform);
 			Build.Set(bar, "_cardCollectionTooltipParent", Build.Child(heroes.gameObject, "Tooltip").transform);
+			PersistentCall.Add(Button(bar.gameObject, "Cards Button").GetComponent<Button>(), bar, "ShowCollectableCardWindow");
+			SceneCall.Add(Button(bar.gameObject, "Recycle Button").GetComponent<Button>(), typeof(global::UiManager), "ShowTrophyCardRecycleWindow");
 
 			ChestGrant(footprint.heroChestGrantWindow, tuning);
 			HeroView view = HeroCard(tuning, pd);

@@ -1,0 +1,92 @@
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Trophy cards and hero chests through the start.
+	/// </summary>
+	public class CardsTests : TestEngine
+	{
+		const string Spin = "Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button";
+
+		static void EnterMachineAtLevel5()
+		{
+			Assert.True(GameStart.Boot());
+			GameStart.Command("set level 5");
+			Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+			Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
+		}
+
+		[Fact]
+		public void TheConsoleAndASpinGiveCardsAndACompletedTrophyPaysIntoTheBalance()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				GameStart.Command("set level 5");
+				// every card of trophy 1 but card 1, then card 1: the window shows the cards, then the trophy
+				GameStart.Command("give partial trophies 1");
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-grant-window(Clone)/Root/Card Panel/Buttons/Continue Button") != null, 30f));
+				Assert.Equal(2, GameObject.Find("trophy-card-grant-window(Clone)/Root/Card Panel/Cards").GetComponentsInChildren<CollectableCardPrefab>().Length);
+				GameStart.Wait(3f);
+				Assert.True(GameStart.Tap("trophy-card-grant-window(Clone)/Root/Card Panel/Buttons/Continue Button"));
+				Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow(), 30f));
+				double coins = (double)DataPersister.instance._data.numCoins;
+				GameStart.Command("give cards 1");
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-grant-window(Clone)") != null, 30f));
+				GameStart.Wait(3f);
+				Assert.True(GameStart.Tap("trophy-card-grant-window(Clone)/Root/Card Panel/Buttons/Continue Button"));
+				GameStart.Wait(2f);
+				Assert.Equal("Lawman", GameObject.Find("trophy-card-grant-window(Clone)/Root/Trophy Panel/Name").GetComponent<TextBoxProxy>().text);
+				Assert.True(GameStart.Tap("trophy-card-grant-window(Clone)/Root/Trophy Panel/Continue Button"));
+				Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow() && !CreditBalance.instanceTotalCredits._uiIsUpdating, 30f));
+				Assert.Equal(coins + 50000, (double)DataPersister.instance._data.numCoins);
+				Assert.Equal((double)DataPersister.instance._data.numCoins, (double)CreditBalance.instanceTotalCredits._actualCredits);
+
+				// the first spin past the unlock level gives the tutorial cards
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
+				Assert.True(GameStart.Tap(Spin));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-tutorial(Clone)/Root/Close Button") != null, 60f));
+				Assert.True(DataPersister.instance._data._collectedCards.Count >= 6);
+			});
+		}
+
+		[Fact]
+		public void ASpinEarnsAChestThatTheHeroWindowOpensIntoAHero()
+		{
+			Fresh.Run(() =>
+			{
+				EnterMachineAtLevel5();
+				// what the debug button "Force Random Spin Chest" sets
+				HeroCollectDataCollector.instance._tuningObject._forceRandomSpinChest = true;
+				Assert.True(GameStart.Tap(Spin));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-tutorial(Clone)/Root/Close Button") != null, 60f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("trophy-card-tutorial(Clone)/Root/Close Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("hero-chest-grant-window(Clone)/Root/Continue Button") != null, 30f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("hero-chest-grant-window(Clone)/Root/Continue Button"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Idle && !WindowManager.instance.IsShowingWindow(), 60f));
+				int chests;
+				HeroCollectPersistedData pd = HeroCollectDataCollector.instance._pdObject;
+				Assert.True(pd.HasChestsAvailable(out chests, false, false));
+				ChestType type = ChestType.Silver;
+				while (pd.GetChestCount(type) == 0)
+					type++;
+
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Heroes Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("collectable-card-window(Clone)/Root/Chests/" + type) != null, 30f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("collectable-card-window(Clone)/Root/Chests/" + type));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("collect-chest-window(Clone)/Root/Close Button") != null, 30f));
+				Assert.Equal(0, pd.GetChestCount(type));
+				Assert.NotEmpty(DataPersister.instance._data.heroCollectData);
+				Assert.True(GameStart.Tap("collect-chest-window(Clone)/Root/Close Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("collect-chest-window(Clone)") == null, 30f));
+			});
+		}
+	}
+}
