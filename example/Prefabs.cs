@@ -62,6 +62,7 @@ namespace Example
 			RegisterVip(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
+			RegisterMastery(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
