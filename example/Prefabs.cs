@@ -60,6 +60,10 @@ namespace Example
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
+			RegisterDialogs(footprint);
+			RegisterSaves(footprint);
+			RegisterBonus(footprint);
+			RegisterThemes(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);
@@ -352,7 +356,20 @@ namespace Example
 				reels._Reels[i] = new ReelsConfig.Reel();
 			reels._SlotMachineExtras._objects = new[] { ui };
 			global::ReelsConfigData data = Prefab(name).AddComponent<global::ReelsConfigData>();
-			data._configs = new[] { reels };
+			data._configs = new[] { reels, Layout(ReelsConfig.ReelsConfiguration.Reels4x5, 4, 5, ui), Layout(ReelsConfig.ReelsConfiguration.Reels3x3, 3, 3, ui),
+				Layout(ReelsConfig.ReelsConfiguration.Reels5x5, 5, 5, ui), Layout(ReelsConfig.ReelsConfiguration.Reels3x6, 3, 6, ui), Layout(ReelsConfig.ReelsConfiguration.Reels4x6, 4, 6, ui) };
+		}
+
+		/// <summary>A layout of rows by reels, with the machine UI as its extra.</summary>
+		static ReelsConfig Layout(ReelsConfig.ReelsConfiguration configuration, int rows, int numReels, GameObject ui)
+		{
+			ReelsConfig reels = new ReelsConfig();
+			reels._configuration = configuration;
+			reels._Reels = new ReelsConfig.Reel[numReels];
+			for (int i = 0; i < numReels; i++)
+				reels._Reels[i] = new ReelsConfig.Reel { _NumSymbolsVisible = rows };
+			reels._SlotMachineExtras._objects = new[] { ui };
+			return reels;
 		}
 
 		/// <summary>
@@ -452,6 +469,22 @@ namespace Example
 			balance._textBox = text;
 			balance._coinTarget = go.transform;
 			return balance;
+		}
+
+		/// <summary>
+		/// A window as the game's windows are saved: the component on the prefab and a root with
+		/// its canvas and canvas group, which the window shows and hides.
+		/// </summary>
+		static T Window<T>(string name) where T : WindowV2
+		{
+			GameObject go = Prefab(name, true);
+			GameObject root = Build.Child(go, "Root");
+			root.AddComponent<Canvas>();
+			CanvasGroup group = root.AddComponent<CanvasGroup>();
+			T window = go.AddComponent<T>();
+			window._root = root.transform;
+			window._rootCg = group;
+			return window;
 		}
 
 		/// <summary>A button as the game wraps it: a UI button under the game's wrapper.</summary>

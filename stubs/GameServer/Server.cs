@@ -215,6 +215,8 @@ namespace GameServer
 		{
 			if (path.StartsWith("/versions/"))
 				return ServerDataText("versions/" + Path.GetFileNameWithoutExtension(path));
+			if (path.StartsWith("/packages/") || path.StartsWith("/promos-2/"))
+				return Package(path);
 			if (path.StartsWith("/leaderboard/"))
 				return Leaderboard(path.Substring("/leaderboard".Length), form, query);
 			switch (path)
@@ -246,8 +248,9 @@ namespace GameServer
 				case "/friend/savefriendinvites":
 				case "/utd/user":
 				case "/utd/events":
-				case "/personalpromo/adddatehouroffset":
 					return "0";
+				case "/personalpromo/adddatehouroffset":
+					return HourOffset(query);
 			}
 			return null;
 		}
@@ -268,7 +271,7 @@ namespace GameServer
 			bool wantTuning = body[idx++] != 0;
 			bool wantPromos = body[idx++] != 0;
 			bool wantPiggyBank = body[idx++] != 0;
-			idx++; // first save
+			bool firstSave = body[idx++] != 0;
 			bool wantTournaments = body[idx++] != 0;
 			bool wantGifts = body[idx++] != 0;
 			string spinsTheme = null;
@@ -308,7 +311,7 @@ namespace GameServer
 			}
 
 			string knownGuid;
-			if (string.IsNullOrEmpty(guid) && _guidByDevice.TryGetValue(deviceId, out knownGuid) && _saves.ContainsKey(knownGuid))
+			if (string.IsNullOrEmpty(guid) && firstSave && _guidByDevice.TryGetValue(deviceId, out knownGuid) && _saves.ContainsKey(knownGuid))
 			{
 				StoredSave existing = _saves[knownGuid];
 				response.saveVersion = existing.Version;
@@ -322,9 +325,11 @@ namespace GameServer
 					response.gr = NewGuidResponse(guid, false, deviceId, null, 0);
 				}
 				StoredSave stored;
-				if (_saves.TryGetValue(guid, out stored) && version < stored.Version)
+				if (_saves.TryGetValue(guid, out stored) && version + 1 < stored.Version)
 				{
 					response.saveVersion = -2;
+					if (firstSave)
+						response.gr = NewGuidResponse(guid, true, deviceId, stored.Checksum + stored.Json, 0);
 				}
 				else
 				{
@@ -332,6 +337,7 @@ namespace GameServer
 					_saves[guid] = stored;
 					_guidByDevice[deviceId] = guid;
 					response.saveVersion = stored.Version;
+					StoreSaves();
 				}
 			}
 
@@ -443,6 +449,7 @@ namespace GameServer
 			}
 			if (!string.IsNullOrEmpty(snId))
 				_guidBySnId[snId] = guid;
+			StoreSaves();
 			return GuidReply(guid, false, deviceId, null, 0);
 		}
 
