@@ -11,10 +11,10 @@ namespace Game.Tests
 	{
 		const string Spin = "Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button";
 
-		static void EnterMachineAtLevel5()
+		static void EnterMachineAtLevel10()
 		{
 			Assert.True(GameStart.Boot());
-			GameStart.Command("set level 5");
+			GameStart.Command("set level 10");
 			Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 			Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
 		}
@@ -25,7 +25,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
-				GameStart.Command("set level 5");
+				GameStart.Command("set level 10");
 				// every card of trophy 1 but card 1, then card 1: the window shows the cards, then the trophy
 				GameStart.Command("give partial trophies 1");
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-grant-window(Clone)/Root/Card Panel/Buttons/Continue Button") != null, 30f));
@@ -59,7 +59,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				EnterMachineAtLevel5();
+				EnterMachineAtLevel10();
 				// what the debug button "Force Random Spin Chest" sets
 				HeroCollectDataCollector.instance._tuningObject._forceRandomSpinChest = true;
 				Assert.True(GameStart.Tap(Spin));
