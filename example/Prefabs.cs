@@ -66,6 +66,9 @@ namespace Example
 			RegisterThemes(footprint);
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
+			RegisterCards(footprint);
+			RegisterHeroes(footprint);
+			RegisterMastery(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -414,6 +417,8 @@ namespace Example
 			Build.Child<BigWinFlow>(go, "Big Win");
 			Build.Child<QuestsFlow>(go, "Quests");
 			Build.Child<TournamentPointsFlow>(go, "Tournament Points");
+			Build.Child<TrophyCardsFlow>(go, "Trophy Cards");
+			Build.Child<HeroChestFlow>(go, "Hero Chests");
 			return go;
 		}
 
