@@ -13,13 +13,15 @@ namespace Example
 	public class PersistentCall : MonoBehaviour
 	{
 		public Component _target;
+		public Type _targetType;
 		public string _method;
 
 		void Awake()
 		{
 			Component target = _target;
-			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, null));
+			Type type = target != null ? target.GetType() : _targetType;
+			MethodInfo method = type.GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target != null ? target : FindObjectOfType(type), null));
 		}
 
 		/// <summary>Makes a click on the button call target's method (public, no arguments).</summary>
@@ -27,6 +29,17 @@ namespace Example
 		{
 			PersistentCall call = button.gameObject.AddComponent<PersistentCall>();
 			call._target = target;
+			call._method = method;
+		}
+
+		/// <summary>
+		/// Makes a click call the method of the live T (one that another prefab or the scene
+		/// holds, as the game's managers are), found when the button is clicked.
+		/// </summary>
+		public static void Add<T>(Button button, string method) where T : Component
+		{
+			PersistentCall call = button.gameObject.AddComponent<PersistentCall>();
+			call._targetType = typeof(T);
 			call._method = method;
 		}
 	}

@@ -78,6 +78,7 @@ namespace Example
 			WindowManager windowManager = windows.AddComponent<WindowManager>();
 			windowManager._backClickBlock = backClick;
 			windowManager._backClickButton = backClickButton;
+			PersistentCall.Add(backClickButton, windowManager, "BlackLayerClicked");
 
 			GameObject eventSystem = Build.SceneObject("EventSystem");
 			eventSystem.AddComponent<EventSystem>();

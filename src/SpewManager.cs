@@ -58,16 +58,17 @@ public class SpewManager : MonoBehaviour
     #region Coins
 
     /// <summary>
-    /// Coins fly for delay seconds from origin (plus the offset) to target (the balance's coin
-    /// target when zero) while the balance counts win up over the same time (a win of 0 is only
-    /// the flight, for amounts the caller has already added). With playSound the coin loop sound
-    /// plays meanwhile.
+    /// Coins fly from origin (plus the offset) to target (the balance's coin target when zero),
+    /// the last one landing by delay seconds, while the balance counts win up over delay seconds
+    /// (a win of 0 is only the flight, for amounts the caller has already added); once the
+    /// count-up ends the machine takes its next spin if its own rules want one (auto-spin, free
+    /// spins, a tap on spin meanwhile). With playSound the coin loop sound plays meanwhile.
     /// </summary>
     public void SpewCoinsLoop(float delay, Transform origin, Vector3 originOffsetSourceTransform, CreditBalance currentCreditsObject, Vector3 target, double win = 0, bool usingPowerUpCoins = false, bool fromSpecialOffer = false, string popParameter = "", bool playSound = true)
     {
         if (currentCreditsObject != null && win > 0)
         {
-            currentCreditsObject.AddCredits(win, false, false, CreditBalanceModel.Giver.SlotMachineWin, popParameter ?? string.Empty, 0, delay);
+            currentCreditsObject.AddCredits(win, false, false, CreditBalanceModel.Giver.SlotMachineWin, popParameter ?? string.Empty, 0, delay, false, true);
         }
         if (_disabling)
         {
@@ -109,13 +110,13 @@ public class SpewManager : MonoBehaviour
     {
         _coinsLoopRunning = true;
         float interval = 1f / Mathf.Max(1f, _coinsPerSecond);
-        float elapsed = 0f;
-        while (elapsed < time)
+        float end = Time.time + time - _flightTime;
+        do
         {
             Fly(_coinPrefab, from, to, _flightTime, null);
             yield return new WaitForSeconds(interval);
-            elapsed += interval;
         }
+        while (Time.time < end);
         _coinsLoopRunning = false;
     }
 

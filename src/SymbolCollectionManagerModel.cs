@@ -925,6 +925,11 @@ public class SymbolCollectionManagerModel
 				return;
 		}
 
+		// Before a first spin no bet is recorded: the boards are paid at the bet the machine will take.
+		if (_model._lastBetAmount == 0)
+		{
+			_model._lastBetAmount = _model.GetBetAmount();
+		}
 		int start = NextServerSpinIndex();
 		for (int i = start; i < start + MAX_FORCED_WIN_SERVER_SCAN; i++)
 		{

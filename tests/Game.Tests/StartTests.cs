@@ -23,11 +23,17 @@ namespace Game.Tests
 				Assert.Equal(coins + 500, (double)DataPersister.instance._data.numCoins);
 
 				Assert.True(GameStart.Tap("reward-dialog(Clone)/Root/Collect Button"));
-				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
-
-				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
-				Assert.Equal(UiState.SlotMachine, UiManager.instance._state);
+				// a first session's lobby tutorial: its first step counts the coins up, a tap beside
+				// it closes it and opens the first machine, whose tutorial a tap beside it closes
+				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueLobbyTutorial>() != null, 30f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("ftuelobby-tutorial(Clone)/Root/Overlay Button"));
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null, 60f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.SlotMachine && !WindowManager.instance.IsShowingWindow(), 30f));
 
 				// two spins as a player taps them: each takes the bet, pays the win the game computes
 				// and brings the machine back to Idle
