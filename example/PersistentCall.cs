@@ -13,15 +13,16 @@ namespace Example
 	public class PersistentCall : MonoBehaviour
 	{
 		public Component _target;
-		public Type _targetType;
 		public string _method;
+		public UnityEngine.Object _argument;
 
 		void Awake()
 		{
 			Component target = _target;
-			Type type = target != null ? target.GetType() : _targetType;
-			MethodInfo method = type.GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target != null ? target : FindObjectOfType(type), null));
+			UnityEngine.Object argument = _argument;
+			Type[] types = argument != null ? new[] { argument.GetType() } : Type.EmptyTypes;
+			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, types, null);
+			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, argument != null ? new object[] { argument } : null));
 		}
 
 		/// <summary>Makes a click on the button call target's method (public, no arguments).</summary>
@@ -32,15 +33,11 @@ namespace Example
 			call._method = method;
 		}
 
-		/// <summary>
-		/// Makes a click call the method of the live T (one that another prefab or the scene
-		/// holds, as the game's managers are), found when the button is clicked.
-		/// </summary>
-		public static void Add<T>(Button button, string method) where T : Component
+		/// <summary>Makes a click call target's method with the one object argument the saved call names.</summary>
+		public static void Add(Button button, Component target, string method, UnityEngine.Object argument)
 		{
-			PersistentCall call = button.gameObject.AddComponent<PersistentCall>();
-			call._targetType = typeof(T);
-			call._method = method;
+			Add(button, target, method);
+			button.GetComponent<PersistentCall>()._argument = argument;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: answers the game's requests on 127.0.0.1 at a free port, keeps the saves it is sent and serves the tuning the project ships, speaking the game's protocol through the game's own message classes.
+// Stand-in for the game's server: answers the game's requests on 127.0.0.1 at a free port, keeps the saves it is sent and serves the tuning the project ships (it accepts each set of save changes sent to /verify without replaying it on the save), speaking the game's protocol through the game's own message classes.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -214,9 +214,11 @@ namespace GameServer
 		private string Answer(string path, byte[] body, NameValueCollection form, NameValueCollection query)
 		{
 			if (path.StartsWith("/versions/"))
-				return "0,0";
+				return ServerDataText("versions/" + Path.GetFileNameWithoutExtension(path));
+			if (path.StartsWith("/packages/") || path.StartsWith("/promos-2/"))
+				return Package(path);
 			if (path.StartsWith("/leaderboard/"))
-				return Leaderboard(path.Substring("/leaderboard".Length), form);
+				return Leaderboard(path.Substring("/leaderboard".Length), form, query);
 			switch (path)
 			{
 				case "/time":
@@ -246,8 +248,9 @@ namespace GameServer
 				case "/friend/savefriendinvites":
 				case "/utd/user":
 				case "/utd/events":
-				case "/personalpromo/adddatehouroffset":
 					return "0";
+				case "/personalpromo/adddatehouroffset":
+					return HourOffset(query);
 			}
 			return null;
 		}
@@ -267,8 +270,8 @@ namespace GameServer
 			int idx = 13;
 			bool wantTuning = body[idx++] != 0;
 			bool wantPromos = body[idx++] != 0;
-			idx++; // piggy bank: no piggy bank data is shipped
-			idx++; // first save
+			bool wantPiggyBank = body[idx++] != 0;
+			bool firstSave = body[idx++] != 0;
 			bool wantTournaments = body[idx++] != 0;
 			bool wantGifts = body[idx++] != 0;
 			string spinsTheme = null;
@@ -308,7 +311,7 @@ namespace GameServer
 			}
 
 			string knownGuid;
-			if (string.IsNullOrEmpty(guid) && _guidByDevice.TryGetValue(deviceId, out knownGuid) && _saves.ContainsKey(knownGuid))
+			if (string.IsNullOrEmpty(guid) && firstSave && _guidByDevice.TryGetValue(deviceId, out knownGuid) && _saves.ContainsKey(knownGuid))
 			{
 				StoredSave existing = _saves[knownGuid];
 				response.saveVersion = existing.Version;
@@ -322,9 +325,11 @@ namespace GameServer
 					response.gr = NewGuidResponse(guid, false, deviceId, null, 0);
 				}
 				StoredSave stored;
-				if (_saves.TryGetValue(guid, out stored) && version < stored.Version)
+				if (_saves.TryGetValue(guid, out stored) && version + 1 < stored.Version)
 				{
 					response.saveVersion = -2;
+					if (firstSave)
+						response.gr = NewGuidResponse(guid, true, deviceId, stored.Checksum + stored.Json, 0);
 				}
 				else
 				{
@@ -332,17 +337,22 @@ namespace GameServer
 					_saves[guid] = stored;
 					_guidByDevice[deviceId] = guid;
 					response.saveVersion = stored.Version;
+					StoreSaves();
 				}
 			}
 
 			if (wantTuning)
 				response.t = Tuning();
 			if (wantPromos)
-				response.p = new PromoInfo[0];
+				response.p = Promos();
+			if (wantPiggyBank)
+				response.b = PiggyBank(save);
 			if (wantTournaments)
-				response.tl = new Tournament[0];
+				response.tl = TournamentList(guid, 0);
 			if (wantGifts)
 				response.gi = new FreeGiftResponse { freeGifts = new List<FreeGifts>() };
+			if (wantGifts)
+				TournamentGifts(guid, response.gi);
 			if (wantQuests)
 				response.ql = ShippedText("quests");
 			if (spinsTheme != null)
@@ -439,6 +449,7 @@ namespace GameServer
 			}
 			if (!string.IsNullOrEmpty(snId))
 				_guidBySnId[snId] = guid;
+			StoreSaves();
 			return GuidReply(guid, false, deviceId, null, 0);
 		}
 
@@ -464,7 +475,7 @@ namespace GameServer
 			return JsonWriter.Serialize(response);
 		}
 
-		/// <summary>Accepts a set of save changes: the reply confirms the last change id it was sent.</summary>
+		/// <summary>Accepts a set of save changes unchecked: the reply confirms the last change id it was sent.</summary>
 		private string Verify(byte[] body)
 		{
 			PersistedDataChangeSet changes = EncryptedMessage.DecryptMessage<PersistedDataChangeSet>(Encoding.UTF8.GetString(body));
@@ -478,42 +489,6 @@ namespace GameServer
 			response.rid = changes.rid;
 			response.SetHash();
 			return JsonWriter.Serialize(response);
-		}
-
-		/// <summary>No tournaments run here: lists are empty and a posted score is taken as final.</summary>
-		private static string Leaderboard(string api, NameValueCollection form)
-		{
-			switch (api)
-			{
-				case "/postscorefinal":
-					TournamentUserScore score = new TournamentUserScore();
-					score.guid = form["g"];
-					score.key = form["k"];
-					score.score = Double(form["s"]);
-					score.final = true;
-					score.rid = Int(form["rid"]);
-					score.SetHash();
-					return JsonWriter.Serialize(score);
-				case "/postscore":
-					LeaderboardResponse board = new LeaderboardResponse();
-					board.p = Double(form["s"]);
-					board.l = new LeaderboardRank[0];
-					return JsonWriter.Serialize(board);
-				case "/postprogressivescore":
-					ProgressiveTournamentResponse progressive = new ProgressiveTournamentResponse();
-					progressive.n = form["k"];
-					progressive.p = Double(form["s"]);
-					progressive.t = new Tournament[0];
-					return JsonWriter.Serialize(progressive);
-				case "/list":
-				case "/myscores":
-				case "/scores":
-				case "/payout":
-				case "/payoutwithkey":
-				case "/results":
-					return "[]";
-			}
-			return null;
 		}
 
 		private static int Int(string value)

@@ -1,0 +1,85 @@
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The store, promotions and piggy bank through the start: every purchase is answered unpaid.</summary>
+	public class StoreTests : TestEngine
+	{
+		[Fact]
+		public void BuyButtonsOpenTheStoreWhosePackagesAreDeclinedUnpaid()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.RunUntil(() => PromoManager.GetCoinStorePromo() != null, 30f));
+				Assert.Equal("$0.99", IapManager.instance.GetPriceForSku("coins1"));
+				double coins = (double)DataPersister.instance._data.numCoins;
+				foreach (string button in new[] { "bottom-bar(Clone)/Buy Button", "top-bar(Clone)/Buy Button" })
+				{
+					Assert.True(GameStart.Tap(button));
+					Assert.True(GameStart.RunUntil(() => IAPScreenV2.instance != null && IAPScreenV2.instance._isShown, 10f));
+					Assert.Equal(6, IAPScreenV2.instance._coinPackagesRoot.childCount);
+					for (int i = 0; i < 2; i++)
+					{
+						Assert.True(GameStart.Tap("coin-store(Clone)/Root/Coins/coin-store-package(Clone)/Buy Button"));
+						Assert.True(IAPScreenV2.instance.IsBlocked());
+						Assert.True(GameStart.RunUntil(() => !IAPScreenV2.instance.IsBlocked(), 10f));
+					}
+					Assert.True(GameStart.Tap("coin-store(Clone)/Root/Close Button"));
+					Assert.True(GameStart.RunUntil(() => IAPScreenV2.instance == null, 10f));
+				}
+				Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
+				Assert.Equal(0, DataPersister.instance._data.numPurchases);
+			});
+		}
+
+		[Fact]
+		public void PromosArriveFromTheServerAndTheLobbyShowsTheTilePromo()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.RunUntil(() => PromoManager.GetAllPromos() != null, 30f));
+				GameStart.Command("promo list");
+				Assert.Equal("vip-data", PromoManager.GetVipDataPromo()._id);
+				Assert.Contains(PromoManager.GetActivePromos(), p => p._id == "sale" && p.InActiveTime());
+				Assert.Equal(9.99f, SubscriptionManager.GetDataForSku("sub2").GetIAPPackageData().dollarPrice);
+				GameObject tile = GameObject.Find("Canvas/tiled-lobby(Clone)/Scroll/lobby-promo-tile(Clone)");
+				Assert.Equal("gold-rush", tile.GetComponent<TimedEventQuestPromoTile>().eventName);
+			});
+		}
+
+		[Fact]
+		public void SpinsFillThePiggyBankWhoseWindowShowsTheTotalAndBreakingItIsDeclined()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				SlotMachine machine = SlotMachine.instance;
+				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+				PersistedData data = DataPersister.instance._data;
+				double total = data.piggyBankTotal;
+				Assert.Equal(5000, total);
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
+				total += (double)machine._model._lastBetAmount * 0.1f;
+				Assert.Equal(total, (double)data.piggyBankTotal, 6);
+
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Piggy Bank"));
+				Assert.True(GameStart.RunUntil(() => PiggyBankWindow.instance != null && PiggyBankWindow.instance._isShown, 120f));
+				Assert.Equal("<sprite=0>" + total.ToString("N0"), PiggyBankWindow.instance._coinText.text);
+				double coins = (double)data.numCoins;
+				Assert.True(GameStart.Tap("PiggyBankWindow - mobius(Clone)/Root/Break Button"));
+				GameStart.Wait(3f);
+				Assert.Equal(total, (double)data.piggyBankTotal, 6);
+				Assert.Equal(0, data.piggyBankBreaks);
+				Assert.Equal(coins, (double)data.numCoins);
+			});
+		}
+	}
+}
