@@ -58,6 +58,7 @@ namespace Example
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			RegisterControls(footprint);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
 			RegisterDialogs(footprint);

@@ -74,6 +74,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				Assert.True(GameStart.RunUntil(() => DownloadManager.instance.IsThemeDownloaded(Prefabs.ThemeId), 90f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-" + Prefabs.DownloadThemeId + "(Clone)"));

@@ -24,6 +24,7 @@ namespace Game.Tests
 			{
 				string[] args = Environment.GetEnvironmentVariable(ThemeVariable).Split('|');
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Command("set level 5");
 				GameStart.Wait(2f);
 				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
