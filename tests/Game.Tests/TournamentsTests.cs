@@ -36,6 +36,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				TapWhenUp("Root/top-bar(Clone)/tournament-start-popup(Clone)/Enter Button");
 				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
 				Assert.Equal("showdown-timed", TournamentDataManager._data.key);
@@ -66,6 +67,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				TapWhenUp("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button");
 				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
 				Assert.True(TournamentDataManager.instance.ProgressiveTournamentActive());
