@@ -23,6 +23,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				Assert.False(GameStart.Tap("bottom-bar(Clone)/Daily Gift/Collect Button"));
 				GameStart.Command("change client time 24");
@@ -57,6 +58,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
@@ -91,6 +93,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
 				Brain.instance._xp.IncrementLevel();
@@ -116,10 +119,16 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
+				// the first session's saves asked for gifts: the next save asks again ten minutes on
+				GameStart.Wait(600f);
 				GameStart.Command("change server time 1");
+				Assert.True(GameStart.RunUntil(() => FreeGiftManager.instance._freeGifts.Count == 2, 30f));
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Gift Box Button"));
 				Assert.True(GameStart.RunUntil(() => GiftBoxWindow.instance != null && GiftBoxWindow.instance._viewContent.childCount == 2, 30f));
+				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("gift-box(Clone)/Root/Gifts/gift-box-row(Clone)/Collect Button"));
 				GameStart.Wait(1f);
 				Assert.Equal(coins + 25000, Coins());

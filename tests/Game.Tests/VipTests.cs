@@ -48,6 +48,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				Assert.True(GameStart.RunUntil(() => SubscriptionManager.GetDataForSku("sub2") != null, 30f));
 				Assert.Equal(new[] { "sub1", "sub2", null }, Array.ConvertAll(Brain.instance._vipManagerModel._vipLevels, l => l._subscriptionSku));
 				double coins = (double)DataPersister.instance._data.numCoins;
