@@ -57,6 +57,7 @@ namespace Example
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			RegisterProgression(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -256,6 +257,7 @@ namespace Example
 		{
 			GameObject go = Prefab(new global::GameSettings.LobbySettings().GetLobbyCardResourceName(themeId, null), true);
 			go.AddComponent<Image>();
+			go.AddComponent<ThemeSelectorCard>();
 		}
 
 		/// <summary>The big win banner and coin shower, drawn by the big-text camera.</summary>

@@ -213,7 +213,9 @@ public class DebugButtonsHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets the player's level (experience at the start of it) and refreshes the level bar.
+    /// Sets the player's level as a level change does: the level starts with no experience, the
+    /// machines it reaches are unlocked (the new-game screen shows the last one), the level's
+    /// listeners are told and the level's quest starts.
     /// </summary>
     public static void DebugSetLevel(int level)
     {
@@ -223,15 +225,24 @@ public class DebugButtonsHandler : MonoBehaviour
         }
         PersistedData pd = DataPersister.instance._data;
         pd.xpLevel = level;
+        pd.xpAmount = 0;
+        pd.currentQuestPercent = 0;
         if (ExpManager.instance != null && ExpManager.instance._model != null)
         {
             ExpManagerModel xp = ExpManager.instance._model;
-            pd.xpAmount = xp.GetExpForLevel(level - 1);
             xp.RestoreFromDataPersister(pd);
             ExpManager.instance.ResetBar(true);
+            xp.OnLevelIncreased((int)pd.xpLevel);
         }
+        SlotMachineLobbyConfig newTheme;
+        Brain.instance._keyManager.UnlockThemesOnLevelUp(out newTheme);
+        if (newTheme != null)
+        {
+            UiManager.instance.ShowNewGameUnlocked(newTheme);
+        }
+        QuestManager.instance.StartQuestForLevel();
         DataPersister.instance.SaveData();
-        FC.Debug.Log("DebugButtonsHandler: level set to " + level);
+        FC.Debug.Log("DebugButtonsHandler: level set to " + pd.xpLevel);
     }
 
     /// <summary>

@@ -169,8 +169,12 @@ public class ExpManagerModel
 		OnLevelIncreased(_expLevel);
 	}
 
+	/// <summary>
+	/// Tells the level listeners, and the bar, which shows the saved level.
+	/// </summary>
 	public void OnLevelIncreased(int level)
 	{
+		_view.ResetBar(false);
 		if (_onLevelIncreased != null)
 		{
 			_onLevelIncreased(level);

@@ -66,8 +66,8 @@ public class KeyManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unlocks every machine that needs only a level the player has now reached. newTheme is the
-	/// last one unlocked, or null when none was.
+	/// Unlocks every machine whose unlock level the player has now reached (also those keys could
+	/// have unlocked sooner). newTheme is the last one unlocked, or null when none was.
 	/// </summary>
 	public void UnlockThemesOnLevelUp(out SlotMachineLobbyConfig newTheme)
 	{
@@ -76,7 +76,7 @@ public class KeyManager : MonoBehaviour
 		foreach (ThemeSpecificSettings setting in GameSettings.instance._themeSpecificSettings)
 		{
 			if (setting == null || setting._theme == null
-				|| !setting.RequiresLevel() || setting.RequiresKeys()
+				|| !setting.RequiresLevel()
 				|| setting._unlockLevel > level
 				|| setting._theme._TagType == ThemeSelectorTags.TagType.ComingSoon
 				|| DataPersister.instance._data.unlockedMachines.Contains(setting._theme._id))
@@ -89,7 +89,7 @@ public class KeyManager : MonoBehaviour
 		}
 	}
 
-	private int GetUnlockKeys(string themeId)
+	public int GetUnlockKeys(string themeId)
 	{
 		foreach (ThemeSpecificSettings setting in GameSettings.instance._themeSpecificSettings)
 		{

@@ -377,7 +377,7 @@ public class UILobby : MonoBehaviour
         SelectTheme(themeId, true, 0f, _nextThemeImmediately, _nextThemeTournament, false, null);
     }
 
-    bool IsThemeLocked(string themeId)
+    public bool IsThemeLocked(string themeId)
     {
         if (GameSettings.instance == null || GameSettings.instance._allThemesUnlocked || DataPersister.instance == null || DataPersister.instance._data == null)
         {

@@ -16,6 +16,11 @@ public class UITileNew : MonoBehaviour, IPointerClickHandler
 	public TextBoxProxy _statusText;
 
 	/// <summary>
+	/// The window a tap on a locked theme opens, which offers its unlock.
+	/// </summary>
+	public KeyManagerWindow _keyManagerWindowPrefab;
+
+	/// <summary>
 	/// Set by a loading trigger to load the art on a later frame instead of at once.
 	/// </summary>
 	public bool _addToQueue;
@@ -74,10 +79,48 @@ public class UITileNew : MonoBehaviour, IPointerClickHandler
 			return;
 		}
 
+		if (UILobby.instance.IsThemeLocked(_theme._id))
+		{
+			ShowUnlockWindow();
+			return;
+		}
+
 		_handlingMachineClick = true;
 		DownloadStatus(0);
 		UILobby.instance.SelectTheme(_theme._id, true, 0f, false, false, true, DownloadStatus);
 		_handlingMachineClick = false;
+	}
+
+	/// <summary>
+	/// Opens the unlock window for this tile's theme: the keys it costs when the player has them
+	/// (a tap on unlock spends them and enters the theme), otherwise the locked panel with the
+	/// purchase that unlocks it.
+	/// </summary>
+	private void ShowUnlockWindow()
+	{
+		if (!UiManager.instance.PrepareShowingFullscreenWindow())
+		{
+			return;
+		}
+		KeyManager keyManager = Brain.instance._keyManager;
+		int cost = keyManager.GetUnlockKeys(_theme._id);
+		ThemeSelectorCard card = _card.GetComponent<ThemeSelectorCard>();
+		KeyManagerWindow window = Instantiate(_keyManagerWindowPrefab);
+		window._themeId = _theme._id;
+		window._sender = this;
+		if (cost > 0 && keyManager._keys >= cost)
+		{
+			window.OnBuy = w =>
+			{
+				keyManager.UnlockTheme(_theme._id, () => UiManager.instance.EnterThemeDelayed(this), false);
+				w.AnimationIsCompleted();
+			};
+			window.SetFromPrefab(cost, card);
+		}
+		else
+		{
+			window.SetLocked(cost, card, "MACHINE LOCKED");
+		}
 	}
 
 	/// <summary>

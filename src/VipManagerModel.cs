@@ -617,7 +617,7 @@ public class VipManagerModel
 
     public float GetXpMultiplierForVipLevel(int level)
     {
-        return -1;
+        return _vipLevels[level]._vipPointLevelUpMultiplier;
     }
 
     public float GetCurrentXpMultiplier()

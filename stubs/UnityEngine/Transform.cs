@@ -180,20 +180,22 @@ namespace UnityEngine
             return _children[index];
         }
 
+        // As Unity's: a path goes down every child of the name until the whole path is found.
         public Transform Find(string n)
         {
             if (n == null) return null;
-            Transform current = this;
-            foreach (string part in n.Split('/'))
+            n = n.Trim('/');
+            if (n.Length == 0) return this;
+            int slash = n.IndexOf('/');
+            string part = slash < 0 ? n : n.Substring(0, slash);
+            foreach (Transform c in _children)
             {
-                if (part.Length == 0) continue;
-                Transform next = null;
-                foreach (Transform c in current._children)
-                    if (c.name == part) { next = c; break; }
-                if (next == null) return null;
-                current = next;
+                if (c.name != part) continue;
+                if (slash < 0) return c;
+                Transform found = c.Find(n.Substring(slash + 1));
+                if (found != null) return found;
             }
-            return current;
+            return null;
         }
 
         public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }

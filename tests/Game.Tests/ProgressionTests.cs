@@ -1,0 +1,92 @@
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Quests, levels and machine unlocks, daily challenges and timed event quests, through the start.
+	/// </summary>
+	public class ProgressionTests : TestEngine
+	{
+		const string Spin = "Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button";
+		const string FrontierCard = "Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-Frontier(Clone)";
+
+		static bool Active(string path)
+		{
+			return GameObject.Find(path) != null;
+		}
+
+		[Fact]
+		public void SpinsCompleteTwoQuestsWhoseRewardWindowPaysAndStartsTheNext()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				SlotMachine machine = SlotMachine.instance;
+				PersistedData pd = DataPersister.instance._data;
+				for (int level = 1; level <= 2; level++)
+				{
+					Quest quest = QuestManager.instance.GetCurrentQuest();
+					Assert.Equal(level, quest._level);
+					double expected = 0;
+					while (!Active("quest-reward-screen(Clone)"))
+					{
+						Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+						double progress = quest._progress;
+						expected = (double)pd.numCoins;
+						Assert.True(GameStart.Tap(Spin));
+						Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)"), 60f));
+						Assert.Equal(progress + 1, quest._progress);
+					}
+					expected += machine._model._currentSpinResultSummary._totalPayout - (double)machine._model._lastBetAmount + quest.GetCoinWinnings();
+					Assert.True(GameStart.RunUntil(() => Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 30f));
+					Assert.Equal(expected, (double)pd.numCoins);
+					Assert.Equal(level + 1, (int)pd.xpLevel);
+					Assert.Equal("Level " + (level + 1), ExpManager.instance._levelText.text);
+
+					Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
+					Assert.True(GameStart.RunUntil(() => Active("quest-overview-screen(Clone)/Root/Overlay Button"), 30f));
+					Assert.True(GameStart.Tap("quest-overview-screen(Clone)/Root/Overlay Button"));
+					Assert.True(GameStart.RunUntil(() => QuestManager.instance.GetCurrentQuest()._level == level + 1 && machine._state == SlotMachine.State.Idle, 30f));
+				}
+			});
+		}
+
+		[Fact]
+		public void ALockedTileOffersTheUnlockAndALevelUpUnlocksItsMachine()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				PersistedData pd = DataPersister.instance._data;
+				GameStart.Command("set level abc");
+				GameStart.Wait(1f);
+				Assert.Equal(1, (int)pd.xpLevel);
+
+				pd.keys = 2;
+				Assert.True(GameStart.Tap(FrontierCard));
+				Assert.True(GameStart.RunUntil(() => Active("key-manager-window(Clone)/Panel/Unlocked/Unlock Button"), 10f));
+				Assert.Equal("2", KeyManagerWindow.instance._keyCountText.text);
+				Assert.True(GameStart.Tap("key-manager-window(Clone)/Panel/Close Button"));
+				Assert.True(GameStart.RunUntil(() => KeyManagerWindow.instance == null, 10f));
+				Assert.DoesNotContain(Prefabs.LockedThemeId, pd.unlockedMachines);
+
+				GameStart.Command("set level 3");
+				GameStart.Wait(1f);
+				Assert.Equal(3, (int)pd.xpLevel);
+				Assert.Equal(0, (double)pd.xpAmount);
+				Assert.Contains(Prefabs.LockedThemeId, pd.unlockedMachines);
+				Assert.Equal(3, QuestManager.instance.GetCurrentQuest()._level);
+				Assert.True(GameStart.RunUntil(() => Active("new-game-unlocked-screen(Clone)/Root/Close Button"), 10f));
+				Assert.True(GameStart.Tap("new-game-unlocked-screen(Clone)/Root/Close Button"));
+
+				Assert.True(GameStart.Tap(FrontierCard));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == Prefabs.LockedThemeId, 60f));
+				Assert.Equal(2, pd.keys);
+			});
+		}
+	}
+}
