@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -58,19 +57,6 @@ namespace Example
 			Button button = Build.Child<Button>(parent, name);
 			button.gameObject.AddComponent<Image>();
 			PersistentCall.Add(button, target, method);
-			return button;
-		}
-
-		/// <summary>A button whose click calls target's method with one argument (an object or an int).</summary>
-		static Button ButtonWith(GameObject parent, string name, Component target, string method, object argument)
-		{
-			Button button = Build.Child<Button>(parent, name);
-			button.gameObject.AddComponent<Image>();
-			PersistentArgumentCall call = button.gameObject.AddComponent<PersistentArgumentCall>();
-			call._target = target;
-			call._method = method;
-			call._object = argument as Object;
-			call._int = argument is int ? (int)argument : 0;
 			return button;
 		}
 
@@ -182,8 +168,9 @@ namespace Example
 			GenericAnimation animation = Animation(root, new[] { "QuestComplete", "LevelBar", "MoveDown", "ShowPrize" }, new[] { 0.2f, 0.4f, 1.2f, 1.5f });
 			animation._eventListener = animation.gameObject.AddComponent<AnimationEventsListener>();
 			Build.Set(screen, "_animator", animation);
-			Button chest = ButtonWith(root, "Chest Button", screen, "OnChestClicked", null);
-			chest.GetComponent<PersistentArgumentCall>()._object = chest;
+			Button chest = Build.Child<Button>(root, "Chest Button");
+			chest.gameObject.AddComponent<Image>();
+			ArgumentCall.Add(chest, screen, "OnChestClicked", chest);
 		}
 
 		/// <summary>
@@ -243,10 +230,9 @@ namespace Example
 				global::QuestDifficultyWindow.QuestInfo info = new global::QuestDifficultyWindow.QuestInfo();
 				info._diffictultyText = Build.Text(tier, "Difficulty");
 				info._betText = Build.Text(tier, "Bet");
-				info._selectable = ButtonWith(tier, "Select Button", window, "SetQuestDifficulty", i).gameObject;
+				info._selectable = Build.Child(tier, "Selectable");
 				info._selected = Build.Child(tier, "Selected");
 				info._locked = Build.Child(tier, "Locked");
-				ButtonWith(tier, "Reward Button", window, "ShowRewardPopup", i);
 				window._questInfo[i] = info;
 			}
 			window._confirmPopup = Build.Child(root, "Confirm Popup");
@@ -320,8 +306,9 @@ namespace Example
 			window._lockedPanel = locked.transform;
 			window._lockedTitle = Build.Text(locked, "Title");
 			window._descriptionText = Build.Text(locked, "Description");
-			Button buy = ButtonWith(locked, "Buy Button", window, "UnlockButtonPressed", null);
-			buy.GetComponent<PersistentArgumentCall>()._object = buy;
+			Button buy = Build.Child<Button>(locked, "Buy Button");
+			buy.gameObject.AddComponent<Image>();
+			ArgumentCall.Add(buy, window, "UnlockButtonPressed", buy);
 			window._unlockButtonText = Build.Text(buy.gameObject, "Label");
 			window._spinner = Inactive(panel, "Spinner");
 			window._smallKeyT = Build.Child(panel, "Key").transform;
@@ -406,6 +393,7 @@ namespace Example
 			view._progressBarFill.sizeDelta = new Vector2(400f, 30f);
 			view._middlePrizeImage = (RectTransform)Build.Child(weekly, "Minor Prize").transform;
 			view._collectButton = ButtonTo(weekly, "Collect Button", view, "CollectReward").gameObject;
+			view._collectButton.SetActive(false);
 			view._complete = Build.Child(weekly, "Complete");
 			view._incomplete = Build.Child(weekly, "Incomplete");
 			window._weekly = view;
@@ -445,26 +433,6 @@ namespace Example
 				else
 					SendMessage(name);
 			}
-		}
-	}
-
-	/// <summary>
-	/// A button's click call with its one argument as a saved prefab keeps it: an object (a copy
-	/// of the prefab passes its own copy) or an int.
-	/// </summary>
-	public class PersistentArgumentCall : MonoBehaviour
-	{
-		public Component _target;
-		public string _method;
-		public Object _object;
-		public int _int;
-
-		void Awake()
-		{
-			Component target = _target;
-			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public);
-			object argument = method.GetParameters()[0].ParameterType == typeof(int) ? (object)_int : _object;
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, new[] { argument }));
 		}
 	}
 }

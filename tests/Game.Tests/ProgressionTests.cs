@@ -23,6 +23,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
 				SlotMachine machine = SlotMachine.instance;
@@ -86,6 +87,52 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap(FrontierCard));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == Prefabs.LockedThemeId, 60f));
 				Assert.Equal(2, pd.keys);
+			});
+		}
+
+		/// <summary>Taps spin; the level's quest reward is collected and its next quest started on the way.</summary>
+		static void SpinOnce(SlotMachine machine)
+		{
+			Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+			Assert.True(GameStart.Tap(Spin));
+			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 60f));
+			if (machine._state == SlotMachine.State.Idle)
+				return;
+			Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
+			Assert.True(GameStart.RunUntil(() => Active("quest-overview-screen(Clone)/Root/Overlay Button"), 30f));
+			Assert.True(GameStart.Tap("quest-overview-screen(Clone)/Root/Overlay Button"));
+			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 30f));
+		}
+
+		[Fact]
+		public void SpinsFinishADailyChallengeThatTheWindowPaysAndWeeklyPointsPayTheWeeklyReward()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				PersistedData pd = DataPersister.instance._data;
+				Quest challenge = DailyChallengeManager._currentQuest;
+				Assert.Equal(Quest.Type.SpinX, challenge._type);
+				while (!Active("top-bar(Clone)/daily-challenge-popup(Clone)"))
+					SpinOnce(SlotMachine.instance);
+				Assert.Equal(challenge._quantity, pd._dailyChallengeProgress["SpinX"]);
+
+				Assert.True(GameStart.Tap("top-bar(Clone)/daily-challenge-popup(Clone)/Root/Open Button"));
+				Assert.True(GameStart.RunUntil(() => Active("daily-challenge-window(Clone)/Root/Challenge 1/Collect Button"), 10f));
+				double coins = (double)pd.numCoins;
+				Assert.True(GameStart.Tap("daily-challenge-window(Clone)/Root/Challenge 1/Collect Button"));
+				Assert.Equal(coins + challenge._dcCoinReward, (double)pd.numCoins);
+				Assert.Equal((int)challenge._dcPtsReward, (int)pd.wcp);
+				Assert.Equal(Quest.Type.BetX, DailyChallengeManager._currentQuest._type);
+
+				GameStart.Command("set weekly challenge points 300 0");
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("daily-challenge-window(Clone)/Root/Weekly/Collect Button"));
+				Assert.Equal(coins + challenge._dcCoinReward + DailyChallengeManager._questDict[Quest.Type.WeeklyMinorReward]._dcCoinReward, (double)pd.numCoins);
+				Assert.Equal(300, (int)pd.wcpc);
 			});
 		}
 	}
