@@ -39,18 +39,6 @@ namespace Example
 			DailyChallengeWindow(footprint.dailyChallengeWindow);
 		}
 
-		/// <summary>A window: the component on a rect object, its root with a canvas group.</summary>
-		static T WindowOf<T>(string name) where T : WindowV2
-		{
-			GameObject go = Prefab(name, true);
-			go.AddComponent<Canvas>();
-			GameObject root = Build.Child(go, "Root");
-			T window = go.AddComponent<T>();
-			window._root = root.transform;
-			window._rootCg = root.AddComponent<CanvasGroup>();
-			return window;
-		}
-
 		/// <summary>A button whose click calls target's method (public, no arguments).</summary>
 		static Button ButtonTo(GameObject parent, string name, Component target, string method)
 		{
@@ -134,7 +122,7 @@ namespace Example
 		/// </summary>
 		static void QuestRewardScreen(string name)
 		{
-			global::QuestRewardScreen screen = WindowOf<global::QuestRewardScreen>(name);
+			global::QuestRewardScreen screen = Window<global::QuestRewardScreen>(name);
 			GameObject root = screen._root.gameObject;
 			Build.Set(screen, "_questComplete", Build.Child(root, "Quest Complete"));
 			Build.Set(screen, "_title", Build.Child(root, "Title").transform);
@@ -179,7 +167,7 @@ namespace Example
 		/// </summary>
 		static void QuestOverviewScreen(string name)
 		{
-			global::QuestOverviewScreen screen = WindowOf<global::QuestOverviewScreen>(name);
+			global::QuestOverviewScreen screen = Window<global::QuestOverviewScreen>(name);
 			GameObject root = screen._root.gameObject;
 			GenericAnimation animation = Animation(root, new[] { "AnimStarted" }, new[] { 0.3f });
 			animation.gameObject.AddComponent<QuestOverviewScreenAnimHelper>()._overviewScreen = screen;
@@ -221,7 +209,7 @@ namespace Example
 		/// <summary>The quest difficulty tiers: each tier's bet, the chest rewards and the confirm popup.</summary>
 		static void QuestDifficultyWindow(string name)
 		{
-			global::QuestDifficultyWindow window = WindowOf<global::QuestDifficultyWindow>(name);
+			global::QuestDifficultyWindow window = Window<global::QuestDifficultyWindow>(name);
 			GameObject root = window._root.gameObject;
 			window._questInfo = new global::QuestDifficultyWindow.QuestInfo[3];
 			for (int i = 0; i < 3; i++)
@@ -250,7 +238,7 @@ namespace Example
 		/// <summary>What a level-up opened (a machine, a free max bet...), with play-now and close buttons.</summary>
 		static void NewGameUnlockedScreen(string name)
 		{
-			global::NewGameUnlockedScreen screen = WindowOf<global::NewGameUnlockedScreen>(name);
+			global::NewGameUnlockedScreen screen = Window<global::NewGameUnlockedScreen>(name);
 			GameObject root = screen._root.gameObject;
 			screen._titleText = Build.Text(root, "Title");
 			screen._messageText = Build.Text(root, "Message");
@@ -262,7 +250,7 @@ namespace Example
 		/// <summary>The coins won during a free max bet quest, counted up; a tap on the screen closes it.</summary>
 		static void FreeMaxBetCountUpScreen(string name)
 		{
-			global::FreeMaxBetCountUpScreen screen = WindowOf<global::FreeMaxBetCountUpScreen>(name);
+			global::FreeMaxBetCountUpScreen screen = Window<global::FreeMaxBetCountUpScreen>(name);
 			GameObject root = screen._root.gameObject;
 			screen._congratsTexts = Build.Child<CanvasGroup>(root, "Congratulations");
 			screen._countUp = Balance(root, "Count Up", CreditBalance.CreditBalanceType.Other);
@@ -275,7 +263,7 @@ namespace Example
 		/// <summary>The countdown before a free max bet quest's timer runs.</summary>
 		static void TimedQuestStartScreen(string name)
 		{
-			global::TimedQuestStartScreen screen = WindowOf<global::TimedQuestStartScreen>(name);
+			global::TimedQuestStartScreen screen = Window<global::TimedQuestStartScreen>(name);
 			GameObject root = screen._root.gameObject;
 			screen._startTexts = Build.Child<CanvasGroup>(root, "Start Texts");
 			screen._secondsText = Build.Text(root, "Seconds");
@@ -374,7 +362,8 @@ namespace Example
 		/// </summary>
 		static void DailyChallengeWindow(string name)
 		{
-			global::DailyChallengeWindow window = WindowOf<global::DailyChallengeWindow>(name);
+			global::DailyChallengeWindow window = Window<global::DailyChallengeWindow>(name);
+			window.gameObject.AddComponent<Canvas>();
 			GameObject root = window._root.gameObject;
 			window._views = new[] { DailyChallengeEntry(root, "Challenge 1"), DailyChallengeEntry(root, "Challenge 2"), DailyChallengeEntry(root, "Challenge 3") };
 			window._timerText = Build.Text(root, "Timer");

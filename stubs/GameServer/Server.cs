@@ -215,8 +215,10 @@ namespace GameServer
 		{
 			if (path.StartsWith("/versions/"))
 				return ServerDataText("versions/" + Path.GetFileNameWithoutExtension(path));
+			if (path.StartsWith("/packages/") || path.StartsWith("/promos-2/"))
+				return Package(path);
 			if (path.StartsWith("/leaderboard/"))
-				return Leaderboard(path.Substring("/leaderboard".Length), form);
+				return Leaderboard(path.Substring("/leaderboard".Length), form, query);
 			switch (path)
 			{
 				case "/time":
@@ -246,8 +248,9 @@ namespace GameServer
 				case "/friend/savefriendinvites":
 				case "/utd/user":
 				case "/utd/events":
-				case "/personalpromo/adddatehouroffset":
 					return "0";
+				case "/personalpromo/adddatehouroffset":
+					return HourOffset(query);
 			}
 			return null;
 		}
@@ -268,7 +271,7 @@ namespace GameServer
 			bool wantTuning = body[idx++] != 0;
 			bool wantPromos = body[idx++] != 0;
 			bool wantPiggyBank = body[idx++] != 0;
-			idx++; // first save
+			bool firstSave = body[idx++] != 0;
 			bool wantTournaments = body[idx++] != 0;
 			bool wantGifts = body[idx++] != 0;
 			string spinsTheme = null;
@@ -308,7 +311,7 @@ namespace GameServer
 			}
 
 			string knownGuid;
-			if (string.IsNullOrEmpty(guid) && _guidByDevice.TryGetValue(deviceId, out knownGuid) && _saves.ContainsKey(knownGuid))
+			if (string.IsNullOrEmpty(guid) && firstSave && _guidByDevice.TryGetValue(deviceId, out knownGuid) && _saves.ContainsKey(knownGuid))
 			{
 				StoredSave existing = _saves[knownGuid];
 				response.saveVersion = existing.Version;
@@ -322,9 +325,11 @@ namespace GameServer
 					response.gr = NewGuidResponse(guid, false, deviceId, null, 0);
 				}
 				StoredSave stored;
-				if (_saves.TryGetValue(guid, out stored) && version < stored.Version)
+				if (_saves.TryGetValue(guid, out stored) && version + 1 < stored.Version)
 				{
 					response.saveVersion = -2;
+					if (firstSave)
+						response.gr = NewGuidResponse(guid, true, deviceId, stored.Checksum + stored.Json, 0);
 				}
 				else
 				{
@@ -332,6 +337,7 @@ namespace GameServer
 					_saves[guid] = stored;
 					_guidByDevice[deviceId] = guid;
 					response.saveVersion = stored.Version;
+					StoreSaves();
 				}
 			}
 
@@ -342,9 +348,11 @@ namespace GameServer
 			if (wantPiggyBank)
 				response.b = PiggyBank(save);
 			if (wantTournaments)
-				response.tl = new Tournament[0];
+				response.tl = TournamentList(guid, 0);
 			if (wantGifts)
 				response.gi = new FreeGiftResponse { freeGifts = new List<FreeGifts>() };
+			if (wantGifts)
+				TournamentGifts(guid, response.gi);
 			if (wantQuests)
 				response.ql = ShippedText("quests");
 			if (spinsTheme != null)
@@ -441,6 +449,7 @@ namespace GameServer
 			}
 			if (!string.IsNullOrEmpty(snId))
 				_guidBySnId[snId] = guid;
+			StoreSaves();
 			return GuidReply(guid, false, deviceId, null, 0);
 		}
 
@@ -480,42 +489,6 @@ namespace GameServer
 			response.rid = changes.rid;
 			response.SetHash();
 			return JsonWriter.Serialize(response);
-		}
-
-		/// <summary>No tournaments run here: lists are empty and a posted score is taken as final.</summary>
-		private static string Leaderboard(string api, NameValueCollection form)
-		{
-			switch (api)
-			{
-				case "/postscorefinal":
-					TournamentUserScore score = new TournamentUserScore();
-					score.guid = form["g"];
-					score.key = form["k"];
-					score.score = Double(form["s"]);
-					score.final = true;
-					score.rid = Int(form["rid"]);
-					score.SetHash();
-					return JsonWriter.Serialize(score);
-				case "/postscore":
-					LeaderboardResponse board = new LeaderboardResponse();
-					board.p = Double(form["s"]);
-					board.l = new LeaderboardRank[0];
-					return JsonWriter.Serialize(board);
-				case "/postprogressivescore":
-					ProgressiveTournamentResponse progressive = new ProgressiveTournamentResponse();
-					progressive.n = form["k"];
-					progressive.p = Double(form["s"]);
-					progressive.t = new Tournament[0];
-					return JsonWriter.Serialize(progressive);
-				case "/list":
-				case "/myscores":
-				case "/scores":
-				case "/payout":
-				case "/payoutwithkey":
-				case "/results":
-					return "[]";
-			}
-			return null;
 		}
 
 		private static int Int(string value)
