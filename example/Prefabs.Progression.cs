@@ -11,6 +11,9 @@ namespace Example
 	/// </summary>
 	public static partial class Prefabs
 	{
+		/// <summary>The timed event whose promo the server sends (its quests are the tuning's _teq rows).</summary>
+		public const string TimedEventId = "gold-rush";
+
 		/// <summary>The theme that unlocks at level 3, or sooner with keys.</summary>
 		public const string LockedThemeId = "Frontier";
 
@@ -37,6 +40,8 @@ namespace Example
 			DailyChallengeIcon(Get(footprint.bottomBar));
 			DailyChallengePopup(footprint.dailyChallengePopup);
 			DailyChallengeWindow(footprint.dailyChallengeWindow);
+
+			TimedEventQuestPrefabs(TimedEventId);
 		}
 
 		/// <summary>A button whose click calls target's method (public, no arguments).</summary>
@@ -304,6 +309,137 @@ namespace Example
 			return window;
 		}
 
+		/// <summary>A button whose click calls target's method with an int (or bool) as a saved call passes it.</summary>
+		static Button ButtonWithValue(GameObject parent, string name, Component target, string method, int value)
+		{
+			Button button = Build.Child<Button>(parent, name);
+			button.gameObject.AddComponent<Image>();
+			ValueCall call = button.gameObject.AddComponent<ValueCall>();
+			call._target = target;
+			call._method = method;
+			call._value = value;
+			return button;
+		}
+
+		/// <summary>
+		/// A timed event's prefabs, which its two bundles (timedeventquest_&lt;id&gt; and
+		/// timedeventquestingame_&lt;id&gt;, served by the server) name: the enter promo with the event
+		/// map (one map, a node and a treasure a level), the mission dialog, the map-complete
+		/// window, and the machine's progress bars.
+		/// </summary>
+		static void TimedEventQuestPrefabs(string eventId)
+		{
+			TimedEventQuestEnterPromo.ThemeSprite[] sprites = { new TimedEventQuestEnterPromo.ThemeSprite { _themeId = ThemeId, _image = Resources.Load<Sprite>("timed-event-" + ThemeId.ToLower()) } };
+
+			GameObject nodeGo = Prefab("timed-event-quest-node", true);
+			TimedEventQuestMapNode node = nodeGo.AddComponent<TimedEventQuestMapNode>();
+			node._themeImage = Build.Child<Image>(nodeGo, "Theme");
+			node._activeRoot = Build.Child(nodeGo, "Active");
+			node._activeLevelText = Build.Text(node._activeRoot, "Level");
+			node._completedRoot = Build.Child(nodeGo, "Completed");
+			node._lockedRoot = Build.Child(nodeGo, "Locked");
+			node._lockedLevelText = Build.Text(node._lockedRoot, "Level");
+			node._button = ButtonTo(nodeGo, "Button", node, "OnClick");
+			node._spinButton = node._button.gameObject;
+			node._downloadRoot = Inactive(nodeGo, "Download");
+			node._progressBar = Build.Child<ProgressBarControl>(node._downloadRoot, "Progress");
+			node._progressText = Build.Text(node._downloadRoot, "Text");
+
+			GameObject treasureGo = Prefab("timed-event-quest-treasure", true);
+			TimedEventQuestTreasureNode treasure = treasureGo.AddComponent<TimedEventQuestTreasureNode>();
+			treasure._anim = Build.Child<SkeletonAnimation>(treasureGo, "Chest");
+			treasure._openStatic = Inactive(treasureGo, "Open");
+			treasure._button = ButtonTo(treasureGo, "Button", treasure, "OnClick");
+			treasure._toolTipRoot = Build.Child(treasureGo, "Tooltip");
+			treasure._rewardTextCoins = Build.Text(treasure._toolTipRoot, "Coins");
+			treasure._rewardTextCards = Build.Text(treasure._toolTipRoot, "Cards");
+			treasure._openAnimName = "open";
+
+			TimedEventQuestEnterPromo promo = Window<TimedEventQuestEnterPromo>("TimedEventQuestEnterPromo-" + eventId);
+			GameObject root = promo._root.gameObject;
+			promo._eventId = eventId;
+			promo._mapNamePrefix = "Map";
+			promo._spritesForEvent = sprites;
+			promo._nodePrefab = node;
+			promo._treasurePrefabs = new[] { treasure };
+			promo._promoRoot = Build.Child(root, "Promo");
+			promo._mainPromoTimer = Build.Text(promo._promoRoot, "Timer");
+			promo._mainPromoTimerNumber = Build.Text(promo._promoRoot, "Timer Number");
+			promo._incompleteObjects = Build.Child<CanvasGroup>(promo._promoRoot, "Incomplete");
+			promo._completeObjects = Build.Child<CanvasGroup>(promo._promoRoot, "Complete");
+			promo._completeObjects.gameObject.SetActive(false);
+			promo._enterButtonCanvasGroup = ButtonWithValue(promo._incompleteObjects.gameObject, "Enter Button", promo, "ShowMap", -1).gameObject.AddComponent<CanvasGroup>();
+			promo._closeButtonCanvasGroup = ButtonWithValue(promo._promoRoot, "Close Button", promo, "Exit", 0).gameObject.AddComponent<CanvasGroup>();
+			promo._mapRoot = Inactive(root, "Map Root");
+			promo._mapNameText = Build.Text(promo._mapRoot, "Map Name");
+			promo._mapTimer = Build.Text(promo._mapRoot, "Timer");
+			ButtonTo(promo._mapRoot, "Back Button", promo, "BackButton");
+			GameObject mapGo = Inactive(promo._mapRoot, "Map 1");
+			TimedEventQuestMap map = mapGo.AddComponent<TimedEventQuestMap>();
+			map._scrollRect = (RectTransform)mapGo.transform;
+			map._background = (RectTransform)Build.Child(mapGo, "Background").transform;
+			map._nodePositions = new Transform[3];
+			map._treasurePositions = new Transform[3];
+			for (int i = 0; i < 3; i++)
+			{
+				map._nodePositions[i] = Build.Child(map._background.gameObject, "Node " + (i + 1)).transform;
+				map._treasurePositions[i] = Build.Child(map._background.gameObject, "Treasure " + (i + 1)).transform;
+			}
+			map._gemRoot = Build.Child(mapGo, "Gem").transform;
+			promo._maps = new[] { new TimedEventQuestEnterPromo.MapInfo { _maxNodeIndex = 2, _map = map, _islandAnimationPrefix = "" } };
+
+			GameObject missionGo = Prefab("timed-event-quest-mission", true);
+			TimedEventQuestMissionInfoNode mission = missionGo.AddComponent<TimedEventQuestMissionInfoNode>();
+			mission._missionText = Build.Text(missionGo, "Mission");
+			mission._missionNumber = Build.Text(missionGo, "Number");
+			mission._completedRoot = Build.Child(missionGo, "Completed");
+			mission._activeRoot = Build.Child(missionGo, "Active");
+
+			TimedEventQuestDialog dialog = Window<TimedEventQuestDialog>("TimedEventQuestDialog-" + eventId);
+			root = dialog._root.gameObject;
+			dialog._themeImage = Build.Child<Image>(root, "Theme");
+			dialog._questNumber = Build.Text(root, "Number");
+			dialog._completeRoot = Build.Child(root, "Complete");
+			dialog._activeRoot = Build.Child(root, "Active");
+			dialog._missionRoot = Build.Child(root, "Missions").transform;
+			dialog._minBetText = Build.Text(dialog._activeRoot, "Min Bet");
+			dialog._sprites = sprites;
+			dialog._missionPrefab = mission;
+			ButtonTo(root, "Button", dialog, "ButtonClicked");
+
+			TimedEventQuestMapComplete complete = Window<TimedEventQuestMapComplete>("TimedEventQuestMapComplete-" + eventId);
+			root = complete._root.gameObject;
+			complete._rewardSprites = new[] { sprites[0]._image };
+			complete._rewardImage = Build.Child<Image>(root, "Reward");
+			complete._textCanvasGroup = Build.Child<CanvasGroup>(root, "Texts");
+			complete._completeText = Build.Text(complete._textCanvasGroup.gameObject, "Complete");
+			complete._rewardTexts = new[] { "MAP COMPLETE!" };
+			complete._hideDelay = 0.5f;
+			complete._animator = complete.gameObject.AddComponent<GenericAnimation>();
+			complete._animator._animator = complete.gameObject.AddComponent<Animator>();
+			complete._animator._animator.enabled = false;
+			KeyedAnimationEvents events = complete.gameObject.AddComponent<KeyedAnimationEvents>();
+			events._animator = complete._animator._animator;
+			events._names = new[] { "StartRewardAnimation" };
+			events._times = new[] { 1f };
+
+			foreach (string name in new[] { "TimedEventQuestProgressBar-", "TimedEventQuestProgressBarTablet-" })
+			{
+				GameObject barGo = Prefab(name + eventId, true);
+				TimedEventQuestProgressBar bar = barGo.AddComponent<TimedEventQuestProgressBar>();
+				bar._progressBar = Build.Child<ProgressBarControl>(barGo, "Progress");
+				bar._progressBar._fill = Build.Child<Image>(bar._progressBar.gameObject, "Fill");
+				bar._filledImage = bar._progressBar._fill;
+				bar._completedProgressBar = Inactive(barGo, "Completed").AddComponent<Image>();
+				bar._progressText = Build.Text(barGo, "Progress Text");
+				bar._descRoot = Build.Child(barGo, "Description").transform;
+				bar._descText = Build.Text(bar._descRoot.gameObject, "Text");
+			}
+			GameObject tabletRoot = Prefab("TimedEventQuestTabletProgressBarRoot-" + eventId, true);
+			TimedEventQuestProgressBarRoot barRoot = tabletRoot.AddComponent<TimedEventQuestProgressBarRoot>();
+			barRoot._progressBarRoot = Build.Child(tabletRoot, "Bars").transform;
+		}
+
 		/// <summary>A daily challenge's entry: its progress, reward and collect button.</summary>
 		static DailyChallengeView DailyChallengeEntry(GameObject parent, string name)
 		{
@@ -422,6 +558,25 @@ namespace Example
 				else
 					SendMessage(name);
 			}
+		}
+	}
+
+	/// <summary>
+	/// A button's click call with an int argument (a bool one reads it as non-zero), as a saved
+	/// call passes a plain value.
+	/// </summary>
+	public class ValueCall : MonoBehaviour
+	{
+		public Component _target;
+		public string _method;
+		public int _value;
+
+		void Awake()
+		{
+			Component target = _target;
+			System.Reflection.MethodInfo method = target.GetType().GetMethod(_method);
+			object argument = method.GetParameters()[0].ParameterType == typeof(bool) ? (object)(_value != 0) : _value;
+			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, new[] { argument }));
 		}
 	}
 }

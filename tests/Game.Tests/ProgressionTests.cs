@@ -135,5 +135,49 @@ namespace Game.Tests
 				Assert.Equal(300, (int)pd.wcpc);
 			});
 		}
+
+		[Fact]
+		public void ATimedEventQuestStartsFromItsPromoAndItsMapPaysTheFinishedLevel()
+		{
+			Fresh.Run(() =>
+			{
+				const string Map = "TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Map Root/Map 1/Background/";
+				Assert.True(GameStart.Boot());
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-promo-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"), 60f));
+				Assert.True(GameStart.Tap("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"));
+				Assert.True(GameStart.Tap(Map + "Node 1/timed-event-quest-node(Clone)/Button"));
+				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"), 10f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == Prefabs.ThemeId, 60f));
+				TimedEventQuestsManager manager = TimedEventQuestsManager.instance;
+				Assert.Equal(2, manager._currentQuests.Count);
+
+				Quest spins = manager._currentQuests[0];
+				SpinOnce(SlotMachine.instance);
+				Assert.Equal(1, spins._progress);
+				GameStart.Command("complete tq 0");
+				GameStart.Command("complete tq 1");
+				GameStart.Wait(1f);
+				Assert.True(manager.AreCurrentQuestsComplete());
+				PersistedData pd = DataPersister.instance._data;
+				double coins = (double)pd.numCoins;
+				Assert.True(GameStart.Tap(Spin));
+				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"), 60f));
+				coins += SlotMachine.instance._model._currentSpinResultSummary._totalPayout - (double)SlotMachine.instance._model._lastBetAmount;
+				double reward = spins._timedEventCoinReward;
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"));
+
+				Assert.True(GameStart.RunUntil(() => Active(Map + "Treasure 1/timed-event-quest-treasure(Clone)/Button"), 60f));
+				GameStart.Wait(3f);
+				Assert.True(GameStart.Tap(Map + "Treasure 1/timed-event-quest-treasure(Clone)/Button"));
+				Assert.Equal(coins + reward, (double)pd.numCoins);
+				Assert.Equal(1, pd.timedEventQuestLevel[Prefabs.TimedEventId]);
+				Assert.Equal(Quest.Type.WinTimes, manager._currentQuests[0]._type);
+			});
+		}
 	}
 }
