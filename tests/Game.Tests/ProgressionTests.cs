@@ -28,6 +28,8 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
 				SlotMachine machine = SlotMachine.instance;
 				PersistedData pd = DataPersister.instance._data;
+				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Max Bet"));
 				for (int level = 1; level <= 2; level++)
 				{
 					Quest quest = QuestManager.instance.GetCurrentQuest();
@@ -40,7 +42,7 @@ namespace Game.Tests
 						expected = (double)pd.numCoins;
 						Assert.True(GameStart.Tap(Spin));
 						Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)"), 60f));
-						Assert.Equal(progress + 1, quest._progress);
+						Assert.Equal(System.Math.Min(progress + (double)machine._model._lastBetAmount, quest._quantity), quest._progress);
 					}
 					expected += machine._model._currentSpinResultSummary._totalPayout - (double)machine._model._lastBetAmount + quest.GetCoinWinnings();
 					Assert.True(GameStart.RunUntil(() => Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 30f));
