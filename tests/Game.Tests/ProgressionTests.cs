@@ -48,6 +48,7 @@ namespace Game.Tests
 					Assert.True(GameStart.RunUntil(() => Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 30f));
 					Assert.Equal(expected, (double)pd.numCoins);
 					Assert.Equal(level + 1, (int)pd.xpLevel);
+					Assert.True((double)pd.xpAmount > 0);
 					Assert.Equal("Level " + (level + 1), ExpManager.instance._levelText.text);
 
 					Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
