@@ -214,8 +214,8 @@ public class DebugButtonsHandler : MonoBehaviour
 
     /// <summary>
     /// Sets the player's level as a level change does: the level starts with no experience, the
-    /// machines it reaches are unlocked (the new-game screen shows the last one), the level's
-    /// listeners are told and the level's quest starts.
+    /// machines it reaches are unlocked, the level's listeners are told and the level's quest
+    /// starts.
     /// </summary>
     public static void DebugSetLevel(int level)
     {
@@ -236,10 +236,6 @@ public class DebugButtonsHandler : MonoBehaviour
         }
         SlotMachineLobbyConfig newTheme;
         Brain.instance._keyManager.UnlockThemesOnLevelUp(out newTheme);
-        if (newTheme != null)
-        {
-            UiManager.instance.ShowNewGameUnlocked(newTheme);
-        }
         QuestManager.instance.StartQuestForLevel();
         DataPersister.instance.SaveData();
         FC.Debug.Log("DebugButtonsHandler: level set to " + pd.xpLevel);

@@ -84,8 +84,6 @@ namespace Game.Tests
 				Assert.Equal(0, (double)pd.xpAmount);
 				Assert.Contains(Prefabs.LockedThemeId, pd.unlockedMachines);
 				Assert.Equal(3, QuestManager.instance.GetCurrentQuest()._level);
-				Assert.True(GameStart.RunUntil(() => Active("new-game-unlocked-screen(Clone)/Root/Close Button"), 10f));
-				Assert.True(GameStart.Tap("new-game-unlocked-screen(Clone)/Root/Close Button"));
 
 				Assert.True(GameStart.Tap(FrontierCard));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == Prefabs.LockedThemeId, 60f));
