@@ -309,18 +309,6 @@ namespace Example
 			return window;
 		}
 
-		/// <summary>A button whose click calls target's method with an int (or bool) as a saved call passes it.</summary>
-		static Button ButtonWithValue(GameObject parent, string name, Component target, string method, int value)
-		{
-			Button button = Build.Child<Button>(parent, name);
-			button.gameObject.AddComponent<Image>();
-			ValueCall call = button.gameObject.AddComponent<ValueCall>();
-			call._target = target;
-			call._method = method;
-			call._value = value;
-			return button;
-		}
-
 		/// <summary>
 		/// A timed event's prefabs, which its two bundles (timedeventquest_&lt;id&gt; and
 		/// timedeventquestingame_&lt;id&gt;, served by the server) name: the enter promo with the event
@@ -368,8 +356,11 @@ namespace Example
 			promo._incompleteObjects = Build.Child<CanvasGroup>(promo._promoRoot, "Incomplete");
 			promo._completeObjects = Build.Child<CanvasGroup>(promo._promoRoot, "Complete");
 			promo._completeObjects.gameObject.SetActive(false);
-			promo._enterButtonCanvasGroup = ButtonWithValue(promo._incompleteObjects.gameObject, "Enter Button", promo, "ShowMap", -1).gameObject.AddComponent<CanvasGroup>();
-			promo._closeButtonCanvasGroup = ButtonWithValue(promo._promoRoot, "Close Button", promo, "Exit", 0).gameObject.AddComponent<CanvasGroup>();
+			Button enter = Build.Child<Button>(promo._incompleteObjects.gameObject, "Enter Button");
+			enter.gameObject.AddComponent<Image>();
+			IntCall.Add(enter, promo, "ShowMap", -1);
+			promo._enterButtonCanvasGroup = enter.gameObject.AddComponent<CanvasGroup>();
+			promo._closeButtonCanvasGroup = ButtonTo(promo._promoRoot, "Close Button", promo, "CloseButton").gameObject.AddComponent<CanvasGroup>();
 			promo._mapRoot = Inactive(root, "Map Root");
 			promo._mapNameText = Build.Text(promo._mapRoot, "Map Name");
 			promo._mapTimer = Build.Text(promo._mapRoot, "Timer");
@@ -558,25 +549,6 @@ namespace Example
 				else
 					SendMessage(name);
 			}
-		}
-	}
-
-	/// <summary>
-	/// A button's click call with an int argument (a bool one reads it as non-zero), as a saved
-	/// call passes a plain value.
-	/// </summary>
-	public class ValueCall : MonoBehaviour
-	{
-		public Component _target;
-		public string _method;
-		public int _value;
-
-		void Awake()
-		{
-			Component target = _target;
-			System.Reflection.MethodInfo method = target.GetType().GetMethod(_method);
-			object argument = method.GetParameters()[0].ParameterType == typeof(bool) ? (object)(_value != 0) : _value;
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, new[] { argument }));
 		}
 	}
 }
