@@ -70,6 +70,7 @@ namespace Example
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);
+			RegisterProgression(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -270,6 +271,7 @@ namespace Example
 		{
 			GameObject go = Prefab(new global::GameSettings.LobbySettings().GetLobbyCardResourceName(themeId, null), true);
 			go.AddComponent<Image>();
+			go.AddComponent<ThemeSelectorCard>();
 		}
 
 		/// <summary>The big win banner and coin shower, drawn by the big-text camera.</summary>
