@@ -96,7 +96,7 @@ namespace Game.Tests
 				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
-				Brain.instance._xp.IncrementLevel();
+				GameStart.Command("set level 2");
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
