@@ -11,6 +11,7 @@ namespace Example
 	{
 		static void RegisterThemes(PrefabFootprintConfig footprint)
 		{
+			Settings._useInformationMessages = true;
 			AlteredBeast();
 			Sonic();
 			Hospital();
@@ -196,7 +197,21 @@ namespace Example
 			});
 			GameObject ui = SpecificUi(theme);
 			Wired(ui.AddComponent<WildReelNudgeView>());
-			Wired(ui.AddComponent<HospitalWildRevealView>())._trailPowerRange = new[] { new FloatRange(), new FloatRange(), new FloatRange(), new FloatRange(), new FloatRange() };
+			HospitalWildRevealView view = ui.AddComponent<HospitalWildRevealView>();
+			view._creditRevealAnim = RevealOverlay("hospital credit reveal");
+			view._creditRevealAnim.AddComponent<HospitalWildRevealCreditText>()._textBox = Build.Text(view._creditRevealAnim, "Prize");
+			view._scatterRevealAnim = RevealOverlay("hospital scatter reveal");
+			view._collectionRevealAnim = RevealOverlay("hospital collection reveal");
+			Wired(view)._trailPowerRange = new[] { new FloatRange(), new FloatRange(), new FloatRange(), new FloatRange(), new FloatRange() };
+			Footprint.fxPaylineWinBox = Prefab("fx payline win box").AddComponent<FrameAnimation>();
+		}
+
+		/// <summary>A reveal's overlay on a symbol, which fades out and goes.</summary>
+		static GameObject RevealOverlay(string name)
+		{
+			GameObject go = Prefab(name);
+			go.AddComponent<RevealOverlayAnimation>()._animation = Build.Child(go, "Animation");
+			return go;
 		}
 
 		/// <summary>
@@ -208,6 +223,7 @@ namespace Example
 			SlotMachineThemeConfig theme = AddTheme("Survivors", 1, ReelsConfig.ReelsConfiguration.Reels4x5, Symbols(SymbolValue.Mid3, SymbolValue.Hi_Special1), container =>
 			{
 				Build.Child<SurvivorsBonusTrigger>(container, "Bonus Trigger");
+				BonusPoints(container);
 				CustomRespins respins = Build.Child<CustomRespins>(container, "Respins");
 				respins._minSymbolsToTrigger = 3;
 				CustomAllSymbolTypeReplace replace = Build.Child<CustomAllSymbolTypeReplace>(container, "All Symbol Type Replace");
@@ -269,11 +285,7 @@ namespace Example
 			view._trailPowerRange = new FloatRange[5];
 			view._numSymbolsToSpin = 10;
 			view._spinTime = 1f;
-			ReelsConfigAsset reels = ScriptableObject.CreateInstance<ReelsConfigAsset>();
-			reels._reelsConfig = new ReelsConfig();
-			reels._reelsConfig._Reels = new[] { new ReelsConfig.Reel { _NumSymbolsVisible = 1 } };
-			reels._reelsConfig._ReelPrefab = Prefab("single symbol reel").AddComponent<ReelControllerSingleSymbol>();
-			view._reelConfig = reels;
+			view._reelConfig = SingleSymbolReels(theme);
 			view._symbolPrefab = Prefab("single symbol").AddComponent<ReelSymbol2D>();
 			view._jackpotSymbolVfx = Prefab("jackpot land vfx").AddComponent<RespinJpLandVfx>();
 			view._multiplierVfx = Prefab("jackpot multiplier vfx").AddComponent<DragonsPearlJpMultiplierVfx>();
@@ -288,6 +300,25 @@ namespace Example
 					Wired(symbol._symbolAnimation.gameObject.AddComponent<DragonsPearlJackpotSymbol>())._faceColors = new[] { Color.white };
 		}
 
+		/// <summary>The one-symbol reels a respin view spins on each cell.</summary>
+		static ReelsConfigAsset SingleSymbolReels(SlotMachineThemeConfig theme)
+		{
+			ReelsConfigAsset reels = ScriptableObject.CreateInstance<ReelsConfigAsset>();
+			reels._reelsConfig = new ReelsConfig();
+			reels._reelsConfig._Reels = new[] { new ReelsConfig.Reel { _NumSymbolsVisible = 1 } };
+			reels._reelsConfig._ReelPrefab = Prefab("single symbol reel - " + theme._id.ToLower()).AddComponent<ReelControllerSingleSymbol>();
+			return reels;
+		}
+
+		/// <summary>The bananas (Mid3): credits on the lines and points anywhere, as many as the bonus trigger still takes.</summary>
+		static void BonusPoints(GameObject container)
+		{
+			CustomBonusPoints points = Build.Child<CustomBonusPoints>(container, "Bonus Points");
+			points._bonusCreditSymbols = new List<SymbolValue> { SymbolValue.Mid3 };
+			points._bonusPointsSymbols = new List<SymbolValue> { SymbolValue.Mid3 };
+			points._pointsPerSymbol = new List<float> { 1f, 1f, 1f, 1f, 1f };
+		}
+
 		/// <summary>
 		/// Super Monkey Ball: bananas on the lines pay bonus credits and points, the insta-pay
 		/// respins pay their jackpots at once, and the fruit falls, bonus trigger and hero
@@ -295,14 +326,17 @@ namespace Example
 		/// </summary>
 		static void SuperMonkeyBall()
 		{
-			SlotMachineThemeConfig theme = AddTheme("SMB1", 1, ReelsConfig.ReelsConfiguration.Reels3x5, Symbols(SymbolValue.Mid3, SymbolValue.Hi_Special1), container =>
+			SlotMachineThemeConfig theme = AddTheme("SMB1", 1, ReelsConfig.ReelsConfiguration.Reels3x5, Symbols(SymbolValue.Mid3, SymbolValue.Hi_Special1, SymbolValue.Jackpot_Symbol, SymbolValue.Mid7), container =>
 			{
-				CustomBonusPoints points = Build.Child<CustomBonusPoints>(container, "Bonus Points");
-				points._bonusCreditSymbols = new List<SymbolValue> { SymbolValue.Mid3 };
-				points._bonusPointsSymbols = new List<SymbolValue> { SymbolValue.Mid3 };
-				points._pointsPerSymbol = new List<float> { 1f };
+				BonusPoints(container);
+				SurvivorsBonusTrigger trigger = Build.Child<SurvivorsBonusTrigger>(container, "Bonus Trigger");
+				trigger.TOTAL_BETS_KEY = "SMB_TOTAL_BETS";
+				trigger.TOTAL_BET_KEY = "SMB_TOTAL_BET";
+				trigger.BONUS_POINTS_KEY = "SMB_TRIGGER_POINTS";
+				trigger.HAS_PLAYED_KEY = "SMB_HASPLAYED";
 				CustomInstaPayRespins respins = Build.Child<CustomInstaPayRespins>(container, "Insta Pay Respins");
 				respins._jackpots = new[] { new CustomInstaPayRespins.JackpotInfo { _multiplier = 10 } };
+				respins._triggerCount = 5;
 				CustomAllSymbolTypeReplace fruitFall = Build.Child<CustomAllSymbolTypeReplace>(container, "Fruit Fall");
 				fruitFall._typeToReplace = SymbolType.Low;
 				fruitFall._typesToReplaceWith = new[] { SymbolValue.Mid1 };
@@ -314,9 +348,47 @@ namespace Example
 			});
 			GameObject ui = SpecificUi(theme);
 			ui.AddComponent<DarkSymbolsWhenNotInPaylines>();
-			Wired(ui.AddComponent<CustomInstaPayRespinsView>());
+			ui.AddComponent<SymbolAnimationSkinOverrides>();
+			CustomInstaPayRespinsView respinsView = ui.AddComponent<CustomInstaPayRespinsView>();
+			respinsView._reelConfig = SingleSymbolReels(theme);
+			respinsView._symbolPrefab = Get("single symbol").GetComponent<ReelSymbol2D>();
+			respinsView._borderVfx = Prefab("respin border").AddComponent<RespinBorder>().gameObject;
+			respinsView._borderVfxFullReel = Prefab("respin border full reel").AddComponent<RespinBorder>().gameObject;
+			respinsView._numSymbolsToSpin = 10;
+			respinsView._spinTime = 1f;
+			respinsView._vfxPowerRange = new FloatRange[5];
+			respinsView._firstReelAnim = SymbolArt("smb1 full reel");
+			Wired(respinsView);
 			Wired(ui.AddComponent<SuperMonkeyBallFruitFall>());
-			Wired(ui.AddComponent<SuperMonkeyBonusTriggerView>());
+			SuperMonkeyBonusTriggerView trigger = ui.AddComponent<SuperMonkeyBonusTriggerView>();
+			trigger._heroSelectPrefab = HeroSelect();
+			Wired(trigger);
+		}
+
+		/// <summary>The hero pick: four monkeys, each a button that picks it, and the skip button.</summary>
+		static RespinSymbolSelection HeroSelect()
+		{
+			GameObject go = Prefab("smb1 hero select", true);
+			RespinSymbolSelection select = go.AddComponent<RespinSymbolSelection>();
+			select._intro = new RespinSymbolSelection.IntroObjects { _panel = Build.Child<SkeletonAnimation>(go, "Intro Panel") };
+			select._panel = Build.Child(go, "Panel").transform;
+			select._monkeysRoot = Build.Child(go, "Monkeys").transform;
+			select._monkeys = new SkeletonAnimation[4];
+			select._animPrefix = new string[4];
+			select._heroSelectVoiceOvers = new FCSoundClip[4];
+			select._winVoiceOversPerSymbol = new RespinSymbolSelection.HeroWinVoiceOvers[4];
+			for (int i = 0; i < 4; i++)
+			{
+				GameObject monkey = Build.Child(select._monkeysRoot.gameObject, "Monkey " + (i + 1));
+				select._monkeys[i] = monkey.AddComponent<SkeletonAnimation>();
+				monkey.AddComponent<UnityEngine.UI.Image>();
+				PersistentCall.Add(monkey.AddComponent<UnityEngine.UI.Button>(), select, "OnSelect", i);
+				select._winVoiceOversPerSymbol[i] = new RespinSymbolSelection.HeroWinVoiceOvers { _winVoiceOvers = new FCSoundClip[0] };
+			}
+			select._skipButton = Build.Child(go, "Skip Button");
+			select._skipButton.AddComponent<UnityEngine.UI.Image>();
+			PersistentCall.Add(select._skipButton.AddComponent<UnityEngine.UI.Button>(), select, "SkipAnimation");
+			return select;
 		}
 
 		/// <summary>

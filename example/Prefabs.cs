@@ -442,6 +442,9 @@ namespace Example
 			ui._tabletTournamentView = Build.Child(go, "Tablet Tournament View");
 			ui._uiSlots = new Transform[0];
 			ui._reelCanvas = Build.Child(go, "Reel Canvas").transform;
+			ui._messageBarTopTarget = Build.Child(go, "Message Bar Top").transform;
+			ui._messageBarLeftBg = (RectTransform)Build.Child(go, "Message Bar Left").transform;
+			ui._messageBarRightBg = (RectTransform)Build.Child(go, "Message Bar Right").transform;
 			GameObject winBox = Build.Child(go, "Win Box");
 			WinBoxAnimationView winBoxView = winBox.AddComponent<WinBoxAnimationView>();
 			winBoxView._winBoxAnimation = winBox.AddComponent<SkeletonAnimation>();
@@ -450,6 +453,7 @@ namespace Example
 			winBoxView._winOutroAnimationName = "outro";
 			winBoxView._darkenAnimationName = "darken";
 			ui._winBoxAnimation = winBoxView;
+			ui._xPaysY = Build.Text(go, "X Pays Y");
 			Balance(go, "Last Win", CreditBalance.CreditBalanceType.LastWin);
 			Balance(go, "Bet", CreditBalance.CreditBalanceType.BetAmount);
 			Balance(go, "Free Spins", CreditBalance.CreditBalanceType.FreeSpin);

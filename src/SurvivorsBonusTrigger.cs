@@ -14,6 +14,7 @@ public class SurvivorsBonusTrigger : CustomMechanics
     private SlotMachine _sm;
 
     private CustomRespins _customRespins;
+    private CustomBonusPoints _customBonusPoints;
 
     [Header("Bonus Credits")]
 
@@ -50,6 +51,7 @@ public class SurvivorsBonusTrigger : CustomMechanics
     {
         _sm = SlotMachine.instance;
         _customRespins = SlotMachine.instance._model.GetCustomMechanics<CustomRespins>();
+        _customBonusPoints = _model.GetCustomMechanics<CustomBonusPoints>();
 
         // Each handler added here is removed in Unload; keep the two lists matched to avoid
         // duplicate calls after a reload.
@@ -57,7 +59,8 @@ public class SurvivorsBonusTrigger : CustomMechanics
         _model.OnEndOfSpin += OnEndOfSpin;
         _model.OnPostProcessSpinResults += OnPostProcessSpinResults;
         OptionsScreenDebugButtons._debugButtonsFirstPageOverride += AddDebugButtons;
-
+        _customBonusPoints._MaxPointsToGive += MaxPointsToGive;
+        _customBonusPoints._checkIfBonusIsReady += CheckIfBonusIsReady;
     }
 
     public override void Unload()
@@ -66,6 +69,8 @@ public class SurvivorsBonusTrigger : CustomMechanics
         _model.OnEndOfSpin -= OnEndOfSpin;
         _model.OnPostProcessSpinResults -= OnPostProcessSpinResults;
         OptionsScreenDebugButtons._debugButtonsFirstPageOverride -= AddDebugButtons;
+        _customBonusPoints._MaxPointsToGive -= MaxPointsToGive;
+        _customBonusPoints._checkIfBonusIsReady -= CheckIfBonusIsReady;
     }
 
     private void OnBeforeSpin()
@@ -210,6 +215,14 @@ public class SurvivorsBonusTrigger : CustomMechanics
     private bool CheckIfBonusIsReady()
     {
         return (_bonusPoints >= _bonusPointsForTrigger);
+    }
+
+    /// <summary>
+    /// The points still missing to the trigger, the most the bonus points may count in a spin.
+    /// </summary>
+    private int MaxPointsToGive()
+    {
+        return _bonusPointsForTrigger - _bonusPoints;
     }
 
     public void ResetBonusPoints()
