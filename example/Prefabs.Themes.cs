@@ -284,6 +284,7 @@ namespace Example
 			DragonsPearlMechanicView view = ui.AddComponent<DragonsPearlMechanicView>();
 			view._trailPowerRange = new FloatRange[5];
 			view._numSymbolsToSpin = 10;
+			view._numMultiplierSymbolsToSpin = 10;
 			view._spinTime = 1f;
 			view._reelConfig = SingleSymbolReels(theme);
 			view._symbolPrefab = Prefab("single symbol").AddComponent<ReelSymbol2D>();

@@ -75,6 +75,8 @@ public class ReelControllerSingleSymbol : ReelController
 			AssignCell(view, boardSymbol._SpriteData == null ? null : new SymbolSpriteData(boardSymbol._SpriteData), false);
 			boardSymbol.HideSymbol();
 		}
+		// A cell given its data takes this reel's id; it is put back on the board cell's place.
+		UpdatePlaces();
 	}
 
 	/// <summary>
@@ -99,6 +101,12 @@ public class ReelControllerSingleSymbol : ReelController
 		{
 			_boardSymbol.ClearData();
 			_boardSymbol.SetSpriteData(new SymbolSpriteData(view._SpriteData), false);
+			// A jackpot symbol landed on the cell takes the prize the mechanic holds for the cell.
+			JackpotSymbolBase jackpot = _boardSymbol._symbolAnimation == null ? null : _boardSymbol._symbolAnimation.GetComponent<JackpotSymbolBase>();
+			if (jackpot != null)
+			{
+				jackpot.SetupData(_boardSymbol._VisibleSymbolPosition);
+			}
 			_boardSymbol.ShowSymbol();
 		}
 		gameObject.SetActive(false);
@@ -152,6 +160,7 @@ public class ReelControllerSingleSymbol : ReelController
 			yield return null;
 		}
 		ShowStripAt(stripPosition);
+		UpdatePlaces();
 		_spin = null;
 
 		ReelSymbol2D view = _viewSymbol;
