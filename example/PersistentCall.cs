@@ -15,17 +15,14 @@ namespace Example
 		public Component _target;
 		public string _method;
 		public UnityEngine.Object _argument;
-		public bool _intMode;
-		public int _intArgument;
 
 		void Awake()
 		{
 			Component target = _target;
 			UnityEngine.Object argument = _argument;
-			object[] args = _intMode ? new object[] { _intArgument } : argument != null ? new object[] { argument } : null;
-			Type[] types = args != null ? new[] { args[0].GetType() } : Type.EmptyTypes;
+			Type[] types = argument != null ? new[] { argument.GetType() } : Type.EmptyTypes;
 			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, types, null);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, args));
+			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, argument != null ? new object[] { argument } : null));
 		}
 
 		/// <summary>Makes a click on the button call target's method (public, no arguments).</summary>
@@ -41,14 +38,6 @@ namespace Example
 		{
 			Add(button, target, method);
 			button.GetComponent<PersistentCall>()._argument = argument;
-		}
-
-		/// <summary>Makes a click call target's method with the int argument the saved call names.</summary>
-		public static void Add(Button button, Component target, string method, int argument)
-		{
-			Add(button, target, method);
-			button.GetComponent<PersistentCall>()._intMode = true;
-			button.GetComponent<PersistentCall>()._intArgument = argument;
 		}
 	}
 }

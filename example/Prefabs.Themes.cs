@@ -197,6 +197,7 @@ namespace Example
 			});
 			GameObject ui = SpecificUi(theme);
 			Wired(ui.AddComponent<WildReelNudgeView>());
+			Wired(ui.AddComponent<CollectionBonusProgressBarView>());
 			HospitalWildRevealView view = ui.AddComponent<HospitalWildRevealView>();
 			view._creditRevealAnim = RevealOverlay("hospital credit reveal");
 			view._creditRevealAnim.AddComponent<HospitalWildRevealCreditText>()._textBox = Build.Text(view._creditRevealAnim, "Prize");
@@ -383,7 +384,7 @@ namespace Example
 				GameObject monkey = Build.Child(select._monkeysRoot.gameObject, "Monkey " + (i + 1));
 				select._monkeys[i] = monkey.AddComponent<SkeletonAnimation>();
 				monkey.AddComponent<UnityEngine.UI.Image>();
-				PersistentCall.Add(monkey.AddComponent<UnityEngine.UI.Button>(), select, "OnSelect", i);
+				IntCall.Add(monkey.AddComponent<UnityEngine.UI.Button>(), select, "OnSelect", i);
 				select._winVoiceOversPerSymbol[i] = new RespinSymbolSelection.HeroWinVoiceOvers { _winVoiceOvers = new FCSoundClip[0] };
 			}
 			select._skipButton = Build.Child(go, "Skip Button");
