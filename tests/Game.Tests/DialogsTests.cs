@@ -13,6 +13,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("top-bar(Clone)/Options Button"));
 				Assert.True(GameStart.RunUntil(() => OptionsScreen.instance != null, 5f));
@@ -38,6 +39,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Wait(2f);
 				GameStart.Command("optional update");
 				GameStart.Wait(1f);
@@ -81,6 +83,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus && !SlotMachine.instance._introPlaying, 60f));

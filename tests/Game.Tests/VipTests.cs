@@ -15,6 +15,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/VIP Button"));
 				Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("vip-main(Clone)/Level") != null, 10f));
 				GameStart.Wait(1f);
