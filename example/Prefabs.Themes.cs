@@ -46,8 +46,8 @@ namespace Example
 
 		/// <summary>
 		/// A view as its saved prefab holds it: every object or component field it reads that is
-		/// not set gets a blank child object of that name (a component of the field's type on it),
-		/// each wired the same way, down to depth levels.
+		/// not set gets a blank child object of that name (a component of the field's type on it, a
+		/// balance a count-up of its own), each wired the same way, down to depth levels.
 		/// </summary>
 		static T Wired<T>(T component, int depth = 2) where T : Component
 		{
@@ -75,6 +75,8 @@ namespace Example
 					else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
 					{
 						Component child = Build.Child(component.gameObject, f.Name).AddComponent(f.FieldType);
+						if (child is CreditBalance)
+							((CreditBalance)child)._type = CreditBalance.CreditBalanceType.Other;
 						if (depth > 1 && child is MonoBehaviour)
 							Wired(child, depth - 1);
 						value = child;
@@ -470,7 +472,8 @@ namespace Example
 		/// Secrets of Camelot (3x3): random wilds, the free spins' reel set picked by symbol, the
 		/// free spins' reward symbols and bonus bar, reel reposition, collectible bonus symbols,
 		/// and the general flow steps (delay, event, mux, review, symbol land, stop and partial
-		/// animations, locked reels, transitions, expanding symbols).
+		/// animations, locked reels, transitions, expanding symbols); the review popup flow is
+		/// Showdown's.
 		/// </summary>
 		static void KingArthur()
 		{
@@ -486,7 +489,7 @@ namespace Example
 				CustomReelReposition reposition = Build.Child<CustomReelReposition>(container, "Reel Reposition");
 				reposition._replaceValue = SymbolValue.Hi_Special1;
 				CustomBonusFromSymbols bonus = Build.Child<CustomBonusFromSymbols>(container, "Bonus From Symbols");
-				bonus._collectibleSymbol = SymbolValue.Mid5;
+				bonus._collectibleSymbol = SymbolValue.Low1;
 				bonus._pointsForTrigger = 100;
 				bonus._pointsKey = "CAMELOT_POINTS";
 				bonus._bonusAmountKey = "CAMELOT_BONUS";
@@ -508,7 +511,6 @@ namespace Example
 				MuxFlow mux = Build.Child<MuxFlow>(container, "Mux");
 				mux.executionOrder = -2;
 				mux._settings._mechanics.Add(Build.Child<DelayFlow>(mux.gameObject, "Mux Delay"));
-				Build.Child<ReviewPopupFlow>(container, "Review Popup").executionOrder = 6;
 			});
 			GameObject ui = SpecificUi(theme);
 			ui.AddComponent<DarkSymbolsWhenNotInPaylines>();
@@ -526,7 +528,14 @@ namespace Example
 			bar._progress.GetComponent<ProgressBar>()._barT = bar._progress.transform;
 			Wired(ui.AddComponent<BonusPanel>());
 			Wired(ui.AddComponent<CustomSpineBackgroundWrapper>());
-			Wired(ui.AddComponent<CustomBonusFromSymbolsView>());
+			CustomBonusFromSymbolsView bonusView = ui.AddComponent<CustomBonusFromSymbolsView>();
+			GameObject flying = Prefab("kingarthur bonus symbol");
+			CustomBonusFromSymbolsAnimator animator = flying.AddComponent<CustomBonusFromSymbolsAnimator>();
+			Build.Set(animator, "_text", Build.Text(flying, "Bonus"));
+			Build.Set(animator, "_flyingObject", Build.Child(flying, "Flying"));
+			Build.Set(animator, "_nonFlyingObjects", Build.Child(flying, "Non Flying"));
+			Build.Set(bonusView, "_symbolPrefab", flying.transform);
+			Wired(bonusView);
 			Wired(ui.AddComponent<ExpandingSymbolsView>());
 			Wired(ui.AddComponent<CustomSymbolStopAnimation>());
 			Wired(ui.AddComponent<CustomPartialSymbolAnimationManager>());
