@@ -463,6 +463,7 @@ namespace Example
 			winBoxView._winOutroAnimationName = "outro";
 			winBoxView._darkenAnimationName = "darken";
 			ui._winBoxAnimation = winBoxView;
+			ui._xPaysY = Build.Text(go, "X Pays Y");
 			Balance(go, "Last Win", CreditBalance.CreditBalanceType.LastWin);
 			Balance(go, "Bet", CreditBalance.CreditBalanceType.BetAmount);
 			Balance(go, "Free Spins", CreditBalance.CreditBalanceType.FreeSpin);
