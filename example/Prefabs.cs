@@ -66,6 +66,7 @@ namespace Example
 			RegisterThemes(footprint);
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
+			RegisterBonus3(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
