@@ -14,6 +14,87 @@ namespace Example
 		{
 			InformationBar();
 			SurvivorsWheel();
+			HospitalPickGame();
+		}
+
+		/// <summary>
+		/// Hospital's collection bonus: a full meter awards a mini-game play, which MiniGameFlow
+		/// starts as the multi-stage pick game ("bonus game - Hospital"): its three levels of six
+		/// picks, the advance screen between levels, the multiplier's collect button, and the
+		/// reels' transition and the background that the game moves.
+		/// </summary>
+		static void HospitalPickGame()
+		{
+			SlotMachineThemeConfig theme = Get("slot machine - hospital").GetComponent<SlotMachineThemeConfig>();
+			theme._miniGameFromResources = true;
+			Build.Child<MiniGameFlow>(theme._customMechanicsContainer, "Mini Game");
+			GameObject ui = Get("specific ui - hospital");
+			Wired(ui.AddComponent<CustomFreeSpinsTransitionAnimation>());
+			Wired(ui.AddComponent<CustomSpineBackgroundWrapper>());
+			Wired(ui.AddComponent<CollectionBonusProgressBarView>());
+
+			GameObject go = Prefab("bonus game - Hospital", true);
+			MultiStagePickGameView game = go.AddComponent<MultiStagePickGameView>();
+			game._genericCoinPrize = Get("bonus-coin-prize").GetComponent<TreasurePrize>();
+			game._prizeListTuningData = "20,40,60,80,100,150\n40,80,120,160,200,300\n100,200,300,400,2,3";
+			game._prizePerLevelTuningData = "0,1,1,1\n0,1,1,1\n0,1,1";
+			game._finalLevelWeights = "1,1,1,1,1,1";
+			game._pickSounds = new List<FCSoundClip> { new FCSoundClip() };
+			game._splashScreenRoot = Build.Child(go, "Splash Screen");
+			game._splashScreenAnimation = new DG.Tweening.DOTweenAnimation[0];
+			game._fadeImage = Build.Child<DG.Tweening.DOTweenAnimation>(go, "Fade");
+			GameObject root = Build.Child(go, "Root");
+			root.SetActive(false);
+			game._root = (RectTransform)root.transform;
+			game._totalCoinsCreditBalance = Balance(root, "Total Win", CreditBalance.CreditBalanceType.Other);
+			game._coinPileTarget = game._totalCoinsCreditBalance.transform;
+			game._pickLevels = new List<PickGameLevel>();
+			for (int level = 0; level < 3; level++)
+			{
+				PickGameLevel pickLevel = Build.Child<PickGameLevel>(root, "Level " + (level + 1));
+				pickLevel.gameObject.SetActive(false);
+				for (int i = 0; i < 6; i++)
+					pickLevel._pickItems.Add(PickItemOf(pickLevel.gameObject, "Pick " + (i + 1)));
+				game._pickLevels.Add(pickLevel);
+			}
+			game._advanceScreen = Build.Child(go, "Advance Screen");
+			game._advanceScreen.SetActive(false);
+			PersistentCall.Add(game._advanceScreen.AddComponent<Button>(), game, "EndCurrentLevel");
+			game._tapToImage = (RectTransform)Build.Child(game._advanceScreen, "Tap To").transform;
+			game._finalPick = Build.Child<DG.Tweening.DOTweenAnimation>(go, "Final Pick");
+			game._finalPick.gameObject.SetActive(false);
+			game._prizesIncreasedRoot = Build.Child<DG.Tweening.DOTweenAnimation>(go, "Prizes Increased").gameObject;
+			game._prizesIncreasedRoot.SetActive(false);
+			game._multiplerDisplay = Build.Child(go, "Multiplier");
+			game._multiplerDisplay.SetActive(false);
+			game._currentWinFinalPos = Build.Child(game._multiplerDisplay, "Win Position").transform;
+			game._finalWinText = Balance(game._multiplerDisplay, "Final Win", CreditBalance.CreditBalanceType.Other);
+			game._multiplierCollectButton = UiButton(game._multiplerDisplay, "Collect Button");
+			PersistentCall.Add(game._multiplierCollectButton, game, "PickGameComplete");
+		}
+
+		/// <summary>A pick of the multi-stage pick game: its button, prize texts, multiplier, advance and collect-all badges, and pick animation.</summary>
+		static PickItem PickItemOf(GameObject level, string name)
+		{
+			Button button = UiButton(level, name);
+			PickItem item = button.gameObject.AddComponent<PickItem>();
+			PersistentCall.Add(button, item, "OnClick");
+			item._buttonImage = button.GetComponent<Image>();
+			item._prizeText = Build.Text(item.gameObject, "Prize");
+			item._nonCollectedPrizeText = Build.Text(item.gameObject, "Not Collected");
+			item._creditsText = Build.Text(item.gameObject, "Credits");
+			item._multiplierObject = Build.Child<Image>(item.gameObject, "Multiplier").gameObject;
+			item._multiplierObject.AddComponent<Canvas>();
+			item._multiplierObject.SetActive(false);
+			item._multiplierText = Build.Text(item._multiplierObject, "Text");
+			item._advanceSprite = Build.Child<Image>(item.gameObject, "Advance").gameObject;
+			item._advanceSprite.SetActive(false);
+			item._collectAllSprite = Build.Child<Image>(item.gameObject, "Collect All").gameObject;
+			item._collectAllSprite.SetActive(false);
+			item._pickAnim = Build.Child<SkeletonAnimation>(item.gameObject, "Anim");
+			item._pulseVfx = Build.Child(item.gameObject, "Pulse");
+			item._pickVfx = Build.Child(item.gameObject, "Pick VFX");
+			return item;
 		}
 
 		/// <summary>
