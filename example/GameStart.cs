@@ -111,6 +111,13 @@ namespace Example
 			return handled;
 		}
 
+		/// <summary>Touches the screen at a pixel (origin lower left), as a finger put down and lifted.</summary>
+		public static void Touch(Vector2 position)
+		{
+			EngineLoop.Touch(position);
+			EngineLoop.RunFrame();
+		}
+
 		static bool Send<T>(GameObject go, Action<T> call) where T : class
 		{
 			for (Transform t = go.transform; t != null; t = t.parent)

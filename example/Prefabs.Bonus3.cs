@@ -15,6 +15,58 @@ namespace Example
 			InformationBar();
 			SurvivorsWheel();
 			HospitalPickGame();
+			SelectorGame(Get("bonus game - " + BonusThemeId).GetComponent<MiniGameSelector>(), "Pachinko", PachinkoPrefab());
+		}
+
+		/// <summary>
+		/// The pachinko game: a touch on the board drops a ball at its x, the ball falls into the
+		/// bucket below and pays its coins; the intro lets drops start and the outro ends the game.
+		/// </summary>
+		static GameObject PachinkoPrefab()
+		{
+			GameObject go = Prefab("bonus game - pachinko", true);
+			PachinkoGame game = go.AddComponent<PachinkoGame>();
+			game._genericCoinPrize = Get("bonus-coin-prize").GetComponent<TreasurePrize>();
+			game._use3DPhysics = false;
+			game._ballTotal = 5;
+			game._endGameManually = true;
+			game._introBannerAnimTime = 0.5f;
+			game._totalCoinsCreditBalance = Balance(go, "Total Win", CreditBalance.CreditBalanceType.Other);
+			game._ballsRemainingText = Build.Text(go, "Balls");
+			game._tapTextImage = Build.Child<Image>(go, "Tap Text");
+			game._tapTextImage.gameObject.SetActive(false);
+			game._ballRoot = Build.Child(go, "Balls Root").transform;
+			game._pegPositons = new GameObject[0];
+			GameObject buckets = Build.Child(go, "Buckets");
+			double[] values = { 1, 2, 5, 2, 1 };
+			game._buckets = new PachinkoBucket[values.Length];
+			for (int i = 0; i < values.Length; i++)
+			{
+				PachinkoBucket bucket = Build.Child<PachinkoBucket>(buckets, "Bucket " + (i + 1));
+				bucket.transform.localPosition = new Vector3((i - 2) * 200f, -300f, 0f);
+				bucket._coinValue = values[i];
+				bucket._bucketValue = values[i] == 5 ? PachinkoBucket.BucketValue.HIGH : PachinkoBucket.BucketValue.LOW;
+				bucket._valueText = Build.Text(bucket.gameObject, "Value");
+				BoxCollider2D catcher = bucket.gameObject.AddComponent<BoxCollider2D>();
+				catcher.size = new Vector2(200f, 100f);
+				catcher.isTrigger = true;
+				PachinkoTarget target = bucket.gameObject.AddComponent<PachinkoTarget>();
+				target._giveCoins = true;
+				target._bucket = bucket;
+				game._buckets[i] = bucket;
+			}
+			PachinkoGameIntroOutro introOutro = go.AddComponent<PachinkoGameIntroOutro>();
+			Build.Set(introOutro, "_root", buckets);
+			Build.Set(introOutro, "_introAnimTime", 0.5f);
+			Build.Set(introOutro, "_disableMainBG", false);
+
+			GameObject ball = Prefab("pachinko ball", true);
+			game._ballPrefab = ball.AddComponent<PachinkoBall>();
+			game._ballPrefab._t = ball.transform;
+			game._ballPrefab._rb2D = ball.AddComponent<Rigidbody2D>();
+			game._ballPrefab._rb2D.gravityScale = 100f;
+			ball.AddComponent<BoxCollider2D>().size = new Vector2(20f, 20f);
+			return go;
 		}
 
 		/// <summary>

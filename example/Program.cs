@@ -6,7 +6,7 @@ namespace Example
 {
 	/// <summary>
 	/// Boots the game to the lobby, then reads lines: "tap &lt;path&gt;" taps an object,
-	/// "wait &lt;seconds&gt;" runs frames, "quit" ends, any other line goes to the game's debug
+	/// "touch &lt;x&gt; &lt;y&gt;" touches the screen at that pixel, "wait &lt;seconds&gt;" runs frames, "quit" ends, any other line goes to the game's debug
 	/// console. Without input it stops once the game is loaded.
 	/// </summary>
 	public static class Program
@@ -22,7 +22,7 @@ namespace Example
 					Console.Out.WriteLine("start: the game did not finish loading");
 					return 1;
 				}
-				Console.Out.WriteLine("start: loaded. type: tap <path>, wait <seconds>, quit, or a console command");
+				Console.Out.WriteLine("start: loaded. type: tap <path>, touch <x> <y>, wait <seconds>, quit, or a console command");
 				string line;
 				while ((line = Console.In.ReadLine()) != null)
 				{
@@ -35,6 +35,18 @@ namespace Example
 					{
 						GameStart.Tap(line.Substring(4).Trim());
 						GameStart.Wait(SecondsAfterLine);
+					}
+					else if (line.StartsWith("touch "))
+					{
+						string[] xy = line.Substring(6).Trim().Split(' ');
+						float x, y;
+						if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+						{
+							GameStart.Touch(new Vector2(x, y));
+							GameStart.Wait(SecondsAfterLine);
+						}
+						else
+							Console.Out.WriteLine("start: touch takes screen pixels, e.g. touch 960 540");
 					}
 					else if (line.StartsWith("wait "))
 					{

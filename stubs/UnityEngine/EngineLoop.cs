@@ -52,6 +52,7 @@ namespace UnityEngine
             RunStarts();
             RunFixedUpdates();
             ForEachBehaviour("Update");
+            Input._touches = new Touch[0];
             RunInvokes();
             RunCoroutines();
             ForEachBehaviour("LateUpdate");
@@ -61,6 +62,12 @@ namespace UnityEngine
             PlayerPrefs.Flush();
             AdvanceTime();
             WaitForIo();
+        }
+
+        /// <summary>A touch at a screen position, put down and lifted in the next frame's Update.</summary>
+        public static void Touch(Vector2 position)
+        {
+            Input._touches = new[] { new Touch { position = position, phase = TouchPhase.Ended } };
         }
 
         public static void RunFrames(int n)

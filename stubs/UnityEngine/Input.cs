@@ -1,11 +1,11 @@
-// Stand-in for Unity's engine (UnityEngine): Input; the host has no keyboard, mouse or touch screen attached, so nothing is ever pressed.
+// Stand-in for Unity's engine (UnityEngine): Input; no keyboard or mouse is attached, and a touch is one the host makes (EngineLoop.Touch), lifted within a frame.
 using System;
 
 namespace UnityEngine
 {
     public static class Input
     {
-        static readonly Touch[] _touches = new Touch[0];
+        internal static Touch[] _touches = new Touch[0];
 
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }

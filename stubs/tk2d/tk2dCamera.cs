@@ -1,4 +1,4 @@
-// Stand-in for 2D Toolkit (tk2dCamera): a camera with a native resolution, fitting the screen by height.
+// Stand-in for 2D Toolkit (tk2dCamera): a camera with a native resolution, fitting the screen by height; its Unity camera shows the screen extents, one world unit a native pixel.
 using UnityEngine;
 
 public class tk2dCamera : MonoBehaviour
@@ -24,5 +24,30 @@ public class tk2dCamera : MonoBehaviour
 			float width = Screen.width * scale;
 			return new Rect((nativeResolutionWidth - width) * 0.5f, 0f, width, nativeResolutionHeight);
 		}
+	}
+
+	void Awake()
+	{
+		Fit();
+	}
+
+	void LateUpdate()
+	{
+		Fit();
+	}
+
+	/// <summary>
+	/// Makes the Unity camera orthographic over the screen extents, as tk2d's projection does, so
+	/// that its screen and world conversions agree with the native layout.
+	/// </summary>
+	void Fit()
+	{
+		Camera unityCamera = GetComponent<Camera>();
+		if (unityCamera == null)
+			return;
+		Rect extents = ScreenExtents;
+		unityCamera.orthographic = true;
+		unityCamera.orthographicSize = nativeResolutionHeight * 0.5f;
+		transform.position = new Vector3(extents.center.x, extents.center.y, transform.position.z);
 	}
 }
