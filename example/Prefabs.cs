@@ -58,6 +58,7 @@ namespace Example
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			RegisterControls(footprint);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
 			RegisterDialogs(footprint);
@@ -67,6 +68,10 @@ namespace Example
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
 			RegisterBonus3(footprint);
+			RegisterCards(footprint);
+			RegisterHeroes(footprint);
+			RegisterMastery(footprint);
+			RegisterProgression(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -267,6 +272,7 @@ namespace Example
 		{
 			GameObject go = Prefab(new global::GameSettings.LobbySettings().GetLobbyCardResourceName(themeId, null), true);
 			go.AddComponent<Image>();
+			go.AddComponent<ThemeSelectorCard>();
 		}
 
 		/// <summary>The big win banner and coin shower, drawn by the big-text camera.</summary>
@@ -415,6 +421,8 @@ namespace Example
 			Build.Child<BigWinFlow>(go, "Big Win");
 			Build.Child<QuestsFlow>(go, "Quests");
 			Build.Child<TournamentPointsFlow>(go, "Tournament Points");
+			Build.Child<TrophyCardsFlow>(go, "Trophy Cards");
+			Build.Child<HeroChestFlow>(go, "Hero Chests");
 			return go;
 		}
 

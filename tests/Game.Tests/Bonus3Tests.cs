@@ -78,7 +78,7 @@ namespace Game.Tests
 			{
 				SlotMachine machine = Enter("Hospital");
 				DataPersister.instance._data.genericKeyValueCollection.SafeSet("HOSPITAL_POINTS", 100);
-				double coins = SpinOn(machine, "[1,1,1,1,1]");
+				double coins = SpinOn(machine, "[3,2,0,5,0]");
 				Assert.True(GameStart.RunUntil(() => MultiStagePickGameView._instance != null, 30f));
 				MultiStagePickGameView game = MultiStagePickGameView._instance;
 				const string root = "bonus game - Hospital(Clone)/";

@@ -1,0 +1,184 @@
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Quests, levels and machine unlocks, daily challenges and timed event quests, through the start.
+	/// </summary>
+	public class ProgressionTests : TestEngine
+	{
+		const string Spin = "Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button";
+		const string FrontierCard = "Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-Frontier(Clone)";
+
+		static bool Active(string path)
+		{
+			return GameObject.Find(path) != null;
+		}
+
+		[Fact]
+		public void SpinsCompleteTwoQuestsWhoseRewardWindowPaysAndStartsTheNext()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				SlotMachine machine = SlotMachine.instance;
+				PersistedData pd = DataPersister.instance._data;
+				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Max Bet"));
+				for (int level = 1; level <= 2; level++)
+				{
+					Quest quest = QuestManager.instance.GetCurrentQuest();
+					Assert.Equal(level, quest._level);
+					double expected = 0;
+					while (!Active("quest-reward-screen(Clone)"))
+					{
+						Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+						double progress = quest._progress;
+						expected = (double)pd.numCoins;
+						Assert.True(GameStart.Tap(Spin));
+						Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)"), 60f));
+						Assert.Equal(System.Math.Min(progress + (double)machine._model._lastBetAmount, quest._quantity), quest._progress);
+					}
+					expected += machine._model._currentSpinResultSummary._totalPayout - (double)machine._model._lastBetAmount + quest.GetCoinWinnings();
+					Assert.True(GameStart.RunUntil(() => Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 30f));
+					Assert.Equal(expected, (double)pd.numCoins);
+					Assert.Equal(level + 1, (int)pd.xpLevel);
+					Assert.True((double)pd.xpAmount > 0);
+					Assert.Equal("Level " + (level + 1), ExpManager.instance._levelText.text);
+
+					Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
+					Assert.True(GameStart.RunUntil(() => Active("quest-overview-screen(Clone)/Root/Overlay Button"), 30f));
+					Assert.True(GameStart.Tap("quest-overview-screen(Clone)/Root/Overlay Button"));
+					Assert.True(GameStart.RunUntil(() => QuestManager.instance.GetCurrentQuest()._level == level + 1 && machine._state == SlotMachine.State.Idle, 30f));
+				}
+			});
+		}
+
+		[Fact]
+		public void ALockedTileOffersTheUnlockAndALevelUpUnlocksItsMachine()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				PersistedData pd = DataPersister.instance._data;
+				GameStart.Command("set level abc");
+				GameStart.Wait(1f);
+				Assert.Equal(1, (int)pd.xpLevel);
+
+				pd.keys = 2;
+				Assert.True(GameStart.Tap(FrontierCard));
+				Assert.True(GameStart.RunUntil(() => Active("key-manager-window(Clone)/Panel/Unlocked/Unlock Button"), 10f));
+				Assert.Equal("2", KeyManagerWindow.instance._keyCountText.text);
+				Assert.True(GameStart.Tap("key-manager-window(Clone)/Panel/Close Button"));
+				Assert.True(GameStart.RunUntil(() => KeyManagerWindow.instance == null, 10f));
+				Assert.DoesNotContain(Prefabs.LockedThemeId, pd.unlockedMachines);
+
+				GameStart.Command("set level 3");
+				GameStart.Wait(1f);
+				Assert.Equal(3, (int)pd.xpLevel);
+				Assert.Equal(0, (double)pd.xpAmount);
+				Assert.Contains(Prefabs.LockedThemeId, pd.unlockedMachines);
+				Assert.Equal(3, QuestManager.instance.GetCurrentQuest()._level);
+
+				Assert.True(GameStart.Tap(FrontierCard));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == Prefabs.LockedThemeId, 60f));
+				Assert.Equal(2, pd.keys);
+			});
+		}
+
+		/// <summary>Taps spin; the level's quest reward is collected and its next quest started on the way.</summary>
+		static void SpinOnce(SlotMachine machine)
+		{
+			Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+			Assert.True(GameStart.Tap(Spin));
+			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 60f));
+			if (machine._state == SlotMachine.State.Idle)
+				return;
+			Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
+			Assert.True(GameStart.RunUntil(() => Active("quest-overview-screen(Clone)/Root/Overlay Button"), 30f));
+			Assert.True(GameStart.Tap("quest-overview-screen(Clone)/Root/Overlay Button"));
+			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 30f));
+		}
+
+		[Fact]
+		public void SpinsFinishADailyChallengeThatTheWindowPaysAndWeeklyPointsPayTheWeeklyReward()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				PersistedData pd = DataPersister.instance._data;
+				Quest challenge = DailyChallengeManager._currentQuest;
+				Assert.Equal(Quest.Type.SpinX, challenge._type);
+				while (!Active("top-bar(Clone)/daily-challenge-popup(Clone)"))
+					SpinOnce(SlotMachine.instance);
+				Assert.Equal(challenge._quantity, pd._dailyChallengeProgress["SpinX"]);
+
+				Assert.True(GameStart.Tap("top-bar(Clone)/daily-challenge-popup(Clone)/Root/Open Button"));
+				Assert.True(GameStart.RunUntil(() => Active("daily-challenge-window(Clone)/Root/Challenge 1/Collect Button"), 10f));
+				double coins = (double)pd.numCoins;
+				Assert.True(GameStart.Tap("daily-challenge-window(Clone)/Root/Challenge 1/Collect Button"));
+				Assert.Equal(coins + challenge._dcCoinReward, (double)pd.numCoins);
+				Assert.Equal((int)challenge._dcPtsReward, (int)pd.wcp);
+				Assert.Equal(Quest.Type.BetX, DailyChallengeManager._currentQuest._type);
+
+				GameStart.Command("set weekly challenge points 300 0");
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("daily-challenge-window(Clone)/Root/Weekly/Collect Button"));
+				Assert.Equal(coins + challenge._dcCoinReward + DailyChallengeManager._questDict[Quest.Type.WeeklyMinorReward]._dcCoinReward, (double)pd.numCoins);
+				Assert.Equal(300, (int)pd.wcpc);
+			});
+		}
+
+		[Fact]
+		public void ATimedEventQuestStartsFromItsPromoAndItsMapPaysTheFinishedLevel()
+		{
+			Fresh.Run(() =>
+			{
+				const string Map = "TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Map Root/Map 1/Background/";
+				Assert.True(GameStart.Boot());
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-promo-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"), 60f));
+				Assert.True(GameStart.Tap("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"));
+				Assert.True(GameStart.Tap(Map + "Node 1/timed-event-quest-node(Clone)/Button"));
+				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"), 10f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == Prefabs.ThemeId, 60f));
+				TimedEventQuestsManager manager = TimedEventQuestsManager.instance;
+				Assert.Equal(2, manager._currentQuests.Count);
+
+				Quest spins = manager._currentQuests[0];
+				SpinOnce(SlotMachine.instance);
+				Assert.Equal(1, spins._progress);
+				GameStart.Command("complete tq 0");
+				GameStart.Command("complete tq 1");
+				GameStart.Wait(1f);
+				Assert.True(manager.AreCurrentQuestsComplete());
+				PersistedData pd = DataPersister.instance._data;
+				double coins = (double)pd.numCoins;
+				Assert.True(GameStart.Tap(Spin));
+				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"), 60f));
+				coins += SlotMachine.instance._model._currentSpinResultSummary._totalPayout - (double)SlotMachine.instance._model._lastBetAmount;
+				double reward = spins._timedEventCoinReward;
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"));
+
+				Assert.True(GameStart.RunUntil(() => Active(Map + "Treasure 1/timed-event-quest-treasure(Clone)/Button"), 60f));
+				GameStart.Wait(3f);
+				Assert.True(GameStart.Tap(Map + "Treasure 1/timed-event-quest-treasure(Clone)/Button"));
+				Assert.Equal(coins + reward, (double)pd.numCoins);
+				Assert.Equal(1, pd.timedEventQuestLevel[Prefabs.TimedEventId]);
+				Assert.Equal(Quest.Type.WinTimes, manager._currentQuests[0]._type);
+			});
+		}
+	}
+}
