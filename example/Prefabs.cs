@@ -67,6 +67,7 @@ namespace Example
 			RegisterThemes(footprint);
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
+			RegisterBonus3(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);
