@@ -26,10 +26,16 @@ namespace Example
 			get { return GameLoadingManager._allLoadingDone; }
 		}
 
+		/// <summary>True while a window waits for the player's answer (a gate or dialog during loading).</summary>
+		public static bool WaitingOnPlayer
+		{
+			get { return WindowManager.instance != null && WindowManager.instance._currentWindows.Exists(w => w._isShown); }
+		}
+
 		/// <summary>
-		/// Starts the game and runs frames until its loading is fully done or maxSeconds of game
-		/// time have passed; returns whether it is loaded. Once per process, as a game starts once:
-		/// the game's own static state lives on.
+		/// Starts the game and runs frames until its loading is fully done, or a window waits for the
+		/// player, or maxSeconds of game time have passed; returns whether it is loaded or waiting.
+		/// Once per process, as a game starts once: the game's own static state lives on.
 		/// </summary>
 		public static bool Boot(float maxSeconds = 300f)
 		{
@@ -50,7 +56,7 @@ namespace Example
 			EngineLoop.RegisterScene(GameScene, () => Scenes.BuildGame());
 			SceneManager.LoadScene(LoadingScene, LoadSceneMode.Single);
 
-			return RunUntil(() => Loaded, maxSeconds);
+			return RunUntil(() => Loaded || WaitingOnPlayer, maxSeconds);
 		}
 
 		/// <summary>The footprint the project ships (Resources/footprint.json), as GameSettings reads it.</summary>
@@ -109,6 +115,20 @@ namespace Example
 			if (!handled)
 				Debug.Log("start: tap: nothing at " + path + " takes a tap");
 			return handled;
+		}
+
+		/// <summary>Types text into the input field at path, as the player's keyboard would. False when none is there.</summary>
+		public static bool Type(string path, string text)
+		{
+			GameObject go = GameObject.Find(path);
+			TMPro.TMP_InputField field = go != null ? go.GetComponent<TMPro.TMP_InputField>() : null;
+			if (field == null)
+			{
+				Debug.Log("start: type: no input field at " + path);
+				return false;
+			}
+			field.text = text;
+			return true;
 		}
 
 		static bool Send<T>(GameObject go, Action<T> call) where T : class

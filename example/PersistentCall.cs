@@ -15,22 +15,34 @@ namespace Example
 		public Component _target;
 		public string _method;
 		public UnityEngine.Object _argument;
+		public bool _hasInt;
+		public int _int;
 
 		void Awake()
 		{
 			Component target = _target;
-			UnityEngine.Object argument = _argument;
-			Type[] types = argument != null ? new[] { argument.GetType() } : Type.EmptyTypes;
-			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, types, null);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, argument != null ? new object[] { argument } : null));
+			object[] args = _argument != null ? new object[] { _argument } : _hasInt ? new object[] { _int } : null;
+			Type[] types = args != null ? new[] { args[0].GetType() } : Type.EmptyTypes;
+			// as Unity's persistent calls, a method that is not public is found too
+			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
+			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, args));
 		}
 
-		/// <summary>Makes a click on the button call target's method (public, no arguments).</summary>
+		/// <summary>Makes a click on the button call target's method (no arguments).</summary>
 		public static void Add(Button button, Component target, string method)
 		{
 			PersistentCall call = button.gameObject.AddComponent<PersistentCall>();
 			call._target = target;
 			call._method = method;
+		}
+
+		/// <summary>Makes a click call target's method with the int argument the saved call keeps.</summary>
+		public static void Add(Button button, Component target, string method, int argument)
+		{
+			Add(button, target, method);
+			PersistentCall call = button.GetComponent<PersistentCall>();
+			call._hasInt = true;
+			call._int = argument;
 		}
 
 		/// <summary>Makes a click call target's method with the one object argument the saved call names.</summary>

@@ -8,7 +8,8 @@ namespace Example
 {
 	/// <summary>
 	/// The options window and the game's dialogs (update, downloading and error, generic, FAQ,
-	/// cloud sync, device conflict), the tooltip, spinner, side menu and location gate.
+	/// cloud sync, device conflict), the tooltip, spinner, side menu and location gate; the review,
+	/// the first start's consent and age gates and the e-mail sign-up (Prefabs.Gates.cs).
 	/// </summary>
 	public static partial class Prefabs
 	{
@@ -76,7 +77,15 @@ namespace Example
 			Sidebar sidebar = Window<Sidebar>(footprint.globalSidebar);
 			UiManagerCall.Add(WindowButton(sidebar._root.gameObject, "Options Button", null, null), "OptionsButtonPressed");
 			UiManagerCall.Add(WindowButton(sidebar._root.gameObject, "FAQ Button", null, null), "ShowFaqDialog");
+			UiManagerCall.Add(WindowButton(sidebar._root.gameObject, "Email Button", null, null), "ShowEmailSignupScreen");
+			Button setAge = WindowButton(sidebar._root.gameObject, "Set Age Button", null, null);
+			setAge.gameObject.AddComponent<UnderAgeDisabler>()._isSetAgeButton = true;
+			UiManagerCall.Add(setAge, "ShowAgeGateScreen");
 			WindowButton(sidebar._root.gameObject, "Close Button", sidebar, "CloseButton");
+
+			Review(footprint);
+			Gates(footprint);
+			EmailSignup(footprint.emailSignupScreen);
 		}
 
 		/// <summary>The FAQ window over the footprint's FAQ data: category, question and link buttons, pages.</summary>
@@ -180,8 +189,9 @@ namespace Example
 
 		void Awake()
 		{
-			MethodInfo method = typeof(UiManager).GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, System.Type.EmptyTypes, null);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(UiManager.instance, null));
+			MethodInfo method = typeof(UiManager).GetMethod(_method, BindingFlags.Instance | BindingFlags.Public);
+			object[] args = System.Array.ConvertAll(method.GetParameters(), p => p.DefaultValue);
+			GetComponent<Button>().onClick.AddListener(() => method.Invoke(UiManager.instance, args));
 		}
 
 		public static void Add(Button button, string method)

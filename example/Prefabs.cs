@@ -57,7 +57,7 @@ namespace Example
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
-			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, container => Build.Child<ReviewPopupFlow>(container, "Review Popup"));
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
 			RegisterDialogs(footprint);

@@ -281,6 +281,17 @@ public class GameLoadingManager : MonoBehaviour {
         Brain._gotSaveTime = Time.time;
         FC.Debug.Log("GameLoadingManager: got save & tuning data. time=" + Time.time.ToString("N2"));
 
+        // A new player's first start: the consent and age gates, and the loading waits for them
+        if (!DataPersister.instance._log.seenAgeGateScreen)
+        {
+            UiManager.instance.ShowConsentGateScreen();
+            UiManager.instance.ShowAgeGateScreen(window => ((AgeGateScreen)window).Fill(false));
+            while (!DataPersister.instance._log.seenAgeGateScreen)
+            {
+                yield return 1;
+            }
+        }
+
         // Block billing
         if (!IapManager.instance._billingPreSupported)
         {

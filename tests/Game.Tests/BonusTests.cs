@@ -17,7 +17,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-Treasure(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));

@@ -12,7 +12,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("top-bar(Clone)/Options Button"));
 				Assert.True(GameStart.RunUntil(() => OptionsScreen.instance != null, 5f));
@@ -26,7 +26,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				System.Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", System.Environment.GetEnvironmentVariable("GAME_TEST_DEVICE"));
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.False(DataPersister.instance._data.music);
 				Assert.False(AudioPlayer.instance.GetGroupEnabled(AudioPlayer.SoundGroup.Important));
 			});
@@ -37,7 +37,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Wait(2f);
 				GameStart.Command("optional update");
 				GameStart.Wait(1f);
@@ -57,7 +57,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Wait(2f);
 				GameStart.Command("push register");
 				GameStart.Wait(1f);
@@ -80,7 +80,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus && !SlotMachine.instance._introPlaying, 60f));

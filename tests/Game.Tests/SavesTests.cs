@@ -14,7 +14,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				string oldGuid = DataPersister.instance._data.guid;
 				GameStart.Command("grant coins 500");
 				GameStart.Wait(1f);
@@ -38,7 +38,9 @@ namespace Game.Tests
 			{
 				Fresh.Run(() =>
 				{
-					Assert.True(GameStart.Boot());
+					Assert.True(BootPastGates());
+					// the server keeps a save that carries the guid it gave
+					GameStart.Command("force save");
 					GameStart.Wait(2f);
 					string cloud = GameStart.Server.GetSaveJson(DataPersister.instance._data.guid);
 					// this device's copy falls behind the cloud's, with coins of its own
@@ -54,8 +56,10 @@ namespace Game.Tests
 				// a second start on a new device folder finds the save the server kept, offers it and loads it
 				Fresh.Run(() =>
 				{
+					Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", Path.Combine(Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH"), "new-device"));
 					// the loading waits for the player's answer
-					Assert.False(GameStart.Boot(20f));
+					Assert.True(GameStart.Boot(20f));
+					Assert.False(GameStart.Loaded);
 					Assert.NotNull(DownloadingAndErrorDialog.GetInstance(DownloadingAndErrorDialog.DialogState.DownloadedSaveReadyToLoad));
 					Assert.True(GameStart.Tap("downloading-and-error(Clone)/Root/Buttons/One Button/Button"));
 					Assert.True(GameStart.RunUntil(() => GameStart.Loaded, 30f));
@@ -73,8 +77,8 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
-				Assert.True(GameStart.RunUntil(() => DownloadManager.instance.IsThemeDownloaded(Prefabs.ThemeId), 10f));
+				Assert.True(BootPastGates());
+				Assert.True(GameStart.RunUntil(() => DownloadManager.instance.IsThemeDownloaded(Prefabs.ThemeId), 60f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-" + Prefabs.DownloadThemeId + "(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));

@@ -14,7 +14,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.NotNull(UiManager.instance);
 
 				double coins = (double)DataPersister.instance._data.numCoins;

@@ -12,7 +12,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.RunUntil(() => PromoManager.GetCoinStorePromo() != null, 30f));
 				Assert.Equal("$0.99", IapManager.instance.GetPriceForSku("coins1"));
 				double coins = (double)DataPersister.instance._data.numCoins;
@@ -40,7 +40,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.RunUntil(() => PromoManager.GetAllPromos() != null, 30f));
 				GameStart.Command("promo list");
 				Assert.Equal("vip-data", PromoManager.GetVipDataPromo()._id);
@@ -56,7 +56,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
 				SlotMachine machine = SlotMachine.instance;

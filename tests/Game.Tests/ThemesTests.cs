@@ -23,7 +23,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				string[] args = Environment.GetEnvironmentVariable(ThemeVariable).Split('|');
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Command("set level 5");
 				GameStart.Wait(2f);
 				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));

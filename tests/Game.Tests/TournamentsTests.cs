@@ -35,7 +35,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				TapWhenUp("Root/top-bar(Clone)/tournament-start-popup(Clone)/Enter Button");
 				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
 				Assert.Equal("showdown-timed", TournamentDataManager._data.key);
@@ -65,7 +65,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				TapWhenUp("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button");
 				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
 				Assert.True(TournamentDataManager.instance.ProgressiveTournamentActive());

@@ -14,7 +14,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/VIP Button"));
 				Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("vip-main(Clone)/Level") != null, 10f));
 				GameStart.Wait(1f);
