@@ -7,7 +7,7 @@ namespace Example
 	/// <summary>
 	/// Boots the game to the lobby (or until a window waits for the player, such as a new
 	/// player's gates), then reads lines: "tap &lt;path&gt;" taps an object, "type &lt;path&gt;
-	/// &lt;text&gt;" fills an input field, "wait &lt;seconds&gt;" runs frames, "quit" ends, any
+	/// &lt;word&gt;" fills an input field, "wait &lt;seconds&gt;" runs frames, "quit" ends, any
 	/// other line goes to the game's debug console. Without input it stops there.
 	/// </summary>
 	public static class Program
@@ -23,7 +23,7 @@ namespace Example
 					Console.Out.WriteLine("start: the game did not finish loading");
 					return 1;
 				}
-				Console.Out.WriteLine((GameStart.Loaded ? "start: loaded" : "start: a window waits for the player") + ". type: tap <path>, type <path> <text>, wait <seconds>, quit, or a console command");
+				Console.Out.WriteLine((GameStart.Loaded ? "start: loaded" : "start: a window waits for the player") + ". type: tap <path>, type <path> <word>, wait <seconds>, quit, or a console command");
 				string line;
 				while ((line = Console.In.ReadLine()) != null)
 				{
@@ -39,8 +39,8 @@ namespace Example
 					}
 					else if (line.StartsWith("type "))
 					{
-						string[] parts = line.Substring(5).Trim().Split(new[] { ' ' }, 2);
-						GameStart.Type(parts[0], parts.Length > 1 ? parts[1] : string.Empty);
+						int last = line.LastIndexOf(' ');
+						GameStart.Type(line.Substring(5, Math.Max(0, last - 5)).Trim(), line.Substring(last + 1));
 					}
 					else if (line.StartsWith("wait "))
 					{

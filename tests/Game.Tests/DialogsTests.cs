@@ -4,7 +4,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Options, a dialog, local notifications and tracking, through the start.</summary>
+	/// <summary>
+	/// Options, a dialog, local notifications, tracking, the review, the first start's gates and
+	/// the e-mail sign-up, through the start.
+	/// </summary>
 	public class DialogsTests : TestEngine
 	{
 		[Fact]
@@ -87,6 +90,91 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				Assert.Contains(com.adjust.sdk.Adjust.TrackedEvents, e => e.eventToken == "ADJUST_TOKEN_SPIN1");
 				Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "spin1");
+			});
+		}
+
+		[Fact]
+		public void ABigWinInShowdownAsksForAReviewAndFiveStarsPayTheGift()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus && !SlotMachine.instance._introPlaying, 60f));
+				// five wilds on the top line
+				GameStart.Command("replay spin {'_paidSpin':true,'_winRatio':202,'_reelIndexes':[5,8,4,7,8]}");
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+				Assert.True(GameStart.RunUntil(() => WindowManager.instance.GetCurrentWindow() is ReviewQuestionnaireScreen && WindowManager.instance.GetCurrentWindow()._isShown, 60f));
+				Assert.True(GameStart.Tap("rate-us(Clone)/Root/Yes Button"));
+				GameStart.Wait(1f);
+				Assert.False(ReviewQuestionnaireScreen._showing);
+				Assert.True(ReviewScreen.instance.Shown());
+				double coins = (double)DataPersister.instance._data.numCoins;
+				Assert.True(GameStart.Tap("rate-us(Clone)/Star Rating/Star 5"));
+				Assert.True(GameStart.Tap("rate-us(Clone)/Star Rating/Submit Button"));
+				Assert.Equal(coins + TuningDataManager._data.incentReviewCoinAmount, (double)DataPersister.instance._data.numCoins);
+				Assert.Equal(5, DataPersister.instance._data.lastReviewScore);
+				Assert.Equal(AppVersion.buildDateInt, DataPersister.instance._data.lastReviewAppVersion);
+				Assert.True(GameStart.Tap("rate-us(Clone)/App Store Review/Review Button"));
+				Assert.True(GameStart.Tap("rate-us(Clone)/App Store Review/Later Button"));
+				Assert.True(GameStart.RunUntil(() => ReviewScreen.instance == null, 5f));
+			});
+		}
+
+		[Fact]
+		public void TheFirstStartsGatesRefuseNoConsentNoAgeAndAnUnderAgeAnswer()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(GameStart.Boot());
+				Assert.False(GameStart.Loaded);
+				Assert.True(GameStart.Tap("consent-gate-screen(Clone)/Root/Accept Button"));
+				Assert.True(GameStart.Tap("consent-gate-screen(Clone)/Root/Accept Toggle"));
+				Assert.True(GameStart.Tap("consent-gate-screen(Clone)/Root/Accept Button"));
+				Assert.True(DataPersister.instance._log._dateStore.ContainsKey(ConsentGateScreen.DATE_STORE_KEY));
+				Assert.True(GameStart.RunUntil(() => AgeGateScreen.instance != null && AgeGateScreen.instance._isShown, 5f));
+				const string gate = "age-gate(Clone)/Root/";
+				Assert.True(GameStart.Tap(gate + "OK Button"));
+				Assert.Equal("Please enter your age.", GameObject.Find(gate + "Error/Text").GetComponent<TextBoxProxy>().text);
+				Assert.True(GameStart.Tap(gate + "Digit 8"));
+				Assert.True(GameStart.Tap(gate + "OK Button"));
+				Assert.Equal("Sorry, you are too young to play.", GameObject.Find(gate + "Error/Text").GetComponent<TextBoxProxy>().text);
+				Assert.False(DataPersister.instance._log.seenAgeGateScreen);
+				Assert.True(GameStart.Tap(gate + "Digit 2"));
+				Assert.True(GameStart.Tap(gate + "Digit 5"));
+				Assert.True(GameStart.Tap(gate + "OK Button"));
+				Assert.True(GameStart.RunUntil(() => GameStart.Loaded, 30f));
+				Assert.True(DataPersister.instance._log.seenAgeGateScreen);
+				// the gate keeps the first under-age answer
+				Assert.Equal(8, DataPersister.instance._data.age);
+			});
+		}
+
+		[Fact]
+		public void EmailSignUpRefusesAnInvalidAddressAndPaysForAValidOne()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("top-bar(Clone)/Menu Button"));
+				Assert.True(GameStart.RunUntil(() => Sidebar.instance != null && Sidebar.instance._isShown, 5f));
+				Assert.True(GameStart.Tap("global-sidebar(Clone)/Root/Email Button"));
+				Assert.True(GameStart.Tap("global-sidebar(Clone)/Root/Close Button"));
+				Assert.True(GameStart.RunUntil(() => WindowManager.instance.GetCurrentWindow() is EmailSignupScreen && WindowManager.instance.GetCurrentWindow()._isShown, 5f));
+				const string screen = "email-signup-screen(Clone)/Root/";
+				double coins = (double)DataPersister.instance._data.numCoins;
+				Assert.True(GameStart.Type(screen + "Email Input", "player@example"));
+				Assert.True(GameStart.Tap(screen + "Agree Toggle"));
+				Assert.True(GameStart.Tap(screen + "Subscribe Button"));
+				Assert.True(GameObject.Find(screen + "Email Tooltip").GetComponent<Tooltip>()._isOpen);
+				Assert.False(UserTrackingData._instance.subscribedToEmail);
+				Assert.True(GameStart.Type(screen + "Email Input", "player@example.com"));
+				Assert.True(GameStart.Tap(screen + "Subscribe Button"));
+				Assert.True(UserTrackingData._instance.subscribedToEmail);
+				Assert.True((double)DataPersister.instance._data.numCoins > coins);
 			});
 		}
 	}
