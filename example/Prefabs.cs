@@ -58,12 +58,18 @@ namespace Example
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
 			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, container => Build.Child<ReviewPopupFlow>(container, "Review Popup"));
+			RegisterControls(footprint);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
 			RegisterDialogs(footprint);
 			RegisterSaves(footprint);
 			RegisterBonus(footprint);
 			RegisterThemes(footprint);
+			RegisterGifts(footprint);
+			RegisterBonus2(footprint);
+			RegisterCards(footprint);
+			RegisterHeroes(footprint);
+			RegisterMastery(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -412,6 +418,8 @@ namespace Example
 			Build.Child<BigWinFlow>(go, "Big Win");
 			Build.Child<QuestsFlow>(go, "Quests");
 			Build.Child<TournamentPointsFlow>(go, "Tournament Points");
+			Build.Child<TrophyCardsFlow>(go, "Trophy Cards");
+			Build.Child<HeroChestFlow>(go, "Hero Chests");
 			return go;
 		}
 
@@ -442,6 +450,9 @@ namespace Example
 			ui._tabletTournamentView = Build.Child(go, "Tablet Tournament View");
 			ui._uiSlots = new Transform[0];
 			ui._reelCanvas = Build.Child(go, "Reel Canvas").transform;
+			ui._messageBarTopTarget = Build.Child(go, "Message Bar Top").transform;
+			ui._messageBarLeftBg = (RectTransform)Build.Child(go, "Message Bar Left").transform;
+			ui._messageBarRightBg = (RectTransform)Build.Child(go, "Message Bar Right").transform;
 			GameObject winBox = Build.Child(go, "Win Box");
 			WinBoxAnimationView winBoxView = winBox.AddComponent<WinBoxAnimationView>();
 			winBoxView._winBoxAnimation = winBox.AddComponent<SkeletonAnimation>();

@@ -16,6 +16,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("top-bar(Clone)/Options Button"));
 				Assert.True(GameStart.RunUntil(() => OptionsScreen.instance != null, 5f));
@@ -41,6 +42,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
 				GameStart.Wait(2f);
 				GameStart.Command("optional update");
 				GameStart.Wait(1f);
@@ -84,6 +86,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus && !SlotMachine.instance._introPlaying, 60f));
@@ -99,6 +102,8 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				GameStart.Command("set level 5");
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus && !SlotMachine.instance._introPlaying, 60f));
@@ -158,6 +163,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("top-bar(Clone)/Menu Button"));
 				Assert.True(GameStart.RunUntil(() => Sidebar.instance != null && Sidebar.instance._isShown, 5f));

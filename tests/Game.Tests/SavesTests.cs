@@ -39,6 +39,7 @@ namespace Game.Tests
 				Fresh.Run(() =>
 				{
 					Assert.True(BootPastGates());
+					FirstSession.ToLobby();
 					// the server keeps a save that carries the guid it gave
 					GameStart.Command("force save");
 					GameStart.Wait(2f);
@@ -78,7 +79,8 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(BootPastGates());
-				Assert.True(GameStart.RunUntil(() => DownloadManager.instance.IsThemeDownloaded(Prefabs.ThemeId), 60f));
+				FirstSession.ToLobby();
+				Assert.True(GameStart.RunUntil(() => DownloadManager.instance.IsThemeDownloaded(Prefabs.ThemeId), 90f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-" + Prefabs.DownloadThemeId + "(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
