@@ -5,9 +5,11 @@ using UnityEngine;
 namespace Example
 {
 	/// <summary>
-	/// Boots the game to the lobby, then reads lines: "tap &lt;path&gt;" taps an object,
-	/// "touch &lt;x&gt; &lt;y&gt;" touches the screen at that pixel, "wait &lt;seconds&gt;" runs frames, "quit" ends, any other line goes to the game's debug
-	/// console. Without input it stops once the game is loaded.
+	/// Boots the game to the lobby (or until a window waits for the player, such as a new
+	/// player's gates), then reads lines: "tap &lt;path&gt;" taps an object, "touch &lt;x&gt;
+	/// &lt;y&gt;" touches the screen at that pixel, "type &lt;path&gt; &lt;word&gt;" fills an input
+	/// field, "wait &lt;seconds&gt;" runs frames, "quit" ends, any other line goes to the game's
+	/// debug console. Without input it stops there.
 	/// </summary>
 	public static class Program
 	{
@@ -22,7 +24,7 @@ namespace Example
 					Console.Out.WriteLine("start: the game did not finish loading");
 					return 1;
 				}
-				Console.Out.WriteLine("start: loaded. type: tap <path>, touch <x> <y>, wait <seconds>, quit, or a console command");
+				Console.Out.WriteLine((GameStart.Loaded ? "start: loaded" : "start: a window waits for the player") + ". type: tap <path>, touch <x> <y>, type <path> <word>, wait <seconds>, quit, or a console command");
 				string line;
 				while ((line = Console.In.ReadLine()) != null)
 				{
@@ -47,6 +49,11 @@ namespace Example
 						}
 						else
 							Console.Out.WriteLine("start: touch takes screen pixels, e.g. touch 960 540");
+					}
+					else if (line.StartsWith("type "))
+					{
+						int last = line.LastIndexOf(' ');
+						GameStart.Type(line.Substring(5, Math.Max(0, last - 5)).Trim(), line.Substring(last + 1));
 					}
 					else if (line.StartsWith("wait "))
 					{

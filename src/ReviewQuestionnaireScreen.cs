@@ -2,8 +2,9 @@ using System;
 
 /// <summary>
 /// Asks after a big win whether the player enjoys the game: yes leads to the rating screen, no to
-/// the feedback mail. It is offered when the game has not been reviewed in this build and the
-/// review interval has passed; _showing is set by the flow while it waits for the answer.
+/// the feedback mail. It is offered when ReviewScreen's pop-up gate lets it (the tuning's review
+/// version, level and incentive, this build not reviewed, the interval passed); _showing is set by
+/// the flow while it waits for the answer.
 /// </summary>
 public class ReviewQuestionnaireScreen : WindowV2
 {
@@ -11,19 +12,8 @@ public class ReviewQuestionnaireScreen : WindowV2
 
     public static bool ShouldShowReviewQuestionnaireScreen()
     {
-        if (_showing || DataPersister.instance == null || DataPersister.instance._data == null || DataPersister.instance._log == null)
-        {
-            return false;
-        }
-        PersistedData pd = DataPersister.instance._data;
-        PersistedDataLog pl = DataPersister.instance._log;
-        if (pd.lastReviewAppVersion >= AppVersion.buildDateInt || pl.stopPopUpReviewThisVersion >= AppVersion.buildDateInt)
-        {
-            return false;
-        }
-        // Never asked before, or the interval (in days) since the last time has passed.
-        return pl.lastReviewAppTime == DateTime.MinValue
-            || pl.lastReviewAppTime.ToLocalTime().AddDays(pl.currentReviewAppInterval) < DateTime.Now;
+        // The automatic pop-up's own gate: tuning, level, incentive, this build and the interval.
+        return !_showing && ReviewScreen.ShouldShowPopUpReviewScreen();
     }
 
     public void YesPressed()

@@ -21,7 +21,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button") != null, 30f));
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button"));

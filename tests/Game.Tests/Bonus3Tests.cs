@@ -12,7 +12,7 @@ namespace Game.Tests
 
 		static SlotMachine Enter(string theme)
 		{
-			Assert.True(GameStart.Boot());
+			Assert.True(BootPastGates());
 			Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
 			Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-" + theme + "(Clone)"));
 			Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));

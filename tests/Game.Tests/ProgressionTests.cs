@@ -22,7 +22,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
@@ -64,7 +64,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				PersistedData pd = DataPersister.instance._data;
 				GameStart.Command("set level abc");
 				GameStart.Wait(1f);
@@ -110,7 +110,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
@@ -143,7 +143,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				const string Map = "TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Map Root/Map 1/Background/";
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-promo-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"), 60f));

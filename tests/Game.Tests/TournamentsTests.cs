@@ -35,7 +35,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				TapWhenUp("Root/top-bar(Clone)/tournament-start-popup(Clone)/Enter Button");
 				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
@@ -66,7 +66,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				TapWhenUp("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button");
 				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
