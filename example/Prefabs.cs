@@ -57,12 +57,21 @@ namespace Example
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
-			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, container => Build.Child<ReviewPopupFlow>(container, "Review Popup"));
+			RegisterControls(footprint);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
 			RegisterDialogs(footprint);
 			RegisterSaves(footprint);
 			RegisterBonus(footprint);
+			RegisterThemes(footprint);
+			RegisterGifts(footprint);
+			RegisterBonus2(footprint);
+			RegisterBonus3(footprint);
+			RegisterCards(footprint);
+			RegisterHeroes(footprint);
+			RegisterMastery(footprint);
+			RegisterProgression(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -84,13 +93,8 @@ namespace Example
 			settings._globalAudio = globalAudio.AddComponent<AudioPlayerGlobalAudio>();
 			// one big win sound a win type (big, mega, epic), blank
 			settings._globalAudio._rangedBigWinSounds = new[] { new GenericBigWinSounds.RangedSound(), new GenericBigWinSounds.RangedSound(), new GenericBigWinSounds.RangedSound() };
-			// the free spins summary's count-up and sound, a blank clip
-			settings._soundSettings._congratulations = ScriptableObject.CreateInstance<RangedWinVariable>();
-			settings._soundSettings._congratulations._countUpTime = new FloatReference { _useConstant = true, _constantValue = settings._animationSettings._bigWinAnimationTime };
-			settings._soundSettings._congratulations._clip = new FCSoundClipReference { _useConstant = true, _constantValue = new FCSoundClip { _audioClip = AudioClip.Create("congratulations", 1, 1, 44100, false) } };
 			settings._footprint = footprint;
 			settings._useServerSpins = true;
-			settings._useInformationMessages = true;
 			settings._asset._themes._value = new SlotMachineLobbyConfig[0];
 			settings._themeSpecificSettings = new ThemeSpecificSettings[0];
 			Settings = settings;
@@ -268,6 +272,7 @@ namespace Example
 		{
 			GameObject go = Prefab(new global::GameSettings.LobbySettings().GetLobbyCardResourceName(themeId, null), true);
 			go.AddComponent<Image>();
+			go.AddComponent<ThemeSelectorCard>();
 		}
 
 		/// <summary>The big win banner and coin shower, drawn by the big-text camera.</summary>
@@ -357,7 +362,20 @@ namespace Example
 				reels._Reels[i] = new ReelsConfig.Reel();
 			reels._SlotMachineExtras._objects = new[] { ui };
 			global::ReelsConfigData data = Prefab(name).AddComponent<global::ReelsConfigData>();
-			data._configs = new[] { reels };
+			data._configs = new[] { reels, Layout(ReelsConfig.ReelsConfiguration.Reels4x5, 4, 5, ui), Layout(ReelsConfig.ReelsConfiguration.Reels3x3, 3, 3, ui),
+				Layout(ReelsConfig.ReelsConfiguration.Reels5x5, 5, 5, ui), Layout(ReelsConfig.ReelsConfiguration.Reels3x6, 3, 6, ui), Layout(ReelsConfig.ReelsConfiguration.Reels4x6, 4, 6, ui) };
+		}
+
+		/// <summary>A layout of rows by reels, with the machine UI as its extra.</summary>
+		static ReelsConfig Layout(ReelsConfig.ReelsConfiguration configuration, int rows, int numReels, GameObject ui)
+		{
+			ReelsConfig reels = new ReelsConfig();
+			reels._configuration = configuration;
+			reels._Reels = new ReelsConfig.Reel[numReels];
+			for (int i = 0; i < numReels; i++)
+				reels._Reels[i] = new ReelsConfig.Reel { _NumSymbolsVisible = rows };
+			reels._SlotMachineExtras._objects = new[] { ui };
+			return reels;
 		}
 
 		/// <summary>
@@ -405,6 +423,8 @@ namespace Example
 			Build.Child<BigWinFlow>(go, "Big Win");
 			Build.Child<QuestsFlow>(go, "Quests");
 			Build.Child<TournamentPointsFlow>(go, "Tournament Points");
+			Build.Child<TrophyCardsFlow>(go, "Trophy Cards");
+			Build.Child<HeroChestFlow>(go, "Hero Chests");
 			Build.Child<FreeSpinsStartFlow>(go, "Free Spins Start").executionOrder = -1;
 			Build.Child<FreeSpinsEndFlow>(go, "Free Spins End").executionOrder = 1;
 			return go;
@@ -437,6 +457,9 @@ namespace Example
 			ui._tabletTournamentView = Build.Child(go, "Tablet Tournament View");
 			ui._uiSlots = new Transform[0];
 			ui._reelCanvas = Build.Child(go, "Reel Canvas").transform;
+			ui._messageBarTopTarget = Build.Child(go, "Message Bar Top").transform;
+			ui._messageBarLeftBg = (RectTransform)Build.Child(go, "Message Bar Left").transform;
+			ui._messageBarRightBg = (RectTransform)Build.Child(go, "Message Bar Right").transform;
 			GameObject winBox = Build.Child(go, "Win Box");
 			WinBoxAnimationView winBoxView = winBox.AddComponent<WinBoxAnimationView>();
 			winBoxView._winBoxAnimation = winBox.AddComponent<SkeletonAnimation>();
@@ -445,6 +468,7 @@ namespace Example
 			winBoxView._winOutroAnimationName = "outro";
 			winBoxView._darkenAnimationName = "darken";
 			ui._winBoxAnimation = winBoxView;
+			ui._xPaysY = Build.Text(go, "X Pays Y");
 			Balance(go, "Last Win", CreditBalance.CreditBalanceType.LastWin);
 			Balance(go, "Bet", CreditBalance.CreditBalanceType.BetAmount);
 			Balance(go, "Free Spins", CreditBalance.CreditBalanceType.FreeSpin);
