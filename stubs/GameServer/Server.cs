@@ -355,7 +355,18 @@ namespace GameServer
 			if (wantQuests)
 				response.ql = ShippedText("quests");
 			if (spinsTheme != null)
-				response.s = Spins.Deal(spinsTheme, SpinsPerRequest);
+			{
+				// dealt on the game's frame loop: the other requests go on meanwhile
+				Monitor.Exit(_lock);
+				try
+				{
+					response.s = Spins.Deal(spinsTheme, SpinsPerRequest);
+				}
+				finally
+				{
+					Monitor.Enter(_lock);
+				}
+			}
 			return Encrypt(response);
 		}
 

@@ -20,8 +20,9 @@ namespace GameServer
 	/// other mechanics' fields are not dealt). Beside the theme's block comes its feature set
 	/// (&lt;id&gt;_Features, paid spins that start a feature) for forced features.
 	/// The model is the game's, so the dealing runs on the game's frame loop, between spins, and
-	/// only for the theme the machine has loaded; a request for any other theme gets none, and
-	/// the game asks again once it loads that theme.
+	/// only for the theme the machine has loaded; a request for any other theme, or one that the
+	/// machine does not come between spins for within 10 game seconds (a bonus game), gets none,
+	/// and the game asks again (at its next spin, or once it loads that theme).
 	/// </summary>
 	public sealed class Spins : MonoBehaviour
 	{
@@ -30,8 +31,12 @@ namespace GameServer
 			public string ThemeId;
 			public int Count;
 			public Dictionary<string, string> Dealt;
+			public float Since = -1f;
 			public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
 		}
+
+		/// <summary>Game seconds a request waits for the machine to be between spins; then it gets none.</summary>
+		private const float WaitSeconds = 10f;
 
 		private const int FeatureSpins = 10;
 		private const int FeatureBoards = 1000;
@@ -68,8 +73,7 @@ namespace GameServer
 		private void Update()
 		{
 			SlotMachine machine = SlotMachine.instance;
-			if (machine != null && machine._state != SlotMachine.State.Idle)
-				return;
+			bool betweenSpins = machine == null || machine._state == SlotMachine.State.Idle;
 			while (true)
 			{
 				Request request;
@@ -77,12 +81,17 @@ namespace GameServer
 				{
 					if (_requests.Count == 0)
 						return;
-					request = _requests.Dequeue();
+					request = _requests.Peek();
+					if (request.Since < 0f)
+						request.Since = Time.unscaledTime;
+					if (!betweenSpins && Time.unscaledTime - request.Since < WaitSeconds)
+						return;
+					_requests.Dequeue();
 				}
 				SlotMachineModel model = machine == null ? null : machine._model;
 				try
 				{
-					if (model != null && model._themeConfig != null && model._themeConfig._serverSpinId == request.ThemeId)
+					if (betweenSpins && model != null && model._themeConfig != null && model._themeConfig._serverSpinId == request.ThemeId)
 						request.Dealt = DealOn(model, request.ThemeId, request.Count);
 				}
 				finally

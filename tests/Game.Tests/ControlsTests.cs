@@ -24,6 +24,7 @@ namespace Game.Tests
 			Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
 			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null && Object.FindObjectOfType<FtueSlotMachineTutorial>()._isShown, 60f));
 			GameStart.Wait(1.5f);
+			SpinsTests.NextPlainSpin();
 			Assert.True(GameStart.Tap("ftue-slot-machine-tutorial(Clone)/Root/Reveal Area/Button"));
 			Assert.True(GameStart.RunUntil(() => DataPersister.instance._data.numSpins == 1 && SlotMachine.instance._state == SlotMachine.State.Idle && !SlotMachine.instance.IsCountingUp() && !WindowManager.instance.IsShowingWindow(), 60f));
 			Assert.True(GameStart.Tap("Root/top-bar(Clone)/Back Button"));
