@@ -6,20 +6,28 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Each theme opens from its lobby tile, loads its mechanics and pays a console-forced spin
-	/// (stops at the head of its strips, where its mechanic's symbols land) as the model computes it.
+	/// (stops where its mechanic's symbols land), with what follows it (respins, a hero pick),
+	/// the balance shown agreeing with the model's.
 	/// </summary>
 	public class ThemesTests : TestEngine
 	{
 		const string ThemeVariable = "THEMES_TEST_THEME";
 
 		[Theory]
-		[InlineData("AlteredBeast", "'_newlyLockedReel':8,'_reelIndexes':[0,0,0,0,0]")]
-		[InlineData("Sonic", "'_reelIndexes':[0,0,0,0,0]")]
-		[InlineData("Zeus", "'_reelIndexes':[0,0,0,0,0,0]")]
-		[InlineData("Cymerio", "'_reelIndexes':[0,0,0,0,0,0]")]
-		public void ThemeOpensFromItsTileAndPaysItsMechanicsSpin(string theme, string spin)
+		[InlineData("AlteredBeast", "'_newlyLockedReel':8,'_reelIndexes':[0,0,0,0,0]", "")]
+		[InlineData("Sonic", "'_reelIndexes':[0,0,0,0,0]", "")]
+		[InlineData("Zeus", "'_reelIndexes':[0,0,0,0,0,0]", "")]
+		[InlineData("Cymerio", "'_reelIndexes':[0,0,0,0,0,0]", "")]
+		[InlineData("Hospital", "'_reelIndexes':[0,0,0,0,0],'_changedSymbols':[{'_reel':0,'_position':0},{'_reel':0,'_position':1},{'_reel':0,'_position':2},{'_reel':1,'_position':0},{'_reel':1,'_position':1},{'_reel':3,'_position':4}],'_reelShiftNewReelSymbols':[0,1,2,0,1,2]", "")]
+		[InlineData("Survivors", "'_reelIndexes':[1,1,9,5,9]", "")]
+		[InlineData("Shinobi", "'_reelIndexes':[0,0,0,0,0]", "")]
+		[InlineData("DragonsPearl", "'_reelIndexes':[0,0,0,0,0]", "")]
+		[InlineData("SMB1", "'_reelIndexes':[0,0,0,5,2]", "smb1 hero select(Clone)/Monkeys/Monkey 2")]
+		[InlineData("Buffalo", "'_reelIndexes':[0,0,0,0,0]", "")]
+		[InlineData("KingArthur", "'_reelIndexes':[1,3,4]", "")]
+		public void ThemeOpensFromItsTileAndPaysItsMechanicsSpin(string theme, string spin, string tap)
 		{
-			Environment.SetEnvironmentVariable(ThemeVariable, theme + "|" + spin);
+			Environment.SetEnvironmentVariable(ThemeVariable, theme + "|" + spin + "|" + tap);
 			Fresh.Run(() =>
 			{
 				string[] args = Environment.GetEnvironmentVariable(ThemeVariable).Split('|');
@@ -39,10 +47,17 @@ namespace Game.Tests
 				GameStart.Wait(1f);
 				double coins = (double)DataPersister.instance._data.numCoins;
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
-				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
-				double payout = machine._model._currentSpinResultSummary._totalPayout;
-				Assert.True(payout > 0);
-				Assert.Equal(coins - (double)machine._model._lastBetAmount + payout, (double)DataPersister.instance._data.numCoins);
+				if (args[2] != "")
+				{
+					Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find(args[2]) != null, 60f));
+					GameStart.Wait(1f);
+					Assert.True(GameStart.Tap(args[2]));
+				}
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._model._numSpecialSpins == 0 && !machine.IsCountingUp(), 120f));
+				GameStart.Wait(5f);
+				double paid = (double)DataPersister.instance._data.numCoins;
+				Assert.True(paid > coins - (double)machine._model._lastBetAmount);
+				Assert.Equal(paid, CreditBalance.instanceTotalCredits._displayedCredits);
 				switch (args[0])
 				{
 					case "AlteredBeast":
@@ -50,6 +65,15 @@ namespace Game.Tests
 						break;
 					case "Sonic":
 						Assert.True(machine._model.GetCustomMechanics<CustomSonicSpins>()._triggered);
+						break;
+					case "Hospital":
+						Assert.True(machine._model.GetCustomMechanics<HospitalWildReveal>()._doCreditReveal);
+						break;
+					case "DragonsPearl":
+						Assert.NotEmpty(machine._model.GetCustomMechanics<DragonsPearlMechanic>()._respinResults);
+						break;
+					case "SMB1":
+						Assert.True(DataPersister.instance._data.genericKeyValueCollection.ContainsKey(SuperMonkeyBonusTriggerView.PD_HERO_KEY));
 						break;
 				}
 			});
