@@ -57,7 +57,7 @@ namespace Example
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
-			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, container => Build.Child<ReviewPopupFlow>(container, "Review Popup"));
 			RegisterControls(footprint);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
@@ -67,9 +67,11 @@ namespace Example
 			RegisterThemes(footprint);
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
+			RegisterBonus3(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);
+			RegisterProgression(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);
@@ -270,6 +272,7 @@ namespace Example
 		{
 			GameObject go = Prefab(new global::GameSettings.LobbySettings().GetLobbyCardResourceName(themeId, null), true);
 			go.AddComponent<Image>();
+			go.AddComponent<ThemeSelectorCard>();
 		}
 
 		/// <summary>The big win banner and coin shower, drawn by the big-text camera.</summary>
