@@ -35,6 +35,10 @@ namespace Game.Tests
 				FirstSession.ToLobby();
 				GameStart.Command("set level 5");
 				GameStart.Wait(2f);
+				// the level-up opens the mystery gift of its level
+				Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
 				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
 				Assert.True(GameStart.Tap("lobbycard-" + args[0] + "(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == args[0], 60f));
