@@ -409,7 +409,9 @@ namespace Example
 
 		/// <summary>
 		/// A theme's mechanics: the spin flow and the steps it runs once the reels stop (credits,
-		/// paylines, small and big wins, quests, tournament points).
+		/// paylines, small and big wins, quests, tournament points), with the free spins start
+		/// ordered first (it resets the free spin win that the trigger's credits then go to) and
+		/// the free spins end last (it takes the last free spin's credits into the total).
 		/// </summary>
 		static GameObject Mechanics(string themeId)
 		{
@@ -423,6 +425,8 @@ namespace Example
 			Build.Child<TournamentPointsFlow>(go, "Tournament Points");
 			Build.Child<TrophyCardsFlow>(go, "Trophy Cards");
 			Build.Child<HeroChestFlow>(go, "Hero Chests");
+			Build.Child<FreeSpinsStartFlow>(go, "Free Spins Start").executionOrder = -1;
+			Build.Child<FreeSpinsEndFlow>(go, "Free Spins End").executionOrder = 1;
 			return go;
 		}
 
