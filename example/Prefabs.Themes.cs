@@ -11,7 +11,6 @@ namespace Example
 	{
 		static void RegisterThemes(PrefabFootprintConfig footprint)
 		{
-			Settings._useInformationMessages = true;
 			AlteredBeast();
 			Sonic();
 			Hospital();
