@@ -22,7 +22,7 @@ namespace Example
 			UnityEngine.Object argument = _argument;
 			Type[] types = argument != null ? new[] { argument.GetType() } : Type.EmptyTypes;
 			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public, null, types, null);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, argument != null ? new object[] { argument } : null));
+			UnityEditor.Events.UnityEventTools.AddPersistentListener(GetComponent<Button>().onClick, () => method.Invoke(target, argument != null ? new object[] { argument } : null));
 		}
 
 		/// <summary>Makes a click on the button call target's method (public, no arguments).</summary>

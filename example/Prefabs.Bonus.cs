@@ -196,9 +196,11 @@ namespace Example
 			sliceView._amountTextJackpot = Build.Text(slice, "Jackpot Amount");
 			sliceView._freeSpinsImage = Build.Child(slice, "Free Spins");
 			sliceView._respinImage = Build.Child(slice, "Respin");
+			// at the slice's leading edge, half a slice off its middle: it leaves the pointer's peg as
+			// the slice comes under the pointer, which the stop (from _lastPass) counts on
 			BoxCollider2D edge = slice.AddComponent<BoxCollider2D>();
-			edge.offset = new Vector2(0f, rim);
-			edge.size = new Vector2(60f, 20f);
+			edge.offset = new Vector2(rim * Mathf.Sin(15f * Mathf.Deg2Rad), rim * Mathf.Cos(15f * Mathf.Deg2Rad));
+			edge.size = new Vector2(10f, 20f);
 			wheel._slicePrefab = sliceView;
 
 			BonusWheelGameController controller = wheelGo.AddComponent<BonusWheelGameController>();

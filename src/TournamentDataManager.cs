@@ -466,7 +466,7 @@ public class TournamentDataManager : MonoBehaviour
 	private void TryStartTournamentForLoadedTheme()
 	{
 		if (_model._data != null || UiManager.instance == null || !UiManager.instance.InSlotMachine
-		    || !UiManager.instance._enterTournament || SlotMachine.instance == null)
+		    || !UiManager.instance._enterTournament || SlotMachine.instance == null || !SlotMachine.instance._themeLoaded)
 		{
 			_triedThemeId = null;
 			return;

@@ -22,10 +22,11 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button") != null, 30f));
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				Assert.True(GameStart.RunUntil(() => MachineReady("GoldRush"), 60f));
 				SlotMachine machine = SlotMachine.instance;
 				for (int i = 0; i < 6; i++)
 				{

@@ -21,9 +21,8 @@ namespace Game.Tests
 				FirstSession.ToLobby();
 				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-Treasure(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				Assert.True(GameStart.RunUntil(() => MachineReady(Prefabs.BonusThemeId), 60f));
 				SlotMachine machine = SlotMachine.instance;
-				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
 
 				for (int round = 0; round < 2; round++)
 				{

@@ -14,9 +14,15 @@ namespace Game.Tests
 		static void EnterMachineAtLevel10()
 		{
 			Assert.True(GameStart.Boot());
+			FirstSession.ToLobby();
 			GameStart.Command("set level 10");
+			EnterMachine();
+		}
+
+		static void EnterMachine()
+		{
 			Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-			Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
+			Assert.True(GameStart.RunUntil(() => MachineReady(Prefabs.ThemeId), 60f));
 		}
 
 		[Fact]
@@ -25,6 +31,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				GameStart.Command("set level 10");
 				// every card of trophy 1 but card 1, then card 1: the window shows the cards, then the trophy
 				GameStart.Command("give partial trophies 1");
@@ -46,8 +53,7 @@ namespace Game.Tests
 				Assert.Equal((double)DataPersister.instance._data.numCoins, (double)CreditBalance.instanceTotalCredits._actualCredits);
 
 				// the first spin past the unlock level gives the tutorial cards
-				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
+				EnterMachine();
 				Assert.True(GameStart.Tap(Spin));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-tutorial(Clone)/Root/Close Button") != null, 60f));
 				Assert.True(DataPersister.instance._data._collectedCards.Count >= 6);

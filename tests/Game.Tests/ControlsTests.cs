@@ -5,33 +5,6 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Every boot of a test is a player's first session, which shows the lobby tutorial and, on
-	/// entering a machine before a first spin, the machine's tutorial.
-	/// </summary>
-	public static class FirstSession
-	{
-		/// <summary>
-		/// Goes through both tutorials as a player does, back to the lobby with no window up: the
-		/// lobby tutorial's first step, a tap beside it (which opens the first machine), the
-		/// machine tutorial's spin and the top bar's back button.
-		/// </summary>
-		public static void ToLobby()
-		{
-			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueLobbyTutorial>() != null && Object.FindObjectOfType<FtueLobbyTutorial>()._isShown, 30f));
-			GameStart.Wait(1f);
-			Assert.True(GameStart.Tap("ftuelobby-tutorial(Clone)/Root/Overlay Button"));
-			GameStart.Wait(2f);
-			Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
-			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null && Object.FindObjectOfType<FtueSlotMachineTutorial>()._isShown, 60f));
-			GameStart.Wait(1.5f);
-			Assert.True(GameStart.Tap("ftue-slot-machine-tutorial(Clone)/Root/Reveal Area/Button"));
-			Assert.True(GameStart.RunUntil(() => DataPersister.instance._data.numSpins == 1 && SlotMachine.instance._state == SlotMachine.State.Idle && !SlotMachine.instance.IsCountingUp() && !WindowManager.instance.IsShowingWindow(), 60f));
-			Assert.True(GameStart.Tap("Root/top-bar(Clone)/Back Button"));
-			Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !UiManager.instance._inStateTransition && !WindowManager.instance.IsShowingWindow(), 30f));
-		}
-	}
-
-	/// <summary>
 	/// The machine's controls as a player taps them from the start: the tutorials of a first
 	/// session, bet, max bet, paytable, auto-spin, back to the lobby and the big win banner.
 	/// </summary>

@@ -86,7 +86,7 @@ namespace Game.Tests
 				FirstSession.ToLobby();
 				GameStart.Wait(2f);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus && !SlotMachine.instance._introPlaying, 60f));
+				Assert.True(GameStart.RunUntil(() => MachineReady(Prefabs.ThemeId), 60f));
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				Assert.Contains(com.adjust.sdk.Adjust.TrackedEvents, e => e.eventToken == "ADJUST_TOKEN_SPIN1");
 				Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "spin1");

@@ -349,6 +349,7 @@ namespace Game.Tests
 		{
 			UiManager.instance._state = UiState.SlotMachine;
 			UiManager.instance._enterTournament = true;
+			SlotMachine.instance._themeLoaded = true;
 			TournamentDataManager.instance.GotTournaments(new[] { tournament });
 			EngineLoop.RunFrame();
 			Assert.Same(tournament, TournamentDataManager._data);

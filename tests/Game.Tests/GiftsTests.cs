@@ -23,7 +23,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
-				GameStart.Wait(3f);
+				FirstSession.ToLobby();
 				Assert.False(GameStart.Tap("bottom-bar(Clone)/Daily Gift/Collect Button"));
 				GameStart.Command("change client time 24");
 				GameStart.Wait(2f);
@@ -57,13 +57,12 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
-				GameStart.Wait(3f);
+				FirstSession.ToLobby();
+				// the lobby tutorial collected the first hourly bonus: the next waits an hour
 				double coins = Coins();
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
 				GameStart.Wait(3f);
-				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
-				GameStart.Wait(3f);
-				Assert.Equal(coins + TuningDataManager._data.dailyBase, Coins());
+				Assert.Equal(coins, Coins());
 
 				GameStart.Command("set pinata 1");
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Bonuses/Pinata Button"));
@@ -71,7 +70,7 @@ namespace Game.Tests
 				for (int i = 0; i < 3; i++)
 					Assert.True(GameStart.Tap("hourly-bonus-window(Clone)/Root/Pinata/hourly-bonus-pinata(Clone)"));
 				GameStart.Wait(4f);
-				double pinata = Coins() - coins - TuningDataManager._data.dailyBase - TuningDataManager._data.hourlyBase;
+				double pinata = Coins() - coins - TuningDataManager._data.hourlyBase;
 				Assert.True(pinata == PinataUpgradeManager.GetNormalCoinTotalForRank(1) || pinata == PinataUpgradeManager.GetEpicCoinTotalForRank(1));
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Bonuses/Pinata Button"));
 				Assert.Null(GameObject.Find("hourly-bonus-window(Clone)"));
@@ -79,6 +78,8 @@ namespace Game.Tests
 				coins = Coins();
 				GameStart.Command("change client time 1.1");
 				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
+				GameStart.Wait(3f);
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
 				GameStart.Wait(3f);
 				Assert.Equal(coins + TuningDataManager._data.dailyBase, Coins());
@@ -91,9 +92,12 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
-				GameStart.Wait(3f);
+				FirstSession.ToLobby();
 				double coins = Coins();
 				GameStart.Command("change server time 1");
+				// the tutorial's saves asked for gifts: a save asks again ten minutes later
+				Assert.True(GameStart.RunUntil(() => FreeGiftManager.instance._freeGifts.Count == 2, 900f));
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Gift Box Button"));
 				Assert.True(GameStart.RunUntil(() => GiftBoxWindow.instance != null && GiftBoxWindow.instance._viewContent.childCount == 2, 30f));
 				Assert.True(GameStart.Tap("gift-box(Clone)/Root/Gifts/gift-box-row(Clone)/Collect Button"));
 				GameStart.Wait(1f);

@@ -39,7 +39,7 @@ namespace Game.Tests
 				Fresh.Run(() =>
 				{
 					Assert.True(GameStart.Boot());
-					GameStart.Wait(2f);
+					FirstSession.ToLobby();
 					string cloud = GameStart.Server.GetSaveJson(DataPersister.instance._data.guid);
 					// this device's copy falls behind the cloud's, with coins of its own
 					DataPersister.instance._data.versionNumber -= 2;
@@ -52,6 +52,7 @@ namespace Game.Tests
 					Assert.Equal(JsonFx.Json.JsonReader.Deserialize<PersistedData>(cloud).numCoins, DataPersister.instance._data.numCoins);
 				});
 				// a second start on a new device folder finds the save the server kept, offers it and loads it
+				Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", Path.Combine(_dataPath, "device2"));
 				Fresh.Run(() =>
 				{
 					// the loading waits for the player's answer

@@ -58,13 +58,13 @@ namespace Game.Tests
 			{
 				Assert.True(GameStart.Boot());
 				FirstSession.ToLobby();
-				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
-				SlotMachine machine = SlotMachine.instance;
-				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+				// the tutorial's spin filled the bank's start amount by its share of the bet
 				PersistedData data = DataPersister.instance._data;
 				double total = data.piggyBankTotal;
-				Assert.Equal(5000, total);
+				Assert.Equal(5000 + (double)SlotMachine.instance._model._lastBetAmount * 0.1f, total, 6);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+				SlotMachine machine = SlotMachine.instance;
+				Assert.True(GameStart.RunUntil(() => MachineReady(Prefabs.ThemeId), 60f));
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
 				total += (double)machine._model._lastBetAmount * 0.1f;

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using Example;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -26,10 +28,51 @@ namespace Game.Tests
 			RemoteSaves._localIp = "http://127.0.0.1:9";
 		}
 
+		/// <summary>
+		/// The machine entered from the lobby is ready as a player sees it: its theme loaded, the
+		/// loading cover gone (its server spins are in) and the spin button on.
+		/// </summary>
+		protected static bool MachineReady(string themeId)
+		{
+			SlotMachine machine = SlotMachine.instance;
+			return machine != null && machine._themeId == themeId && machine._themeLoaded && !UiManager.instance.IsShowingBackToLobbyLoading()
+				&& machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying;
+		}
+
 		public virtual void Dispose()
 		{
 			EngineLoop.Reset();
 			try { Directory.Delete(_dataPath, true); } catch (IOException) { }
+		}
+	}
+
+	/// <summary>
+	/// Every boot of a test is a player's first session, which shows the lobby tutorial and, on
+	/// entering a machine before a first spin, the machine's tutorial.
+	/// </summary>
+	public static class FirstSession
+	{
+		const string Lobby = "ftuelobby-tutorial(Clone)/Root/";
+
+		/// <summary>
+		/// Goes through both tutorials as a player does, back to the lobby with no window up: the
+		/// lobby tutorial's steps (the coins, the hourly bonus collected, its timer, the first
+		/// machine's card, which opens it), the machine tutorial's spin and the top bar's back button.
+		/// </summary>
+		public static void ToLobby()
+		{
+			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueLobbyTutorial>() != null && Object.FindObjectOfType<FtueLobbyTutorial>()._isShown, 30f));
+			foreach (string button in new[] { "Overlay Button", "Side Flip Root/Okay Button", "Overlay Button", "Reveal Area/Button" })
+			{
+				GameStart.Wait(1.5f);
+				Assert.True(GameStart.Tap(Lobby + button), button);
+			}
+			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null && Object.FindObjectOfType<FtueSlotMachineTutorial>()._isShown, 60f));
+			GameStart.Wait(1.5f);
+			Assert.True(GameStart.Tap("ftue-slot-machine-tutorial(Clone)/Root/Reveal Area/Button"));
+			Assert.True(GameStart.RunUntil(() => DataPersister.instance._data.numSpins == 1 && SlotMachine.instance._state == SlotMachine.State.Idle && !SlotMachine.instance.IsCountingUp() && !WindowManager.instance.IsShowingWindow(), 60f));
+			Assert.True(GameStart.Tap("Root/top-bar(Clone)/Back Button"));
+			Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !UiManager.instance._inStateTransition && !WindowManager.instance.IsShowingWindow(), 30f));
 		}
 	}
 }

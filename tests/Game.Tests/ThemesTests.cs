@@ -29,10 +29,9 @@ namespace Game.Tests
 				GameStart.Wait(2f);
 				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
 				Assert.True(GameStart.Tap("lobbycard-" + args[0] + "(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == args[0], 60f));
+				Assert.True(GameStart.RunUntil(() => MachineReady(args[0]), 60f));
 				SlotMachine machine = SlotMachine.instance;
 				Assert.NotNull(machine._model.GetCustomMechanics<CustomMechanics>());
-				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 60f));
 				GameStart.Wait(2f);
 
 				GameStart.Command("replay spin {'_paidSpin':true,'_winRatio':0," + args[1] + "}");

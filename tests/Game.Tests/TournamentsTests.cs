@@ -38,7 +38,7 @@ namespace Game.Tests
 				Assert.True(GameStart.Boot());
 				FirstSession.ToLobby();
 				TapWhenUp("Root/top-bar(Clone)/tournament-start-popup(Clone)/Enter Button");
-				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
+				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && MachineReady(Prefabs.ThemeId), 60f));
 				Assert.Equal("showdown-timed", TournamentDataManager._data.key);
 				TapWhenUp("identity-screen(Clone)/Root/Guest Button");
 
@@ -69,7 +69,7 @@ namespace Game.Tests
 				Assert.True(GameStart.Boot());
 				FirstSession.ToLobby();
 				TapWhenUp("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button");
-				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
+				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && MachineReady("GoldRush"), 60f));
 				Assert.True(TournamentDataManager.instance.ProgressiveTournamentActive());
 				Assert.Equal(TournamentDataManager._data.key, SlotMachine.instance._model.GetCustomMechanics<ProgressiveLite>()._tourneyKey);
 

@@ -17,10 +17,17 @@ namespace UnityEngine.Events
         // Listeners added from code are not part of the event's serialized data, so Instantiate
         // does not carry them to a copy: they are kept outside the object.
         private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> s_Listeners = new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
+        // The calls a saved prefab holds (persistent): called first, and RemoveAllListeners leaves them.
+        private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> s_Persistent = new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
 
         private List<Delegate> Listeners()
         {
             return s_Listeners.GetValue(this, e => new List<Delegate>());
+        }
+
+        internal void AddPersistentCall(Delegate call)
+        {
+            s_Persistent.GetValue(this, e => new List<Delegate>()).Add(call);
         }
 
         protected void AddCall(Delegate call)
@@ -43,7 +50,9 @@ namespace UnityEngine.Events
         // A snapshot, so listeners added or removed during Invoke apply from the next Invoke.
         protected Delegate[] Calls()
         {
-            return Listeners().ToArray();
+            List<Delegate> calls = new List<Delegate>(s_Persistent.GetValue(this, e => new List<Delegate>()));
+            calls.AddRange(Listeners());
+            return calls.ToArray();
         }
 
         public void RemoveAllListeners()
