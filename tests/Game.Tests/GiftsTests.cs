@@ -96,18 +96,18 @@ namespace Game.Tests
 				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
-				GameStart.Command("set level 2");
+				GameStart.Command("set level 4");
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
 				GameStart.Wait(4f);
 				Assert.Equal(coins + 50000, Coins());
 
-				// until level 5 the button shows the next gift, and nothing can be collected
+				// until level 8 the button shows the next gift, and nothing can be collected
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Mystery Gift Button"));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Next Gift/Level") != null, 10f));
 				GameStart.Wait(1f);
-				Assert.Equal("5", GameObject.Find("mystery-gift-window(Clone)/Next Gift/Level").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.Equal("8", GameObject.Find("mystery-gift-window(Clone)/Next Gift/Level").GetComponent<TMPro.TextMeshProUGUI>().text);
 				Assert.Null(GameObject.Find("mystery-gift-window(Clone)/Collect"));
 				Assert.Equal(coins + 50000, Coins());
 			});
