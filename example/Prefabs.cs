@@ -57,7 +57,7 @@ namespace Example
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
-			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, container => Build.Child<ReviewPopupFlow>(container, "Review Popup"));
 			RegisterControls(footprint);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
@@ -67,6 +67,7 @@ namespace Example
 			RegisterThemes(footprint);
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
+			RegisterBonus3(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);
@@ -463,6 +464,7 @@ namespace Example
 			winBoxView._winOutroAnimationName = "outro";
 			winBoxView._darkenAnimationName = "darken";
 			ui._winBoxAnimation = winBoxView;
+			ui._xPaysY = Build.Text(go, "X Pays Y");
 			Balance(go, "Last Win", CreditBalance.CreditBalanceType.LastWin);
 			Balance(go, "Bet", CreditBalance.CreditBalanceType.BetAmount);
 			Balance(go, "Free Spins", CreditBalance.CreditBalanceType.FreeSpin);

@@ -13,7 +13,7 @@ namespace Game.Tests
 
 		static void EnterMachineAtLevel10()
 		{
-			Assert.True(GameStart.Boot());
+			Assert.True(BootPastGates());
 			GameStart.Command("set level 10");
 			Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 			Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
@@ -24,7 +24,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				GameStart.Command("set level 10");
 				// every card of trophy 1 but card 1, then card 1: the window shows the cards, then the trophy
 				GameStart.Command("give partial trophies 1");

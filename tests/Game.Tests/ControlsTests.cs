@@ -58,7 +58,7 @@ namespace Game.Tests
 		/// </summary>
 		static SlotMachine IntoMachine()
 		{
-			Assert.True(GameStart.Boot());
+			Assert.True(BootPastGates());
 			GameStart.Command("grant coins 500");
 			GameStart.Wait(1f);
 			Assert.True(GameStart.Tap("reward-dialog(Clone)/Root/Collect Button"));

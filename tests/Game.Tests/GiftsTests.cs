@@ -22,7 +22,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				Assert.False(GameStart.Tap("bottom-bar(Clone)/Daily Gift/Collect Button"));
@@ -57,7 +57,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
@@ -92,7 +92,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
@@ -118,7 +118,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();

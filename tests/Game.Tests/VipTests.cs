@@ -14,7 +14,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/VIP Button"));
 				Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("vip-main(Clone)/Level") != null, 10f));
@@ -47,7 +47,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				Assert.True(GameStart.RunUntil(() => SubscriptionManager.GetDataForSku("sub2") != null, 30f));
 				Assert.Equal(new[] { "sub1", "sub2", null }, Array.ConvertAll(Brain.instance._vipManagerModel._vipLevels, l => l._subscriptionSku));
