@@ -21,7 +21,7 @@ namespace Game.Tests
 					if (type == LogType.Exception || message.Contains("ismatch"))
 						errors.Add(message);
 				};
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
