@@ -13,7 +13,7 @@ namespace Example
 		{
 			MachineControls(Get(footprint.slotMachine).GetComponent<UiManagerSlotMachine>());
 			MachineControls(Get("slot-machine-ui").GetComponent<UiManagerSlotMachine>());
-			UiManagerCall.Add(Get(footprint.topBar).GetComponent<LobbyTopBar>()._backButton.GetComponent<Button>(), "BackButtonPressed");
+			PersistentCall.Add(Get(footprint.topBar).GetComponent<LobbyTopBar>()._backButton.GetComponent<Button>(), typeof(global::UiManager), "BackButtonPressed");
 			BigWinText bigWin = Get(footprint.bigTexts).GetComponent<BigWinText>();
 			bigWin._clickCaptureCanvas.AddComponent<Image>();
 			PersistentCall.Add(bigWin._clickCaptureCanvas.AddComponent<Button>(), bigWin, "CustomBigWinOnClick");

@@ -16,9 +16,9 @@ namespace Example
 		public static void RegisterDialogs(PrefabFootprintConfig footprint)
 		{
 			GameObject topBar = Get(footprint.topBar);
-			UiManagerCall.Add(topBar.GetComponent<LobbyTopBar>()._optionsButton.GetComponent<Button>(), "OptionsButtonPressed");
+			PersistentCall.Add(topBar.GetComponent<LobbyTopBar>()._optionsButton.GetComponent<Button>(), typeof(global::UiManager), "OptionsButtonPressed");
 			tk2dFcButtonWrapper menu = Button(topBar, "Menu Button");
-			UiManagerCall.Add(menu.GetComponent<Button>(), "SidebarButtonPressed");
+			PersistentCall.Add(menu.GetComponent<Button>(), typeof(global::UiManager), "SidebarButtonPressed");
 
 			OptionsScreen options = Window<OptionsScreen>(footprint.options);
 			ToggleCall.Add(Build.Child<Toggle>(options._root.gameObject, "Sound Toggle"), options, "SoundToggled");
@@ -75,12 +75,12 @@ namespace Example
 			Build.Text(Prefab(footprint.locationGate, true), "Message");
 
 			Sidebar sidebar = Window<Sidebar>(footprint.globalSidebar);
-			UiManagerCall.Add(WindowButton(sidebar._root.gameObject, "Options Button", null, null), "OptionsButtonPressed");
-			UiManagerCall.Add(WindowButton(sidebar._root.gameObject, "FAQ Button", null, null), "ShowFaqDialog");
-			UiManagerCall.Add(WindowButton(sidebar._root.gameObject, "Email Button", null, null), "ShowEmailSignupScreen");
+			PersistentCall.Add(WindowButton(sidebar._root.gameObject, "Options Button", null, null), typeof(global::UiManager), "OptionsButtonPressed");
+			PersistentCall.Add(WindowButton(sidebar._root.gameObject, "FAQ Button", null, null), typeof(global::UiManager), "ShowFaqDialog");
+			PersistentCall.Add(WindowButton(sidebar._root.gameObject, "Email Button", null, null), typeof(global::UiManager), "ShowEmailSignupScreen");
 			Button setAge = WindowButton(sidebar._root.gameObject, "Set Age Button", null, null);
 			setAge.gameObject.AddComponent<UnderAgeDisabler>()._isSetAgeButton = true;
-			UiManagerCall.Add(setAge, "ShowAgeGateScreen");
+			PersistentCall.Add(setAge, typeof(global::UiManager), "ShowAgeGateScreen");
 			WindowButton(sidebar._root.gameObject, "Close Button", sidebar, "CloseButton");
 
 			Review(footprint);
@@ -176,27 +176,6 @@ namespace Example
 			Button button = go.AddComponent<UnityEngine.UI.Button>();
 			button.targetGraphic = image;
 			return button;
-		}
-	}
-
-	/// <summary>
-	/// A click that goes to a method of the live UiManager, as a button of a prefab other than the
-	/// ui-manager reaches the game's managers.
-	/// </summary>
-	public class UiManagerCall : MonoBehaviour
-	{
-		public string _method;
-
-		void Awake()
-		{
-			MethodInfo method = typeof(UiManager).GetMethod(_method, BindingFlags.Instance | BindingFlags.Public);
-			object[] args = System.Array.ConvertAll(method.GetParameters(), p => p.DefaultValue);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(UiManager.instance, args));
-		}
-
-		public static void Add(Button button, string method)
-		{
-			button.gameObject.AddComponent<UiManagerCall>()._method = method;
 		}
 	}
 

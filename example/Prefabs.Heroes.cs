@@ -26,7 +26,7 @@ namespace Example
 			Build.Set(bar, "_cardCollectionLockIcon", Build.Child(heroes.gameObject, "Lock").transform);
 			Build.Set(bar, "_cardCollectionTooltipParent", Build.Child(heroes.gameObject, "Tooltip").transform);
 			PersistentCall.Add(Button(bar.gameObject, "Cards Button").GetComponent<Button>(), bar, "ShowCollectableCardWindow");
-			SceneCall.Add(Button(bar.gameObject, "Recycle Button").GetComponent<Button>(), typeof(global::UiManager), "ShowTrophyCardRecycleWindow");
+			PersistentCall.Add(Button(bar.gameObject, "Recycle Button").GetComponent<Button>(), typeof(global::UiManager), "ShowTrophyCardRecycleWindow");
 
 			ChestGrant(footprint.heroChestGrantWindow, tuning);
 			HeroView view = HeroCard(tuning, pd);
@@ -123,7 +123,7 @@ namespace Example
 				HeroMainWindow.ChestButton chest = new HeroMainWindow.ChestButton();
 				chest._rootTf = button.transform;
 				chest._bgImage = button.AddComponent<Image>();
-				IntCall.Add(button.AddComponent<WindowButton>(), w, "ChestButtonClicked", i);
+				PersistentCall.Add(button.AddComponent<WindowButton>(), w, "ChestButtonClicked", i);
 				chest._countNode = Build.Child(button, "Count");
 				chest._chestCountText = Build.Text(chest._countNode, "Text");
 				chest._typeText = Build.Text(button, "Type");

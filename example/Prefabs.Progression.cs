@@ -163,7 +163,7 @@ namespace Example
 			Build.Set(screen, "_animator", animation);
 			Button chest = Build.Child<Button>(root, "Chest Button");
 			chest.gameObject.AddComponent<Image>();
-			ArgumentCall.Add(chest, screen, "OnChestClicked", chest);
+			PersistentCall.Add(chest, screen, "OnChestClicked", chest);
 		}
 
 		/// <summary>
@@ -301,7 +301,7 @@ namespace Example
 			window._descriptionText = Build.Text(locked, "Description");
 			Button buy = Build.Child<Button>(locked, "Buy Button");
 			buy.gameObject.AddComponent<Image>();
-			ArgumentCall.Add(buy, window, "UnlockButtonPressed", buy);
+			PersistentCall.Add(buy, window, "UnlockButtonPressed", buy);
 			window._unlockButtonText = Build.Text(buy.gameObject, "Label");
 			window._spinner = Inactive(panel, "Spinner");
 			window._smallKeyT = Build.Child(panel, "Key").transform;
@@ -358,7 +358,7 @@ namespace Example
 			promo._completeObjects.gameObject.SetActive(false);
 			Button enter = Build.Child<Button>(promo._incompleteObjects.gameObject, "Enter Button");
 			enter.gameObject.AddComponent<Image>();
-			IntCall.Add(enter, promo, "ShowMap", -1);
+			PersistentCall.Add(enter, promo, "ShowMap", -1);
 			promo._enterButtonCanvasGroup = enter.gameObject.AddComponent<CanvasGroup>();
 			promo._closeButtonCanvasGroup = ButtonTo(promo._promoRoot, "Close Button", promo, "CloseButton").gameObject.AddComponent<CanvasGroup>();
 			promo._mapRoot = Inactive(root, "Map Root");

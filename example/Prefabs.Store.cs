@@ -16,13 +16,13 @@ namespace Example
 		{
 			Settings._usePiggyBank = true;
 			GameObject topBar = Get(footprint.topBar);
-			ArgumentCall.Add(topBar.transform.Find("Buy Button").GetComponent<Button>(), typeof(global::UiManager), "AddCreditsButton", topBar.transform.Find("Buy Button"));
+			PersistentCall.Add(topBar.transform.Find("Buy Button").GetComponent<Button>(), typeof(global::UiManager), "AddCreditsButton", topBar.transform.Find("Buy Button"));
 			LobbyBottomBar bottomBar = Get(footprint.bottomBar).GetComponent<LobbyBottomBar>();
-			ArgumentCall.Add(bottomBar._buyButton.GetComponent<Button>(), bottomBar, "AddCreditsButton", bottomBar._buyButton.transform);
+			PersistentCall.Add(bottomBar._buyButton.GetComponent<Button>(), bottomBar, "AddCreditsButton", bottomBar._buyButton.transform);
 			foreach (GameObject machine in new[] { Get(footprint.slotMachine), Get("slot-machine-ui") })
 			{
 				UiManagerSlotMachine ui = machine.GetComponent<UiManagerSlotMachine>();
-				ArgumentCall.Add(ui._buyCreditsNormalVersion.GetComponent<Button>(), ui, "AddCreditsButton", ui._buyCreditsNormalVersion.transform);
+				PersistentCall.Add(ui._buyCreditsNormalVersion.GetComponent<Button>(), ui, "AddCreditsButton", ui._buyCreditsNormalVersion.transform);
 			}
 			PiggyBankButton(bottomBar.gameObject);
 
@@ -174,57 +174,6 @@ namespace Example
 			view._downloadSpinner = Build.Child(go, "Spinner");
 			view._downloadSpinner.SetActive(false);
 			PersistentCall.Add(button, view, "OpenPiggyBankWindow");
-		}
-	}
-
-	/// <summary>
-	/// A button's click call with one object argument, as a saved prefab keeps it: the target's
-	/// named public method gets the argument, its other parameters their defaults. A call saved
-	/// against a scene object (given by its type) goes to the live object of that type.
-	/// </summary>
-	public class ArgumentCall : MonoBehaviour
-	{
-		public Component _target;
-		public Type _targetType;
-		public string _method;
-		public UnityEngine.Object _argument;
-
-		void Awake()
-		{
-			GetComponent<Button>().onClick.AddListener(Call);
-		}
-
-		void Call()
-		{
-			Component target = _target != null ? _target : (Component)FindObjectOfType(_targetType);
-			foreach (MethodInfo method in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
-			{
-				ParameterInfo[] parameters = method.GetParameters();
-				if (method.Name != _method || parameters.Length == 0 || !parameters[0].ParameterType.IsInstanceOfType(_argument))
-					continue;
-				object[] args = new object[parameters.Length];
-				args[0] = _argument;
-				for (int i = 1; i < args.Length; i++)
-					args[i] = parameters[i].DefaultValue;
-				method.Invoke(target, args);
-				return;
-			}
-		}
-
-		public static void Add(Button button, Component target, string method, UnityEngine.Object argument)
-		{
-			ArgumentCall call = button.gameObject.AddComponent<ArgumentCall>();
-			call._target = target;
-			call._method = method;
-			call._argument = argument;
-		}
-
-		public static void Add(Button button, Type sceneTarget, string method, UnityEngine.Object argument)
-		{
-			ArgumentCall call = button.gameObject.AddComponent<ArgumentCall>();
-			call._targetType = sceneTarget;
-			call._method = method;
-			call._argument = argument;
 		}
 	}
 }

@@ -385,7 +385,7 @@ namespace Example
 				GameObject monkey = Build.Child(select._monkeysRoot.gameObject, "Monkey " + (i + 1));
 				select._monkeys[i] = monkey.AddComponent<SkeletonAnimation>();
 				monkey.AddComponent<UnityEngine.UI.Image>();
-				IntCall.Add(monkey.AddComponent<UnityEngine.UI.Button>(), select, "OnSelect", i);
+				PersistentCall.Add(monkey.AddComponent<UnityEngine.UI.Button>(), select, "OnSelect", i);
 				select._winVoiceOversPerSymbol[i] = new RespinSymbolSelection.HeroWinVoiceOvers { _winVoiceOvers = new FCSoundClip[0] };
 			}
 			select._skipButton = Build.Child(go, "Skip Button");

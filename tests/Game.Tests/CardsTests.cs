@@ -15,8 +15,18 @@ namespace Game.Tests
 		{
 			Assert.True(BootPastGates());
 			FirstSession.ToLobby();
-			GameStart.Command("set level 10");
+			SetLevel10();
 			EnterMachine();
+		}
+
+		/// <summary>The level that unlocks cards and chests; the level-up's mystery gift is collected first.</summary>
+		static void SetLevel10()
+		{
+			GameStart.Command("set level 10");
+			Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
+			GameStart.Wait(1f);
+			Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
+			Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow(), 30f));
 		}
 
 		static void EnterMachine()
@@ -32,7 +42,7 @@ namespace Game.Tests
 			{
 				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
-				GameStart.Command("set level 10");
+				SetLevel10();
 				// every card of trophy 1 but card 1, then card 1: the window shows the cards, then the trophy
 				GameStart.Command("give partial trophies 1");
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-grant-window(Clone)/Root/Card Panel/Buttons/Continue Button") != null, 30f));

@@ -33,7 +33,7 @@ namespace Game.Tests
 				string[] args = Environment.GetEnvironmentVariable(ThemeVariable).Split('|');
 				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
-				GameStart.Command("set level 5");
+				GameStart.Command("set level 4");
 				GameStart.Wait(2f);
 				// the level-up opens the mystery gift of its level
 				Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
