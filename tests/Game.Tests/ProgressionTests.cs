@@ -17,18 +17,23 @@ namespace Game.Tests
 			return GameObject.Find(path) != null;
 		}
 
+		static bool ReadyToSpin(SlotMachine machine)
+		{
+			return machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying && !UiManager.instance.IsShowingBackToLobbyLoading();
+		}
+
 		[Fact]
 		public void SpinsCompleteTwoQuestsWhoseRewardWindowPaysAndStartsTheNext()
 		{
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
-				GameStart.Wait(1f);
+				FirstSession.ToLobby();
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
 				SlotMachine machine = SlotMachine.instance;
 				PersistedData pd = DataPersister.instance._data;
-				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+				Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Max Bet"));
 				for (int level = 1; level <= 2; level++)
 				{
@@ -37,10 +42,11 @@ namespace Game.Tests
 					double expected = 0;
 					while (!Active("quest-reward-screen(Clone)"))
 					{
-						Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+						Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
 						double progress = quest._progress;
 						expected = (double)pd.numCoins;
 						Assert.True(GameStart.Tap(Spin));
+						Assert.Equal(SlotMachine.State.Spinning, machine._state);
 						Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)"), 60f));
 						Assert.Equal(System.Math.Min(progress + (double)machine._model._lastBetAmount, quest._quantity), quest._progress);
 					}
@@ -65,6 +71,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
+				FirstSession.ToLobby();
 				PersistedData pd = DataPersister.instance._data;
 				GameStart.Command("set level abc");
 				GameStart.Wait(1f);
@@ -94,8 +101,9 @@ namespace Game.Tests
 		/// <summary>Taps spin; the level's quest reward is collected and its next quest started on the way.</summary>
 		static void SpinOnce(SlotMachine machine)
 		{
-			Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
+			Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
 			Assert.True(GameStart.Tap(Spin));
+			Assert.Equal(SlotMachine.State.Spinning, machine._state);
 			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 60f));
 			if (machine._state == SlotMachine.State.Idle)
 				return;
@@ -111,7 +119,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(GameStart.Boot());
-				GameStart.Wait(1f);
+				FirstSession.ToLobby();
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
 				PersistedData pd = DataPersister.instance._data;
@@ -144,7 +152,7 @@ namespace Game.Tests
 			{
 				const string Map = "TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Map Root/Map 1/Background/";
 				Assert.True(GameStart.Boot());
-				GameStart.Wait(1f);
+				FirstSession.ToLobby();
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-promo-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"), 60f));
 				Assert.True(GameStart.Tap("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"));
