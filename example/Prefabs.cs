@@ -57,7 +57,7 @@ namespace Example
 			RewardDialog(footprint.rewardDialog);
 			ReelsConfigData(footprint.reelsConfigData);
 			RegisterStore(footprint);
-			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, null);
+			AddTheme(ThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, new[] { SymbolValue.Low1, SymbolValue.Low2, SymbolValue.Low3, SymbolValue.Low4, SymbolValue.Mid1, SymbolValue.Hi_Wild, SymbolValue.Hi_Scatter }, container => Build.Child<ReviewPopupFlow>(container, "Review Popup"));
 			RegisterControls(footprint);
 			RegisterTournaments(footprint);
 			RegisterVip(footprint);
@@ -67,6 +67,7 @@ namespace Example
 			RegisterThemes(footprint);
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
+			RegisterBonus3(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);
@@ -408,7 +409,9 @@ namespace Example
 
 		/// <summary>
 		/// A theme's mechanics: the spin flow and the steps it runs once the reels stop (credits,
-		/// paylines, small and big wins, quests, tournament points).
+		/// paylines, small and big wins, quests, tournament points), with the free spins start
+		/// ordered first (it resets the free spin win that the trigger's credits then go to) and
+		/// the free spins end last (it takes the last free spin's credits into the total).
 		/// </summary>
 		static GameObject Mechanics(string themeId)
 		{
@@ -422,6 +425,8 @@ namespace Example
 			Build.Child<TournamentPointsFlow>(go, "Tournament Points");
 			Build.Child<TrophyCardsFlow>(go, "Trophy Cards");
 			Build.Child<HeroChestFlow>(go, "Hero Chests");
+			Build.Child<FreeSpinsStartFlow>(go, "Free Spins Start").executionOrder = -1;
+			Build.Child<FreeSpinsEndFlow>(go, "Free Spins End").executionOrder = 1;
 			return go;
 		}
 
@@ -463,6 +468,7 @@ namespace Example
 			winBoxView._winOutroAnimationName = "outro";
 			winBoxView._darkenAnimationName = "darken";
 			ui._winBoxAnimation = winBoxView;
+			ui._xPaysY = Build.Text(go, "X Pays Y");
 			Balance(go, "Last Win", CreditBalance.CreditBalanceType.LastWin);
 			Balance(go, "Bet", CreditBalance.CreditBalanceType.BetAmount);
 			Balance(go, "Free Spins", CreditBalance.CreditBalanceType.FreeSpin);

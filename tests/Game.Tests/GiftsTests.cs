@@ -22,7 +22,8 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				Assert.False(GameStart.Tap("bottom-bar(Clone)/Daily Gift/Collect Button"));
 				GameStart.Command("change client time 24");
@@ -56,7 +57,8 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
@@ -86,15 +88,47 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void MysteryGiftPaysOnceAtItsLevelAndThenShowsTheNextOne()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				GameStart.Wait(3f);
+				double coins = Coins();
+				GameStart.Command("set level 2");
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
+				GameStart.Wait(4f);
+				Assert.Equal(coins + 50000, Coins());
+
+				// until level 5 the button shows the next gift, and nothing can be collected
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Mystery Gift Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Next Gift/Level") != null, 10f));
+				GameStart.Wait(1f);
+				Assert.Equal("5", GameObject.Find("mystery-gift-window(Clone)/Next Gift/Level").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.Null(GameObject.Find("mystery-gift-window(Clone)/Collect"));
+				Assert.Equal(coins + 50000, Coins());
+			});
+		}
+
+		[Fact]
 		public void ServerGiftsWaitInTheGiftBoxUntilClaimed()
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
+				// the first session's saves asked for gifts: the next save asks again ten minutes on
+				GameStart.Wait(600f);
 				GameStart.Command("change server time 1");
+				Assert.True(GameStart.RunUntil(() => FreeGiftManager.instance._freeGifts.Count == 2, 30f));
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Gift Box Button"));
 				Assert.True(GameStart.RunUntil(() => GiftBoxWindow.instance != null && GiftBoxWindow.instance._viewContent.childCount == 2, 30f));
+				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("gift-box(Clone)/Root/Gifts/gift-box-row(Clone)/Collect Button"));
 				GameStart.Wait(1f);
 				Assert.Equal(coins + 25000, Coins());

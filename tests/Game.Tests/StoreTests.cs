@@ -12,7 +12,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.RunUntil(() => PromoManager.GetCoinStorePromo() != null, 30f));
 				Assert.Equal("$0.99", IapManager.instance.GetPriceForSku("coins1"));
 				double coins = (double)DataPersister.instance._data.numCoins;
@@ -40,7 +40,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				Assert.True(GameStart.RunUntil(() => PromoManager.GetAllPromos() != null, 30f));
 				GameStart.Command("promo list");
 				Assert.Equal("vip-data", PromoManager.GetVipDataPromo()._id);
@@ -56,7 +56,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
@@ -65,6 +65,7 @@ namespace Game.Tests
 				PersistedData data = DataPersister.instance._data;
 				double total = data.piggyBankTotal;
 				Assert.Equal(5000, total);
+				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
 				total += (double)machine._model._lastBetAmount * 0.1f;

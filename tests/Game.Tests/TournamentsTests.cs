@@ -25,6 +25,7 @@ namespace Game.Tests
 			for (int i = 0; i < count; i++)
 			{
 				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && machine._state == SlotMachine.State.Idle, 60f));
+				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap(Spin));
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
 			}
@@ -35,7 +36,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				TapWhenUp("Root/top-bar(Clone)/tournament-start-popup(Clone)/Enter Button");
 				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
@@ -66,7 +67,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(GameStart.Boot());
+				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
 				TapWhenUp("side-bar(Clone)/Entries/tournament-entry(Clone)/Enter Button");
 				Assert.True(GameStart.RunUntil(() => TournamentDataManager._data != null && SlotMachine.instance._themeLoaded, 60f));
