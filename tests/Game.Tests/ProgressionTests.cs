@@ -1,5 +1,6 @@
 using Example;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Game.Tests
@@ -17,6 +18,26 @@ namespace Game.Tests
 			return GameObject.Find(path) != null;
 		}
 
+		/// <summary>Boots past a first session's tutorials as the boot test does: into the first machine, or back in the lobby.</summary>
+		static void PastTutorials(bool toLobby)
+		{
+			Assert.True(BootPastGates());
+			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueLobbyTutorial>() != null, 30f));
+			GameStart.Wait(1f);
+			Assert.True(GameStart.Tap("ftuelobby-tutorial(Clone)/Root/Overlay Button"));
+			GameStart.Wait(2f);
+			Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null, 60f));
+			GameStart.Wait(1f);
+			Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+			Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && !WindowManager.instance.IsShowingWindow(), 30f));
+			if (!toLobby)
+				return;
+			Assert.True(GameStart.RunUntil(() => ReadyToSpin(SlotMachine.instance), 30f));
+			Assert.True(GameStart.Tap("Root/top-bar(Clone)/Back Button"));
+			Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !UiManager.instance._inStateTransition && !WindowManager.instance.IsShowingWindow(), 30f));
+		}
+
 		static bool ReadyToSpin(SlotMachine machine)
 		{
 			return machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying && !UiManager.instance.IsShowingBackToLobbyLoading();
@@ -27,10 +48,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(BootPastGates());
-				FirstSession.ToLobby();
-				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				PastTutorials(false);
 				SlotMachine machine = SlotMachine.instance;
 				PersistedData pd = DataPersister.instance._data;
 				Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
@@ -45,6 +63,7 @@ namespace Game.Tests
 						Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
 						double progress = quest._progress;
 						expected = (double)pd.numCoins;
+						SpinsTests.NextPlainSpin();
 						Assert.True(GameStart.Tap(Spin));
 						Assert.Equal(SlotMachine.State.Spinning, machine._state);
 						Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)"), 60f));
@@ -70,8 +89,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(BootPastGates());
-				FirstSession.ToLobby();
+				PastTutorials(true);
 				PersistedData pd = DataPersister.instance._data;
 				GameStart.Command("set level abc");
 				GameStart.Wait(1f);
@@ -102,6 +120,7 @@ namespace Game.Tests
 		static void SpinOnce(SlotMachine machine)
 		{
 			Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
+			SpinsTests.NextPlainSpin();
 			Assert.True(GameStart.Tap(Spin));
 			Assert.Equal(SlotMachine.State.Spinning, machine._state);
 			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 60f));
@@ -118,10 +137,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(BootPastGates());
-				FirstSession.ToLobby();
-				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
+				PastTutorials(false);
 				PersistedData pd = DataPersister.instance._data;
 				Quest challenge = DailyChallengeManager._currentQuest;
 				Assert.Equal(Quest.Type.SpinX, challenge._type);
@@ -151,8 +167,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				const string Map = "TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Map Root/Map 1/Background/";
-				Assert.True(BootPastGates());
-				FirstSession.ToLobby();
+				PastTutorials(true);
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-promo-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"), 60f));
 				Assert.True(GameStart.Tap("TimedEventQuestEnterPromo-gold-rush(Clone)/Root/Promo/Incomplete/Enter Button"));
@@ -161,6 +176,10 @@ namespace Game.Tests
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeId == Prefabs.ThemeId, 60f));
+				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null, 30f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+				Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow(), 30f));
 				TimedEventQuestsManager manager = TimedEventQuestsManager.instance;
 				Assert.Equal(2, manager._currentQuests.Count);
 
@@ -172,8 +191,11 @@ namespace Game.Tests
 				GameStart.Wait(1f);
 				Assert.True(manager.AreCurrentQuestsComplete());
 				PersistedData pd = DataPersister.instance._data;
+				Assert.True(GameStart.RunUntil(() => ReadyToSpin(SlotMachine.instance), 30f));
 				double coins = (double)pd.numCoins;
+				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap(Spin));
+				Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
 				Assert.True(GameStart.RunUntil(() => Active("TimedEventQuestDialog-gold-rush(Clone)/Root/Button"), 60f));
 				coins += SlotMachine.instance._model._currentSpinResultSummary._totalPayout - (double)SlotMachine.instance._model._lastBetAmount;
 				double reward = spins._timedEventCoinReward;
