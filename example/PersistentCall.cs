@@ -25,7 +25,7 @@ namespace Example
 			Type[] types = args != null ? new[] { args[0].GetType() } : Type.EmptyTypes;
 			// as Unity's persistent calls, a method that is not public is found too
 			MethodInfo method = target.GetType().GetMethod(_method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
-			GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, args));
+			UnityEditor.Events.UnityEventTools.AddPersistentListener(GetComponent<Button>().onClick, () => method.Invoke(target, args));
 		}
 
 		/// <summary>Makes a click on the button call target's method (no arguments).</summary>
