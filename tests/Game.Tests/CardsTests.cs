@@ -14,9 +14,25 @@ namespace Game.Tests
 		static void EnterMachineAtLevel10()
 		{
 			Assert.True(BootPastGates());
+			FirstSession.ToLobby();
+			SetLevel10();
+			EnterMachine();
+		}
+
+		/// <summary>The level that unlocks cards and chests; the level-up's mystery gift is collected first.</summary>
+		static void SetLevel10()
+		{
 			GameStart.Command("set level 10");
+			Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
+			GameStart.Wait(1f);
+			Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
+			Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow(), 30f));
+		}
+
+		static void EnterMachine()
+		{
 			Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-			Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
+			Assert.True(GameStart.RunUntil(() => MachineReady(Prefabs.ThemeId), 60f));
 		}
 
 		[Fact]
@@ -25,7 +41,8 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(BootPastGates());
-				GameStart.Command("set level 10");
+				FirstSession.ToLobby();
+				SetLevel10();
 				// every card of trophy 1 but card 1, then card 1: the window shows the cards, then the trophy
 				GameStart.Command("give partial trophies 1");
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-grant-window(Clone)/Root/Card Panel/Buttons/Continue Button") != null, 30f));
@@ -46,8 +63,7 @@ namespace Game.Tests
 				Assert.Equal((double)DataPersister.instance._data.numCoins, (double)CreditBalance.instanceTotalCredits._actualCredits);
 
 				// the first spin past the unlock level gives the tutorial cards
-				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
-				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
+				EnterMachine();
 				Assert.True(GameStart.Tap(Spin));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-tutorial(Clone)/Root/Close Button") != null, 60f));
 				Assert.True(DataPersister.instance._data._collectedCards.Count >= 6);

@@ -24,7 +24,6 @@ namespace Game.Tests
 			{
 				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
-				GameStart.Wait(3f);
 				Assert.False(GameStart.Tap("bottom-bar(Clone)/Daily Gift/Collect Button"));
 				GameStart.Command("change client time 24");
 				GameStart.Wait(2f);
@@ -59,13 +58,11 @@ namespace Game.Tests
 			{
 				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
-				GameStart.Wait(3f);
+				// the lobby tutorial collected the first hourly bonus: the next waits an hour
 				double coins = Coins();
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
 				GameStart.Wait(3f);
-				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
-				GameStart.Wait(3f);
-				Assert.Equal(coins + TuningDataManager._data.dailyBase, Coins());
+				Assert.Equal(coins, Coins());
 
 				GameStart.Command("set pinata 1");
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Bonuses/Pinata Button"));
@@ -73,7 +70,7 @@ namespace Game.Tests
 				for (int i = 0; i < 3; i++)
 					Assert.True(GameStart.Tap("hourly-bonus-window(Clone)/Root/Pinata/hourly-bonus-pinata(Clone)"));
 				GameStart.Wait(4f);
-				double pinata = Coins() - coins - TuningDataManager._data.dailyBase - TuningDataManager._data.hourlyBase;
+				double pinata = Coins() - coins - TuningDataManager._data.hourlyBase;
 				Assert.True(pinata == PinataUpgradeManager.GetNormalCoinTotalForRank(1) || pinata == PinataUpgradeManager.GetEpicCoinTotalForRank(1));
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Bonuses/Pinata Button"));
 				Assert.Null(GameObject.Find("hourly-bonus-window(Clone)"));
@@ -81,6 +78,8 @@ namespace Game.Tests
 				coins = Coins();
 				GameStart.Command("change client time 1.1");
 				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
+				GameStart.Wait(3f);
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Hourly Bonus/Collect Button"));
 				GameStart.Wait(3f);
 				Assert.Equal(coins + TuningDataManager._data.dailyBase, Coins());
@@ -96,18 +95,18 @@ namespace Game.Tests
 				FirstSession.ToLobby();
 				GameStart.Wait(3f);
 				double coins = Coins();
-				GameStart.Command("set level 2");
+				GameStart.Command("set level 4");
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
 				GameStart.Wait(4f);
 				Assert.Equal(coins + 50000, Coins());
 
-				// until level 5 the button shows the next gift, and nothing can be collected
+				// until level 8 the button shows the next gift, and nothing can be collected
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Mystery Gift Button"));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Next Gift/Level") != null, 10f));
 				GameStart.Wait(1f);
-				Assert.Equal("5", GameObject.Find("mystery-gift-window(Clone)/Next Gift/Level").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.Equal("8", GameObject.Find("mystery-gift-window(Clone)/Next Gift/Level").GetComponent<TMPro.TextMeshProUGUI>().text);
 				Assert.Null(GameObject.Find("mystery-gift-window(Clone)/Collect"));
 				Assert.Equal(coins + 50000, Coins());
 			});
@@ -120,12 +119,10 @@ namespace Game.Tests
 			{
 				Assert.True(BootPastGates());
 				FirstSession.ToLobby();
-				GameStart.Wait(3f);
 				double coins = Coins();
-				// the first session's saves asked for gifts: the next save asks again ten minutes on
-				GameStart.Wait(600f);
 				GameStart.Command("change server time 1");
-				Assert.True(GameStart.RunUntil(() => FreeGiftManager.instance._freeGifts.Count == 2, 30f));
+				// the tutorial's saves asked for gifts: a save asks again ten minutes later
+				Assert.True(GameStart.RunUntil(() => FreeGiftManager.instance._freeGifts.Count == 2, 900f));
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Gift Box Button"));
 				Assert.True(GameStart.RunUntil(() => GiftBoxWindow.instance != null && GiftBoxWindow.instance._viewContent.childCount == 2, 30f));
 				GameStart.Wait(1f);
