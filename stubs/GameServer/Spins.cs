@@ -143,8 +143,8 @@ namespace GameServer
 				Record(bytes, true, tag, model, summary, stops);
 				dealt++;
 				// free spins as the game plays them: each takes one off the count before its board
-				// is resolved, and a retrigger adds its own
-				for (int left = summary._freeSpins; left > 0; )
+				// is resolved, and a retrigger adds its own (a chain longer than the block ends it)
+				for (int left = summary._freeSpins, chained = 0; left > 0 && chained < count; chained++)
 				{
 					left--;
 					SetState(model, true, left);
