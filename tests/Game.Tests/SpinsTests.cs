@@ -22,7 +22,7 @@ namespace Game.Tests
 						errors.Add(message);
 				};
 				Assert.True(BootPastGates());
-				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
+				FirstSession.ToLobby();
 				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded, 60f));
 				SlotMachine machine = SlotMachine.instance;
