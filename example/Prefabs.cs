@@ -320,10 +320,14 @@ namespace Example
 			dialog._closeButton = close;
 		}
 
-		/// <summary>The shared big win skin: the banner's amount and message.</summary>
+		/// <summary>
+		/// The shared big win skin: the banner's amount and message, and its animator's timings
+		/// (the auto-spin's free-spins summary closes after its congratulations delay).
+		/// </summary>
 		static BigWinTextSkin GenericBigWin()
 		{
 			GameObject go = Prefab("generic-big-win");
+			go.AddComponent<BigWinAnimator>();
 			BigWinTextSkin skin = go.AddComponent<BigWinTextSkin>();
 			skin._generic = true;
 			skin._creditText = Build.Text(go, "Amount");

@@ -116,7 +116,8 @@ public class FreeSpinsEndFlow : FlowMechanics, IRequireSlotMachine, IRequireBigW
 			int bigType = _slotMachine._themeConfig.GetBigWinType((float)fsPayout / (float)_model._lastBetAmount);
 			float timeBigWin = _slotMachine._themeConfig.GetBigWinCountUpTime(bigType, false);
 
-			_total.AddCredits(fsPayout, false, false, CreditBalanceModel.Giver.SlotMachineWin, string.Empty, 0, timeBigWin);
+			// once the count-up ends the machine takes its next spin if its rules want one (auto-spin)
+			_total.AddCredits(fsPayout, false, false, CreditBalanceModel.Giver.SlotMachineWin, string.Empty, 0, timeBigWin, false, true);
 
 			_slotMachine.EmitOnBeforeFreeSpinsCountUp();
 			if (_settings._showCountUp)

@@ -45,9 +45,12 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap("bonus wheel(Clone)/Spin Button"));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("progressive-win-dialog-phone(Clone)/Close Button") != null, 60f));
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && MiniGameBase._instanceBase == null, 60f));
+				// the pool won: its must-hit amount, or more when two bets came in one post
+				double pool = double.Parse(GameObject.Find("progressive-win-dialog-phone(Clone)/Amount").GetComponent<TextBoxProxy>().text.Replace(",", ""));
+				Assert.True(pool >= 50500);
 				Assert.True(GameStart.Tap("progressive-win-dialog-phone(Clone)/Close Button"));
 
-				double expected = coins - (double)machine._model._lastBetAmount + machine._model._currentSpinResultSummary._totalPayout + (double)MiniGameBase._instanceBase._totalWinnings + 50500;
+				double expected = coins - (double)machine._model._lastBetAmount + machine._model._currentSpinResultSummary._totalPayout + (double)MiniGameBase._instanceBase._totalWinnings + pool;
 				Assert.Equal(expected, (double)DataPersister.instance._data.numCoins);
 				Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == expected, 40f));
 			});

@@ -19,14 +19,13 @@ namespace Game.Tests
 			EnterMachine();
 		}
 
-		/// <summary>The level that unlocks cards and chests; the level-up's mystery gift is collected first.</summary>
+		/// <summary>The level that unlocks cards and chests (no mystery gift at it).</summary>
 		static void SetLevel10()
 		{
 			GameStart.Command("set level 10");
-			Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
-			GameStart.Wait(1f);
-			Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
-			Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow(), 30f));
+			GameStart.Wait(2f);
+			Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
+			Assert.Equal(10, (int)DataPersister.instance._data.xpLevel);
 		}
 
 		static void EnterMachine()
@@ -78,6 +77,7 @@ namespace Game.Tests
 				EnterMachineAtLevel10();
 				// what the debug button "Force Random Spin Chest" sets
 				HeroCollectDataCollector.instance._tuningObject._forceRandomSpinChest = true;
+				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap(Spin));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("trophy-card-tutorial(Clone)/Root/Close Button") != null, 60f));
 				GameStart.Wait(1f);
