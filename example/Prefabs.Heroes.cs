@@ -18,6 +18,7 @@ namespace Example
 			HeroCollectPersistedData pd = collector._pdObject;
 			pd._tuning = tuning;
 			tuning._chestSprites = new Sprite[(int)ChestType.END_ENUM];
+			tuning._heroCardsById = new Sprite[3];
 
 			LobbyBottomBar bar = Get(footprint.bottomBar).GetComponent<LobbyBottomBar>();
 			tk2dFcButtonWrapper heroes = Button(bar.gameObject, "Heroes Button");
@@ -27,6 +28,7 @@ namespace Example
 			Build.Set(bar, "_cardCollectionTooltipParent", Build.Child(heroes.gameObject, "Tooltip").transform);
 			PersistentCall.Add(Button(bar.gameObject, "Cards Button").GetComponent<Button>(), bar, "ShowCollectableCardWindow");
 			PersistentCall.Add(Button(bar.gameObject, "Recycle Button").GetComponent<Button>(), typeof(global::UiManager), "ShowTrophyCardRecycleWindow");
+			bar._supplyRunUi = SupplyRunSlots(bar.gameObject);
 
 			ChestGrant(footprint.heroChestGrantWindow, tuning);
 			HeroView view = HeroCard(tuning, pd);
@@ -143,7 +145,8 @@ namespace Example
 			w._fuelCountCredits = Balance(w._fuelCountRoot.gameObject, "Amount", CreditBalance.CreditBalanceType.Other);
 			w._supplyRunTimerObj = Build.Child(root, "Supply Run Timer");
 			w._supplyRunTimer = Build.Text(w._supplyRunTimerObj, "Text");
-			w._supplyRunButton = Build.Child(root, "Supply Run");
+			w._supplyRunUi = SupplyRunSlots(root);
+			w._supplyRunButton = w._supplyRunUi.gameObject;
 			w._supplyRunButtonRoot = w._supplyRunButton.transform;
 			w._supplyRunButtonText = Build.Text(w._supplyRunButton, "Text");
 			w._debugButtonRoot = Build.Child(root, "Debug");
@@ -163,6 +166,7 @@ namespace Example
 
 			w._chestWindow = ChestCollect(tuning, view);
 			w._featureInfoWindow = FeatureInfo();
+			w._supplyRunWindow = SupplyRunPrefab(tuning, pd);
 		}
 
 		/// <summary>The chest collect window: the chest opening, each hero's experience, fuel gained.</summary>

@@ -104,5 +104,53 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("collect-chest-window(Clone)") == null, 30f));
 			});
 		}
+	
+
+		[Fact]
+		public void ASupplyRunPaysItsWheelIntoTheBalance()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				SetLevel10();
+				// the free chest's fuel pays for a small run
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Heroes Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("collectable-card-window(Clone)/Root/Free Chest") != null, 30f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("collectable-card-window(Clone)/Root/Free Chest"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("hero-chest-grant-window(Clone)/Root/Continue Button") != null, 30f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("hero-chest-grant-window(Clone)/Root/Continue Button"));
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("collectable-card-window(Clone)/Root/Chests/Silver"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("collect-chest-window(Clone)/Root/Close Button") != null, 30f));
+				Assert.True(GameStart.Tap("collect-chest-window(Clone)/Root/Close Button"));
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("collectable-card-window(Clone)/Root/Supply Run/Slot 1"));
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("supply-run-window(Clone)/Root/Small/hero-supply-run-button(Clone)"));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("supply-run-window(Clone)/Root/Confirmation/Confirm Button"));
+				Assert.True(DataPersister.instance._data._supplyRunDataList[0]._activeSupplyRun);
+				Assert.True(GameStart.Tap("supply-run-window(Clone)/Root/Close Button"));
+				GameStart.Wait(2f);
+
+				// the run's hour passes; its slot opens the wheel
+				double coins = (double)DataPersister.instance._data.numCoins;
+				GameStart.Command("change client time 2");
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("collectable-card-window(Clone)/Root/Supply Run/Slot 1"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("supply-run-wheel(Clone)/Root/Spin Button") != null, 30f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("supply-run-wheel(Clone)/Root/Spin Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("supply-run-window(Clone)/Root/Reward/Collect Button") != null, 60f));
+				Assert.True(DataPersister.instance._data.numCoins > coins);
+				Assert.False(DataPersister.instance._data._supplyRunDataList[0]._activeSupplyRun);
+				// the coins fly to the balance, which then shows what the model holds
+				Assert.True(GameStart.RunUntil(() => (double)DataPersister.instance._data.numCoins == (double)CreditBalance.instanceTotalCredits._actualCredits, 10f));
+				Assert.True(GameStart.Tap("supply-run-window(Clone)/Root/Reward/Collect Button"));
+			});
+		}
 	}
 }
