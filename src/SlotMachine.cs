@@ -1533,7 +1533,9 @@ public class SlotMachine : MonoBehaviour
             WindowManager.instance.RemoveWindowBlock("Spin Complete");
 
             var flow = Core.Get<SlotMachineFlow>();
+            MasteryStarsModel.CheckForMasteryStars(_model._currentSpinResultSummary._totalPayout, _themeConfig._id);
             yield return StartCoroutine(flow.ReelsHaveStopped());
+            EmitOnBigWinSequenceDone();
 
             if (OnBeforeEndOfSpinSequence != null)
             {

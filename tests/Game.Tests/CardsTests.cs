@@ -152,5 +152,32 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap("supply-run-window(Clone)/Root/Reward/Collect Button"));
 			});
 		}
+	
+
+		[Fact]
+		public void ABigWinEarnsAMasteryStarThatTheStarsWindowShows()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				EnterMachine();
+				GameStart.Command("forcedwin nextspin");
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap(Spin));
+				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<BigWinText>()._isWaitingForInput, 60f));
+				Assert.True(MasteryStarsModel.GetStarsInLevelForTheme(Prefabs.ThemeId) > 0);
+				// the big win banner's taps end its count-up and close it; then the star shows
+				for (int i = 0; i < 2; i++)
+				{
+					GameStart.Wait(3f);
+					GameStart.Tap("big-texts(Clone)/Click Capture Canvas");
+				}
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Idle && !WindowManager.instance.IsShowingWindow(), 60f));
+				Assert.Contains("Unlocked", GameObject.Find("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Mastery Stars/Root/Slider/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Mastery Stars/Root/Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find(Prefabs.Footprint.masteryStarsWindow + "(Clone)/Root/Win Record/Text") != null, 30f));
+			});
+		}
 	}
 }
