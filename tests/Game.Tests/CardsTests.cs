@@ -179,5 +179,29 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => GameObject.Find(Prefabs.Footprint.masteryStarsWindow + "(Clone)/Root/Win Record/Text") != null, 30f));
 			});
 		}
+	
+
+		[Fact]
+		public void AFinishedQuestDropsAHeroChest()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				EnterMachine();
+				int chests;
+				Assert.False(HeroCollectDataCollector.instance._pdObject.HasChestsAvailable(out chests, false, false));
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Max Bet"));
+				while (GameObject.Find("quest-reward-screen(Clone)") == null)
+				{
+					Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Idle && !WindowManager.instance.IsShowingWindow(), 60f));
+					SpinsTests.NextPlainSpin();
+					Assert.True(GameStart.Tap(Spin));
+					Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Idle || GameObject.Find("quest-reward-screen(Clone)") != null, 60f));
+				}
+				Assert.True(HeroCollectDataCollector.instance._pdObject.HasChestsAvailable(out chests, false, false));
+				Assert.Equal(1, chests);
+			});
+		}
 	}
 }
