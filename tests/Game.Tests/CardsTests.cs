@@ -123,7 +123,10 @@ namespace Game.Tests
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("hero-chest-grant-window(Clone)/Root/Continue Button"));
 				GameStart.Wait(2f);
-				Assert.True(GameStart.Tap("collectable-card-window(Clone)/Root/Chests/Silver"));
+				ChestType type = ChestType.Silver;
+				while (HeroCollectDataCollector.instance._pdObject.GetChestCount(type) == 0)
+					type++;
+				Assert.True(GameStart.Tap("collectable-card-window(Clone)/Root/Chests/" + type));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("collect-chest-window(Clone)/Root/Close Button") != null, 30f));
 				Assert.True(GameStart.Tap("collect-chest-window(Clone)/Root/Close Button"));
 				GameStart.Wait(2f);
