@@ -12,6 +12,7 @@ namespace Game.Tests
 		static void SpinOnce(SlotMachine machine)
 		{
 			Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && machine._state == SlotMachine.State.Idle, 60f));
+			SpinsTests.NextPlainSpin();
 			Assert.True(GameStart.Tap(Spin));
 			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
 		}
