@@ -103,6 +103,7 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap(Ui + "Bet Plus"));
 				Assert.Equal(model.GetBetAmountForIndex(2), model.GetBetAmount());
 				double before = Coins;
+				SpinsTests.NextPlainSpin();
 				Spin(machine);
 				Assert.Equal(model.GetBetAmountForIndex(2), (double)model._lastBetAmount);
 				Assert.Equal(before - model.GetBetAmountForIndex(2) + model._currentSpinResultSummary._totalPayout, Coins);
