@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using JsonFx.Json;
 
@@ -366,6 +367,11 @@ public class PromoInfo
 			for (int i = 0; i < _comboInfo.Length; i++)
 			{
 				_iapPackageData[i] = GetIAPPackageData(i);
+			}
+			if (_promoType == PromoType.CoinStore)
+			{
+				// The price tiers IapManager works VIP points out from, dearest first as the store shows them.
+				IapManager.instance._packageData = _iapPackageData.OrderByDescending(p => p.dollarPrice).ToArray();
 			}
 		}
 
