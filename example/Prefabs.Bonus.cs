@@ -74,7 +74,6 @@ namespace Example
 				view._blocking = true;
 				view.executionOrder = -1;
 			});
-			upgrade._themeSpecificUIObjectPrefab = Prefab("upgrade - ui");
 			upgrade._themeSpecificUIObjectPrefab.AddComponent<CustomUpgradeWheelView>()._wheelPrefab = UpgradeWheelPrefab();
 		}
 

@@ -38,9 +38,7 @@ namespace Example
 		{
 			foreach (Symbol symbol in theme._symbols)
 				symbol._symbolAnimation = SymbolArt("symbol - " + theme._id.ToLower() + " - " + symbol._value);
-			GameObject go = Prefab("specific ui - " + theme._id.ToLower());
-			theme._themeSpecificUIObjectPrefab = go;
-			return go;
+			return theme._themeSpecificUIObjectPrefab;
 		}
 
 		/// <summary>

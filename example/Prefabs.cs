@@ -103,7 +103,8 @@ namespace Example
 		/// <summary>
 		/// A theme as the game has it: its entry in the lobby's themes with the level that unlocks
 		/// it, its lobby card, and its machine with the symbols and its mechanics (the common flow
-		/// steps, then what mechanics adds to the container).
+		/// steps, then what mechanics adds to the container), and its specific UI object with the
+		/// win sounds (GenericBigWinSounds, the global blank ones).
 		/// </summary>
 		public static SlotMachineThemeConfig AddTheme(string themeId, int unlockLevel, ReelsConfig.ReelsConfiguration layout, SymbolValue[] symbols, System.Action<GameObject> mechanics)
 		{
@@ -406,6 +407,8 @@ namespace Example
 			theme._symbols = symbols.ToArray();
 			theme._paytableOnlySymbols = new Symbol[0];
 			theme._customMechanicsContainer = Mechanics(themeId);
+			theme._themeSpecificUIObjectPrefab = Prefab("specific ui - " + themeId.ToLower());
+			theme._themeSpecificUIObjectPrefab.AddComponent<GenericBigWinSounds>();
 			if (mechanics != null)
 				mechanics(theme._customMechanicsContainer);
 			return theme;

@@ -116,6 +116,87 @@ namespace Game.Tests
 			});
 		}
 
+		[Fact]
+		public void ALockedTileWithoutKeysOffersTheUnlockPurchaseThatTheStoreAnswersUnpaid()
+		{
+			Fresh.Run(() =>
+			{
+				PastTutorials(true);
+				PersistedData pd = DataPersister.instance._data;
+				pd.keys = 0;
+				Assert.True(GameStart.Tap(FrontierCard));
+				Assert.True(GameStart.RunUntil(() => Active("key-manager-window(Clone)/Panel/Locked/Buy Button"), 10f));
+				KeyManagerWindow window = KeyManagerWindow.instance;
+				Assert.Equal("Unlock for $1.99", window._unlockButtonText.text);
+				Assert.True(GameStart.Tap("key-manager-window(Clone)/Panel/Locked/Buy Button"));
+				Assert.True(window._spinner.activeSelf);
+				Assert.True(GameStart.RunUntil(() => !window._spinner.activeSelf, 10f));
+				Assert.DoesNotContain(Prefabs.LockedThemeId, pd.unlockedMachines);
+				Assert.True(GameStart.Tap("key-manager-window(Clone)/Panel/Close Button"));
+				Assert.True(GameStart.RunUntil(() => KeyManagerWindow.instance == null, 10f));
+			});
+		}
+
+		[Fact]
+		public void TheLevel7FreeMaxBetSpinsFreeAtMaxBetCountsItsWinsUpAndTheMachineGoesOn()
+		{
+			Fresh.Run(() =>
+			{
+				PastTutorials(true);
+				PersistedData pd = DataPersister.instance._data;
+				GameStart.Command("set level 7");
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-" + Prefabs.ThemeId + "(Clone)"));
+				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null, 60f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+				Assert.True(GameStart.RunUntil(() => WindowManager.instance.GetCurrentWindow() is TimedQuestStartScreen && WindowManager.instance.GetCurrentWindow()._isShown, 30f));
+				Assert.True(GameStart.Tap("timed-quest-start-screen(Clone)/Root/Continue Button"));
+				SlotMachine machine = SlotMachine.instance;
+				Quest quest = QuestManager.instance.GetCurrentQuest();
+				Assert.Equal(Quest.Type.FreeMaxBet, quest._type);
+				double coins = (double)pd.numCoins;
+				while (!Active("free-max-bet-count-up-screen(Clone)"))
+				{
+					Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine) || Active("free-max-bet-count-up-screen(Clone)"), 30f));
+					if (!ReadyToSpin(machine))
+						break;
+					NextSmallWin();
+					Assert.True(GameStart.Tap(Spin));
+					Assert.Equal(machine._model._betAmounts[machine._model._betAmounts.Length - 1], (double)machine._model._lastBetAmount);
+					Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || Active("free-max-bet-count-up-screen(Clone)"), 60f));
+				}
+				Assert.True(GameStart.RunUntil(() => Active("free-max-bet-count-up-screen(Clone)/Root/Screen Button"), 30f));
+				Assert.True(quest._coinsWonDuringQuest > 0);
+				Assert.Equal(coins + quest._coinsWonDuringQuest + quest.GetCoinWinnings(), (double)pd.numCoins);
+				FreeMaxBetCountUpScreen countUp = Object.FindObjectOfType<FreeMaxBetCountUpScreen>();
+				Assert.True(GameStart.Tap("free-max-bet-count-up-screen(Clone)/Root/Screen Button"));
+				GameStart.Wait(0.1f);
+				Assert.Equal(quest._coinsWonDuringQuest, countUp._countUp._displayedCredits);
+
+				Assert.True(GameStart.RunUntil(() => Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 30f));
+				Assert.Equal(8, (int)pd.xpLevel);
+				Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !QuestRewardScreen._blocking, 30f));
+				coins = (double)pd.numCoins;
+				NextSmallWin();
+				Assert.True(GameStart.Tap(Spin));
+				Assert.Equal(SlotMachine.State.Spinning, machine._state);
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
+				Assert.Equal(coins - (double)machine._model._lastBetAmount + machine._model._currentSpinResultSummary._totalPayout, (double)pd.numCoins);
+			});
+		}
+
+		/// <summary>Makes the next dealt spin that starts no feature and wins under five times the bet the one played next.</summary>
+		static void NextSmallWin()
+		{
+			ServerSpin current = ServerSpinsManager.GetCurrentSpin();
+			int index = current == null ? 0 : current._idx + 1;
+			while (ServerSpinsManager.GetSpinAtIndex(index)._specialSpinTag != ServerSpin.SpecialSpinTag.None || !(ServerSpinsManager.GetSpinAtIndex(index)._winRatio > 0 && ServerSpinsManager.GetSpinAtIndex(index)._winRatio < 5))
+				index++;
+			ServerSpinsManager.SetIndex(index);
+		}
+
 		/// <summary>Taps spin; the level's quest reward is collected and its next quest started on the way.</summary>
 		static void SpinOnce(SlotMachine machine)
 		{
