@@ -442,7 +442,7 @@ public class QuestRewardScreen : WindowV2, IQuestRewardWindow
         TrackingEngine.UploadEvent(evt, true);
             
         // The level-up is recorded only after every prize has been credited.
-        ExpManager.instance._model.OnLevelIncreased(evt.level);
+        ExpManager.instance._model.OnLevelIncreased((int)DataPersister.instance._data.xpLevel);
 
         RemoveButtonBlock("Opening Prize");
         _tapToContinue.SetActive(true);

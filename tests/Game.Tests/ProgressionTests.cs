@@ -177,7 +177,13 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 30f));
 				Assert.Equal(8, (int)pd.xpLevel);
 				Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
-				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !QuestRewardScreen._blocking, 30f));
+				// level 8 holds a mystery gift, offered as the level is reached
+				Assert.True(GameStart.RunUntil(() => Active("mystery-gift-window(Clone)/Collect/Collect Button"), 30f));
+				GameStart.Wait(1f);
+				coins = (double)pd.numCoins;
+				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
+				Assert.Equal(coins + (double)MysteryGiftModel._currentGift.coins, (double)pd.numCoins);
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !WindowManager.instance.IsShowingWindow() && ReadyToSpin(machine), 30f));
 				coins = (double)pd.numCoins;
 				NextSmallWin();
 				Assert.True(GameStart.Tap(Spin));
