@@ -14,10 +14,12 @@ namespace Example
 		public string[] _methods;
 		public float[] _times;
 		public string _replayTrigger;
+		public bool _triggerOnly;
 
 		void OnEnable()
 		{
-			StartCoroutine(Play());
+			if (!_triggerOnly)
+				StartCoroutine(Play());
 		}
 
 		void Update()
@@ -42,7 +44,7 @@ namespace Example
 			}
 		}
 
-		public static void Add(GameObject go, Component target, string replayTrigger, params object[] methodsAndTimes)
+		public static ClipEvents Add(GameObject go, Component target, string replayTrigger, params object[] methodsAndTimes)
 		{
 			ClipEvents events = go.AddComponent<ClipEvents>();
 			events._target = target;
@@ -54,6 +56,7 @@ namespace Example
 				events._methods[i] = (string)methodsAndTimes[i * 2];
 				events._times[i] = (float)methodsAndTimes[i * 2 + 1];
 			}
+			return events;
 		}
 	}
 }

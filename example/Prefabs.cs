@@ -68,6 +68,7 @@ namespace Example
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
 			RegisterBonus3(footprint);
+			RegisterBonus4(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);

@@ -275,6 +275,7 @@ public static class DiceGameManager
 
     public static void Init()
     {
+        TuningDataManager.instance.AddOnGotTuningDataCallback(GotTuningData);
     }
 
     /// <summary>

@@ -456,7 +456,9 @@ public class UILobby : MonoBehaviour
         }
         for (int i = 0; i < promos.Count; i++)
         {
-            UITileNew tile = Instantiate(_promoTilePrefab, _tileRoot, false);
+            // A promo that names its own tile (_tileUrl) shows that tile, the others the plain one.
+            UITileNew prefab = string.IsNullOrEmpty(promos[i]._tileUrl) ? null : Resources.Load<UITileNew>(promos[i]._tileUrl);
+            UITileNew tile = Instantiate(prefab != null ? prefab : _promoTilePrefab, _tileRoot, false);
             tile.gameObject.SetActive(true);
             tile._isPromo = true;
             tile.transform.SetSiblingIndex(i);
