@@ -23,9 +23,9 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				// the lobby's dice tile sets the event up; the machine then shows its side bar
+				// the lobby's dice tile sets the event up; the machine shows its side bar once its bundle is in
 				Enter("Showdown");
-				Assert.True(GameStart.RunUntil(() => GameObject.Find("DiceGameSideBar-PiratesBooty(Clone)") != null, 30f));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("DiceGameSideBar-PiratesBooty(Clone)") != null, 120f));
 				DiceGameManager.DiceGameSave save = DiceGameManager.GetSave();
 				save._barBetProgress = 9900;
 				Assert.True(GameStart.Tap(Spin));
