@@ -499,6 +499,8 @@ public static class DiceGameManager
     {
         string eventId = (string)download._userData;
         Debug.Log("DiceGameManager.IngameDownloadComplete: " + download._filename);
+        // A queued download runs as a new request, so the one that completed is the one kept.
+        _eventAssetBundles[ASSET_BUNDLE_INGAME_PREFIX + eventId.ToLower()] = download;
         if (_loadAbOnDownloadCompleteInGame)
         {
             download.LoadAssetBundle(DownloadRequestSource.DiceGame);
@@ -551,6 +553,7 @@ public static class DiceGameManager
     {
         string eventId = (string)download._userData;
         Debug.Log("DiceGameManager.BoardGameDownloadComplete: " + download._filename);
+        _eventAssetBundles[ASSET_BUNDLE_PREFIX + eventId.ToLower()] = download;
         if (_loadAbOnDownloadComplete)
         {
             download.LoadAssetBundle(DownloadRequestSource.DiceGame);

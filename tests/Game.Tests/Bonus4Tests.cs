@@ -19,7 +19,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheDiceEventsBarFilledByBetsGivesARollThatMovesThePlayerOnTheBoard()
+		public void TheDiceEventsBarGivesRollsThatMoveThePlayerToTheDigBonusWhichPays()
 		{
 			Fresh.Run(() =>
 			{
@@ -39,6 +39,27 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap(board + "Roll Button"));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find(board + "Player").transform.position == GameObject.Find(board + "Node " + (save._nodeIndex + 1)).transform.position, 20f));
 				Assert.Equal(0, (int)save._numDiceRolls);
+				// more rolls take the player to the last space, whose dig bonus pays three mounds
+				save._numDiceRolls = 10;
+				const string bonus = "Board Root/DiceGameBonus-PiratesBooty(Clone)/";
+				while (GameObject.Find(bonus + "Mound 1") == null)
+				{
+					Assert.True(GameStart.RunUntil(() => GameObject.Find(bonus + "Mound 1") != null || (GameObject.Find(board + "Player").transform.position == GameObject.Find(board + "Node " + (save._nodeIndex + 1)).transform.position && GameStart.Tap(board + "Roll Button")), 20f));
+					GameStart.Wait(3f);
+				}
+				double coins = (double)DataPersister.instance._data.numCoins;
+				for (int i = 1; i <= 3; i++)
+				{
+					Assert.True(GameStart.Tap(bonus + "Mound " + i + "/dice-game-bonus-node(Clone)/Button"));
+					GameStart.Wait(3f);
+				}
+				Assert.True(GameStart.RunUntil(() => GameObject.Find(bonus + "Jackpot/Collect Button") != null || GameObject.Find(bonus + "Complete/Collect Button") != null, 20f));
+				string screen = GameObject.Find(bonus + "Jackpot/Collect Button") != null ? "Jackpot/" : "Complete/";
+				double won = double.Parse(GameObject.Find(bonus + screen + "Amount").GetComponent<TextBoxProxy>().text.Replace("<sprite=0>", "").Replace(",", ""));
+				Assert.Equal(coins + won, (double)DataPersister.instance._data.numCoins);
+				Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == coins + won, 40f));
+				Assert.True(GameStart.Tap(bonus + screen + "Collect Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find(bonus + "Mound 1") == null, 10f));
 			});
 		}
 	}
