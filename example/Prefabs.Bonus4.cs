@@ -58,6 +58,7 @@ namespace Example
 			Press(w._debugButtonRoot, "Reset", w, "ResetSaveData");
 			DiceBoard();
 			DiceBonus();
+			MapProgress();
 		}
 
 		/// <summary>Ten spaces (a warp on the sixth), the player's token, the die's faces, roll and close buttons.</summary>
@@ -143,6 +144,97 @@ namespace Example
 			bonus._nodesRemaining = Build.Text(bonus._completeNoJackpotCg.gameObject, "Mounds Left");
 			PersistentCall.Add(UiButton(bonus._completeNoJackpotCg.gameObject, "Collect Button"), bonus, "CloseBonus");
 			bonus._completeNoJackpotCg.gameObject.SetActive(false);
+		}
+		/// <summary>
+		/// Zeus' map progress: the Mid2 symbols fill the bar, each full step opens the jail map (its
+		/// reveal), then the step's wheel (spun by its button) pays coins on the step's average bet;
+		/// the wheel's and the banner's clips call their show and close events.
+		/// </summary>
+		static void MapProgress()
+		{
+			GameObject container = Get("mechanics - zeus");
+			MapProgressBonus mechanic = Build.Child<MapProgressBonus>(container, "Map Progress");
+			mechanic._progressBarSymbol = SymbolValue.Mid2;
+			mechanic._progressBarSymbolsForMapStepRaw = "40\t60\n40\t60\n40\t60\n40\t60";
+			mechanic._featurePerMapStepRaw = "0\n0\n0\n0";
+			mechanic._wheelWeightsRaw = "0\t5\t1\n0\t10\t2\n0\t20\t1\n0\t8\t2\n0\t50\t1\n0\t15\t2";
+			mechanic._progressBarPointsKey = "ZEUS_MAP_POINTS";
+			mechanic._mapStepKey = "ZEUS_MAP_STEP";
+			mechanic._allMapBetsKey = "ZEUS_MAP_BETS";
+			mechanic._allMapBetsCountKey = "ZEUS_MAP_BET_COUNT";
+			mechanic._prevStepBetsKey = "ZEUS_STEP_BETS";
+			mechanic._prevStepBetsCountKey = "ZEUS_STEP_BET_COUNT";
+			ViewFlow(container, "MapProgressBonusView", true, -4);
+
+			GameObject ui = Get("specific ui - zeus");
+			MapProgressBonusView view = ui.AddComponent<MapProgressBonusView>();
+			view._mapShowTime = 2f;
+			view._map = JailMap();
+
+			GameObject go = Prefab("map progress wheel - zeus", true);
+			MapProgressBonusWheel wheel = go.AddComponent<MapProgressBonusWheel>();
+			wheel._slicePrefab = Get("bonus wheel slice").GetComponent<BonusWheelSlice>();
+			wheel._spinRoot = Build.Child<Rigidbody2D>(go, "Wheel");
+			wheel._spinRoot.gravityScale = 0f;
+			wheel._spinUpTime = new FloatRange(0.5f, 1f);
+			wheel._speed = 360f;
+			wheel._minSpinTime = 2f;
+			wheel._spinUp = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			wheel._spinDown = AnimationCurve.Linear(0f, 1f, 2f, 0f);
+			wheel._spinDownOffset = 2f;
+			wheel._tapToSpinText = Build.Child<CanvasGroup>(go, "Tap To Spin");
+			wheel._spinButton = UiButton(go, "Spin Button");
+			PersistentCall.Add(wheel._spinButton, wheel, "SpinButtonPressed");
+			wheel._animator = go.AddComponent<Animator>();
+			ClipEvents.Add(go, wheel, null, "ShowComplete", 0.5f);
+			ClipEvents.Add(go, wheel, "Hide", "DestroyAfterHide", 0.5f)._triggerOnly = true;
+			view._wheel = wheel;
+
+			GameObject bannerGo = Prefab("map progress banner - zeus", true);
+			MapProgressBonusBanner banner = Wired(bannerGo.AddComponent<MapProgressBonusBanner>(), 1);
+			banner._animator = bannerGo.AddComponent<Animator>();
+			banner._bigBonusMultiplierTexts = new[] { Build.Child(banner._bigBonusTextsRoot, "x2") };
+			PersistentCall.Add(UiButton(bannerGo, "Button"), banner, "Hide");
+			ClipEvents.Add(bannerGo, banner, "Close", "OnAnimComplete", 0.5f)._triggerOnly = true;
+			view._banner = banner;
+
+			MapProgressBonusBar bar = Build.Child<MapProgressBonusBar>(ui, "Map Bar");
+			bar._flySymbol = Prefab("map progress fly symbol - zeus").transform;
+			bar._flyTarget = bar.transform;
+			bar._flyTime = 0.5f;
+			bar._flyPowerRange = new FloatRange[6];
+			bar._progressBar = StarBar(Build.Child(bar.gameObject, "Progress"));
+			PersistentCall.Add(UiButton(bar.gameObject, "Button"), bar, "OnClick");
+		}
+
+		/// <summary>The jail map: four steps (the last a key step) with their barricades, zombies and walk points, one survivor, the fog.</summary>
+		static JailMapProgressBonusMap JailMap()
+		{
+			GameObject go = Prefab("map progress map - zeus", true);
+			JailMapProgressBonusMap map = go.AddComponent<JailMapProgressBonusMap>();
+			map._fogAnimator = go.AddComponent<Animator>();
+			map._fogObjects = new[] { Build.Child(go, "Fog") };
+			map._keySteps = new[] { 3 };
+			map._overlayButton = Build.Child(go, "Overlay Button");
+			JailMapProgressBonusCharacter survivor = Build.Child<JailMapProgressBonusCharacter>(go, "Survivor");
+			survivor._anim = survivor.gameObject.AddComponent<SkeletonAnimation>();
+			map._playerChars = new[] { survivor };
+			map._steps = new JailMapProgressBonusStep[4];
+			for (int i = 0; i < map._steps.Length; i++)
+			{
+				JailMapProgressBonusStep step = Build.Child<JailMapProgressBonusStep>(go, "Step " + (i + 1));
+				step._keyStep = i == 3;
+				step._overlayRoot = Build.Child(step.gameObject, "Overlay");
+				step._overlayRoot.AddComponent<Image>();
+				JailMapProgressBonusCharacter zombie = Build.Child<JailMapProgressBonusCharacter>(step.gameObject, "Zombie");
+				zombie._anim = zombie.gameObject.AddComponent<SkeletonAnimation>();
+				step._zombies = new[] { zombie };
+				GameObject walk = Build.Child(step.gameObject, "Walk");
+				Build.Child(walk, "Point").transform.localPosition = new Vector3(100f * (i + 1), 0f, 0f);
+				step._walkPointsRoot = new[] { walk };
+				map._steps[i] = Wired(step, 1);
+			}
+			return map;
 		}
 	}
 }

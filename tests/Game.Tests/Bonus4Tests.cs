@@ -1,5 +1,6 @@
 using Example;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -60,6 +61,35 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == coins + won, 40f));
 				Assert.True(GameStart.Tap(bonus + screen + "Collect Button"));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find(bonus + "Mound 1") == null, 10f));
+			});
+		}
+		[Fact]
+		public void AFullMapStepInZeusRevealsTheJailMapAndItsWheelPaysTheStepsAverageBet()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				GameStart.Command("set level 2");
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-Zeus(Clone)"));
+				Assert.True(GameStart.RunUntil(() => MachineReady("Zeus"), 60f));
+				SlotMachine machine = SlotMachine.instance;
+				MapProgressBonus map = machine._model.GetCustomMechanics<MapProgressBonus>();
+				DataPersister.instance._data.genericKeyValueCollection.SafeSet("ZEUS_MAP_POINTS", 40);
+				double coins = (double)DataPersister.instance._data.numCoins;
+				SpinsTests.NextPlainSpin();
+				Assert.True(GameStart.Tap(Spin));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("map progress map - zeus(Clone)") != null, 30f));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("map progress wheel - zeus(Clone)/Spin Button") != null && GameObject.Find("map progress wheel - zeus(Clone)/Spin Button").GetComponent<Button>().interactable, 30f));
+				Assert.True(GameStart.Tap("map progress wheel - zeus(Clone)/Spin Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("map progress wheel - zeus(Clone)") == null && machine._state == SlotMachine.State.Idle && machine._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
+				double bet = (double)machine._model._lastBetAmount;
+				double prize = map._currentBonusWheelPrize.Value.GetCoinTotal(bet / PaylineResult.GetPayoutBaseValue());
+				Assert.True(prize > 0);
+				double expected = coins - bet + machine._model._currentSpinResultSummary._totalPayout + prize;
+				Assert.Equal(expected, (double)DataPersister.instance._data.numCoins);
+				Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == expected, 40f));
 			});
 		}
 	}
