@@ -63,6 +63,7 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => GameObject.Find(bonus + "Mound 1") == null, 10f));
 			});
 		}
+
 		[Fact]
 		public void AFullMapStepInZeusRevealsTheJailMapAndItsWheelPaysTheStepsAverageBet()
 		{
@@ -81,8 +82,9 @@ namespace Game.Tests
 				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap(Spin));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("map progress map - zeus(Clone)") != null, 30f));
-				Assert.True(GameStart.RunUntil(() => GameObject.Find("map progress wheel - zeus(Clone)/Spin Button") != null && GameObject.Find("map progress wheel - zeus(Clone)/Spin Button").GetComponent<Button>().interactable, 30f));
-				Assert.True(GameStart.Tap("map progress wheel - zeus(Clone)/Spin Button"));
+				const string spin = "map progress wheel - zeus(Clone)/Spin Button";
+				Assert.True(GameStart.RunUntil(() => GameObject.Find(spin) != null && GameObject.Find(spin).GetComponent<Button>().interactable, 30f));
+				Assert.True(GameStart.Tap(spin));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("map progress wheel - zeus(Clone)") == null && machine._state == SlotMachine.State.Idle && machine._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
 				double bet = (double)machine._model._lastBetAmount;
 				double prize = map._currentBonusWheelPrize.Value.GetCoinTotal(bet / PaylineResult.GetPayoutBaseValue());
