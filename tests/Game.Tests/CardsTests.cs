@@ -176,8 +176,8 @@ namespace Game.Tests
 					GameStart.Wait(3f);
 					GameStart.Tap("big-texts(Clone)/Click Capture Canvas");
 				}
+				Assert.True(GameStart.RunUntil(() => System.Text.RegularExpressions.Regex.IsMatch(GameObject.Find("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Mastery Stars/Root/Slider/Text").GetComponent<TMPro.TextMeshProUGUI>().text, "Unlocked|Completed"), 60f));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Idle && !WindowManager.instance.IsShowingWindow(), 60f));
-				Assert.Matches("Unlocked|Completed", GameObject.Find("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Mastery Stars/Root/Slider/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Mastery Stars/Root/Button"));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find(Prefabs.Footprint.masteryStarsWindow + "(Clone)/Root/Win Record/Text") != null, 30f));
 			});
