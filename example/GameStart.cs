@@ -112,6 +112,12 @@ namespace Example
 				button.Click();
 				handled = true;
 			}
+			if (!handled && go.GetComponent<Collider>() != null)
+			{
+				// a touch on a collider: the engine sends the object OnMouseUpAsButton
+				go.SendMessage("OnMouseUpAsButton");
+				handled = true;
+			}
 			if (!handled)
 				Debug.Log("start: tap: nothing at " + path + " takes a tap");
 			return handled;

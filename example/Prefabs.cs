@@ -69,6 +69,7 @@ namespace Example
 			RegisterBonus2(footprint);
 			RegisterBonus3(footprint);
 			RegisterBonus4(footprint);
+			RegisterSonic(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);

@@ -121,6 +121,9 @@ namespace GameServer
 				byte[] featureBlock = Block(model, width, FeatureSpins, FeatureBoards, true, out features);
 				if (features > 0)
 					dealt[themeId + "_Features"] = Convert.ToBase64String(featureBlock);
+				byte[] bonusBlock = Server.SonicBonusBlock(model);
+				if (bonusBlock != null)
+					dealt[themeId + "_Bonus"] = Convert.ToBase64String(bonusBlock);
 				return dealt;
 			}
 			finally
