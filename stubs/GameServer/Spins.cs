@@ -18,7 +18,8 @@ namespace GameServer
 	/// that wins the bonus game is tagged Bonus. The mechanics resolve a board as they do without
 	/// a server spin, and what they draw for it goes in the record (the upgrade wheel's picks; the
 	/// other mechanics' fields are not dealt). Beside the theme's block comes its feature set
-	/// (&lt;id&gt;_Features, paid spins that start a feature) for forced features.
+	/// (&lt;id&gt;_Features, paid spins that start a feature) for forced features, and the
+	/// Sonic bonus game's sequences (&lt;id&gt;_Bonus, Server.Sonic.cs).
 	/// The model is the game's, so the dealing runs on the game's frame loop, between spins, and
 	/// only for the theme the machine has loaded; a request for any other theme, or one that the
 	/// machine does not come between spins for within 10 game seconds (a bonus game), gets none,
