@@ -343,7 +343,8 @@ namespace Example
 				CustomAllSymbolTypeReplace fruitFall = Build.Child<CustomAllSymbolTypeReplace>(container, "Fruit Fall");
 				fruitFall._typeToReplace = SymbolType.Low;
 				fruitFall._typesToReplaceWith = new[] { SymbolValue.Mid1 };
-				Build.Child<CustomRespins>(container, "Respins");
+				// the hero pick keeps the respins on Mid7, the hero the mechanics pay on
+				Build.Child<CustomRespins>(container, "Respins")._symbol = SymbolValue.Mid7;
 				Build.Child<CustomInstaPayRespinsFlow>(container, "Insta Pay Respins View").executionOrder = -7;
 				Build.Child<SuperMonkeyBallFruitFallFlow>(container, "Fruit Fall View").executionOrder = -6;
 				Build.Child<SuperMonkeyBonusTriggerViewFlow>(container, "Bonus Trigger View").executionOrder = -5;

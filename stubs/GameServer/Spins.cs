@@ -1,5 +1,6 @@
 // Stand-in for the game's server: deals the spins of the theme the machine has loaded (stops, expected win ratio, the free spins a board starts), each board worked out by the game's own spin resolution.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
@@ -12,10 +13,11 @@ namespace GameServer
 	/// stops at a random position of its strip, and the record's expected ratio is what the game's
 	/// own resolution (the machine's model, its resolver and the mechanics hooked to it) pays for
 	/// that board, as a multiple of the bet: lines, ways or island pays, substitutions, groups,
-	/// combinations, symbols paid anywhere and multipliers alike. A board that wins free spins
-	/// carries them chained after it (free records, tag FreeSpins), each dealt on the reels and with
-	/// the model in the free-spin state the game plays it in, retriggers adding theirs; a board
-	/// that wins the bonus game is tagged Bonus. The mechanics resolve a board as they do without
+	/// combinations, symbols paid anywhere and multipliers alike. A board that wins free spins or
+	/// respins (special spins) carries them chained after it (free records, tag FreeSpins or
+	/// Respins), each dealt on the reels and with the model in the state the game plays it in (the
+	/// respins' locked cells on the board), retriggers adding theirs; a board that wins the bonus
+	/// game is tagged Bonus. What the dealing changes in the mechanics is put back afterwards. The mechanics resolve a board as they do without
 	/// a server spin, and what they draw for it goes in the record (the upgrade wheel's picks; the
 	/// other mechanics' fields are not dealt). Beside the theme's block comes its feature set
 	/// (&lt;id&gt;_Features, paid spins that start a feature) for forced features.
@@ -42,6 +44,8 @@ namespace GameServer
 		private const int FeatureBoards = 1000;
 
 		private static readonly PropertyInfo FreeSpinning = typeof(SlotMachineModel).GetProperty("_isFreeSpinningOrWonFreeSpins");
+		private static readonly MethodInfo RespinsBefore = typeof(CustomRespins).GetMethod("OnBeforeFinalBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly MethodInfo RespinsBoard = typeof(CustomRespins).GetMethod("OnAfterBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
 		private static readonly Queue<Request> _requests = new Queue<Request>();
 		private static Spins _instance;
 
@@ -109,6 +113,7 @@ namespace GameServer
 			SlotMachineModel.SpinType spinType = model._spinType;
 			double bet = model._lastBetAmount;
 			bool serverSpins = ServerSpinsManager._useServerSpinsOverride;
+			Action keep = Keep(model);
 			try
 			{
 				ServerSpinsManager._useServerSpinsOverride = false;
@@ -129,7 +134,41 @@ namespace GameServer
 				model._spinType = spinType;
 				model._lastBetAmount = bet;
 				ServerSpinsManager._useServerSpinsOverride = serverSpins;
+				keep();
 			}
+		}
+
+		/// <summary>
+		/// What resolving dealt boards changes in the mechanics (their fields, a list's or array's
+		/// items) and the board's stops, put back by the action returned.
+		/// </summary>
+		private static Action Keep(SlotMachineModel model)
+		{
+			int[] stops = (int[])model._symbolCollectionManagerModel._lastFinalBoardPositions.Clone();
+			Action restore = () => Array.Copy(stops, model._symbolCollectionManagerModel._lastFinalBoardPositions, stops.Length);
+			foreach (CustomMechanics mechanic in model._customMechanics)
+				for (Type type = mechanic.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+					foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						object value = field.GetValue(mechanic);
+						IList list = value is Array && ((Array)value).Rank > 1 ? null : value as IList;
+						object[] items = list == null ? null : new object[list.Count];
+						if (list != null)
+							list.CopyTo(items, 0);
+						restore += () =>
+						{
+							field.SetValue(mechanic, value);
+							if (list is Array)
+								Array.Copy(items, (Array)list, items.Length);
+							else if (list != null)
+							{
+								list.Clear();
+								foreach (object item in items)
+									list.Add(item);
+							}
+						};
+					}
+			return restore;
 		}
 
 		/// <summary>
@@ -146,21 +185,30 @@ namespace GameServer
 				SpinResultSummary summary;
 				byte[] stops = Spin(model, width, out summary);
 				ServerSpin.SpecialSpinTag tag = summary._freeSpins > 0 ? ServerSpin.SpecialSpinTag.FreeSpins
+					: summary._specialSpins > 0 ? ServerSpin.SpecialSpinTag.Respins
 					: summary._minigamePlays > 0 ? ServerSpin.SpecialSpinTag.Bonus : ServerSpin.SpecialSpinTag.None;
 				if (featuresOnly && tag == ServerSpin.SpecialSpinTag.None)
 					continue;
 				Record(bytes, true, tag, model, summary, stops);
 				dealt++;
-				// free spins as the game plays them: each takes one off the count before its board
-				// is resolved, and a retrigger adds its own (a chain longer than the block ends it)
-				for (int left = summary._freeSpins, chained = 0; left > 0 && chained < count; chained++)
+				// free and special spins (respins) as the game plays them: a respin first, leaving
+				// the free-spin count alone, and a free spin takes one off the count before its
+				// board is resolved; what a board wins adds to them (a chain longer than the block ends it)
+				bool freeSpinning = summary._freeSpins > 0;
+				for (int left = summary._freeSpins, respins = summary._specialSpins, chained = 0; left + respins > 0 && chained < count; chained++)
 				{
-					left--;
-					SetState(model, true, left);
+					bool respin = respins > 0;
+					if (respin)
+						respins--;
+					else
+						left--;
+					SetState(model, freeSpinning, left, respin);
 					SpinResultSummary free;
 					byte[] freeStops = Spin(model, width, out free);
-					Record(bytes, false, ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops);
+					Record(bytes, false, respin ? ServerSpin.SpecialSpinTag.Respins : ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops);
 					left += free._freeSpins;
+					respins += free._specialSpins;
+					freeSpinning |= free._freeSpins > 0;
 				}
 			}
 			bytes.AddRange(new byte[8]);
@@ -170,11 +218,11 @@ namespace GameServer
 			return block;
 		}
 
-		private static void SetState(SlotMachineModel model, bool freeSpinning, int freeSpinsLeft)
+		private static void SetState(SlotMachineModel model, bool freeSpinning, int freeSpinsLeft, bool respin = false)
 		{
 			FreeSpinning.SetValue(model, freeSpinning);
 			model._numFreeSpins = freeSpinsLeft;
-			model._spinType = freeSpinning ? SlotMachineModel.SpinType.FreeSpin : SlotMachineModel.SpinType.Paid;
+			model._spinType = respin ? SlotMachineModel.SpinType.Special : freeSpinning ? SlotMachineModel.SpinType.FreeSpin : SlotMachineModel.SpinType.Paid;
 		}
 
 		/// <summary>Random stops on the reels the model spins now, and the summary of that board.</summary>
@@ -188,7 +236,14 @@ namespace GameServer
 				stops[reel] = (byte)_random.Next(reels.GetStripLength(reel));
 			for (int reel = 0; reel < positions.Length; reel++)
 				positions[reel] = stops[reel];
+			Array.Copy(positions, symbols._lastFinalBoardPositions, positions.Length);
+			// the respins lock their cells on the board as the game's board generation lets them
+			CustomRespins respins = model.GetCustomMechanics<CustomRespins>();
+			if (respins != null)
+				RespinsBefore.Invoke(respins, null);
 			SymbolSpriteData[][] board = symbols.BuildBoard(positions, reels);
+			if (respins != null)
+				RespinsBoard.Invoke(respins, new object[] { model._spinType, board, BoardGenerationPhase.Final });
 			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
 			return stops;
 		}
