@@ -49,13 +49,14 @@ namespace Game.Tests
 
 		/// <summary>
 		/// The machine entered from the lobby is ready as a player sees it: its theme loaded, the
-		/// loading cover gone (its server spins are in) and the spin button on.
+		/// loading cover gone, its server spins in (a console spin goes in front of them) and the
+		/// spin button on.
 		/// </summary>
 		protected static bool MachineReady(string themeId)
 		{
 			SlotMachine machine = SlotMachine.instance;
 			return machine != null && machine._themeId == themeId && machine._themeLoaded && !UiManager.instance.IsShowingBackToLobbyLoading()
-				&& machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying;
+				&& ServerSpinsManager.HasSpinsForTheme && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying;
 		}
 
 		public virtual void Dispose()

@@ -6,7 +6,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Each theme opens from its lobby tile, loads its mechanics and pays a console-forced spin
-	/// (stops where its mechanic's symbols land), with what follows it (respins, a hero pick),
+	/// (stops where its mechanic's symbols land), with what follows it (respins, a hero pick, free spins),
 	/// the balance shown agreeing with the model's.
 	/// </summary>
 	public class ThemesTests : TestEngine
@@ -18,7 +18,7 @@ namespace Game.Tests
 		[InlineData("Sonic", "'_reelIndexes':[0,0,0,0,0]", "")]
 		[InlineData("Zeus", "'_reelIndexes':[0,0,0,0,0,0]", "")]
 		[InlineData("Cymerio", "'_reelIndexes':[0,0,0,0,0,0]", "")]
-		[InlineData("Hospital", "'_reelIndexes':[0,0,0,0,0],'_changedSymbols':[{'_reel':0,'_position':0},{'_reel':0,'_position':1},{'_reel':0,'_position':2},{'_reel':1,'_position':0},{'_reel':1,'_position':1},{'_reel':3,'_position':4}],'_reelShiftNewReelSymbols':[0,1,2,0,1,2]", "")]
+		[InlineData("Hospital", "'_reelIndexes':[0,0,0,0,0],'_changedSymbols':[{'_reel':0,'_position':0},{'_reel':0,'_position':1},{'_reel':0,'_position':2},{'_reel':1,'_position':0},{'_reel':1,'_position':1},{'_reel':3,'_position':4}],'_reelShiftNewReelSymbols':[0,1,2],'_allSymbolTypeReplace':3", "")]
 		[InlineData("Survivors", "'_reelIndexes':[1,1,9,5,9]", "")]
 		[InlineData("Shinobi", "'_reelIndexes':[0,0,0,0,0]", "")]
 		[InlineData("DragonsPearl", "'_reelIndexes':[0,0,0,0,0]", "")]
@@ -56,7 +56,7 @@ namespace Game.Tests
 					GameStart.Wait(1f);
 					Assert.True(GameStart.Tap(args[2]));
 				}
-				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._model._numSpecialSpins == 0 && !machine.IsCountingUp(), 120f));
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._model._numSpecialSpins == 0 && !machine._inFreeSpinModeOrWonFreeSpins && !machine.IsCountingUp(), 300f));
 				GameStart.Wait(5f);
 				double paid = (double)DataPersister.instance._data.numCoins;
 				Assert.True(paid > coins - (double)machine._model._lastBetAmount);
@@ -70,7 +70,8 @@ namespace Game.Tests
 						Assert.True(machine._model.GetCustomMechanics<CustomSonicSpins>()._triggered);
 						break;
 					case "Hospital":
-						Assert.True(machine._model.GetCustomMechanics<HospitalWildReveal>()._doCreditReveal);
+						// three of the wilds open as scatters: the free spins ran to their end
+						Assert.True(machine._model._freeSpinCnt > 0 && machine._doneFreeSpinning);
 						break;
 					case "DragonsPearl":
 						Assert.NotEmpty(machine._model.GetCustomMechanics<DragonsPearlMechanic>()._respinResults);
