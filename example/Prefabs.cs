@@ -43,6 +43,7 @@ namespace Example
 			AudioPlayer();
 			ImportantStuff = Important();
 			ReelSpinManager = Prefab("reel-spin-manager").AddComponent<ReelSpinManager>();
+			ReelSpinManager.gameObject.AddComponent<ReelSpinAudioAssistant>();
 			UiManager = UiManagerPrefab();
 			GameObject offScreenCamera = Prefab("off-screen-camera");
 			offScreenCamera.AddComponent<Camera>();

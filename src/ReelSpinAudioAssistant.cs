@@ -298,9 +298,7 @@ using UnityEngine;
 			}
 			else
 			{
-				// ScatterTrigger is already in the initializer above, so Add throws here when the
-				// voice pack is null.
-				_sfxDict.Add(ReelSpinSFX.ScatterTrigger, null);
+				_sfxDict[ReelSpinSFX.ScatterTrigger] = null;
 				_sfxDict.Add(ReelSpinSFX.VOBonus, null);
 				_sfxDict.Add(ReelSpinSFX.VOOneMore, null);
 				_sfxDict.Add(ReelSpinSFX.VOChance, null);
