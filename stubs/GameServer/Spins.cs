@@ -46,6 +46,10 @@ namespace GameServer
 		private static readonly PropertyInfo FreeSpinning = typeof(SlotMachineModel).GetProperty("_isFreeSpinningOrWonFreeSpins");
 		private static readonly MethodInfo RespinsBefore = typeof(CustomRespins).GetMethod("OnBeforeFinalBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
 		private static readonly MethodInfo RespinsBoard = typeof(CustomRespins).GetMethod("OnAfterBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly MethodInfo BeastBoard = typeof(AlteredBeastMechanic).GetMethod("OnAfterBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly FieldInfo BeastWeights = typeof(AlteredBeastMechanic).GetField("_swapWeights", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly FieldInfo BeastWeightsFree = typeof(AlteredBeastMechanic).GetField("_swapWeightsFree", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly FieldInfo CurrentThemeSpins = typeof(ServerSpinsManager).GetField("_currentThemeSpins", BindingFlags.Static | BindingFlags.NonPublic);
 		private static readonly Queue<Request> _requests = new Queue<Request>();
 		private static Spins _instance;
 
@@ -244,29 +248,64 @@ namespace GameServer
 			SymbolSpriteData[][] board = symbols.BuildBoard(positions, reels);
 			if (respins != null)
 				RespinsBoard.Invoke(respins, new object[] { model._spinType, board, BoardGenerationPhase.Final });
+			AlteredBeastMechanic beast = model.GetCustomMechanics<AlteredBeastMechanic>();
+			if (beast != null)
+				Beasts(model, beast, board);
 			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
 			return stops;
 		}
 
 		/// <summary>
+		/// Altered Beast's beasts turn into one symbol drawn by its weights, which the record carries
+		/// (field 8, as the mechanic reads a server spin): the mechanic swaps them on the board as it
+		/// does for that server spin.
+		/// </summary>
+		private static void Beasts(SlotMachineModel model, AlteredBeastMechanic beast, SymbolSpriteData[][] board)
+		{
+			WeightedItems<SymbolValue> weights = (WeightedItems<SymbolValue>)(model._spinType == SlotMachineModel.SpinType.FreeSpin ? BeastWeightsFree : BeastWeights).GetValue(beast);
+			ServerSpinSet dealt = (ServerSpinSet)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ServerSpinSet));
+			dealt._spin = new ServerSpin { _newlyLockedReel = (byte)weights.GetRandomItem() };
+			object current = CurrentThemeSpins.GetValue(null);
+			CurrentThemeSpins.SetValue(null, dealt);
+			ServerSpinsManager._useServerSpinsOverride = true;
+			try
+			{
+				BeastBoard.Invoke(beast, new object[] { model._spinType, board, BoardGenerationPhase.Final });
+			}
+			finally
+			{
+				ServerSpinsManager._useServerSpinsOverride = false;
+				CurrentThemeSpins.SetValue(null, current);
+			}
+		}
+
+		/// <summary>
 		/// A record: flags (1 paid, 8 extra fields), tag, the win ratio times 100, the stops, and
-		/// the upgrade wheel's picks (field 2) when it turned.
+		/// the upgrade wheel's picks (field 2) when it turned and Altered Beast's symbol (field 8)
+		/// when beasts landed.
 		/// </summary>
 		private static void Record(List<byte> bytes, bool paid, ServerSpin.SpecialSpinTag tag, SlotMachineModel model, SpinResultSummary summary, byte[] stops)
 		{
 			CustomUpgradeWheel wheel = model.GetCustomMechanics<CustomUpgradeWheel>();
+			AlteredBeastMechanic beast = model.GetCustomMechanics<AlteredBeastMechanic>();
 			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
-			bytes.Add((byte)((paid ? 1 : 0) | (picks ? 8 : 0)));
+			bool beasts = beast != null && beast._swapPositions.Count > 0;
+			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
-			if (!picks)
+			if (!picks && !beasts)
 				return;
-			bytes.Add(1);
-			bytes.Add(2);
-			bytes.Add((byte)wheel._wheelPicks.Count);
-			foreach (int pick in wheel._wheelPicks)
-				bytes.Add((byte)pick);
+			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0)));
+			if (picks)
+			{
+				bytes.Add(2);
+				bytes.Add((byte)wheel._wheelPicks.Count);
+				foreach (int pick in wheel._wheelPicks)
+					bytes.Add((byte)pick);
+			}
+			if (beasts)
+				bytes.AddRange(new byte[] { 8, 1, (byte)beast._replaceSymbol });
 		}
 	}
 }
