@@ -242,17 +242,23 @@ namespace GameServer
 				positions[reel] = stops[reel];
 			Array.Copy(positions, symbols._lastFinalBoardPositions, positions.Length);
 			// the respins lock their cells on the board as the game's board generation lets them
-			CustomRespins respins = model.GetCustomMechanics<CustomRespins>();
+			CustomRespins respins = Mechanic<CustomRespins>(model);
 			if (respins != null)
 				RespinsBefore.Invoke(respins, null);
 			SymbolSpriteData[][] board = symbols.BuildBoard(positions, reels);
 			if (respins != null)
 				RespinsBoard.Invoke(respins, new object[] { model._spinType, board, BoardGenerationPhase.Final });
-			AlteredBeastMechanic beast = model.GetCustomMechanics<AlteredBeastMechanic>();
+			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			if (beast != null)
 				Beasts(model, beast, board);
 			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
 			return stops;
+		}
+
+		/// <summary>The theme's mechanic of type T, or null (the model's lookup logs each miss).</summary>
+		private static T Mechanic<T>(SlotMachineModel model) where T : CustomMechanics
+		{
+			return (T)model._customMechanics.Find(m => m is T);
 		}
 
 		/// <summary>
@@ -286,8 +292,8 @@ namespace GameServer
 		/// </summary>
 		private static void Record(List<byte> bytes, bool paid, ServerSpin.SpecialSpinTag tag, SlotMachineModel model, SpinResultSummary summary, byte[] stops)
 		{
-			CustomUpgradeWheel wheel = model.GetCustomMechanics<CustomUpgradeWheel>();
-			AlteredBeastMechanic beast = model.GetCustomMechanics<AlteredBeastMechanic>();
+			CustomUpgradeWheel wheel = Mechanic<CustomUpgradeWheel>(model);
+			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
 			bool beasts = beast != null && beast._swapPositions.Count > 0;
 			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts ? 8 : 0)));
