@@ -1,5 +1,6 @@
 // Stand-in for the game's server: deals the spins of the theme the machine has loaded (stops, expected win ratio, the free spins a board starts), each board worked out by the game's own spin resolution.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
@@ -12,10 +13,11 @@ namespace GameServer
 	/// stops at a random position of its strip, and the record's expected ratio is what the game's
 	/// own resolution (the machine's model, its resolver and the mechanics hooked to it) pays for
 	/// that board, as a multiple of the bet: lines, ways or island pays, substitutions, groups,
-	/// combinations, symbols paid anywhere and multipliers alike. A board that wins free spins
-	/// carries them chained after it (free records, tag FreeSpins), each dealt on the reels and with
-	/// the model in the free-spin state the game plays it in, retriggers adding theirs; a board
-	/// that wins the bonus game is tagged Bonus. The mechanics resolve a board as they do without
+	/// combinations, symbols paid anywhere and multipliers alike. A board that wins free spins or
+	/// respins (special spins) carries them chained after it (free records, tag FreeSpins or
+	/// Respins), each dealt on the reels and with the model in the state the game plays it in (the
+	/// respins' locked cells on the board), retriggers adding theirs; a board that wins the bonus
+	/// game is tagged Bonus. What the dealing changes in the mechanics is put back afterwards. The mechanics resolve a board as they do without
 	/// a server spin, and what they draw for it goes in the record (the upgrade wheel's picks; the
 	/// other mechanics' fields are not dealt). Beside the theme's block comes its feature set
 	/// (&lt;id&gt;_Features, paid spins that start a feature) for forced features, and the
@@ -43,6 +45,12 @@ namespace GameServer
 		private const int FeatureBoards = 1000;
 
 		private static readonly PropertyInfo FreeSpinning = typeof(SlotMachineModel).GetProperty("_isFreeSpinningOrWonFreeSpins");
+		private static readonly MethodInfo RespinsBefore = typeof(CustomRespins).GetMethod("OnBeforeFinalBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly MethodInfo RespinsBoard = typeof(CustomRespins).GetMethod("OnAfterBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly MethodInfo BeastBoard = typeof(AlteredBeastMechanic).GetMethod("OnAfterBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly FieldInfo BeastWeights = typeof(AlteredBeastMechanic).GetField("_swapWeights", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly FieldInfo BeastWeightsFree = typeof(AlteredBeastMechanic).GetField("_swapWeightsFree", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly FieldInfo CurrentThemeSpins = typeof(ServerSpinsManager).GetField("_currentThemeSpins", BindingFlags.Static | BindingFlags.NonPublic);
 		private static readonly Queue<Request> _requests = new Queue<Request>();
 		private static Spins _instance;
 
@@ -110,6 +118,7 @@ namespace GameServer
 			SlotMachineModel.SpinType spinType = model._spinType;
 			double bet = model._lastBetAmount;
 			bool serverSpins = ServerSpinsManager._useServerSpinsOverride;
+			Action keep = Keep(model);
 			try
 			{
 				ServerSpinsManager._useServerSpinsOverride = false;
@@ -133,7 +142,41 @@ namespace GameServer
 				model._spinType = spinType;
 				model._lastBetAmount = bet;
 				ServerSpinsManager._useServerSpinsOverride = serverSpins;
+				keep();
 			}
+		}
+
+		/// <summary>
+		/// What resolving dealt boards changes in the mechanics (their fields, a list's or array's
+		/// items) and the board's stops, put back by the action returned.
+		/// </summary>
+		private static Action Keep(SlotMachineModel model)
+		{
+			int[] stops = (int[])model._symbolCollectionManagerModel._lastFinalBoardPositions.Clone();
+			Action restore = () => Array.Copy(stops, model._symbolCollectionManagerModel._lastFinalBoardPositions, stops.Length);
+			foreach (CustomMechanics mechanic in model._customMechanics)
+				for (Type type = mechanic.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+					foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						object value = field.GetValue(mechanic);
+						IList list = value is Array && ((Array)value).Rank > 1 ? null : value as IList;
+						object[] items = list == null ? null : new object[list.Count];
+						if (list != null)
+							list.CopyTo(items, 0);
+						restore += () =>
+						{
+							field.SetValue(mechanic, value);
+							if (list is Array)
+								Array.Copy(items, (Array)list, items.Length);
+							else if (list != null)
+							{
+								list.Clear();
+								foreach (object item in items)
+									list.Add(item);
+							}
+						};
+					}
+			return restore;
 		}
 
 		/// <summary>
@@ -150,21 +193,30 @@ namespace GameServer
 				SpinResultSummary summary;
 				byte[] stops = Spin(model, width, out summary);
 				ServerSpin.SpecialSpinTag tag = summary._freeSpins > 0 ? ServerSpin.SpecialSpinTag.FreeSpins
+					: summary._specialSpins > 0 ? ServerSpin.SpecialSpinTag.Respins
 					: summary._minigamePlays > 0 ? ServerSpin.SpecialSpinTag.Bonus : ServerSpin.SpecialSpinTag.None;
 				if (featuresOnly && tag == ServerSpin.SpecialSpinTag.None)
 					continue;
 				Record(bytes, true, tag, model, summary, stops);
 				dealt++;
-				// free spins as the game plays them: each takes one off the count before its board
-				// is resolved, and a retrigger adds its own (a chain longer than the block ends it)
-				for (int left = summary._freeSpins, chained = 0; left > 0 && chained < count; chained++)
+				// free and special spins (respins) as the game plays them: a respin first, leaving
+				// the free-spin count alone, and a free spin takes one off the count before its
+				// board is resolved; what a board wins adds to them (a chain longer than the block ends it)
+				bool freeSpinning = summary._freeSpins > 0;
+				for (int left = summary._freeSpins, respins = summary._specialSpins, chained = 0; left + respins > 0 && chained < count; chained++)
 				{
-					left--;
-					SetState(model, true, left);
+					bool respin = respins > 0;
+					if (respin)
+						respins--;
+					else
+						left--;
+					SetState(model, freeSpinning, left, respin);
 					SpinResultSummary free;
 					byte[] freeStops = Spin(model, width, out free);
-					Record(bytes, false, ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops);
+					Record(bytes, false, respin ? ServerSpin.SpecialSpinTag.Respins : ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops);
 					left += free._freeSpins;
+					respins += free._specialSpins;
+					freeSpinning |= free._freeSpins > 0;
 				}
 			}
 			bytes.AddRange(new byte[8]);
@@ -174,11 +226,11 @@ namespace GameServer
 			return block;
 		}
 
-		private static void SetState(SlotMachineModel model, bool freeSpinning, int freeSpinsLeft)
+		private static void SetState(SlotMachineModel model, bool freeSpinning, int freeSpinsLeft, bool respin = false)
 		{
 			FreeSpinning.SetValue(model, freeSpinning);
 			model._numFreeSpins = freeSpinsLeft;
-			model._spinType = freeSpinning ? SlotMachineModel.SpinType.FreeSpin : SlotMachineModel.SpinType.Paid;
+			model._spinType = respin ? SlotMachineModel.SpinType.Special : freeSpinning ? SlotMachineModel.SpinType.FreeSpin : SlotMachineModel.SpinType.Paid;
 		}
 
 		/// <summary>Random stops on the reels the model spins now, and the summary of that board.</summary>
@@ -192,30 +244,78 @@ namespace GameServer
 				stops[reel] = (byte)_random.Next(reels.GetStripLength(reel));
 			for (int reel = 0; reel < positions.Length; reel++)
 				positions[reel] = stops[reel];
+			Array.Copy(positions, symbols._lastFinalBoardPositions, positions.Length);
+			// the respins lock their cells on the board as the game's board generation lets them
+			CustomRespins respins = Mechanic<CustomRespins>(model);
+			if (respins != null)
+				RespinsBefore.Invoke(respins, null);
 			SymbolSpriteData[][] board = symbols.BuildBoard(positions, reels);
+			if (respins != null)
+				RespinsBoard.Invoke(respins, new object[] { model._spinType, board, BoardGenerationPhase.Final });
+			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
+			if (beast != null)
+				Beasts(model, beast, board);
 			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
 			return stops;
 		}
 
+		/// <summary>The theme's mechanic of type T, or null (the model's lookup logs each miss).</summary>
+		private static T Mechanic<T>(SlotMachineModel model) where T : CustomMechanics
+		{
+			return (T)model._customMechanics.Find(m => m is T);
+		}
+
+		/// <summary>
+		/// Altered Beast's beasts turn into one symbol drawn by its weights, which the record carries
+		/// (field 8, as the mechanic reads a server spin): the mechanic swaps them on the board as it
+		/// does for that server spin.
+		/// </summary>
+		private static void Beasts(SlotMachineModel model, AlteredBeastMechanic beast, SymbolSpriteData[][] board)
+		{
+			WeightedItems<SymbolValue> weights = (WeightedItems<SymbolValue>)(model._spinType == SlotMachineModel.SpinType.FreeSpin ? BeastWeightsFree : BeastWeights).GetValue(beast);
+			ServerSpinSet dealt = (ServerSpinSet)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ServerSpinSet));
+			dealt._spin = new ServerSpin { _newlyLockedReel = (byte)weights.GetRandomItem() };
+			object current = CurrentThemeSpins.GetValue(null);
+			CurrentThemeSpins.SetValue(null, dealt);
+			ServerSpinsManager._useServerSpinsOverride = true;
+			try
+			{
+				BeastBoard.Invoke(beast, new object[] { model._spinType, board, BoardGenerationPhase.Final });
+			}
+			finally
+			{
+				ServerSpinsManager._useServerSpinsOverride = false;
+				CurrentThemeSpins.SetValue(null, current);
+			}
+		}
+
 		/// <summary>
 		/// A record: flags (1 paid, 8 extra fields), tag, the win ratio times 100, the stops, and
-		/// the upgrade wheel's picks (field 2) when it turned.
+		/// the upgrade wheel's picks (field 2) when it turned and Altered Beast's symbol (field 8)
+		/// when beasts landed.
 		/// </summary>
 		private static void Record(List<byte> bytes, bool paid, ServerSpin.SpecialSpinTag tag, SlotMachineModel model, SpinResultSummary summary, byte[] stops)
 		{
-			CustomUpgradeWheel wheel = model.GetCustomMechanics<CustomUpgradeWheel>();
+			CustomUpgradeWheel wheel = Mechanic<CustomUpgradeWheel>(model);
+			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
-			bytes.Add((byte)((paid ? 1 : 0) | (picks ? 8 : 0)));
+			bool beasts = beast != null && beast._swapPositions.Count > 0;
+			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
-			if (!picks)
+			if (!picks && !beasts)
 				return;
-			bytes.Add(1);
-			bytes.Add(2);
-			bytes.Add((byte)wheel._wheelPicks.Count);
-			foreach (int pick in wheel._wheelPicks)
-				bytes.Add((byte)pick);
+			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0)));
+			if (picks)
+			{
+				bytes.Add(2);
+				bytes.Add((byte)wheel._wheelPicks.Count);
+				foreach (int pick in wheel._wheelPicks)
+					bytes.Add((byte)pick);
+			}
+			if (beasts)
+				bytes.AddRange(new byte[] { 8, 1, (byte)beast._replaceSymbol });
 		}
 	}
 }
