@@ -938,7 +938,8 @@ public class SymbolCollectionManagerModel
 			{
 				break;
 			}
-			if (!spin._paidSpin)
+			// a win is forced on a plain spin: a spin that starts a feature plays that feature
+			if (!spin._paidSpin || spin._specialSpinTag != ServerSpin.SpecialSpinTag.None)
 			{
 				continue;
 			}

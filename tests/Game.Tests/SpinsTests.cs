@@ -62,14 +62,15 @@ namespace Game.Tests
 
 		/// <summary>
 		/// Makes the first dealt spin from index on (from the one after the paid spin played last
-		/// by default) that starts no feature the one played next, for the tests of plain spins
-		/// (about one dealt spin in ten starts free spins).
+		/// by default) that starts no feature and is no big win the one played next, for the tests
+		/// of plain spins (about one dealt spin in ten starts free spins).
 		/// </summary>
 		public static void NextPlainSpin(int index = -1)
 		{
 			if (index < 0)
 				index = ServerSpinsManager.GetCurrentSpin() == null ? 0 : ServerSpinsManager.GetCurrentSpin()._idx + 1;
-			while (ServerSpinsManager.GetSpinAtIndex(index)._specialSpinTag != ServerSpin.SpecialSpinTag.None)
+			while (ServerSpinsManager.GetSpinAtIndex(index)._specialSpinTag != ServerSpin.SpecialSpinTag.None
+				|| SlotMachine.instance._themeConfig.GetBigWinType((float)ServerSpinsManager.GetSpinAtIndex(index)._winRatio) >= 0)
 				index++;
 			ServerSpinsManager.SetIndex(index);
 		}
