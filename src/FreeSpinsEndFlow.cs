@@ -129,8 +129,7 @@ public class FreeSpinsEndFlow : FlowMechanics, IRequireSlotMachine, IRequireBigW
 			}
 
             // The view meter and the model may differ by up to 1 credit before an error is logged.
-            // _freeSpinPayoutIgnoreVerify is added back into the difference.
-            double diffCredits = _freeSpin.GetCredits() - fsPayout + _model._freeSpinPayoutIgnoreVerify;
+            double diffCredits = _freeSpin.GetCredits() - fsPayout;
             if (diffCredits < -1.0 || diffCredits > 1.0)
             {
                 Debug.LogErrorFormat("FreeSpinEndFlow: free spin payout model view mismatch! view={0} model={1} diff={2} lastWin={3} ignore={4}", _freeSpin.GetCredits().ToString("N0"), fsPayout.ToString("N0"), diffCredits.ToString("N0"), _slotMachine._lastSpinResultSummary._totalPayout.ToString("N0"), _model._freeSpinPayoutIgnoreVerify);

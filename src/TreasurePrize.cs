@@ -186,14 +186,13 @@ public sealed class TreasurePrize : MonoBehaviour {
     // With _giveCoinPrize false nothing happens at all, and onPrizeGiveCb is never called.
     if(!_giveCoinPrize) return;
 
-    // During free spins the win goes into the free-spin payout instead, and the Model flag is then
-    // stripped so the coins are not also added to the bank.
+    // During free spins the win also goes into the free-spin payout, which the summary pays into
+    // the shown balance; the bank takes it now, as it takes each free spin's win.
     if(giver == CreditBalanceModel.Giver.SlotMachineWin && SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins) {
       if ((syncType & SyncType.Model) != 0) {
         SlotMachine.instance._model._freeSpinPayout += _quantity;
         SlotMachine.instance._model._freeSpinPayoutIgnoreVerify += _quantity;
       }
-      syncType = syncType & ~SyncType.Model; //always remove model
     }
 
     // The view path adds credits to the display balance on its own; the bank model is updated
