@@ -512,7 +512,21 @@ namespace Example
 			});
 			GameObject ui = SpecificUi(theme);
 			ui.AddComponent<DarkSymbolsWhenNotInPaylines>();
-			Wired(ui.AddComponent<CustomFreeSpinsReelStripPickView>());
+			// the scatters that win free spins turn into buttons: the player picks one (the free spins' reels)
+			CustomFreeSpinsReelStripPickView pickView = ui.AddComponent<CustomFreeSpinsReelStripPickView>();
+			CustomFreeSpinsReelStripPickButton pickButton = Prefab("kingarthur pick button", true).AddComponent<CustomFreeSpinsReelStripPickButton>();
+			pickButton._button = UiButton(pickButton.gameObject, "Button");
+			PersistentCall.Add(pickButton._button, pickButton, "OnClick");
+			pickView._buttonPrefab = pickButton;
+			CustomFreeSpinsPickResultsWindow pickResults = Prefab("kingarthur pick results", true).AddComponent<CustomFreeSpinsPickResultsWindow>();
+			Build.Set(pickResults, "_closeButton", UiButton(pickResults.gameObject, "Close Button"));
+			Wired(pickResults);
+			pickView._window = pickResults;
+			pickView._notPickedSymbols = new[] { SymbolValue.Mid4, SymbolValue.Mid5, SymbolValue.Mid1, SymbolValue.Mid2 };
+			Wired(pickView);
+			ui.AddComponent<CustomSizedSymbols>();
+			Wired(ui.AddComponent<CustomSizedSymbolsView>());
+			Wired(ui.AddComponent<CustomBackgroundChanger>());
 			Wired(ui.AddComponent<CustomUIPlugins>());
 			Wired(ui.AddComponent<CustomFreeSpinSymbolRewardView>());
 			FillBar bar = ui.AddComponent<FillBar>();

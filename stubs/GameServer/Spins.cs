@@ -18,8 +18,8 @@ namespace GameServer
 	/// Respins), each dealt on the reels and with the model in the state the game plays it in (the
 	/// respins' locked cells on the board), retriggers adding theirs; a board that wins the bonus
 	/// game is tagged Bonus. What the dealing changes in the mechanics is put back afterwards. The mechanics resolve a board as they do without
-	/// a server spin, and what they draw for it goes in the record (the upgrade wheel's picks; the
-	/// other mechanics' fields are not dealt). Beside the theme's block comes its feature set
+	/// a server spin, and what they draw for it goes in the record (the upgrade wheel's picks, Altered
+	/// Beast's symbol, the reel strip pick's symbol on the first free spin). Beside the theme's block comes its feature set
 	/// (&lt;id&gt;_Features, paid spins that start a feature) for forced features, and the
 	/// Sonic bonus game's sequences (&lt;id&gt;_Bonus, Server.Sonic.cs).
 	/// The model is the game's, so the dealing runs on the game's frame loop, between spins, and
@@ -50,6 +50,9 @@ namespace GameServer
 		private static readonly MethodInfo BeastBoard = typeof(AlteredBeastMechanic).GetMethod("OnAfterBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
 		private static readonly FieldInfo BeastWeights = typeof(AlteredBeastMechanic).GetField("_swapWeights", BindingFlags.Instance | BindingFlags.NonPublic);
 		private static readonly FieldInfo BeastWeightsFree = typeof(AlteredBeastMechanic).GetField("_swapWeightsFree", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly MethodInfo StripPickBoard = typeof(CustomFreeSpinsReelStripPick).GetMethod("OnBeforeFinalBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
+		private static readonly PropertyInfo StripPicked = typeof(CustomFreeSpinsReelStripPick).GetProperty("_pickedSymbol");
+		private static readonly FieldInfo SpecialReelsType = typeof(SymbolCollectionManagerModel).GetField("_specialReelsType", BindingFlags.Instance | BindingFlags.NonPublic);
 		private static readonly FieldInfo CurrentThemeSpins = typeof(ServerSpinsManager).GetField("_currentThemeSpins", BindingFlags.Static | BindingFlags.NonPublic);
 		private static readonly Queue<Request> _requests = new Queue<Request>();
 		private static Spins _instance;
@@ -152,8 +155,15 @@ namespace GameServer
 		/// </summary>
 		private static Action Keep(SlotMachineModel model)
 		{
-			int[] stops = (int[])model._symbolCollectionManagerModel._lastFinalBoardPositions.Clone();
-			Action restore = () => Array.Copy(stops, model._symbolCollectionManagerModel._lastFinalBoardPositions, stops.Length);
+			SymbolCollectionManagerModel symbols = model._symbolCollectionManagerModel;
+			int[] stops = (int[])symbols._lastFinalBoardPositions.Clone();
+			bool special = symbols._useSpecialReels;
+			object specialType = SpecialReelsType.GetValue(symbols);
+			Action restore = () =>
+			{
+				Array.Copy(stops, symbols._lastFinalBoardPositions, stops.Length);
+				symbols.UseSpecialReels(special, (SlotMachineSpinResolverModel.NamedReelsType)specialType);
+			};
 			foreach (CustomMechanics mechanic in model._customMechanics)
 				for (Type type = mechanic.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
 					foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -197,8 +207,13 @@ namespace GameServer
 					: summary._minigamePlays > 0 ? ServerSpin.SpecialSpinTag.Bonus : ServerSpin.SpecialSpinTag.None;
 				if (featuresOnly && tag == ServerSpin.SpecialSpinTag.None)
 					continue;
-				Record(bytes, true, tag, model, summary, stops);
+				Record(bytes, true, tag, model, summary, stops, SymbolValue.None);
 				dealt++;
+				// the reel strip pick's symbol, drawn by its weights, goes with the first free spin
+				CustomFreeSpinsReelStripPick stripPick = Mechanic<CustomFreeSpinsReelStripPick>(model);
+				SymbolValue picked = stripPick != null && summary._freeSpins > 0 ? stripPick.GetRandomPickableSymbol() : SymbolValue.None;
+				if (picked != SymbolValue.None)
+					StripPicked.SetValue(stripPick, picked);
 				// free and special spins (respins) as the game plays them: a respin first, leaving
 				// the free-spin count alone, and a free spin takes one off the count before its
 				// board is resolved; what a board wins adds to them (a chain longer than the block ends it)
@@ -213,7 +228,7 @@ namespace GameServer
 					SetState(model, freeSpinning, left, respin);
 					SpinResultSummary free;
 					byte[] freeStops = Spin(model, width, out free);
-					Record(bytes, false, respin ? ServerSpin.SpecialSpinTag.Respins : ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops);
+					Record(bytes, false, respin ? ServerSpin.SpecialSpinTag.Respins : ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
 					left += free._freeSpins;
 					respins += free._specialSpins;
 					freeSpinning |= free._freeSpins > 0;
@@ -236,6 +251,10 @@ namespace GameServer
 		/// <summary>Random stops on the reels the model spins now, and the summary of that board.</summary>
 		private byte[] Spin(SlotMachineModel model, int width, out SpinResultSummary summary)
 		{
+			// the reel strip pick puts the free spins on the picked symbol's reels as the game's board generation lets it
+			CustomFreeSpinsReelStripPick stripPick = Mechanic<CustomFreeSpinsReelStripPick>(model);
+			if (stripPick != null)
+				StripPickBoard.Invoke(stripPick, null);
 			SymbolCollectionManagerModel symbols = model._symbolCollectionManagerModel;
 			OrderedReels reels = symbols.GetReelsConfig();
 			byte[] stops = new byte[width];
@@ -291,22 +310,23 @@ namespace GameServer
 
 		/// <summary>
 		/// A record: flags (1 paid, 8 extra fields), tag, the win ratio times 100, the stops, and
-		/// the upgrade wheel's picks (field 2) when it turned and Altered Beast's symbol (field 8)
-		/// when beasts landed.
+		/// the upgrade wheel's picks (field 2) when it turned, the reel strip pick's symbol (field 7)
+		/// on the first free spin and Altered Beast's symbol (field 8) when beasts landed.
 		/// </summary>
-		private static void Record(List<byte> bytes, bool paid, ServerSpin.SpecialSpinTag tag, SlotMachineModel model, SpinResultSummary summary, byte[] stops)
+		private static void Record(List<byte> bytes, bool paid, ServerSpin.SpecialSpinTag tag, SlotMachineModel model, SpinResultSummary summary, byte[] stops, SymbolValue stripPick)
 		{
 			CustomUpgradeWheel wheel = Mechanic<CustomUpgradeWheel>(model);
 			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
 			bool beasts = beast != null && beast._swapPositions.Count > 0;
-			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts ? 8 : 0)));
+			bool strip = stripPick != SymbolValue.None;
+			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
-			if (!picks && !beasts)
+			if (!picks && !beasts && !strip)
 				return;
-			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0)));
+			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0)));
 			if (picks)
 			{
 				bytes.Add(2);
@@ -314,6 +334,8 @@ namespace GameServer
 				foreach (int pick in wheel._wheelPicks)
 					bytes.Add((byte)pick);
 			}
+			if (strip)
+				bytes.AddRange(new byte[] { 7, 1, (byte)stripPick });
 			if (beasts)
 				bytes.AddRange(new byte[] { 8, 1, (byte)beast._replaceSymbol });
 		}
