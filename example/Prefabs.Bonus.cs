@@ -278,12 +278,9 @@ namespace Example
 			return go;
 		}
 	
-		/// <summary>The upgrade wheel: a body the code turns to each round's slice, its slices made from the wheel slice prefab.</summary>
-		static BonusUpgradeWheel UpgradeWheelPrefab()
+		/// <summary>A wheel's body that the code spins up, turns and slows onto its slice.</summary>
+		static void SpinBody(BonusWheelBaseV2 wheel, GameObject go)
 		{
-			GameObject go = Prefab("upgrade wheel", true);
-			BonusUpgradeWheel wheel = go.AddComponent<BonusUpgradeWheel>();
-			wheel._slicePrefab = Get("bonus wheel slice").GetComponent<BonusWheelSlice>();
 			wheel._spinRoot = Build.Child<Rigidbody2D>(go, "Wheel");
 			wheel._spinRoot.gravityScale = 0f;
 			wheel._spinUpTime = new FloatRange(0.5f, 1f);
@@ -292,6 +289,15 @@ namespace Example
 			wheel._spinUp = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 			wheel._spinDown = AnimationCurve.Linear(0f, 1f, 2f, 0f);
 			wheel._spinDownOffset = 2f;
+		}
+
+		/// <summary>The upgrade wheel: a body the code turns to each round's slice, its slices made from the wheel slice prefab.</summary>
+		static BonusUpgradeWheel UpgradeWheelPrefab()
+		{
+			GameObject go = Prefab("upgrade wheel", true);
+			BonusUpgradeWheel wheel = go.AddComponent<BonusUpgradeWheel>();
+			wheel._slicePrefab = Get("bonus wheel slice").GetComponent<BonusWheelSlice>();
+			SpinBody(wheel, go);
 			return wheel;
 		}
 	}

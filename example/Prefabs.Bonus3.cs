@@ -164,14 +164,7 @@ namespace Example
 
 			GameObject go = Prefab("survivors wheel", true);
 			SurvivorsBonusWheel wheel = go.AddComponent<SurvivorsBonusWheel>();
-			wheel._spinRoot = Build.Child<Rigidbody2D>(go, "Wheel");
-			wheel._spinRoot.gravityScale = 0f;
-			wheel._spinUpTime = new FloatRange(0.5f, 1f);
-			wheel._speed = 360f;
-			wheel._minSpinTime = 2f;
-			wheel._spinUp = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-			wheel._spinDown = AnimationCurve.Linear(0f, 1f, 2f, 0f);
-			wheel._spinDownOffset = 2f;
+			SpinBody(wheel, go);
 			BonusWheelSlice slice = Get("bonus wheel slice").GetComponent<BonusWheelSlice>();
 			Build.Set(wheel, "_amountSlicePrefabs", new[] { slice });
 			Build.Set(wheel, "_extraWheelSpinsSlicePrefab", slice);

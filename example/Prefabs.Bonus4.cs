@@ -174,14 +174,7 @@ namespace Example
 			GameObject go = Prefab("map progress wheel - zeus", true);
 			MapProgressBonusWheel wheel = go.AddComponent<MapProgressBonusWheel>();
 			wheel._slicePrefab = Get("bonus wheel slice").GetComponent<BonusWheelSlice>();
-			wheel._spinRoot = Build.Child<Rigidbody2D>(go, "Wheel");
-			wheel._spinRoot.gravityScale = 0f;
-			wheel._spinUpTime = new FloatRange(0.5f, 1f);
-			wheel._speed = 360f;
-			wheel._minSpinTime = 2f;
-			wheel._spinUp = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-			wheel._spinDown = AnimationCurve.Linear(0f, 1f, 2f, 0f);
-			wheel._spinDownOffset = 2f;
+			SpinBody(wheel, go);
 			wheel._tapToSpinText = Build.Child<CanvasGroup>(go, "Tap To Spin");
 			wheel._spinButton = UiButton(go, "Spin Button");
 			PersistentCall.Add(wheel._spinButton, wheel, "SpinButtonPressed");
