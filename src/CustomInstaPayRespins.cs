@@ -140,13 +140,18 @@ public class CustomInstaPayRespins : CustomMechanics
 		}
 
 		int count = landed.Count;
+		bool assist = count == _triggerCount - 1 && _respinAssistBetThreshold > 0 && _model._lastBetAmount >= _respinAssistBetThreshold && open.Count > 0;
+		if (count < _triggerCount && !assist)
+		{
+			return;
+		}
+		// A server spin's round is drawn from the seed it carries (field 8), as the server drew it.
+		if (ServerSpinsManager.UseServerSpins && ServerSpinsManager.GetCurrentSpin() != null)
+		{
+			UnityEngine.Random.InitState(ServerSpinsManager.GetCurrentSpin()._newlyLockedReel);
+		}
 		if (count < _triggerCount)
 		{
-			bool assist = count == _triggerCount - 1 && _respinAssistBetThreshold > 0 && _model._lastBetAmount >= _respinAssistBetThreshold && open.Count > 0;
-			if (!assist)
-			{
-				return;
-			}
 			int pick = UnityEngine.Random.Range(0, open.Count);
 			_nonRespinSymbol = open[pick];
 			open.RemoveAt(pick);

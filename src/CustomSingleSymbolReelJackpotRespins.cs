@@ -156,6 +156,12 @@ public class CustomSingleSymbolReelJackpotRespins : SingleSymbolReelRespinsBase
 			return;
 		}
 
+		// A server spin's round is drawn from the seed it carries (field 8), as the server drew it.
+		if (ServerSpinsManager.UseServerSpins && ServerSpinsManager.GetCurrentSpin() != null)
+		{
+			UnityEngine.Random.InitState(ServerSpinsManager.GetCurrentSpin()._newlyLockedReel);
+			_jpData.Clear();
+		}
 		_useBonusRespinReels = false;
 		_usedBonusReels = bonus;
 		_triggered = true;

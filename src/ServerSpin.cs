@@ -20,8 +20,9 @@ using System.Text;
 /// Extra field ids: 1 all-symbol-type replacement (symbol), 2 bonus wheel selections (bytes),
 /// 3 changed cells (reel, row pairs), 4 cluster symbol (symbol), 5 clusters (per cluster a count
 /// and reel, row pairs), 6 expand reels (bytes), 7 free spins reel strip pick (symbol), 8 newly
-/// locked reel (byte), 9 reel shift new reel symbols (symbols), 10 reel shift removed reel
-/// (byte), 11 alternative win ratio (int32 times 100).
+/// locked reel (byte; also Altered Beast's symbol and the seed of a jackpot or insta-pay respins
+/// round), 9 reel shift new reel symbols (symbols), 10 reel shift removed reel (byte),
+/// 11 alternative win ratio (int32 times 100).
 /// </summary>
 public class ServerSpin
 {

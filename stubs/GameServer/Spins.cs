@@ -27,7 +27,7 @@ namespace GameServer
 	/// machine does not come between spins for within 10 game seconds (a bonus game), gets none,
 	/// and the game asks again (at its next spin, or once it loads that theme).
 	/// </summary>
-	public sealed class Spins : MonoBehaviour
+	public sealed partial class Spins : MonoBehaviour
 	{
 		private sealed class Request
 		{
@@ -121,7 +121,7 @@ namespace GameServer
 			SlotMachineModel.SpinType spinType = model._spinType;
 			double bet = model._lastBetAmount;
 			bool serverSpins = ServerSpinsManager._useServerSpinsOverride;
-			Action keep = Keep(model);
+			Action keep = Keep(model) + KeepStreak(model);
 			try
 			{
 				ServerSpinsManager._useServerSpinsOverride = false;
@@ -256,6 +256,7 @@ namespace GameServer
 			if (stripPick != null)
 				StripPickBoard.Invoke(stripPick, null);
 			SymbolCollectionManagerModel symbols = model._symbolCollectionManagerModel;
+			CustomWinStreak streak = StreakStart(model);
 			OrderedReels reels = symbols.GetReelsConfig();
 			byte[] stops = new byte[width];
 			int[] positions = new int[model._reelsConfig._NumReels];
@@ -264,6 +265,8 @@ namespace GameServer
 			for (int reel = 0; reel < positions.Length; reel++)
 				positions[reel] = stops[reel];
 			Array.Copy(positions, symbols._lastFinalBoardPositions, positions.Length);
+			if (streak != null)
+				Streak(model, streak, positions, stops);
 			// the respins lock their cells on the board as the game's board generation lets them
 			CustomRespins respins = Mechanic<CustomRespins>(model);
 			if (respins != null)
@@ -274,7 +277,7 @@ namespace GameServer
 			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			if (beast != null)
 				Beasts(model, beast, board);
-			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
+			summary = Resolve(model, board, streak);
 			return stops;
 		}
 
@@ -320,13 +323,14 @@ namespace GameServer
 			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
 			bool beasts = beast != null && beast._swapPositions.Count > 0;
 			bool strip = stripPick != SymbolValue.None;
-			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip ? 8 : 0)));
+			bool seed = _roundSeed >= 0;
+			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip || seed ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
-			if (!picks && !beasts && !strip)
+			if (!picks && !beasts && !strip && !seed)
 				return;
-			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0)));
+			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0) + (seed ? 1 : 0)));
 			if (picks)
 			{
 				bytes.Add(2);
@@ -338,6 +342,8 @@ namespace GameServer
 				bytes.AddRange(new byte[] { 7, 1, (byte)stripPick });
 			if (beasts)
 				bytes.AddRange(new byte[] { 8, 1, (byte)beast._replaceSymbol });
+			if (seed)
+				bytes.AddRange(new byte[] { 8, 1, (byte)_roundSeed });
 		}
 	}
 }
