@@ -14,8 +14,8 @@ namespace GameServer
 	/// own resolution (the machine's model, its resolver and the mechanics hooked to it) pays for
 	/// that board, as a multiple of the bet: lines, ways or island pays, substitutions, groups,
 	/// combinations, symbols paid anywhere and multipliers alike. A board that wins free spins or
-	/// respins (special spins) carries them chained after it (free records, tag FreeSpins or
-	/// Respins), each dealt on the reels and with the model in the state the game plays it in (the
+	/// respins (special spins) carries them chained after it (free records, all with its tag, as
+	/// the game starts a new sequence at a free record whose tag differs), each dealt on the reels and with the model in the state the game plays it in (the
 	/// respins' locked cells on the board), retriggers adding theirs; a board that wins the bonus
 	/// game is tagged Bonus. What the dealing changes in the mechanics is put back afterwards. The mechanics resolve a board as they do without
 	/// a server spin, and what they draw for it goes in the record (the upgrade wheel's picks, Altered
@@ -228,7 +228,7 @@ namespace GameServer
 					SetState(model, freeSpinning, left, respin);
 					SpinResultSummary free;
 					byte[] freeStops = Spin(model, width, out free);
-					Record(bytes, false, respin ? ServerSpin.SpecialSpinTag.Respins : ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
+					Record(bytes, false, tag, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
 					left += free._freeSpins;
 					respins += free._specialSpins;
 					freeSpinning |= free._freeSpins > 0;
