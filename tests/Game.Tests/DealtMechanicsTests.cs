@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Dealt spins of the themes whose mechanics change the board or draw a round (Shinobi's win
+	/// streak, DragonsPearl's jackpot respins, SMB1's insta-pay respins) play as the server dealt
+	/// them: no win ratio mismatch, model and view coins agreeing.
+	/// </summary>
+	public class DealtMechanicsTests : TestEngine
+	{
+		const string ThemeVariable = "DEALT_MECHANICS_THEME";
+		const int Around = 4;
+		static readonly string[] Taps =
+		{
+			"smb1 hero select(Clone)/Monkeys/Monkey 2|smb1 hero select(Clone)/Monkeys/Monkey 2",
+			"quest-reward-screen(Clone)/Root/Tap To Continue|quest-reward-screen(Clone)/Root/Chest Button",
+			"quest-overview-screen(Clone)/Root/Overlay Button|quest-overview-screen(Clone)/Root/Overlay Button",
+			"mystery-gift-window(Clone)/Collect/Collect Button|mystery-gift-window(Clone)/Collect/Collect Button",
+		};
+
+		/// <summary>A paid spin that starts the theme's mechanic (the streak's respins, a drawn round's seed) and no other feature.</summary>
+		static bool Starts(string theme, ServerSpin spin)
+		{
+			return spin._paidSpin && (theme == "Shinobi" ? spin._specialSpinTag == ServerSpin.SpecialSpinTag.Respins
+				: spin._newlyLockedReel != 0 && spin._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins && spin._specialSpinTag != ServerSpin.SpecialSpinTag.Bonus);
+		}
+
+		static bool Started(string theme, SlotMachineModel model)
+		{
+			return theme == "Shinobi" ? model.GetCustomMechanics<CustomWinStreak>()._freebie
+				: theme == "DragonsPearl" ? model.GetCustomMechanics<DragonsPearlMechanic>()._triggered : model.GetCustomMechanics<CustomInstaPayRespins>()._triggered;
+		}
+
+		[Theory]
+		[InlineData("Shinobi")]
+		[InlineData("DragonsPearl")]
+		[InlineData("SMB1")]
+		public void DealtSpinsAroundTheMechanicPlayAsDealt(string theme)
+		{
+			Environment.SetEnvironmentVariable(ThemeVariable, theme);
+			Fresh.Run(() =>
+			{
+				string id = Environment.GetEnvironmentVariable(ThemeVariable);
+				List<string> errors = new List<string>();
+				Application.logMessageReceived += (message, stack, type) =>
+				{
+					if (type == LogType.Exception || message.Contains("VerifyWinRatio") || message.Contains("credit balance mismatch"))
+						errors.Add(message);
+				};
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				GameStart.Command("set level 4");
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
+				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
+				Assert.True(GameStart.Tap("lobbycard-" + id + "(Clone)"));
+				Assert.True(GameStart.RunUntil(() => MachineReady(id), 60f));
+				SlotMachine machine = SlotMachine.instance;
+				GameStart.Command("debug credit balance");
+				errors.Clear();
+
+				// a few ordinary dealt spins (no bonus game or free spins), the one that starts the mechanic, a few more
+				int trigger = 0;
+				while (!Starts(id, ServerSpinsManager.GetSpinAtIndex(trigger)))
+					trigger++;
+				bool started = false;
+				for (int next = Math.Max(0, trigger - Around); next <= trigger + Around; next++)
+				{
+					Assert.True(GameStart.RunUntil(() =>
+					{
+						foreach (string tap in Taps)
+							if (GameObject.Find(tap.Split('|')[0]) != null)
+								GameStart.Tap(tap.Split('|')[1]);
+						started |= Started(id, machine._model);
+						return machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine.IsCountingUp();
+					}, 600f));
+					if (ServerSpinsManager.InSpinSequence())
+						next--;
+					else
+					{
+						while (next != trigger && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag >= ServerSpin.SpecialSpinTag.FreeSpins && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag != ServerSpin.SpecialSpinTag.Respins)
+							next++;
+						ServerSpinsManager.SetIndex(next);
+					}
+					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+				}
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && !ServerSpinsManager.InSpinSequence() && !machine.IsCountingUp(), 600f));
+				GameStart.Wait(3f);
+				Assert.True(started);
+				Assert.Empty(errors);
+				Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());
+			});
+		}
+	}
+}
