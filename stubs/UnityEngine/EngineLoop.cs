@@ -535,6 +535,7 @@ namespace UnityEngine
                 _fixedAccumulator -= Time._fixedDeltaTime;
                 ForEachBehaviour("FixedUpdate");
                 Physics2D.Step(Time._fixedDeltaTime);
+                Physics.Step(Time._fixedDeltaTime);
                 Time._fixedTime += Time._fixedDeltaTime;
             }
         }
