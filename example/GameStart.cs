@@ -123,6 +123,22 @@ namespace Example
 			return handled;
 		}
 
+		/// <summary>Holds the active object at path: the pointer goes down, frames run for seconds, then it lifts. False when nothing is there.</summary>
+		public static bool Hold(string path, float seconds)
+		{
+			GameObject go = GameObject.Find(path);
+			if (go == null)
+			{
+				Debug.Log("start: hold: no active object at " + path);
+				return false;
+			}
+			PointerEventData data = new PointerEventData(EventSystem.current);
+			data.pointerPress = go;
+			bool handled = Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+			Wait(seconds);
+			return Send<IPointerUpHandler>(go, h => h.OnPointerUp(data)) | handled;
+		}
+
 		/// <summary>Touches the screen at a pixel (origin lower left), as a finger put down and lifted.</summary>
 		public static void Touch(Vector2 position)
 		{

@@ -69,6 +69,7 @@ namespace Example
 			RegisterGifts(footprint);
 			RegisterBonus2(footprint);
 			RegisterBonus3(footprint);
+			RegisterPinball(footprint);
 			RegisterBonus4(footprint);
 			RegisterSonic(footprint);
 			RegisterCards(footprint);

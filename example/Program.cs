@@ -6,7 +6,8 @@ namespace Example
 {
 	/// <summary>
 	/// Boots the game to the lobby (or until a window waits for the player, such as a new
-	/// player's gates), then reads lines: "tap &lt;path&gt;" taps an object, "touch &lt;x&gt;
+	/// player's gates), then reads lines: "tap &lt;path&gt;" taps an object, "hold &lt;seconds&gt;
+	/// &lt;path&gt;" holds it down that long, "touch &lt;x&gt;
 	/// &lt;y&gt;" touches the screen at that pixel, "type &lt;path&gt; &lt;word&gt;" fills an input
 	/// field, "wait &lt;seconds&gt;" runs frames, "quit" ends, any other line goes to the game's
 	/// debug console. Without input it stops there.
@@ -24,7 +25,7 @@ namespace Example
 					Console.Out.WriteLine("start: the game did not finish loading");
 					return 1;
 				}
-				Console.Out.WriteLine((GameStart.Loaded ? "start: loaded" : "start: a window waits for the player") + ". type: tap <path>, touch <x> <y>, type <path> <word>, wait <seconds>, quit, or a console command");
+				Console.Out.WriteLine((GameStart.Loaded ? "start: loaded" : "start: a window waits for the player") + ". type: tap <path>, hold <seconds> <path>, touch <x> <y>, type <path> <word>, wait <seconds>, quit, or a console command");
 				string line;
 				while ((line = Console.In.ReadLine()) != null)
 				{
@@ -37,6 +38,18 @@ namespace Example
 					{
 						GameStart.Tap(line.Substring(4).Trim());
 						GameStart.Wait(SecondsAfterLine);
+					}
+					else if (line.StartsWith("hold "))
+					{
+						string[] parts = line.Substring(5).Trim().Split(new[] { ' ' }, 2);
+						float seconds;
+						if (parts.Length == 2 && float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+						{
+							GameStart.Hold(parts[1].Trim(), seconds);
+							GameStart.Wait(SecondsAfterLine);
+						}
+						else
+							Console.Out.WriteLine("start: hold takes seconds and a path, e.g. hold 1 <path>");
 					}
 					else if (line.StartsWith("touch "))
 					{
