@@ -75,6 +75,7 @@ namespace Example
 			RegisterHeroes(footprint);
 			RegisterMastery(footprint);
 			RegisterProgression(footprint);
+			RegisterLights(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);

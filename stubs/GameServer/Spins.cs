@@ -27,7 +27,7 @@ namespace GameServer
 	/// machine does not come between spins for within 10 game seconds (a bonus game), gets none,
 	/// and the game asks again (at its next spin, or once it loads that theme).
 	/// </summary>
-	public sealed class Spins : MonoBehaviour
+	public sealed partial class Spins : MonoBehaviour
 	{
 		private sealed class Request
 		{
@@ -228,7 +228,10 @@ namespace GameServer
 					SetState(model, freeSpinning, left, respin);
 					SpinResultSummary free;
 					byte[] freeStops = Spin(model, width, out free);
+					int record = bytes.Count;
 					Record(bytes, false, respin ? ServerSpin.SpecialSpinTag.Respins : ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
+					if (chained == 0)
+						LightsSelections(bytes, record, width, model, summary);
 					left += free._freeSpins;
 					respins += free._specialSpins;
 					freeSpinning |= free._freeSpins > 0;
