@@ -81,7 +81,7 @@ namespace Example
 			theme._miniGameFromResources = true;
 			Build.Child<MiniGameFlow>(theme._customMechanicsContainer, "Mini Game");
 			GameObject ui = Get("specific ui - hospital");
-			Wired(ui.AddComponent<CustomFreeSpinsTransitionAnimation>());
+			Wired(ui.AddComponent<CustomFreeSpinsTransitionAnimation>())._waitForInput = false;
 			Wired(ui.AddComponent<CustomSpineBackgroundWrapper>());
 			Wired(ui.AddComponent<CollectionBonusProgressBarView>());
 

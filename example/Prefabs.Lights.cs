@@ -29,8 +29,6 @@ namespace Example
 			PersistentCall.Add(selection._skipButton.GetComponent<UnityEngine.UI.Button>(), selection, "Hide");
 			Wired(selection);
 			Get("specific ui - shinobi").AddComponent<LightsWheelSelectionFreeSpinsStart>()._selectionPrefab = selection;
-			// the selection is the free spins' start screen: no banner (without one the start flow ends before the start screen)
-			Get("mechanics - shinobi").GetComponentInChildren<FreeSpinsStartFlow>(true)._settings._showOnStartFreeSpins = false;
 		}
 
 		static LightsSelectionPrize LightsPrize(string type)

@@ -328,16 +328,18 @@ namespace Example
 
 		/// <summary>
 		/// The shared big win skin: the banner's amount and message, and its animator's timings
-		/// (the auto-spin's free-spins summary closes after its congratulations delay).
+		/// (the free spins' start banner closes after its delay, the auto-spin's free-spins summary after its
+		/// congratulations delay).
 		/// </summary>
 		static BigWinTextSkin GenericBigWin()
 		{
 			GameObject go = Prefab("generic-big-win");
-			go.AddComponent<BigWinAnimator>();
+			go.AddComponent<BigWinAnimator>()._autoClose = true;
 			BigWinTextSkin skin = go.AddComponent<BigWinTextSkin>();
 			skin._generic = true;
 			skin._creditText = Build.Text(go, "Amount");
 			skin._messageBox = Build.Text(go, "Message");
+			skin._specificLabel = new BigWinTextSkin.RangedLabel { _instantiatedObjectPrefab = Inactive(go, "Label").transform };
 			return skin;
 		}
 
@@ -414,6 +416,7 @@ namespace Example
 			theme._customMechanicsContainer = Mechanics(themeId);
 			theme._themeSpecificUIObjectPrefab = Prefab("specific ui - " + themeId.ToLower());
 			theme._themeSpecificUIObjectPrefab.AddComponent<GenericBigWinSounds>();
+			theme._themeSpecificUIObjectPrefab.AddComponent<CustomFreeSpinsBanner>();
 			if (mechanics != null)
 				mechanics(theme._customMechanicsContainer);
 			return theme;

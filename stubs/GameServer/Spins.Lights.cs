@@ -13,7 +13,7 @@ namespace GameServer
 		/// </summary>
 		private static void LightsSelections(List<byte> bytes, int start, int width, SlotMachineModel model, SpinResultSummary summary)
 		{
-			LightsWheelSelectionFreeSpinsStart lights = SlotMachine.instance._themeSpecificUIObject == null ? null : SlotMachine.instance._themeSpecificUIObject.GetComponent<LightsWheelSelectionFreeSpinsStart>();
+			LightsWheelSelectionFreeSpinsStart lights = model._themeConfig._themeSpecificUIObjectPrefab == null ? null : model._themeConfig._themeSpecificUIObjectPrefab.GetComponent<LightsWheelSelectionFreeSpinsStart>();
 			if (lights == null || summary._freeSpins <= 0)
 				return;
 			SpinResultSummary current = model._currentSpinResultSummary;

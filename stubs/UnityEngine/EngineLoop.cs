@@ -52,10 +52,10 @@ namespace UnityEngine
             RunStarts();
             RunFixedUpdates();
             ForEachBehaviour("Update");
-            Input._touches = new Touch[0];
             RunInvokes();
             RunCoroutines();
             ForEachBehaviour("LateUpdate");
+            Input._touches = new Touch[0];
             RebuildCanvases();
             RunEndOfFrame();
             RunDestroys(false);

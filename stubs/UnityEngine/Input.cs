@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine): Input; no keyboard or mouse is attached, and a touch is one the host makes (EngineLoop.Touch), lifted within a frame.
+// Stand-in for Unity's engine (UnityEngine): Input; no keyboard or mouse is attached, and a touch is one the host makes (EngineLoop.Touch), lifted within a frame; as on a phone, the touch also acts as the mouse's left button.
 using System;
 
 namespace UnityEngine
@@ -10,9 +10,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && _touches.Length > 0; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && _touches.Length > 0; }
+        public static Vector3 mousePosition { get { return _touches.Length > 0 ? (Vector3)_touches[0].position : Vector3.zero; } }
         public static int touchCount { get { return _touches.Length; } }
 
         public static Touch GetTouch(int index)

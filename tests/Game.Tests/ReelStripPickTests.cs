@@ -38,12 +38,18 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("kingarthur pick results(Clone)/Close Button") != null, 30f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("kingarthur pick results(Clone)/Close Button"));
-				Assert.True(GameStart.RunUntil(() => machine._model._spinType == SlotMachineModel.SpinType.FreeSpin, 60f));
-				Assert.True(machine._model._symbolCollectionManagerModel._useSpecialReels);
-				// a free spin that waits (the pick stopped the spins' auto-fire) takes the player's tap
-				for (int spins = 0; spins < 30 && !(machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning); spins++)
-					if (GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._doneFreeSpinning, 20f))
+				// the reels' transition to free spins waits for a touch of the screen, and a free spin that
+				// waits (the pick stopped the spins' auto-fire) for the player's tap; the free spins run on the picked reels
+				bool onPickedReels = false;
+				for (int step = 0; step < 120 && !(onPickedReels && machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning); step++)
+				{
+					GameStart.Touch(new Vector2(480, 270));
+					if (machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._doneFreeSpinning)
 						GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button");
+					GameStart.Wait(1f);
+					onPickedReels |= machine._model._spinType == SlotMachineModel.SpinType.FreeSpin && machine._model._symbolCollectionManagerModel._useSpecialReels;
+				}
+				Assert.True(onPickedReels);
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning && !machine.IsCountingUp(), 60f));
 				GameStart.Wait(3f);
 				Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());
