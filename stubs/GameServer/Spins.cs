@@ -228,7 +228,10 @@ namespace GameServer
 					SetState(model, freeSpinning, left, respin);
 					SpinResultSummary free;
 					byte[] freeStops = Spin(model, width, out free);
+					int record = bytes.Count;
 					Record(bytes, false, tag, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
+					if (chained == 0)
+						LightsSelections(bytes, record, width, model, summary);
 					left += free._freeSpins;
 					respins += free._specialSpins;
 					freeSpinning |= free._freeSpins > 0;

@@ -52,10 +52,10 @@ namespace UnityEngine
             RunStarts();
             RunFixedUpdates();
             ForEachBehaviour("Update");
-            Input._touches = new Touch[0];
             RunInvokes();
             RunCoroutines();
             ForEachBehaviour("LateUpdate");
+            Input._touches = new Touch[0];
             RebuildCanvases();
             RunEndOfFrame();
             RunDestroys(false);
@@ -535,6 +535,7 @@ namespace UnityEngine
                 _fixedAccumulator -= Time._fixedDeltaTime;
                 ForEachBehaviour("FixedUpdate");
                 Physics2D.Step(Time._fixedDeltaTime);
+                Physics.Step(Time._fixedDeltaTime);
                 Time._fixedTime += Time._fixedDeltaTime;
             }
         }
