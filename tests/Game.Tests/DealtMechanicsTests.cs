@@ -21,6 +21,7 @@ namespace Game.Tests
 			"quest-reward-screen(Clone)/Root/Tap To Continue|quest-reward-screen(Clone)/Root/Chest Button",
 			"quest-overview-screen(Clone)/Root/Overlay Button|quest-overview-screen(Clone)/Root/Overlay Button",
 			"mystery-gift-window(Clone)/Collect/Collect Button|mystery-gift-window(Clone)/Collect/Collect Button",
+			"lights wheel selection(Clone)/Click Through Button|lights wheel selection(Clone)/Click Through Button",
 		};
 
 		/// <summary>A paid spin that starts the theme's mechanic (the streak's respins, a drawn round's seed) and no other feature.</summary>
