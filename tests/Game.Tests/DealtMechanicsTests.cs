@@ -37,6 +37,15 @@ namespace Game.Tests
 				: theme == "DragonsPearl" ? model.GetCustomMechanics<DragonsPearlMechanic>()._triggered : model.GetCustomMechanics<CustomInstaPayRespins>()._triggered;
 		}
 
+		/// <summary>Between spins, ready for the next tap; the windows a long run of spins opens are tapped through.</summary>
+		static bool Ready(SlotMachine machine)
+		{
+			foreach (string tap in Taps)
+				if (GameObject.Find(tap.Split('|')[0]) != null)
+					GameStart.Tap(tap.Split('|')[1]);
+			return machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine.IsCountingUp();
+		}
+
 		[Theory]
 		[InlineData("Shinobi")]
 		[InlineData("DragonsPearl")]
@@ -67,19 +76,25 @@ namespace Game.Tests
 				errors.Clear();
 
 				// a few ordinary dealt spins (no bonus game or free spins), the one that starts the mechanic, a few more
+				// (a block without one is played out from its last spin, and the next one dealt)
 				int trigger = 0;
 				while (!Starts(id, ServerSpinsManager.GetSpinAtIndex(trigger)))
-					trigger++;
+					if (ServerSpinsManager.GetSpinAtIndex(++trigger) == null)
+					{
+						while (ServerSpinsManager.GetSpinAtIndex(--trigger)._specialSpinTag != ServerSpin.SpecialSpinTag.None)
+							;
+						ServerSpinsManager.SetIndex(trigger);
+						Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+						Assert.True(GameStart.RunUntil(() => Ready(machine) && ServerSpinsManager.HasMoreSpins(), 600f));
+						trigger = 0;
+					}
 				bool started = false;
 				for (int next = Math.Max(0, trigger - Around); next <= trigger + Around; next++)
 				{
 					Assert.True(GameStart.RunUntil(() =>
 					{
-						foreach (string tap in Taps)
-							if (GameObject.Find(tap.Split('|')[0]) != null)
-								GameStart.Tap(tap.Split('|')[1]);
 						started |= Started(id, machine._model);
-						return machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine.IsCountingUp();
+						return Ready(machine);
 					}, 600f));
 					if (ServerSpinsManager.InSpinSequence())
 						next--;
