@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine;
 
 namespace GameServer
 {
@@ -27,10 +26,11 @@ namespace GameServer
 		private static CustomWinStreak StreakStart(SlotMachineModel model)
 		{
 			CustomWinStreak streak = Mechanic<CustomWinStreak>(model);
-			if (streak != null && model._spinType == SlotMachineModel.SpinType.Paid)
+			if (streak == null)
+				return null;
+			if (model._spinType == SlotMachineModel.SpinType.Paid)
 				StreakReset.Invoke(streak, null);
-			if (streak != null)
-				StreakBefore.Invoke(streak, null);
+			StreakBefore.Invoke(streak, null);
 			_streakStops = (int[])model._symbolCollectionManagerModel._lastFinalBoardPositions.Clone();
 			return streak;
 		}
