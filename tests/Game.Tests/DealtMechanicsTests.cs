@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -15,13 +16,14 @@ namespace Game.Tests
 	{
 		const string ThemeVariable = "DEALT_MECHANICS_THEME";
 		const int Around = 4;
+		static readonly FieldInfo LightsModel = typeof(LightsWheelSelection).GetField("_model", BindingFlags.Instance | BindingFlags.NonPublic);
+		static LightsWheelSelection _lightsTapped;
 		static readonly string[] Taps =
 		{
 			"smb1 hero select(Clone)/Monkeys/Monkey 2|smb1 hero select(Clone)/Monkeys/Monkey 2",
 			"quest-reward-screen(Clone)/Root/Tap To Continue|quest-reward-screen(Clone)/Root/Chest Button",
 			"quest-overview-screen(Clone)/Root/Overlay Button|quest-overview-screen(Clone)/Root/Overlay Button",
 			"mystery-gift-window(Clone)/Collect/Collect Button|mystery-gift-window(Clone)/Collect/Collect Button",
-			"lights wheel selection(Clone)/Click Through Button|lights wheel selection(Clone)/Click Through Button",
 		};
 
 		/// <summary>A paid spin that starts the theme's mechanic (the streak's respins, a drawn round's seed) and no other feature.</summary>
@@ -43,6 +45,10 @@ namespace Game.Tests
 			foreach (string tap in Taps)
 				if (GameObject.Find(tap.Split('|')[0]) != null)
 					GameStart.Tap(tap.Split('|')[1]);
+			// the lights wheel selection that starts Shinobi's free spins, once it has drawn its picks
+			LightsWheelSelection lights = UnityEngine.Object.FindObjectOfType<LightsWheelSelection>();
+			if (lights != null && lights != _lightsTapped && LightsModel.GetValue(lights) != null && GameStart.Tap("lights wheel selection(Clone)/Click Through Button"))
+				_lightsTapped = lights;
 			return machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine.IsCountingUp();
 		}
 
@@ -59,7 +65,7 @@ namespace Game.Tests
 				List<string> errors = new List<string>();
 				Application.logMessageReceived += (message, stack, type) =>
 				{
-					if (type == LogType.Exception || message.Contains("VerifyWinRatio") || message.Contains("credit balance mismatch"))
+					if (type == LogType.Exception || message.Contains("ismatch"))
 						errors.Add(message);
 				};
 				Assert.True(BootPastGates());
@@ -106,7 +112,7 @@ namespace Game.Tests
 					}
 					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				}
-				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && !ServerSpinsManager.InSpinSequence() && !machine.IsCountingUp(), 600f));
+				Assert.True(GameStart.RunUntil(() => Ready(machine) && !ServerSpinsManager.InSpinSequence(), 600f));
 				GameStart.Wait(3f);
 				Assert.True(started);
 				Assert.Empty(errors);
