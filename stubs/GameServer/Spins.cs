@@ -218,6 +218,7 @@ namespace GameServer
 				// the free-spin count alone, and a free spin takes one off the count before its
 				// board is resolved; what a board wins adds to them (a chain longer than the block ends it)
 				bool freeSpinning = summary._freeSpins > 0;
+				SpinResultSummary won = summary;
 				for (int left = summary._freeSpins, respins = summary._specialSpins, chained = 0; left + respins > 0 && chained < count; chained++)
 				{
 					bool respin = respins > 0;
@@ -230,8 +231,9 @@ namespace GameServer
 					byte[] freeStops = Spin(model, width, out free);
 					int record = bytes.Count;
 					Record(bytes, false, tag, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
-					if (chained == 0)
-						LightsSelections(bytes, record, width, model, summary);
+					if (won != null)
+						LightsSelections(bytes, record, width, model, won);
+					won = !freeSpinning && free._freeSpins > 0 ? free : null;
 					left += free._freeSpins;
 					respins += free._specialSpins;
 					freeSpinning |= free._freeSpins > 0;
