@@ -106,8 +106,10 @@ namespace Game.Tests
 						next--;
 					else
 					{
-						while (next != trigger && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag >= ServerSpin.SpecialSpinTag.FreeSpins && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag != ServerSpin.SpecialSpinTag.Respins)
+						while (next != trigger && ServerSpinsManager.GetSpinAtIndex(next) != null && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag >= ServerSpin.SpecialSpinTag.FreeSpins && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag != ServerSpin.SpecialSpinTag.Respins)
 							next++;
+						if (ServerSpinsManager.GetSpinAtIndex(next) == null)
+							break;
 						ServerSpinsManager.SetIndex(next);
 					}
 					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
