@@ -229,6 +229,7 @@ namespace Example
 				CustomAllSymbolTypeReplace replace = Build.Child<CustomAllSymbolTypeReplace>(container, "All Symbol Type Replace");
 				replace._typeToReplace = SymbolType.Low;
 				replace._typesToReplaceWith = new[] { SymbolValue.Mid1, SymbolValue.Mid2 };
+				replace._triggerChance = 0.2f;
 				Build.Child<CustomRespinsViewFlow>(container, "Respins View").executionOrder = -6;
 				Build.Child<SurvivorsBonusTriggerViewFlow>(container, "Bonus Trigger View").executionOrder = -5;
 				Build.Child<SurvivorsHordeFlow>(container, "Horde").executionOrder = -4;
@@ -341,6 +342,7 @@ namespace Example
 				CustomAllSymbolTypeReplace fruitFall = Build.Child<CustomAllSymbolTypeReplace>(container, "Fruit Fall");
 				fruitFall._typeToReplace = SymbolType.Low;
 				fruitFall._typesToReplaceWith = new[] { SymbolValue.Mid1 };
+				fruitFall._triggerChance = 0.2f;
 				// the hero pick keeps the respins on Mid7, the hero the mechanics pay on
 				Build.Child<CustomRespins>(container, "Respins")._symbol = SymbolValue.Mid7;
 				Build.Child<CustomInstaPayRespinsFlow>(container, "Insta Pay Respins View").executionOrder = -7;
@@ -402,11 +404,15 @@ namespace Example
 			SlotMachineThemeConfig theme = AddTheme("Cymerio", 1, ReelsConfig.ReelsConfiguration.Reels3x6, Symbols(), container =>
 			{
 				CustomReelShift shift = Build.Child<CustomReelShift>(container, "Reel Shift");
-				shift._percentChance = 20;
-				shift._eachReelWeight = new[] { 1, 1, 1, 1, 1, 1 };
+				shift._percentChance = 0.1f;
+				// the shift takes out reel 4 (the new wild reel comes in first), the one it shifts on six reels
+				shift._eachReelWeight = new[] { 0, 0, 0, 0, 1, 0 };
 				shift._reelReplacementType = CustomReelShiftReplacementType.Wilds;
 				Build.Child<CustomSpinningReels>(container, "Spinning Reels")._spinningReels = SlotMachineSpinResolverModel.NamedReelsType.special_reel;
 				CustomRandomSymbolsWithConditions random = Build.Child<CustomRandomSymbolsWithConditions>(container, "Random Symbols");
+				// a whole wild reel (the reel shift's) scatters more wilds
+				Build.Set(random, "_triggerSymbols", new CustomRandomSymbolsWithConditions.TriggeringSymbols { _symbols = { SymbolValue.Hi_Wild } });
+				Build.Set(random, "_triggerSymbolsFS", new CustomRandomSymbolsWithConditions.TriggeringSymbols { _symbols = { SymbolValue.Hi_Wild } });
 				Build.Child<CustomSizedSymbolsFlow>(container, "Sized Symbols").executionOrder = -6;
 				Build.Child<CymerioCustomSizedSymbolsViewFlow>(container, "Cymerio Sized Symbols").executionOrder = -5;
 			});

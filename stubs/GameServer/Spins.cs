@@ -27,7 +27,7 @@ namespace GameServer
 	/// machine does not come between spins for within 10 game seconds (a bonus game), gets none,
 	/// and the game asks again (at its next spin, or once it loads that theme).
 	/// </summary>
-	public sealed class Spins : MonoBehaviour
+	public sealed partial class Spins : MonoBehaviour
 	{
 		private sealed class Request
 		{
@@ -274,6 +274,7 @@ namespace GameServer
 			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			if (beast != null)
 				Beasts(model, beast, board);
+			Draw(model, board);
 			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
 			return stops;
 		}
@@ -320,13 +321,15 @@ namespace GameServer
 			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
 			bool beasts = beast != null && beast._swapPositions.Count > 0;
 			bool strip = stripPick != SymbolValue.None;
-			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip ? 8 : 0)));
+			bool drawn = _fields.Count > 0;
+			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip || drawn ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
-			if (!picks && !beasts && !strip)
+			if (!picks && !beasts && !strip && !drawn)
 				return;
-			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0)));
+			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0) + _fields.Count));
+			_fields.ForEach(bytes.AddRange);
 			if (picks)
 			{
 				bytes.Add(2);

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The mechanics whose draw the server deals in a spin's extra fields happen in dealt play: the
+	/// first dealt paid spin carrying the theme's field, played, shows the feature and pays what the
+	/// server expected, the balance shown agreeing with the model's.
+	/// </summary>
+	public class DealtFieldsTests : TestEngine
+	{
+		const string ThemeVariable = "DEALT_FIELDS_THEME";
+		const string Monkey = "smb1 hero select(Clone)/Monkeys/Monkey 2";
+
+		[Theory]
+		[InlineData("Survivors")]
+		[InlineData("SMB1")]
+		[InlineData("KingArthur")]
+		[InlineData("Cymerio")]
+		[InlineData("Hospital")]
+		public void ADealtSpinCarriesItsMechanicsDraw(string theme)
+		{
+			Environment.SetEnvironmentVariable(ThemeVariable, theme);
+			Fresh.Run(() =>
+			{
+				string id = Environment.GetEnvironmentVariable(ThemeVariable);
+				List<string> errors = new List<string>();
+				Application.logMessageReceived += (message, stack, type) =>
+				{
+					if (type == LogType.Exception || message.Contains("ismatch"))
+						errors.Add(message);
+				};
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				GameStart.Command("set level 4");
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
+				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
+				Assert.True(GameStart.Tap("lobbycard-" + id + "(Clone)"));
+				Assert.True(GameStart.RunUntil(() => MachineReady(id), 60f));
+				SlotMachine machine = SlotMachine.instance;
+				SlotMachineModel model = machine._model;
+				GameStart.Wait(2f);
+				errors.Clear();
+
+				// the first dealt paid spin, starting no feature, that carries the mechanic's draw
+				int index = 0;
+				for (ServerSpin spin; (spin = ServerSpinsManager.GetSpinAtIndex(index)) != null; index++)
+					if (spin._specialSpinTag == ServerSpin.SpecialSpinTag.None && (id == "Cymerio" ? spin._reelShiftNewReelSymbols != null
+						: id == "Survivors" || id == "SMB1" ? spin._allSymbolTypeReplace != SymbolValue.None : spin._changedSymbols != null))
+						break;
+				Assert.NotNull(ServerSpinsManager.GetSpinAtIndex(index));
+				GameStart.Command("sssi " + index);
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+				// SMB1's bonus trigger may pick a hero after the spin; what it starts runs to its end
+				Assert.True(GameStart.RunUntil(() => GameObject.Find(Monkey) != null && GameStart.Tap(Monkey) && false || machine._state == SlotMachine.State.Idle
+					&& !machine._isHandlingEndOfSpin && model._numSpecialSpins == 0 && !machine._inFreeSpinModeOrWonFreeSpins && !machine.IsCountingUp(), 300f));
+				GameStart.Wait(3f);
+				switch (id)
+				{
+					case "Cymerio":
+						Assert.True(model.GetCustomMechanics<CustomReelShift>()._triggered && model.GetCustomMechanics<CustomRandomSymbolsWithConditions>()._triggered);
+						break;
+					case "KingArthur":
+						Assert.True(model.GetCustomMechanics<CustomRandomSymbols>()._triggered);
+						break;
+					case "Hospital":
+						HospitalWildReveal reveal = model.GetCustomMechanics<HospitalWildReveal>();
+						Assert.True(reveal._doCreditReveal || reveal._doCollectionReveal);
+						break;
+					default:
+						Assert.NotEmpty(model.GetCustomMechanics<CustomAllSymbolTypeReplace>()._triggeredPositions);
+						break;
+				}
+				Assert.Empty(errors);
+				Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());
+			});
+		}
+	}
+}
