@@ -21,6 +21,8 @@ namespace GameServer
 		{
 			_fields.Clear();
 			object[] args = { model._spinType, board, BoardGenerationPhase.Final };
+			// what their draws' own resolving of the board changes in the mechanics (the respins' start) is put back
+			Action undo = Keep(model);
 			foreach (CustomMechanics mechanic in model._customMechanics)
 				if (mechanic is CustomAllSymbolTypeReplace || mechanic is CustomRandomSymbols || mechanic is CustomReelShift)
 					(mechanic is CustomRandomSymbols ? typeof(CustomRandomSymbols) : mechanic.GetType()).GetMethod("OnAfterBoardGeneration", Own).Invoke(mechanic, args);
@@ -45,6 +47,7 @@ namespace GameServer
 					Field(9, Array.ConvertAll((SymbolSpriteData[])typeof(CustomReelShift).GetField("_triggeredReplacementSymbols", Own).GetValue(mechanic), s => (byte)s._symbolValue));
 				}
 			}
+			undo();
 			HospitalWildReveal reveal = Mechanic<HospitalWildReveal>(model);
 			if (reveal != null)
 				Reveal(model, reveal, board);

@@ -14,7 +14,8 @@ namespace Game.Tests
 	public class DealtFieldsTests : TestEngine
 	{
 		const string ThemeVariable = "DEALT_FIELDS_THEME";
-		const string Monkey = "smb1 hero select(Clone)/Monkeys/Monkey 2";
+		// what a spin may start that waits for a tap: SMB1's hero pick, Survivors' full clip and its wheel
+		static readonly string[] Taps = { "smb1 hero select(Clone)/Monkeys/Monkey 2", "Root/slot-machine(Clone)/specific ui - survivors(Clone)/Bonus Dialogue/Start Button", "survivors wheel(Clone)/Spin Button" };
 
 		[Theory]
 		[InlineData("Survivors")]
@@ -51,15 +52,14 @@ namespace Game.Tests
 				// the first dealt paid spin, starting no feature, that carries the mechanic's draw
 				int index = 0;
 				for (ServerSpin spin; (spin = ServerSpinsManager.GetSpinAtIndex(index)) != null; index++)
-					if (spin._specialSpinTag == ServerSpin.SpecialSpinTag.None && (id == "Cymerio" ? spin._reelShiftNewReelSymbols != null
+					if (spin._specialSpinTag == ServerSpin.SpecialSpinTag.None && spin._paidSpin && (id == "Cymerio" ? spin._reelShiftNewReelSymbols != null
 						: id == "Survivors" || id == "SMB1" ? spin._allSymbolTypeReplace != SymbolValue.None : spin._changedSymbols != null))
 						break;
 				Assert.NotNull(ServerSpinsManager.GetSpinAtIndex(index));
 				GameStart.Command("sssi " + index);
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
-				// SMB1's bonus trigger may pick a hero after the spin; what it starts runs to its end
-				Assert.True(GameStart.RunUntil(() => GameObject.Find(Monkey) != null && GameStart.Tap(Monkey) && false || machine._state == SlotMachine.State.Idle
+				Assert.True(GameStart.RunUntil(() => Array.Exists(Taps, tap => GameObject.Find(tap) != null && GameStart.Tap(tap) && false) || machine._state == SlotMachine.State.Idle
 					&& !machine._isHandlingEndOfSpin && model._numSpecialSpins == 0 && !machine._inFreeSpinModeOrWonFreeSpins && !machine.IsCountingUp(), 300f));
 				GameStart.Wait(3f);
 				switch (id)
