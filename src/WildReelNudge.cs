@@ -162,7 +162,7 @@ public class WildReelNudge : CustomMechanics
                     var nudge = new ReelNudge();
                     nudge._reel = firstCluster[i]._reel;
                     nudge._nudgeDistance = firstCluster[i]._position;
-                    var dir = (direction << i) & 1;
+                    var dir = (direction >> i) & 1;
 
                     if (dir == 1)
                         nudge._nudgeDistance *= -1;
@@ -271,13 +271,13 @@ public class WildReelNudge : CustomMechanics
         for (int i = 0; i < _visibleSymbolsOnReel; i++)
         {
             int reelIndexLocation = reelPos + i;
-            SymbolValue symbol = reelStrip[reelIndexLocation];
+            SymbolValue symbol = reelStrip[reelIndexLocation % reelStrip.Length];
 
             if (symbol == SymbolValue.Hi_Wild)
             {
                 // Walks upward to the top of the wild run, so the reel can be repositioned to show
-                // the whole stack. The index is not wrapped inside this loop.
-                while(reelStrip[reelIndexLocation] == SymbolValue.Hi_Wild)
+                // the whole stack. The index wraps round the strip.
+                while(reelStrip[(reelIndexLocation + reelStrip.Length) % reelStrip.Length] == SymbolValue.Hi_Wild)
                 {
                     nudge._nudgePosition = reelIndexLocation - 1;
                     reelIndexLocation--;

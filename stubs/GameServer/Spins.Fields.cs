@@ -15,9 +15,9 @@ namespace GameServer
 		/// <summary>
 		/// The mechanics that change the board from their own draw, in the model's order (as the
 		/// game calls them): the fruit fall (field 1), random symbols (field 3), the reel shift
-		/// (fields 10, 9) and Hospital's wild reveal (fields 3 and 1, 9 or 8).
+		/// (fields 10, 9), then Hospital's.
 		/// </summary>
-		private static void Draw(SlotMachineModel model, SymbolSpriteData[][] board)
+		private static void Draw(SlotMachineModel model, SymbolSpriteData[][] board, byte[] stops)
 		{
 			_fields.Clear();
 			object[] args = { model._spinType, board, BoardGenerationPhase.Final };
@@ -48,29 +48,43 @@ namespace GameServer
 				}
 			}
 			undo();
-			HospitalWildReveal reveal = Mechanic<HospitalWildReveal>(model);
-			if (reveal != null)
-				Reveal(model, reveal, board);
+			Before(model, board, stops);
 		}
 
 		/// <summary>
-		/// Hospital's landed wilds open as the reveal draws them: scatters first then credits with
-		/// their prizes, or all into the collection meter (field 8 255).
+		/// Hospital's wild reveal and reel nudge on the board as the game's final board, in the
+		/// model's order: the landed wilds open as scatters first then credits with their prizes
+		/// (fields 3, 1, 9), or all into the collection meter (fields 3, 8 255); the nudged reels'
+		/// stops go in the record, the nudges (reel, distance) in field 5, their reels' wilds in
+		/// field 6 and the negative distances' bits in field 4.
 		/// </summary>
-		private static void Reveal(SlotMachineModel model, HospitalWildReveal reveal, SymbolSpriteData[][] board)
+		private static void Before(SlotMachineModel model, SymbolSpriteData[][] board, byte[] stops)
 		{
 			SymbolCollectionManagerModel symbols = model._symbolCollectionManagerModel;
 			SymbolSpriteData[][] finalBoard = symbols._finalBoard;
+			List<SymbolValue>[] reelSymbols = Array.ConvertAll(symbols._reelSymbols, r => new List<SymbolValue>(r));
 			symbols._finalBoard = board;
 			try
 			{
-				typeof(HospitalWildReveal).GetMethod("OnBeforeSpinResultsCalculation", Own).Invoke(reveal, null);
+				foreach (CustomMechanics mechanic in model._customMechanics)
+				{
+					if (mechanic is WildReelNudge)
+						typeof(WildReelNudge).GetField("_nudgeBoardGenerated", Own).SetValue(mechanic, false);
+					if (mechanic is HospitalWildReveal || mechanic is WildReelNudge)
+						mechanic.GetType().GetMethod("OnBeforeSpinResultsCalculation", Own).Invoke(mechanic, null);
+				}
 			}
 			finally
 			{
 				symbols._finalBoard = finalBoard;
+				for (int reel = 0; reel < reelSymbols.Length; reel++)
+				{
+					symbols._reelSymbols[reel].Clear();
+					symbols._reelSymbols[reel].AddRange(reelSymbols[reel]);
+				}
 			}
-			if (reveal._doCreditReveal)
+			HospitalWildReveal reveal = Mechanic<HospitalWildReveal>(model);
+			if (reveal != null && reveal._doCreditReveal)
 			{
 				List<SymbolPosition> cells = new List<SymbolPosition>(reveal._scatterPositions);
 				cells.AddRange(reveal._creditPositions);
@@ -78,11 +92,26 @@ namespace GameServer
 				Field(1, (byte)reveal._scatterPositions.Count);
 				Field(9, reveal._creditPrizeIndicies.ConvertAll(i => (byte)i).ToArray());
 			}
-			else if (reveal._doCollectionReveal)
+			else if (reveal != null && reveal._doCollectionReveal)
 			{
 				Field(3, Cells(reveal._collectionPositions));
 				Field(8, 255);
 			}
+			WildReelNudge nudge = Mechanic<WildReelNudge>(model);
+			if (nudge == null || nudge._reelNudges.Count == 0)
+				return;
+			List<byte> nudges = new List<byte> { (byte)nudge._reelNudges.Count };
+			byte negative = 0;
+			for (int i = 0; i < nudge._reelNudges.Count; i++)
+			{
+				nudges.AddRange(new[] { (byte)nudge._reelNudges[i]._reel, (byte)Math.Abs(nudge._reelNudges[i]._nudgeDistance) });
+				negative |= (byte)(nudge._reelNudges[i]._nudgeDistance < 0 ? 1 << i : 0);
+			}
+			Field(5, nudges.ToArray());
+			Field(6, nudge._reelNudges.ConvertAll(n => (byte)n._reelStatus).ToArray());
+			Field(4, negative);
+			for (int reel = 0; reel < model._reelsConfig._NumReels; reel++)
+				stops[reel] = (byte)symbols._lastFinalBoardPositions[reel];
 		}
 
 		private static byte[] Cells(List<SymbolPosition> cells)

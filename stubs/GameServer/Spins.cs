@@ -274,7 +274,7 @@ namespace GameServer
 			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			if (beast != null)
 				Beasts(model, beast, board);
-			Draw(model, board);
+			Draw(model, board, stops);
 			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
 			return stops;
 		}

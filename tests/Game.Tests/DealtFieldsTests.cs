@@ -23,12 +23,13 @@ namespace Game.Tests
 		[InlineData("KingArthur")]
 		[InlineData("Cymerio")]
 		[InlineData("Hospital")]
+		[InlineData("Hospital nudge")]
 		public void ADealtSpinCarriesItsMechanicsDraw(string theme)
 		{
 			Environment.SetEnvironmentVariable(ThemeVariable, theme);
 			Fresh.Run(() =>
 			{
-				string id = Environment.GetEnvironmentVariable(ThemeVariable);
+				string feature = Environment.GetEnvironmentVariable(ThemeVariable), id = feature.Split(' ')[0];
 				List<string> errors = new List<string>();
 				Application.logMessageReceived += (message, stack, type) =>
 				{
@@ -52,7 +53,7 @@ namespace Game.Tests
 				// the first dealt paid spin, starting no feature, that carries the mechanic's draw
 				int index = 0;
 				for (ServerSpin spin; (spin = ServerSpinsManager.GetSpinAtIndex(index)) != null; index++)
-					if (spin._specialSpinTag == ServerSpin.SpecialSpinTag.None && spin._paidSpin && (id == "Cymerio" ? spin._reelShiftNewReelSymbols != null
+					if (spin._specialSpinTag == ServerSpin.SpecialSpinTag.None && spin._paidSpin && (feature == "Hospital nudge" ? spin._clusters != null : id == "Cymerio" ? spin._reelShiftNewReelSymbols != null
 						: id == "Survivors" || id == "SMB1" ? spin._allSymbolTypeReplace != SymbolValue.None : spin._changedSymbols != null))
 						break;
 				Assert.NotNull(ServerSpinsManager.GetSpinAtIndex(index));
@@ -62,8 +63,11 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => Array.Exists(Taps, tap => GameObject.Find(tap) != null && GameStart.Tap(tap) && false) || machine._state == SlotMachine.State.Idle
 					&& !machine._isHandlingEndOfSpin && model._numSpecialSpins == 0 && !machine._inFreeSpinModeOrWonFreeSpins && !machine.IsCountingUp(), 300f));
 				GameStart.Wait(3f);
-				switch (id)
+				switch (feature)
 				{
+					case "Hospital nudge":
+						Assert.True(model.GetCustomMechanics<WildReelNudge>()._doNudge);
+						break;
 					case "Cymerio":
 						Assert.True(model.GetCustomMechanics<CustomReelShift>()._triggered && model.GetCustomMechanics<CustomRandomSymbolsWithConditions>()._triggered);
 						break;
