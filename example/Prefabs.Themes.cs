@@ -174,8 +174,10 @@ namespace Example
 			{
 				HospitalWildReveal reveal = Build.Child<HospitalWildReveal>(container, "Wild Reveal");
 				reveal._wildRevealTriggerTuning = "5 6 7 8 9\n1 1 1 1 1\n1 1 1 1 1";
-				reveal._scatterPrizeTuning = "5,6,7,8,9\n1,1\n1,1\n1,1\n1,1";
-				reveal._scatterPrizeTuningFree = reveal._scatterPrizeTuning;
+				// the weights of 0, 1, 2... scatters per wild count (the first row's counts weigh the first count's):
+				// three scatters (free spins) now and then, more of them on nine wilds, retriggering only there
+				reveal._scatterPrizeTuning = "9,5,6,7,8\n9,1,0,1\n4,1,0,1\n2,1,0,1\n2,1,0,1";
+				reveal._scatterPrizeTuningFree = "9,5,6,7,8\n1,1\n1,1\n1,1\n1,1";
 				reveal._creditPrizeTuningBase = "50 100 200\n1 1 1";
 				reveal._creditPrizeTuningFree = reveal._creditPrizeTuningBase;
 				reveal._collectionRevealPercentage = 50;

@@ -21,12 +21,12 @@ namespace GameServer
 		{
 			_fields.Clear();
 			object[] args = { model._spinType, board, BoardGenerationPhase.Final };
+			List<CustomMechanics> drawing = model._customMechanics.FindAll(m => m is CustomAllSymbolTypeReplace || m is CustomRandomSymbols || m is CustomReelShift);
 			// what their draws' own resolving of the board changes in the mechanics (the respins' start) is put back
-			Action undo = Keep(model);
-			foreach (CustomMechanics mechanic in model._customMechanics)
-				if (mechanic is CustomAllSymbolTypeReplace || mechanic is CustomRandomSymbols || mechanic is CustomReelShift)
-					(mechanic is CustomRandomSymbols ? typeof(CustomRandomSymbols) : mechanic.GetType()).GetMethod("OnAfterBoardGeneration", Own).Invoke(mechanic, args);
-			foreach (CustomMechanics mechanic in model._customMechanics)
+			Action undo = drawing.Count > 0 ? Keep(model) : null;
+			foreach (CustomMechanics mechanic in drawing)
+				(mechanic is CustomRandomSymbols ? typeof(CustomRandomSymbols) : mechanic.GetType()).GetMethod("OnAfterBoardGeneration", Own).Invoke(mechanic, args);
+			foreach (CustomMechanics mechanic in drawing)
 			{
 				CustomAllSymbolTypeReplace replace = mechanic as CustomAllSymbolTypeReplace;
 				CustomRandomSymbols random = mechanic as CustomRandomSymbols;
@@ -47,8 +47,10 @@ namespace GameServer
 					Field(9, Array.ConvertAll((SymbolSpriteData[])typeof(CustomReelShift).GetField("_triggeredReplacementSymbols", Own).GetValue(mechanic), s => (byte)s._symbolValue));
 				}
 			}
-			undo();
-			Before(model, board, stops);
+			if (undo != null)
+				undo();
+			if (model._customMechanics.Exists(m => m is HospitalWildReveal || m is WildReelNudge))
+				Before(model, board, stops);
 		}
 
 		/// <summary>

@@ -56,7 +56,7 @@ namespace Game.Tests
 					GameStart.Wait(1f);
 					Assert.True(GameStart.Tap(args[2]));
 				}
-				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._model._numSpecialSpins == 0 && !machine._inFreeSpinModeOrWonFreeSpins && !machine.IsCountingUp(), 300f));
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._model._numSpecialSpins == 0 && !machine._inFreeSpinModeOrWonFreeSpins && !machine.IsCountingUp(), 900f));
 				GameStart.Wait(5f);
 				double paid = (double)DataPersister.instance._data.numCoins;
 				Assert.True(paid > coins - (double)machine._model._lastBetAmount);
