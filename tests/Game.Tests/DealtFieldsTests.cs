@@ -13,7 +13,7 @@ namespace Game.Tests
 	/// </summary>
 	public class DealtFieldsTests : TestEngine
 	{
-		const string ThemeVariable = "DEALT_FIELDS_THEME";
+		const string FeatureVariable = "DEALT_FIELDS_FEATURE";
 		// what a spin may start that waits for a tap: SMB1's hero pick, Survivors' full clip and its wheel
 		static readonly string[] Taps = { "smb1 hero select(Clone)/Monkeys/Monkey 2", "Root/slot-machine(Clone)/specific ui - survivors(Clone)/Bonus Dialogue/Start Button", "survivors wheel(Clone)/Spin Button" };
 
@@ -24,12 +24,12 @@ namespace Game.Tests
 		[InlineData("Cymerio")]
 		[InlineData("Hospital")]
 		[InlineData("Hospital nudge")]
-		public void ADealtSpinCarriesItsMechanicsDraw(string theme)
+		public void ADealtSpinCarriesItsMechanicsDraw(string feature)
 		{
-			Environment.SetEnvironmentVariable(ThemeVariable, theme);
+			Environment.SetEnvironmentVariable(FeatureVariable, feature);
 			Fresh.Run(() =>
 			{
-				string feature = Environment.GetEnvironmentVariable(ThemeVariable), id = feature.Split(' ')[0];
+				string feature = Environment.GetEnvironmentVariable(FeatureVariable), id = feature.Split(' ')[0];
 				List<string> errors = new List<string>();
 				Application.logMessageReceived += (message, stack, type) =>
 				{
