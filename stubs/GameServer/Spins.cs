@@ -277,6 +277,7 @@ namespace GameServer
 			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			if (beast != null)
 				Beasts(model, beast, board);
+			Draw(model, board, stops);
 			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
 			return stops;
 		}
@@ -323,13 +324,15 @@ namespace GameServer
 			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
 			bool beasts = beast != null && beast._swapPositions.Count > 0;
 			bool strip = stripPick != SymbolValue.None;
-			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip ? 8 : 0)));
+			bool drawn = _fields.Count > 0;
+			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip || drawn ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
-			if (!picks && !beasts && !strip)
+			if (!picks && !beasts && !strip && !drawn)
 				return;
-			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0)));
+			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0) + _fields.Count));
+			_fields.ForEach(bytes.AddRange);
 			if (picks)
 			{
 				bytes.Add(2);
