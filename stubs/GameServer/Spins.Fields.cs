@@ -116,6 +116,52 @@ namespace GameServer
 				stops[reel] = (byte)symbols._lastFinalBoardPositions[reel];
 		}
 
+		/// <summary>
+		/// Buffalo's wilds, which only the server draws: a board in ten gets a wild reel (not the
+		/// first), another in ten three extra wild cells; the spin type goes in field 10, the wild
+		/// reels in field 9, the cells in field 3, and the mechanic puts them on the board as it
+		/// does for that server spin.
+		/// </summary>
+		private void BuffaloWilds(SlotMachineModel model, SymbolSpriteData[][] board)
+		{
+			CustomBuffaloWilds buffalo = Mechanic<CustomBuffaloWilds>(model);
+			int draw = _random.Next(10);
+			if (buffalo == null || draw > 1)
+				return;
+			ServerSpin spin = new ServerSpin { _reelShiftRemovedReel = (int)(draw == 0 ? CustomBuffaloWilds.SpinType.WildReels : CustomBuffaloWilds.SpinType.ExtraWilds) };
+			if (draw == 0)
+				spin._reelShiftNewReelSymbols = new[] { (SymbolValue)(1 + _random.Next(board.Length - 1)) };
+			else
+			{
+				List<SymbolPosition> cells = new List<SymbolPosition>();
+				while (cells.Count < 3)
+				{
+					SymbolPosition cell = new SymbolPosition(_random.Next(board.Length), _random.Next(board[0].Length));
+					if (!cells.Exists(c => c._reel == cell._reel && c._position == cell._position))
+						cells.Add(cell);
+				}
+				spin._changedSymbols = cells.ToArray();
+				Field(3, Cells(cells));
+			}
+			Field(10, (byte)spin._reelShiftRemovedReel);
+			if (spin._reelShiftNewReelSymbols != null)
+				Field(9, (byte)spin._reelShiftNewReelSymbols[0]);
+			ServerSpinSet dealt = (ServerSpinSet)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ServerSpinSet));
+			dealt._spin = spin;
+			object current = CurrentThemeSpins.GetValue(null);
+			CurrentThemeSpins.SetValue(null, dealt);
+			ServerSpinsManager._useServerSpinsOverride = true;
+			try
+			{
+				typeof(CustomBuffaloWilds).GetMethod("OnAfterBoardGeneration", Own).Invoke(buffalo, new object[] { model._spinType, board, BoardGenerationPhase.Final });
+			}
+			finally
+			{
+				ServerSpinsManager._useServerSpinsOverride = false;
+				CurrentThemeSpins.SetValue(null, current);
+			}
+		}
+
 		private static byte[] Cells(List<SymbolPosition> cells)
 		{
 			List<byte> bytes = new List<byte>();

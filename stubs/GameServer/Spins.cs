@@ -278,6 +278,7 @@ namespace GameServer
 			if (beast != null)
 				Beasts(model, beast, board);
 			Draw(model, board, stops);
+			BuffaloWilds(model, board);
 			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
 			return stops;
 		}

@@ -24,6 +24,7 @@ namespace Game.Tests
 		[InlineData("Cymerio")]
 		[InlineData("Hospital")]
 		[InlineData("Hospital nudge")]
+		[InlineData("Buffalo")]
 		public void ADealtSpinCarriesItsMechanicsDraw(string feature)
 		{
 			Environment.SetEnvironmentVariable(FeatureVariable, feature);
@@ -53,7 +54,7 @@ namespace Game.Tests
 				// the first dealt paid spin, starting no feature, that carries the mechanic's draw
 				int index = 0;
 				for (ServerSpin spin; (spin = ServerSpinsManager.GetSpinAtIndex(index)) != null; index++)
-					if (spin._specialSpinTag == ServerSpin.SpecialSpinTag.None && spin._paidSpin && (feature == "Hospital nudge" ? spin._clusters != null : id == "Cymerio" ? spin._reelShiftNewReelSymbols != null
+					if (spin._specialSpinTag == ServerSpin.SpecialSpinTag.None && spin._paidSpin && (feature == "Hospital nudge" ? spin._clusters != null : id == "Buffalo" ? spin._reelShiftRemovedReel > 0 : id == "Cymerio" ? spin._reelShiftNewReelSymbols != null
 						: id == "Survivors" || id == "SMB1" ? spin._allSymbolTypeReplace != SymbolValue.None : spin._changedSymbols != null))
 						break;
 				Assert.NotNull(ServerSpinsManager.GetSpinAtIndex(index));
@@ -70,6 +71,10 @@ namespace Game.Tests
 						break;
 					case "Cymerio":
 						Assert.True(model.GetCustomMechanics<CustomReelShift>()._triggered && model.GetCustomMechanics<CustomRandomSymbolsWithConditions>()._triggered);
+						break;
+					case "Buffalo":
+						CustomBuffaloWilds buffalo = model.GetCustomMechanics<CustomBuffaloWilds>();
+						Assert.True(buffalo.NumWildReels() + buffalo.NumExtraWilds() > 0);
 						break;
 					case "KingArthur":
 						Assert.True(model.GetCustomMechanics<CustomRandomSymbols>()._triggered);
