@@ -283,6 +283,8 @@ namespace GameServer
 			AlteredBeastMechanic beast = Mechanic<AlteredBeastMechanic>(model);
 			if (beast != null)
 				Beasts(model, beast, board);
+			Draw(model, board, stops);
+			BuffaloWilds(model, board);
 			summary = Resolve(model, board, streak);
 			return stops;
 		}
@@ -329,14 +331,16 @@ namespace GameServer
 			bool picks = wheel != null && wheel._wheelPicks.Count > 0;
 			bool beasts = beast != null && beast._swapPositions.Count > 0;
 			bool strip = stripPick != SymbolValue.None;
+			bool drawn = _fields.Count > 0;
 			bool seed = _roundSeed >= 0;
-			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip || seed ? 8 : 0)));
+			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip || drawn || seed ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
-			if (!picks && !beasts && !strip && !seed)
+			if (!picks && !beasts && !strip && !drawn && !seed)
 				return;
-			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0) + (seed ? 1 : 0)));
+			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0) + _fields.Count + (seed ? 1 : 0)));
+			_fields.ForEach(bytes.AddRange);
 			if (picks)
 			{
 				bytes.Add(2);
