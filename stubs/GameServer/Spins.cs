@@ -14,8 +14,8 @@ namespace GameServer
 	/// own resolution (the machine's model, its resolver and the mechanics hooked to it) pays for
 	/// that board, as a multiple of the bet: lines, ways or island pays, substitutions, groups,
 	/// combinations, symbols paid anywhere and multipliers alike. A board that wins free spins or
-	/// respins (special spins) carries them chained after it (free records, tag FreeSpins or
-	/// Respins), each dealt on the reels and with the model in the state the game plays it in (the
+	/// respins (special spins) carries them chained after it (free records, all with its tag, as
+	/// the game starts a new sequence at a free record whose tag differs), each dealt on the reels and with the model in the state the game plays it in (the
 	/// respins' locked cells on the board), retriggers adding theirs; a board that wins the bonus
 	/// game is tagged Bonus. What the dealing changes in the mechanics is put back afterwards. The mechanics resolve a board as they do without
 	/// a server spin, and what they draw for it goes in the record (the upgrade wheel's picks, Altered
@@ -121,7 +121,7 @@ namespace GameServer
 			SlotMachineModel.SpinType spinType = model._spinType;
 			double bet = model._lastBetAmount;
 			bool serverSpins = ServerSpinsManager._useServerSpinsOverride;
-			Action keep = Keep(model);
+			Action keep = Keep(model) + KeepStreak(model);
 			try
 			{
 				ServerSpinsManager._useServerSpinsOverride = false;
@@ -218,6 +218,7 @@ namespace GameServer
 				// the free-spin count alone, and a free spin takes one off the count before its
 				// board is resolved; what a board wins adds to them (a chain longer than the block ends it)
 				bool freeSpinning = summary._freeSpins > 0;
+				SpinResultSummary won = summary;
 				for (int left = summary._freeSpins, respins = summary._specialSpins, chained = 0; left + respins > 0 && chained < count; chained++)
 				{
 					bool respin = respins > 0;
@@ -229,9 +230,11 @@ namespace GameServer
 					SpinResultSummary free;
 					byte[] freeStops = Spin(model, width, out free);
 					int record = bytes.Count;
-					Record(bytes, false, respin ? ServerSpin.SpecialSpinTag.Respins : ServerSpin.SpecialSpinTag.FreeSpins, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
-					if (chained == 0)
-						LightsSelections(bytes, record, width, model, summary);
+					Record(bytes, false, tag, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
+					if (won != null)
+						LightsSelections(bytes, record, width, model, won);
+					// the game shows it again after each respin until a free spin is played
+					won = !freeSpinning && free._freeSpins > 0 ? free : respin ? won : null;
 					left += free._freeSpins;
 					respins += free._specialSpins;
 					freeSpinning |= free._freeSpins > 0;
@@ -259,6 +262,7 @@ namespace GameServer
 			if (stripPick != null)
 				StripPickBoard.Invoke(stripPick, null);
 			SymbolCollectionManagerModel symbols = model._symbolCollectionManagerModel;
+			CustomWinStreak streak = StreakStart(model);
 			OrderedReels reels = symbols.GetReelsConfig();
 			byte[] stops = new byte[width];
 			int[] positions = new int[model._reelsConfig._NumReels];
@@ -267,6 +271,8 @@ namespace GameServer
 			for (int reel = 0; reel < positions.Length; reel++)
 				positions[reel] = stops[reel];
 			Array.Copy(positions, symbols._lastFinalBoardPositions, positions.Length);
+			if (streak != null)
+				Streak(model, streak, positions, stops);
 			// the respins lock their cells on the board as the game's board generation lets them
 			CustomRespins respins = Mechanic<CustomRespins>(model);
 			if (respins != null)
@@ -279,7 +285,7 @@ namespace GameServer
 				Beasts(model, beast, board);
 			Draw(model, board, stops);
 			BuffaloWilds(model, board);
-			summary = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
+			summary = Resolve(model, board, streak);
 			return stops;
 		}
 
@@ -326,13 +332,14 @@ namespace GameServer
 			bool beasts = beast != null && beast._swapPositions.Count > 0;
 			bool strip = stripPick != SymbolValue.None;
 			bool drawn = _fields.Count > 0;
-			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip || drawn ? 8 : 0)));
+			bool seed = _roundSeed >= 0;
+			bytes.Add((byte)((paid ? 1 : 0) | (picks || beasts || strip || drawn || seed ? 8 : 0)));
 			bytes.Add((byte)tag);
 			bytes.AddRange(BitConverter.GetBytes((int)Math.Round(summary._totalPayout / model._lastBetAmount * 100.0)));
 			bytes.AddRange(stops);
-			if (!picks && !beasts && !strip && !drawn)
+			if (!picks && !beasts && !strip && !drawn && !seed)
 				return;
-			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0) + _fields.Count));
+			bytes.Add((byte)((picks ? 1 : 0) + (beasts ? 1 : 0) + (strip ? 1 : 0) + _fields.Count + (seed ? 1 : 0)));
 			_fields.ForEach(bytes.AddRange);
 			if (picks)
 			{
@@ -345,6 +352,8 @@ namespace GameServer
 				bytes.AddRange(new byte[] { 7, 1, (byte)stripPick });
 			if (beasts)
 				bytes.AddRange(new byte[] { 8, 1, (byte)beast._replaceSymbol });
+			if (seed)
+				bytes.AddRange(new byte[] { 8, 1, (byte)_roundSeed });
 		}
 	}
 }
