@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the lights wheel selection's picks dealt with the first free spin of a trigger.
+// Stand-in for the game's server: the lights wheel selection's picks dealt with the record after a spin that wins free spins.
 using System.Collections.Generic;
 
 namespace GameServer
@@ -7,7 +7,7 @@ namespace GameServer
 	{
 		/// <summary>
 		/// On a theme whose free spins start with the lights wheel selection, the record just added
-		/// at start (the first free spin of the trigger resolved in summary) gets the selection's
+		/// at start (the one after the spin that won free spins, resolved in summary) gets the selection's
 		/// picks (field 2), drawn by the selection's weights with the game's own model, as the model
 		/// draws them without a server spin.
 		/// </summary>

@@ -39,17 +39,20 @@ namespace Game.Tests
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("kingarthur pick results(Clone)/Close Button"));
 				// the reels' transition to free spins waits for a touch of the screen, and a free spin that
-				// waits (the pick stopped the spins' auto-fire) for the player's tap; the free spins run on the picked reels
-				bool onPickedReels = false;
-				for (int step = 0; step < 120 && !(onPickedReels && machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning); step++)
+				// waits (the pick stopped the spins' auto-fire) for the player's tap
+				bool freeSpin = false;
+				for (int touches = 0; touches < 60 && !freeSpin; touches++)
 				{
 					GameStart.Touch(new Vector2(480, 270));
-					if (machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._doneFreeSpinning)
+					if (machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus)
 						GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button");
-					GameStart.Wait(1f);
-					onPickedReels |= machine._model._spinType == SlotMachineModel.SpinType.FreeSpin && machine._model._symbolCollectionManagerModel._useSpecialReels;
+					freeSpin = GameStart.RunUntil(() => machine._model._spinType == SlotMachineModel.SpinType.FreeSpin, 1f);
 				}
-				Assert.True(onPickedReels);
+				Assert.True(freeSpin);
+				Assert.True(machine._model._symbolCollectionManagerModel._useSpecialReels);
+				for (int spins = 0; spins < 30 && !(machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning); spins++)
+					if (GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._doneFreeSpinning, 20f))
+						GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button");
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning && !machine.IsCountingUp(), 60f));
 				GameStart.Wait(3f);
 				Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());

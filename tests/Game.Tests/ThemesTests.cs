@@ -20,7 +20,7 @@ namespace Game.Tests
 		[InlineData("Cymerio", "'_reelIndexes':[0,0,0,0,0,0]", "")]
 		[InlineData("Hospital", "'_reelIndexes':[0,0,0,0,0],'_changedSymbols':[{'_reel':0,'_position':0},{'_reel':0,'_position':1},{'_reel':0,'_position':2},{'_reel':1,'_position':0},{'_reel':1,'_position':1},{'_reel':3,'_position':4}],'_reelShiftNewReelSymbols':[0,1,2],'_allSymbolTypeReplace':3", "")]
 		[InlineData("Survivors", "'_reelIndexes':[1,1,9,5,9]", "")]
-		[InlineData("Shinobi", "'_reelIndexes':[0,0,0,0,0]", "")]
+		[InlineData("Shinobi", "'_reelIndexes':[3,5,8,2,0]", "")]
 		[InlineData("DragonsPearl", "'_reelIndexes':[0,0,0,0,0]", "")]
 		[InlineData("SMB1", "'_reelIndexes':[0,0,0,5,2]", "smb1 hero select(Clone)/Monkeys/Monkey 2")]
 		[InlineData("Buffalo", "'_reelIndexes':[0,0,0,0,0]", "")]
