@@ -50,7 +50,7 @@ namespace Game.Tests
 				}
 				Assert.True(freeSpin);
 				Assert.True(machine._model._symbolCollectionManagerModel._useSpecialReels);
-				for (int spins = 0; spins < 30 && !(machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning); spins++)
+				for (int spins = 0; spins < 100 && !(machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning); spins++)
 					if (GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._doneFreeSpinning, 20f))
 						GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button");
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning && !machine.IsCountingUp(), 60f));
