@@ -79,10 +79,9 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => MachineReady(id), 60f));
 				SlotMachine machine = SlotMachine.instance;
 				GameStart.Command("debug credit balance");
-				errors.Clear();
 
-				// a few ordinary dealt spins (no bonus game or free spins), the one that starts the mechanic, a few more
-				// (a block without one is played out from its last spin, and the next one dealt)
+				// a few ordinary dealt spins (no feature), the one that starts the mechanic, a few more
+				// (a block without one is played out from its last ordinary spin, and the next one dealt)
 				int trigger = 0;
 				while (!Starts(id, ServerSpinsManager.GetSpinAtIndex(trigger)))
 					if (ServerSpinsManager.GetSpinAtIndex(++trigger) == null)
@@ -94,6 +93,8 @@ namespace Game.Tests
 						Assert.True(GameStart.RunUntil(() => Ready(machine) && ServerSpinsManager.HasMoreSpins(), 600f));
 						trigger = 0;
 					}
+				// what counts is from the spins around the one that starts the mechanic
+				errors.Clear();
 				bool started = false;
 				for (int next = Math.Max(0, trigger - Around); next <= trigger + Around; next++)
 				{
@@ -106,7 +107,7 @@ namespace Game.Tests
 						next--;
 					else
 					{
-						while (next != trigger && ServerSpinsManager.GetSpinAtIndex(next) != null && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag >= ServerSpin.SpecialSpinTag.FreeSpins && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag != ServerSpin.SpecialSpinTag.Respins)
+						while (next != trigger && ServerSpinsManager.GetSpinAtIndex(next) != null && ServerSpinsManager.GetSpinAtIndex(next)._specialSpinTag != ServerSpin.SpecialSpinTag.None)
 							next++;
 						if (ServerSpinsManager.GetSpinAtIndex(next) == null)
 							break;
