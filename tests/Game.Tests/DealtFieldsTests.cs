@@ -37,15 +37,7 @@ namespace Game.Tests
 					if (type == LogType.Exception || message.Contains("ismatch"))
 						errors.Add(message);
 				};
-				Assert.True(BootPastGates());
-				FirstSession.ToLobby();
-				GameStart.Command("set level 4");
-				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
-				GameStart.Wait(1f);
-				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
-				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
-				Assert.True(GameStart.Tap("lobbycard-" + id + "(Clone)"));
-				Assert.True(GameStart.RunUntil(() => MachineReady(id), 60f));
+				EnterAtLevel4(id);
 				SlotMachine machine = SlotMachine.instance;
 				SlotMachineModel model = machine._model;
 				GameStart.Wait(2f);

@@ -15,15 +15,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(BootPastGates());
-				FirstSession.ToLobby();
-				GameStart.Command("set level 4");
-				Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
-				GameStart.Wait(1f);
-				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
-				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
-				Assert.True(GameStart.Tap("lobbycard-KingArthur(Clone)"));
-				Assert.True(GameStart.RunUntil(() => MachineReady("KingArthur"), 60f));
+				EnterAtLevel4("KingArthur");
 				SlotMachine machine = SlotMachine.instance;
 				int index = 0;
 				while (ServerSpinsManager.GetSpinAtIndex(index)._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins)

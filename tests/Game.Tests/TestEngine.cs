@@ -59,6 +59,23 @@ namespace Game.Tests
 				&& ServerSpinsManager.HasSpinsForTheme && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying;
 		}
 
+		/// <summary>
+		/// Boots to the lobby, goes up to level 4 (where the themes' tiles open), collects that level's
+		/// mystery gift and enters the theme from its tile, until its machine is ready.
+		/// </summary>
+		protected static void EnterAtLevel4(string themeId)
+		{
+			Assert.True(BootPastGates());
+			FirstSession.ToLobby();
+			GameStart.Command("set level 4");
+			Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
+			GameStart.Wait(1f);
+			Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
+			Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
+			Assert.True(GameStart.Tap("lobbycard-" + themeId + "(Clone)"));
+			Assert.True(GameStart.RunUntil(() => MachineReady(themeId), 60f));
+		}
+
 		public virtual void Dispose()
 		{
 			EngineLoop.Reset();

@@ -31,17 +31,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				string[] args = Environment.GetEnvironmentVariable(ThemeVariable).Split('|');
-				Assert.True(BootPastGates());
-				FirstSession.ToLobby();
-				GameStart.Command("set level 4");
-				GameStart.Wait(2f);
-				// the level-up opens the mystery gift of its level
-				Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
-				GameStart.Wait(1f);
-				Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
-				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
-				Assert.True(GameStart.Tap("lobbycard-" + args[0] + "(Clone)"));
-				Assert.True(GameStart.RunUntil(() => MachineReady(args[0]), 60f));
+				EnterAtLevel4(args[0]);
 				SlotMachine machine = SlotMachine.instance;
 				Assert.NotNull(machine._model.GetCustomMechanics<CustomMechanics>());
 				GameStart.Wait(2f);
