@@ -68,6 +68,7 @@ namespace Game.Tests
 			Assert.True(BootPastGates());
 			FirstSession.ToLobby();
 			GameStart.Command("set level 4");
+			GameStart.Wait(2f);
 			Assert.True(GameStart.RunUntil(() => GameObject.Find("mystery-gift-window(Clone)/Collect/Collect Button") != null, 10f));
 			GameStart.Wait(1f);
 			Assert.True(GameStart.Tap("mystery-gift-window(Clone)/Collect/Collect Button"));
