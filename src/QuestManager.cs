@@ -784,6 +784,7 @@ public class QuestManager : MonoBehaviour
         // Winnings go to the credits here; the bankroll path also adds them through CreditBalance.
         double currentSpinWinnings = _currentQuest.GetCoinWinnings();
         Brain.instance._credits.AddCredits(currentSpinWinnings, false, CreditBalanceModel.Giver.SlotMachineWin);
+        Brain.instance._gems.AddCredits(_currentQuest.GetGemWinnings(), false, CreditBalanceModel.Giver.SlotMachineWin);
 
         TrackingEvent e = new TrackingEvent(TrackingEventCategory.play, TrackingEventType.level_up);
         e.val = _currentQuest._level;
