@@ -43,11 +43,26 @@ namespace Game.Tests
 			return machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying && !UiManager.instance.IsShowingBackToLobbyLoading();
 		}
 
+		/// <summary>Taps the top bar's Options and Menu buttons: each opens its window, which its close button closes.</summary>
+		static void OptionsAndMenuOpen()
+		{
+			foreach (string[] button in new[] { new[] { "Options Button", "options(Clone)/Root/Close Button" }, new[] { "Menu Button", "global-sidebar(Clone)/Root/Close Button" } })
+			{
+				Assert.True(GameStart.Tap("Root/top-bar(Clone)/" + button[0]));
+				Assert.True(GameStart.RunUntil(() => Active(button[1]), 10f), button[0]);
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap(button[1]));
+				Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow(), 10f));
+			}
+		}
+
 		[Fact]
 		public void SpinsCompleteTwoQuestsWhoseRewardWindowPaysAndStartsTheNext()
 		{
 			Fresh.Run(() =>
 			{
+				System.Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", _dataPath + "-device");
+				System.Environment.SetEnvironmentVariable("GAME_TEST_DEVICE", _dataPath + "-device");
 				PastTutorials(false);
 				SlotMachine machine = SlotMachine.instance;
 				PersistedData pd = DataPersister.instance._data;
@@ -58,6 +73,7 @@ namespace Game.Tests
 					Quest quest = QuestManager.instance.GetCurrentQuest();
 					Assert.Equal(level, quest._level);
 					double expected = 0;
+					double gems = (double)pd.numGems;
 					while (!Active("quest-reward-screen(Clone)"))
 					{
 						Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
@@ -72,15 +88,38 @@ namespace Game.Tests
 					expected += machine._model._currentSpinResultSummary._totalPayout - (double)machine._model._lastBetAmount + quest.GetCoinWinnings();
 					Assert.True(GameStart.RunUntil(() => Active("quest-reward-screen(Clone)/Root/Tap To Continue"), 30f));
 					Assert.Equal(expected, (double)pd.numCoins);
+					Assert.Equal(gems + quest.GetGemWinnings(), (double)pd.numGems);
+					// levels come from quests alone: spins add no experience
 					Assert.Equal(level + 1, (int)pd.xpLevel);
-					Assert.True((double)pd.xpAmount > 0);
-					Assert.Equal("Level " + (level + 1), ExpManager.instance._levelText.text);
+					Assert.Equal(0, (double)pd.xpAmount);
 
 					Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
 					Assert.True(GameStart.RunUntil(() => Active("quest-overview-screen(Clone)/Root/Overlay Button"), 30f));
 					Assert.True(GameStart.Tap("quest-overview-screen(Clone)/Root/Overlay Button"));
 					Assert.True(GameStart.RunUntil(() => QuestManager.instance.GetCurrentQuest()._level == level + 1 && machine._state == SlotMachine.State.Idle, 30f));
+					Assert.Equal((level + 1).ToString(), QuestBar.instance._levelText.text);
 				}
+				Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine) && !WindowManager.instance.IsShowingWindow(), 30f));
+				OptionsAndMenuOpen();
+				Assert.True(GameStart.Tap("Root/top-bar(Clone)/Back Button"));
+				// the quests' VIP points show the lobby's VIP pop-up first
+				Assert.True(GameStart.RunUntil(() => Active("vip-pop-up(Clone)/Close Button"), 30f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("vip-pop-up(Clone)/Close Button"));
+				Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !UiManager.instance._inStateTransition && !WindowManager.instance.IsShowingWindow(), 30f));
+				OptionsAndMenuOpen();
+				Assert.Equal(3, (int)pd.xpLevel);
+			});
+			Fresh.Run(() =>
+			{
+				string device = System.Environment.GetEnvironmentVariable("GAME_TEST_DEVICE");
+				System.IO.Directory.Move(device, System.IO.Path.Combine(_dataPath, "device"));
+				System.Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", System.IO.Path.Combine(_dataPath, "device"));
+				Assert.True(BootPastGates());
+				PersistedData pd = DataPersister.instance._data;
+				Assert.Equal(3, (int)pd.xpLevel);
+				Assert.True((double)pd.numGems > 0);
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("Root/top-bar(Clone)/Gems/Text").GetComponent<TextBoxProxy>().text == ((double)pd.numGems).ToString("N0"), 10f));
 			});
 		}
 
