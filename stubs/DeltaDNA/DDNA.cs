@@ -8,7 +8,6 @@ namespace DeltaDNA
 	{
 		private static DDNA _instance;
 		private readonly List<GameEvent> _recordedEvents = new List<GameEvent>();
-		private bool _started;
 
 		public static DDNA Instance
 		{
@@ -26,14 +25,8 @@ namespace DeltaDNA
 			get { return _recordedEvents.AsReadOnly(); }
 		}
 
-		public bool HasStarted
-		{
-			get { return _started; }
-		}
-
 		public void StartSDK()
 		{
-			_started = true;
 			Debug.Log("DeltaDNA: SDK started");
 		}
 

@@ -72,31 +72,6 @@ namespace SimpleJSON
 			}
 		}
 
-		public int AsInt
-		{
-			get
-			{
-				double result;
-				return double.TryParse(Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result) ? (int)result : 0;
-			}
-		}
-
-		public bool AsBool
-		{
-			get
-			{
-				bool result;
-				if (bool.TryParse(Value, out result))
-					return result;
-				return !string.IsNullOrEmpty(Value);
-			}
-		}
-
-		public JSONArray AsArray
-		{
-			get { return this as JSONArray; }
-		}
-
 		public override string ToString()
 		{
 			return _token.ToString(Newtonsoft.Json.Formatting.None);

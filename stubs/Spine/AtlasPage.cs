@@ -4,8 +4,5 @@ namespace Spine
 	public class AtlasPage
 	{
 		public string name;
-		public TextureWrap uWrap;
-		public TextureWrap vWrap;
-		public object rendererObject;
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UTNotifications (UTNotifications.Manager): keeps scheduled and cancelled notifications in lists and hands due ones to the game on the frame loop's time; no push provider here.
+// Stand-in for UTNotifications (UTNotifications.Manager): keeps scheduled notifications in a list and hands due ones to the game on the frame loop's time; no push provider here.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,7 +20,6 @@ namespace UTNotifications
 		private static Manager _instance;
 
 		private readonly List<ScheduledNotification> _scheduled = new List<ScheduledNotification>();
-		private readonly List<ScheduledNotification> _cancelled = new List<ScheduledNotification>();
 		private bool _initialized;
 		private bool _willHandleReceivedNotifications;
 		private bool _pushNotificationsEnabled;
@@ -44,12 +43,6 @@ namespace UTNotifications
 		public IList<ScheduledNotification> ScheduledNotifications
 		{
 			get { return _scheduled.AsReadOnly(); }
-		}
-
-		/// <summary>Notifications cancelled before their time, in the order cancelled.</summary>
-		public IList<ScheduledNotification> CancelledNotifications
-		{
-			get { return _cancelled.AsReadOnly(); }
 		}
 
 		public int Badge
@@ -86,7 +79,6 @@ namespace UTNotifications
 
 		public void CancelAllNotifications()
 		{
-			_cancelled.AddRange(_scheduled);
 			_scheduled.Clear();
 		}
 

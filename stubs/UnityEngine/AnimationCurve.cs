@@ -91,19 +91,6 @@ namespace UnityEngine
             return m_Keys.IndexOf(key);
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            m_Keys.Add(key);
-            SortKeys();
-            return m_Keys.IndexOf(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            m_Keys.RemoveAt(index);
-        }
-
         private void SortKeys()
         {
             m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
@@ -171,16 +158,6 @@ namespace UnityEngine
         {
             float tangent = timeStart == timeEnd ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
         }
     }
 }

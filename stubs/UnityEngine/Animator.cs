@@ -16,28 +16,16 @@ namespace UnityEngine
 
         public int fullPathHash { get { return m_FullPath; } }
         public int shortNameHash { get { return m_Name; } }
-        public int nameHash { get { return m_FullPath; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
         public float length { get { return m_Length; } }
         public float speed { get { return m_Speed; } }
         public bool loop { get { return m_Loop; } }
-
-        public bool IsName(string name)
-        {
-            int hash = Animator.StringToHash(name);
-            return hash == m_FullPath || hash == m_Name;
-        }
-    }
-
-    public class RuntimeAnimatorController : Object
-    {
     }
 
     public class Animator : Behaviour
     {
         private const string BaseLayer = "Base Layer.";
 
-        [SerializeField] private RuntimeAnimatorController m_Controller;
         [SerializeField] private float m_Speed = 1f;
         private Dictionary<int, float> m_Floats = new Dictionary<int, float>();
         private Dictionary<int, int> m_Ints = new Dictionary<int, int>();
@@ -45,7 +33,6 @@ namespace UnityEngine
         private HashSet<int> m_Triggers = new HashSet<int>();
         private Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
 
-        public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
         public float speed { get { return m_Speed; } set { m_Speed = value; } }
 
         private static readonly uint[] s_CrcTable = BuildCrcTable();
@@ -156,15 +143,6 @@ namespace UnityEngine
                 info.m_NormalizedTime += deltaTime * m_Speed * info.m_Speed / (info.m_Length > 0f ? info.m_Length : 1f);
                 m_States[layer] = info;
             }
-        }
-
-        public void Rebind()
-        {
-            m_Floats.Clear();
-            m_Ints.Clear();
-            m_Bools.Clear();
-            m_Triggers.Clear();
-            m_States.Clear();
         }
     }
 }

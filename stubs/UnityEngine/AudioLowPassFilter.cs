@@ -4,9 +4,7 @@ namespace UnityEngine
     public sealed class AudioLowPassFilter : Behaviour
     {
         [SerializeField] private float m_CutoffFrequency = 5000f;
-        [SerializeField] private float m_LowpassResonanceQ = 1f;
 
         public float cutoffFrequency { get { return m_CutoffFrequency; } set { m_CutoffFrequency = Mathf.Clamp(value, 10f, 22000f); } }
-        public float lowpassResonanceQ { get { return m_LowpassResonanceQ; } set { m_LowpassResonanceQ = value; } }
     }
 }

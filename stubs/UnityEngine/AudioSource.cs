@@ -117,12 +117,5 @@ namespace UnityEngine
             m_Paused = true;
             m_PausedAt = Now;
         }
-
-        public void UnPause()
-        {
-            if (!m_Paused) return;
-            m_StartTime += Now - m_PausedAt;
-            m_Paused = false;
-        }
     }
 }

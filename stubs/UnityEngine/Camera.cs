@@ -20,22 +20,17 @@ namespace UnityEngine
         [SerializeField] private float m_NearClipPlane = 0.3f;
         [SerializeField] private float m_FarClipPlane = 1000f;
         [SerializeField] private float m_Depth;
-        [SerializeField] private int m_CullingMask = -1;
         [SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
-        [SerializeField] private Color m_BackgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         [SerializeField] private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
         [SerializeField] private OpaqueSortMode m_OpaqueSortMode = OpaqueSortMode.Default;
         [SerializeField] private float m_Aspect = -1f;
 
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-        public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
         public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
         public float depth { get { return m_Depth; } set { m_Depth = value; } }
-        public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
-        public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
         public OpaqueSortMode opaqueSortMode { get { return m_OpaqueSortMode; } set { m_OpaqueSortMode = value; } }
 
         // Normalized viewport rect on the screen.
@@ -89,12 +84,6 @@ namespace UnityEngine
             return new Vector3(local.x / (2f * halfWidth) + 0.5f, local.y / (2f * halfHeight) + 0.5f, local.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            Rect pr = pixelRect;
-            return new Vector3(pr.x + position.x * pr.width, pr.y + position.y * pr.height, position.z);
-        }
-
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
             Rect pr = pixelRect;
@@ -104,11 +93,6 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
             return ViewportToWorldPoint(ScreenToViewportPoint(position));
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            return ViewportToScreenPoint(WorldToViewportPoint(position));
         }
     }
 }

@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public void SetAlpha(float alpha) { m_Color.a = alpha; }
 
-        public float GetAlpha() { return m_Color.a; }
-
         // The renderer keeps its own copy of the mesh data, as Unity's does.
         public void SetMesh(Mesh mesh)
         {
@@ -37,8 +35,6 @@ namespace UnityEngine
             copy.bounds = mesh.bounds;
             m_Mesh = copy;
         }
-
-        public Mesh GetMesh() { return m_Mesh; }
 
         public void Clear()
         {

@@ -124,12 +124,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to every active script, as a device does when the app goes to the background and back.</summary>
-        public static void SendApplicationPause(bool paused)
-        {
-            CallOnAll("OnApplicationPause", paused);
-        }
-
         /// <summary>Adds a scene at the next build index; build creates its objects when the scene loads.</summary>
         public static void RegisterScene(string name, Action build)
         {

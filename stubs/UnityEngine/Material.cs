@@ -6,7 +6,6 @@ namespace UnityEngine
     public class Material : Object
     {
         [SerializeField] private Shader m_Shader;
-        [SerializeField] private int m_RenderQueue = -1;
         private Properties m_Properties;
         private int m_PropertiesOwner;
 
@@ -58,12 +57,9 @@ namespace UnityEngine
             name = source.name;
             CopyPropertiesFromMaterial(source);
             m_Shader = source.m_Shader;
-            m_RenderQueue = source.m_RenderQueue;
         }
 
         public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
-
-        public int renderQueue { get { return m_RenderQueue < 0 ? 2000 : m_RenderQueue; } set { m_RenderQueue = value; } }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
@@ -125,17 +121,7 @@ namespace UnityEngine
         public Texture GetTexture(int nameID) { return GetTexture(Shader.PropertyName(nameID)); }
 
         public void SetTextureOffset(string name, Vector2 value) { Props.textureOffsets[name] = value; }
-        public Vector2 GetTextureOffset(string name)
-        {
-            Vector2 value;
-            return Props.textureOffsets.TryGetValue(name, out value) ? value : Vector2.zero;
-        }
 
         public void SetTextureScale(string name, Vector2 value) { Props.textureScales[name] = value; }
-        public Vector2 GetTextureScale(string name)
-        {
-            Vector2 value;
-            return Props.textureScales.TryGetValue(name, out value) ? value : Vector2.one;
-        }
     }
 }

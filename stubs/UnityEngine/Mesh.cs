@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public Mesh() { }
 
-        public int vertexCount { get { return m_Vertices.Length; } }
-
         public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = Copy(value); } }
         public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = Copy(value); } }
         public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = Copy(value); } }

@@ -51,7 +51,6 @@ namespace UnityEngine
         public float duration { get { return m_Duration; } set { m_Duration = value; } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
         public float startDelay { get { return m_StartDelay; } set { m_StartDelay = value; } }
-        public float startLifetime { get { return m_StartLifetime; } set { m_StartLifetime = value; } }
         public Color startColor { get { return m_StartColor; } set { m_StartColor = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public bool enableEmission { get { return m_EmissionEnabled; } set { m_EmissionEnabled = value; } }
@@ -101,11 +100,7 @@ namespace UnityEngine
 
         public bool isPlaying { get { return Emitting && !m_Paused; } }
 
-        public bool isEmitting { get { return Emitting && !m_Paused && m_EmissionEnabled; } }
-
         public bool isPaused { get { return m_Paused; } }
-
-        public bool isStopped { get { return !m_Paused && !Emitting && particleCount == 0; } }
 
         public float time
         {

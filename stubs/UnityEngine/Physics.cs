@@ -108,10 +108,8 @@ namespace UnityEngine
         public Rigidbody() { Physics._bodies.Add(this); }
 
         public float drag { get { return m_Drag; } set { m_Drag = value; } }
-        public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
         public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
 
-        public float mass { get { return m_Mass; } set { m_Mass = Mathf.Max(1E-07f, value); } }
         public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public Vector3 angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
 

@@ -40,31 +40,8 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { lock (_lock) { Remove(key); Data.ints[key] = value; _dirty = true; } }
-        public static void SetFloat(string key, float value) { lock (_lock) { Remove(key); Data.floats[key] = value; _dirty = true; } }
-        public static void SetString(string key, string value) { lock (_lock) { Remove(key); Data.strings[key] = value ?? ""; _dirty = true; } }
 
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { lock (_lock) { int v; return Data.ints.TryGetValue(key, out v) ? v : defaultValue; } }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { lock (_lock) { float v; return Data.floats.TryGetValue(key, out v) ? v : defaultValue; } }
-        public static string GetString(string key) { return GetString(key, ""); }
-        public static string GetString(string key, string defaultValue) { lock (_lock) { string v; return Data.strings.TryGetValue(key, out v) ? v : defaultValue; } }
-
-        public static bool HasKey(string key)
-        {
-            lock (_lock) return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key) { lock (_lock) { Remove(key); _dirty = true; } }
-
-        public static void DeleteAll()
-        {
-            lock (_lock)
-            {
-                _store = new Store();
-                _dirty = true;
-            }
-        }
 
         public static void Save()
         {

@@ -18,11 +18,4 @@ namespace UnityEngine.Profiling
 
 namespace UnityEngine.Assertions
 {
-    public static class Assert
-    {
-        public static void IsTrue(bool condition, string message)
-        {
-            if (!condition) Debug.Emit(LogType.Assert, "Assertion failed. " + message, StackTraceUtility.ExtractStackTrace());
-        }
-    }
 }

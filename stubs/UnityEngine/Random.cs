@@ -74,32 +74,6 @@ namespace UnityEngine
             return min;
         }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * Mathf.PI * 2f;
-                float radius = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = value * 2f - 1f;
-                float angle = value * Mathf.PI * 2f;
-                float r = Mathf.Sqrt(Mathf.Max(0f, 1f - z * z));
-                return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); }
-        }
-
         public static Quaternion rotation
         {
             get

@@ -92,8 +92,6 @@ namespace UnityEngine
     {
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private bool m_FlipX;
-        [SerializeField] private bool m_FlipY;
         [SerializeField] private Vector2 m_Size = Vector2.one;
 
         public Sprite sprite
@@ -107,8 +105,6 @@ namespace UnityEngine
         }
 
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool flipX { get { return m_FlipX; } set { m_FlipX = value; } }
-        public bool flipY { get { return m_FlipY; } set { m_FlipY = value; } }
         public Vector2 size { get { return m_Size; } set { m_Size = value; } }
 
         public override Bounds bounds

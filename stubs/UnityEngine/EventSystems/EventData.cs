@@ -20,14 +20,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        public EventSystem currentInputModule { get { return m_EventSystem; } }
-
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -45,12 +37,7 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public int clickCount { get; set; }
-        public bool dragging { get; set; }
         public InputButton button { get; set; }
     }
 }

@@ -258,17 +258,5 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] private bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set
-            {
-                if (m_Maskable == value) return;
-                m_Maskable = value;
-                SetMaterialDirty();
-            }
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine.UI): Image, a UI graphic showing a sprite (kept with its fill, type and aspect settings).
+// Stand-in for Unity's engine (UnityEngine.UI): Image, a UI graphic showing a sprite (kept with its fill amount and type).
 namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic
@@ -26,7 +26,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_PreserveAspect;
         [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_FillClockwise = true;
         [SerializeField] private int m_FillOrigin;
 
         public Sprite sprite
@@ -52,10 +51,6 @@ namespace UnityEngine.UI
         }
 
         public Type type { get { return m_Type; } set { if (m_Type != value) { m_Type = value; SetVerticesDirty(); } } }
-        public bool preserveAspect { get { return m_PreserveAspect; } set { if (m_PreserveAspect != value) { m_PreserveAspect = value; SetVerticesDirty(); } } }
-        public FillMethod fillMethod { get { return m_FillMethod; } set { if (m_FillMethod != value) { m_FillMethod = value; SetVerticesDirty(); m_FillOrigin = 0; } } }
-        public bool fillClockwise { get { return m_FillClockwise; } set { if (m_FillClockwise != value) { m_FillClockwise = value; SetVerticesDirty(); } } }
-        public int fillOrigin { get { return m_FillOrigin; } set { if (m_FillOrigin != value) { m_FillOrigin = value; SetVerticesDirty(); } } }
 
         public float fillAmount
         {

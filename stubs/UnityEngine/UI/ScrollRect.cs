@@ -18,7 +18,6 @@ namespace UnityEngine.UI
         private Vector2 m_Velocity;
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
@@ -30,11 +29,6 @@ namespace UnityEngine.UI
                 RectTransform rt = transform as RectTransform;
                 return rt != null ? rt : GetComponent<RectTransform>();
             }
-        }
-
-        public void StopMovement()
-        {
-            m_Velocity = Vector2.zero;
         }
 
         // The view rect in its own space; the content rect placed by its local position and scale

@@ -26,21 +26,6 @@ namespace UnityEngine.UI
             set { Set(value); }
         }
 
-        public float normalizedValue
-        {
-            get
-            {
-                if (Mathf.Approximately(minValue, maxValue)) return 0f;
-                return Mathf.InverseLerp(minValue, maxValue, value);
-            }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
         private float ClampValue(float input)
         {
             float newValue = Mathf.Clamp(input, minValue, maxValue);

@@ -61,22 +61,5 @@ namespace UnityEngine.UI
         {
             return toggles.Find(x => x.isOn) != null;
         }
-
-        public IEnumerable<Toggle> ActiveToggles()
-        {
-            return toggles.FindAll(x => x.isOn);
-        }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle toggle in toggles.ToArray())
-            {
-                if (sendCallback) toggle.isOn = false;
-                else toggle.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = oldAllowSwitchOff;
-        }
     }
 }

@@ -60,8 +60,6 @@ namespace UnityEngine.UI
 
         public int currentVertCount { get { return m_Positions.Count; } }
 
-        public int currentIndexCount { get { return m_Indices.Count; } }
-
         public void PopulateUIVertex(ref UIVertex vertex, int i)
         {
             vertex.position = m_Positions[i];
@@ -72,18 +70,6 @@ namespace UnityEngine.UI
             vertex.uv3 = m_Uv3S[i];
             vertex.normal = m_Normals[i];
             vertex.tangent = m_Tangents[i];
-        }
-
-        public void SetUIVertex(UIVertex vertex, int i)
-        {
-            m_Positions[i] = vertex.position;
-            m_Colors[i] = vertex.color;
-            m_Uv0S[i] = vertex.uv0;
-            m_Uv1S[i] = vertex.uv1;
-            m_Uv2S[i] = vertex.uv2;
-            m_Uv3S[i] = vertex.uv3;
-            m_Normals[i] = vertex.normal;
-            m_Tangents[i] = vertex.tangent;
         }
 
         public void FillMesh(Mesh mesh)
@@ -140,27 +126,6 @@ namespace UnityEngine.UI
             m_Indices.Add(idx0);
             m_Indices.Add(idx1);
             m_Indices.Add(idx2);
-        }
-
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int startIndex = currentVertCount;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(startIndex, startIndex + 1, startIndex + 2);
-            AddTriangle(startIndex + 2, startIndex + 3, startIndex);
-        }
-
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            int startIndex = currentVertCount;
-            if (verts != null)
-            {
-                foreach (UIVertex v in verts) AddVert(v);
-            }
-            if (indices != null)
-            {
-                foreach (int index in indices) m_Indices.Add(startIndex + index);
-            }
         }
 
         // Every three vertices of the stream make one triangle.
