@@ -43,8 +43,9 @@ namespace Game.Tests
 				// more rolls take the player to the last space, whose dig bonus pays three mounds
 				save._numDiceRolls = 10;
 				const string bonus = "Board Root/DiceGameBonus-PiratesBooty(Clone)/";
-				while (GameObject.Find(bonus + "Mound 1") == null)
+				for (int rolls = 0; GameObject.Find(bonus + "Mound 1") == null; rolls++)
 				{
+					Assert.True(rolls < 20, "the player does not reach the dig bonus in 20 rolls");
 					Assert.True(GameStart.RunUntil(() => GameObject.Find(bonus + "Mound 1") != null || (GameObject.Find(board + "Player").transform.position == GameObject.Find(board + "Node " + (save._nodeIndex + 1)).transform.position && GameStart.Tap(board + "Roll Button")), 20f));
 					GameStart.Wait(3f);
 				}

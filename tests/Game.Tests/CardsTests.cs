@@ -195,8 +195,9 @@ namespace Game.Tests
 				int chests;
 				Assert.False(HeroCollectDataCollector.instance._pdObject.HasChestsAvailable(out chests, false, false));
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Max Bet"));
-				while (GameObject.Find("quest-reward-screen(Clone)") == null)
+				for (int spins = 0; GameObject.Find("quest-reward-screen(Clone)") == null; spins++)
 				{
+					Assert.True(spins < 50, "the quest is not done after 50 spins");
 					Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Idle && !WindowManager.instance.IsShowingWindow(), 60f));
 					SpinsTests.NextPlainSpin();
 					Assert.True(GameStart.Tap(Spin));

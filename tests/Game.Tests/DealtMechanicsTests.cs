@@ -74,10 +74,11 @@ namespace Game.Tests
 
 				// a few ordinary dealt spins (no feature), the one that starts the mechanic, a few more
 				// (a block without one is played out from its last ordinary spin, and the next one dealt)
-				int trigger = 0;
+				int trigger = 0, blocks = 0;
 				while (!Starts(id, ServerSpinsManager.GetSpinAtIndex(trigger)))
 					if (ServerSpinsManager.GetSpinAtIndex(++trigger) == null)
 					{
+						Assert.True(++blocks <= 20, "no block of dealt spins starts the mechanic");
 						while (ServerSpinsManager.GetSpinAtIndex(--trigger)._specialSpinTag != ServerSpin.SpecialSpinTag.None)
 							;
 						ServerSpinsManager.SetIndex(trigger);

@@ -30,6 +30,7 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				System.Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", System.Environment.GetEnvironmentVariable("GAME_TEST_DEVICE"));
+				System.Environment.SetEnvironmentVariable("GAME_TEST_DEVICE", null);
 				Assert.True(BootPastGates());
 				Assert.False(DataPersister.instance._data.music);
 				Assert.False(AudioPlayer.instance.GetGroupEnabled(AudioPlayer.SoundGroup.Important));

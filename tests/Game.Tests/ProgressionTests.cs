@@ -58,8 +58,9 @@ namespace Game.Tests
 					Quest quest = QuestManager.instance.GetCurrentQuest();
 					Assert.Equal(level, quest._level);
 					double expected = 0;
-					while (!Active("quest-reward-screen(Clone)"))
+					for (int spins = 0; !Active("quest-reward-screen(Clone)"); spins++)
 					{
+						Assert.True(spins < 50, "the quest is not done after 50 spins");
 						Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
 						double progress = quest._progress;
 						expected = (double)pd.numCoins;
@@ -228,8 +229,11 @@ namespace Game.Tests
 				PersistedData pd = DataPersister.instance._data;
 				Quest challenge = DailyChallengeManager._currentQuest;
 				Assert.Equal(Quest.Type.SpinX, challenge._type);
-				while (!Active("top-bar(Clone)/daily-challenge-popup(Clone)"))
+				for (int spins = 0; !Active("top-bar(Clone)/daily-challenge-popup(Clone)"); spins++)
+				{
+					Assert.True(spins < 50, "the daily challenge is not done after 50 spins");
 					SpinOnce(SlotMachine.instance);
+				}
 				Assert.Equal(challenge._quantity, pd._dailyChallengeProgress["SpinX"]);
 
 				Assert.True(GameStart.Tap("top-bar(Clone)/daily-challenge-popup(Clone)/Root/Open Button"));
