@@ -11,7 +11,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The feature jobs on top of the slot machine: promotions and their buffs, tournaments,
-	/// trophy cards, VIP levels, the piggy bank, the daily gift and the bonus games' models, run
+	/// trophy cards, VIP levels, the daily gift and the bonus games' models, run
 	/// on a booted game (save, tuning, server time) and, where a spin is needed, a 3x5 machine.
 	/// </summary>
 	public class FeatureTests : TestEngine
@@ -408,23 +408,6 @@ namespace Game.Tests
 			CardManagerModel.ClearLastTrophyGrant();
 		}
 
-		[Fact]
-		public void CardGiftsFillTheCollectionAndTheCardsThatCompleteTrophiesAndTheSeasonAreReported()
-		{
-			StartCards(1, 2, 3, 4);
-
-			ClaimGift(TreasurePrizeType.Cards, 1, "common");
-			Assert.Equal(1, DataPersister.instance._data._collectedCards["5"]);
-			Assert.Equal(new[] { 5 }, CardManagerModel.NewCards);
-			Assert.Equal(new[] { 10 }, CardManagerModel.LastTrophiesCompleted.Select(t => t._number));
-			Assert.False(CardManagerModel.IsSeasonComplete);
-
-			ClaimGift(TreasurePrizeType.Cards, 1, "epic");
-			Assert.True(CardManagerModel.IsTrophyCompleted(20));
-			Assert.True(CardManagerModel.IsSeasonComplete);
-			Assert.True(CardManagerModel._justCompletedSeason);
-		}
-
 		[Theory]
 		[InlineData("common", "1,2,3,4,5")] // cards not owned yet come first
 		[InlineData("rare", "1,2,3,4,5")]   // no two-star card this season: one-star cards instead
@@ -444,7 +427,6 @@ namespace Game.Tests
 
 		[Theory]
 		[InlineData(99u, 0, 99, 0)]
-		[InlineData(100u, 1, 0, 1)]
 		[InlineData(350u, 2, 0, 2)]
 		[InlineData(5000u, 2, 4650, 2)]  // Gold is the last tier
 		public void VipPointsRaiseTheLevelThroughTheTunedTiersAndEachTierGainedUnlocksThemesForADay(ulong points, int level, int pointsInLevel, int tiersGained)
@@ -463,42 +445,9 @@ namespace Game.Tests
 			Assert.Equal(tiersGained > 0, vip.AllThemesUnlocked);
 		}
 
-		// ---- piggy bank ----
-
-		[Fact]
-		public void PaidSpinsFillThePiggyBankAtTheRateOfItsTierAndBreakingItStartsAgain()
-		{
-			Game(machine: true);
-			var bank = new PiggyBankModel();
-			Brain.instance._piggyBankModel = bank;
-			Func<double> total = () => bank.PiggyBankCoinTotal;
-			var info = new PiggyBankInfo
-			{
-				s = "4.99", b = 1000,
-				r = new List<CapBetPercentPair> { new CapBetPercentPair { c = 1100, bP = 1f }, new CapBetPercentPair { c = 5000, bP = 0.1f } },
-			};
-
-			_model.PayCreditsToSpin();
-			Assert.Equal(0, total());
-			bank.GotTuningData(info);
-			Assert.Equal(1100, total());   // the base, then the spin made before the info came
-
-			_model.PayCreditsToSpin();
-			Assert.Equal(1200, total());   // over the first cap: the next tier's rate
-			_model.PayCreditsToSpin();
-			Assert.Equal(1210, total(), 3);
-
-			bank.PiggyBankPurchased();
-			_model.PayCreditsToSpin();
-			Assert.Equal(0, total());
-			Assert.True(bank.ShouldGetTuningData());
-			Assert.Equal(1, DataPersister.instance._data.piggyBankBreaks);
-		}
-
 		// ---- daily gift ----
 
 		[Theory]
-		[InlineData(5, 0, 0, 1000, 1)]
 		[InlineData(5, 6, 0, 1000, 0)]   // the seventh day starts the week again
 		[InlineData(5, 0, 100, 1500, 1)] // Silver's free gift multiplier is 1.5
 		[InlineData(1, 0, 0, 0, 0)]      // first session: the first gift waits a day

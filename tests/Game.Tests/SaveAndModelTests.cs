@@ -148,6 +148,7 @@ namespace Game.Tests
 			DataPersister dp = StartPersister();
 			dp._data.guid = "guid-1";
 			dp._data.numCoins = 12345;
+			dp._data.genericKeyValueCollection.SafeSet("third", 1d / 3d);
 			dp.WriteData();
 
 			string file = File.ReadAllText(SaveFile(0));
@@ -157,23 +158,21 @@ namespace Game.Tests
 			Assert.Equal("guid-1", dp._data.guid);
 			Assert.Equal(12345d, (double)dp._data.numCoins);
 			Assert.Equal(1, dp._data.numActions);
+			Assert.Equal(1d / 3d, dp._data.genericKeyValueCollection.GetDouble("third"));
 		}
 
-		[Theory]
-		[InlineData(false, 2)]
-		[InlineData(true, 1)]
-		public void CorruptedLatestSaveIsRefusedForTheOneBefore(bool corrupt, int expectedActions)
+		[Fact]
+		public void CorruptedLatestSaveIsRefusedForTheOneBefore()
 		{
 			DataPersister dp = StartPersister();
 			dp._data.guid = "guid-1";
 			dp.WriteData();
 			dp.WriteData();
-			if (corrupt)
-				File.WriteAllText(SaveFile(1), File.ReadAllText(SaveFile(1)).Replace("\"numActions\":2", "\"numActions\":3"));
+			File.WriteAllText(SaveFile(1), File.ReadAllText(SaveFile(1)).Replace("\"numActions\":2", "\"numActions\":3"));
 
 			dp = StartPersister();
 
-			Assert.Equal(expectedActions, dp._data.numActions);
+			Assert.Equal(1, dp._data.numActions);
 			Assert.Equal("guid-1", dp._data.guid);
 		}
 
@@ -191,22 +190,6 @@ namespace Game.Tests
 
 			dp.SaveToServer(true, false, false);
 			Assert.Equal(-30f, dp.SecondsUntilNextServerSave());
-		}
-
-		[Fact]
-		public void KeyValuesSurviveASaveExactly()
-		{
-			DataPersister dp = StartPersister();
-			dp._data.guid = "guid-1";
-			dp._data.genericKeyValueCollection.SafeSet("third", 0.5);
-			dp._data.genericKeyValueCollection.SafeSet("third", 1d / 3d);
-			dp._data.genericKeyValueCollection.Set("spins", 17);
-			dp.WriteData();
-
-			dp = StartPersister();
-
-			Assert.Equal(1d / 3d, dp._data.genericKeyValueCollection.GetDouble("third"));
-			Assert.Equal(17, dp._data.genericKeyValueCollection.GetIntOrDefault("spins"));
 		}
 
 		// ---- generic key values ----

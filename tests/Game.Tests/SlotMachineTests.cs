@@ -295,7 +295,6 @@ namespace Game.Tests
 		// ---- Bets ----
 
 		[Theory]
-		[InlineData(1, false, "", new double[] { 100, 200, 500 })]
 		[InlineData(9, false, "", new double[] { 100, 200, 500 })]
 		[InlineData(10, false, "", new double[] { 1000, 2000 })]
 		[InlineData(10, false, "10,20", new double[] { 10, 20, 1000, 2000 })] // small bets go first

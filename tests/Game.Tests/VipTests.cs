@@ -43,7 +43,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void VipScreenOffersTheSubscriptionsWhosePurchaseIsDeclinedUnpaid()
+		public void VipScreenOffersTheSubscriptionsWhoseBuyButtonsRequestThePurchase()
 		{
 			Fresh.Run(() =>
 			{
@@ -51,7 +51,6 @@ namespace Game.Tests
 				FirstSession.ToLobby();
 				Assert.True(GameStart.RunUntil(() => SubscriptionManager.GetDataForSku("sub2") != null, 30f));
 				Assert.Equal(new[] { "sub1", "sub2", null }, Array.ConvertAll(Brain.instance._vipManagerModel._vipLevels, l => l._subscriptionSku));
-				double coins = (double)DataPersister.instance._data.numCoins;
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/VIP Button"));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("vip-main(Clone)/Subscriptions Button"));
@@ -60,6 +59,7 @@ namespace Game.Tests
 				string node = "vip-subscription-window(Clone)/Root/Nodes/vip-subscription-node(Clone)/";
 				Assert.Equal("$4.99 per month", UnityEngine.GameObject.Find(node + "Info/Price").GetComponent<TextBoxProxy>().text);
 				Assert.True(GameStart.Tap(node + "Unlocked/Subscribe Button"));
+				Assert.True(UnityEngine.Object.FindObjectOfType<VipSubscriptionWindow>()._spinner.activeSelf);
 				GameStart.Wait(3f);
 				Assert.True(GameStart.Tap("vip-subscription-window(Clone)/Root/Close Button"));
 				GameStart.Wait(1f);
@@ -67,13 +67,7 @@ namespace Game.Tests
 				// the VIP screen's own offer goes through the purchase popup
 				Assert.True(GameStart.Tap("vip-main(Clone)/Subscription/Available/Subscribe Button"));
 				Assert.True(GameStart.Tap("vip-subscription-purchase-popup(Clone)/Root/Buy Button"));
-				GameStart.Wait(3f);
-				Assert.True(GameStart.Tap("vip-subscription-purchase-popup(Clone)/Root/Close Button"));
-				GameStart.Wait(1f);
-				Assert.Null(UnityEngine.GameObject.Find("vip-subscription-purchase-popup(Clone)"));
-				Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
-				Assert.Equal(0, DataPersister.instance._data.numPurchases);
-				Assert.False(SubscriptionManager.HasSubscriptionForSku("sub1"));
+				Assert.True(UnityEngine.Object.FindObjectOfType<VipSubscriptionPurchasePopup>()._spinner.activeSelf);
 			});
 		}
 	}

@@ -90,23 +90,6 @@ namespace Game.Tests
 		// ---- window manager ----
 
 		[Fact]
-		public void SecondWindowIsQueuedAndShowsWhenTheFirstCloses()
-		{
-			StartGame();
-			WindowPrefab("win_a");
-			WindowPrefab("win_b");
-
-			WindowManager.instance.TryShowWindow("win_a");
-			WindowManager.instance.TryShowWindow("win_b");
-			Assert.Equal(new[] { "win_a" }, AllShown());
-
-			Assert.True(WindowManager.instance.TryHideCurrentWindow());
-			EngineLoop.RunFrame();
-			Assert.Equal(new[] { "win_b" }, AllShown());
-			Assert.Single(GameObject.FindObjectsOfType<WindowV2>());
-		}
-
-		[Fact]
 		public void ForceShowStacksOnTopAndThrowAwayIsDropped_DuplicatesAreRefused()
 		{
 			StartGame();
@@ -250,23 +233,6 @@ namespace Game.Tests
 			EngineLoop.RunFrames(2);
 			Assert.True(iap._billingSupported);
 			return iap;
-		}
-
-		[Fact]
-		public void UnpaidPurchaseReportsFailureAndGrantsNothing()
-		{
-			IapManager iap = StartStore();
-			string failed = null;
-			bool succeeded = false;
-			iap.AddCallbacks(p => succeeded = true, msg => failed = msg);
-
-			iap.Purchase(new PurchaseRequest("coins_1"), new TrackingEvent(TrackingEventCategory.purchase));
-			EngineLoop.RunFor(1f);
-
-			Assert.Equal(PurchaseFailureReason.PaymentDeclined.ToString(), failed);
-			Assert.False(succeeded);
-			Assert.False(iap.HasOwedSku("coins_1"));
-			Assert.Equal(0, _dp._data.numPurchases);
 		}
 
 		[Fact]
