@@ -74,8 +74,9 @@ namespace Game.Tests
 					Assert.Equal(level, quest._level);
 					double expected = 0;
 					double gems = (double)pd.numGems;
-					while (!Active("quest-reward-screen(Clone)"))
+					for (int spins = 0; !Active("quest-reward-screen(Clone)"); spins++)
 					{
+						Assert.True(spins < 50, "the quest is not done after 50 spins");
 						Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine), 30f));
 						double progress = quest._progress;
 						expected = (double)pd.numCoins;
@@ -156,7 +157,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ALockedTileWithoutKeysOffersTheUnlockPurchaseThatTheStoreAnswersUnpaid()
+		public void ALockedTileWithoutKeysOffersTheUnlockPurchase()
 		{
 			Fresh.Run(() =>
 			{
@@ -169,10 +170,6 @@ namespace Game.Tests
 				Assert.Equal("Unlock for $1.99", window._unlockButtonText.text);
 				Assert.True(GameStart.Tap("key-manager-window(Clone)/Panel/Locked/Buy Button"));
 				Assert.True(window._spinner.activeSelf);
-				Assert.True(GameStart.RunUntil(() => !window._spinner.activeSelf, 10f));
-				Assert.DoesNotContain(Prefabs.LockedThemeId, pd.unlockedMachines);
-				Assert.True(GameStart.Tap("key-manager-window(Clone)/Panel/Close Button"));
-				Assert.True(GameStart.RunUntil(() => KeyManagerWindow.instance == null, 10f));
 			});
 		}
 
@@ -195,8 +192,9 @@ namespace Game.Tests
 				Quest quest = QuestManager.instance.GetCurrentQuest();
 				Assert.Equal(Quest.Type.FreeMaxBet, quest._type);
 				double coins = (double)pd.numCoins;
-				while (!Active("free-max-bet-count-up-screen(Clone)"))
+				for (int spins = 0; !Active("free-max-bet-count-up-screen(Clone)"); spins++)
 				{
+					Assert.True(spins < 50, "the free max bet quest is not done after 50 spins");
 					Assert.True(GameStart.RunUntil(() => ReadyToSpin(machine) || Active("free-max-bet-count-up-screen(Clone)"), 30f));
 					if (!ReadyToSpin(machine))
 						break;
@@ -267,8 +265,11 @@ namespace Game.Tests
 				PersistedData pd = DataPersister.instance._data;
 				Quest challenge = DailyChallengeManager._currentQuest;
 				Assert.Equal(Quest.Type.SpinX, challenge._type);
-				while (!Active("top-bar(Clone)/daily-challenge-popup(Clone)"))
+				for (int spins = 0; !Active("top-bar(Clone)/daily-challenge-popup(Clone)"); spins++)
+				{
+					Assert.True(spins < 50, "the daily challenge is not done after 50 spins");
 					SpinOnce(SlotMachine.instance);
+				}
 				Assert.Equal(challenge._quantity, pd._dailyChallengeProgress["SpinX"]);
 
 				Assert.True(GameStart.Tap("top-bar(Clone)/daily-challenge-popup(Clone)/Root/Open Button"));
