@@ -280,6 +280,7 @@ public class GameLoadingManager : MonoBehaviour {
         }
         Brain._gotSaveTime = Time.time;
         FC.Debug.Log("GameLoadingManager: got save & tuning data. time=" + Time.time.ToString("N2"));
+        SocialNetworkFacebook.FacebookInit();
 
         // A new player's first start: the consent and age gates, and the loading waits for them
         if (!DataPersister.instance._log.seenAgeGateScreen)
