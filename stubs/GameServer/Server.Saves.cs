@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the saves it keeps, in a folder that outlives a run when a setting names one, and the promo clock's hour offset.
+// Stand-in for the game's server: the saves it keeps, in a folder that outlives a run when a setting names one, and the server clock's hour offset.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
@@ -60,7 +60,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The promo clock's offset in hours: "hours" adds to it, "reset" clears it; the answer is
+		/// The server clock's offset in hours (its time and gifts): "hours" adds to it, "reset" clears it; the answer is
 		/// the running total.
 		/// </summary>
 		private string HourOffset(NameValueCollection query)

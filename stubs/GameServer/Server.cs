@@ -223,7 +223,7 @@ namespace GameServer
 			switch (path)
 			{
 				case "/time":
-					return ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString(CultureInfo.InvariantCulture);
+					return ((long)(DateTime.UtcNow.AddHours(_hourOffset) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString(CultureInfo.InvariantCulture);
 				case "/saves/put2":
 					return Save(body);
 				case "/saves/addsnid":

@@ -6,7 +6,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Options, a dialog, local notifications, tracking, the review, the first start's gates and
-	/// the e-mail sign-up, through the start.
+	/// the e-mail sign-up with its Facebook button, the server clock, through the start.
 	/// </summary>
 	public class DialogsTests : TestEngine
 	{
@@ -162,15 +162,7 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				Assert.True(BootPastGates());
-				FirstSession.ToLobby();
-				GameStart.Wait(2f);
-				Assert.True(GameStart.Tap("top-bar(Clone)/Menu Button"));
-				Assert.True(GameStart.RunUntil(() => Sidebar.instance != null && Sidebar.instance._isShown, 5f));
-				Assert.True(GameStart.Tap("global-sidebar(Clone)/Root/Email Button"));
-				Assert.True(GameStart.Tap("global-sidebar(Clone)/Root/Close Button"));
-				Assert.True(GameStart.RunUntil(() => WindowManager.instance.GetCurrentWindow() is EmailSignupScreen && WindowManager.instance.GetCurrentWindow()._isShown, 5f));
-				const string screen = "email-signup-screen(Clone)/Root/";
+				OpenEmailSignup();
 				double coins = (double)DataPersister.instance._data.numCoins;
 				Assert.True(GameStart.Type(screen + "Email Input", "player@example"));
 				Assert.True(GameStart.Tap(screen + "Agree Toggle"));
@@ -181,6 +173,53 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap(screen + "Subscribe Button"));
 				Assert.True(UserTrackingData._instance.subscribedToEmail);
 				Assert.True((double)DataPersister.instance._data.numCoins > coins);
+			});
+		}
+
+		const string screen = "email-signup-screen(Clone)/Root/";
+
+		static void OpenEmailSignup()
+		{
+			Assert.True(BootPastGates());
+			FirstSession.ToLobby();
+			GameStart.Wait(2f);
+			Assert.True(GameStart.Tap("top-bar(Clone)/Menu Button"));
+			Assert.True(GameStart.RunUntil(() => Sidebar.instance != null && Sidebar.instance._isShown, 5f));
+			Assert.True(GameStart.Tap("global-sidebar(Clone)/Root/Email Button"));
+			Assert.True(GameStart.Tap("global-sidebar(Clone)/Root/Close Button"));
+			Assert.True(GameStart.RunUntil(() => WindowManager.instance.GetCurrentWindow() is EmailSignupScreen && WindowManager.instance.GetCurrentWindow()._isShown, 5f));
+		}
+
+		[Fact]
+		public void TheEmailScreensFacebookButtonReachesTheSignInWhichAnswersCancelled()
+		{
+			Fresh.Run(() =>
+			{
+				OpenEmailSignup();
+				string failed = null;
+				bool blocked = false;
+				Application.logMessageReceived += (text, stack, type) => { if (text.StartsWith("Facebook: OnLoginFailed")) failed = text; };
+				WindowManager.instance.AddWindowBlockChangedCallback(b => blocked = b);
+				Assert.True(GameStart.Tap(screen + "Facebook Button"));
+				Assert.True(blocked);
+				Assert.True(GameStart.RunUntil(() => failed != null && !blocked, 5f));
+				Assert.False(SocialNetworkFacebook._loggedIn);
+			});
+		}
+
+		[Fact]
+		public void ChangeServerTimeMovesTheGameClockAndThePromosTimesUntilResetTimes()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				System.Func<double> serverHours = () => (ServerTimeManager.instance.GetServerTimeUtcNow() - System.DateTime.UtcNow).TotalHours;
+				System.Func<double> saleHoursLeft = () => (System.Array.Find(PromoManager.GetAllPromos(), p => p._id == "sale")._endDateUTC - ServerTimeManager.instance.GetServerTimeUtcNow()).TotalHours;
+				Assert.True(GameStart.RunUntil(() => PromoManager.GetAllPromos() != null, 30f));
+				GameStart.Command("change server time 2");
+				Assert.True(GameStart.RunUntil(() => System.Math.Abs(serverHours() - 2) < 0.01 && System.Math.Abs(saleHoursLeft() - 44) < 0.01, 30f));
+				GameStart.Command("reset times");
+				Assert.True(GameStart.RunUntil(() => System.Math.Abs(serverHours()) < 0.01 && System.Math.Abs(saleHoursLeft() - 46) < 0.01, 30f));
 			});
 		}
 	}
