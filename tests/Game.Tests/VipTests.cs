@@ -21,6 +21,7 @@ namespace Game.Tests
 				GameStart.Wait(1f);
 				Assert.Equal("Bronze", UnityEngine.GameObject.Find("vip-main(Clone)/Level").GetComponent<TextBoxProxy>().text);
 				Assert.Equal("0/100", UnityEngine.GameObject.Find("vip-main(Clone)/Points").GetComponent<TextBoxProxy>().text);
+				Assert.Equal("+0% Coin Bonus", UnityEngine.GameObject.Find("vip-main(Clone)/Coin Bonus").GetComponent<TextBoxProxy>().text);
 				Assert.True(GameStart.Tap("vip-main(Clone)/Close Button"));
 
 				// the points a quest level-up awards
