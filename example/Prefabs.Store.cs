@@ -29,6 +29,7 @@ namespace Example
 			CoinStore(footprint.coinStore);
 			RewardDialog(footprint.coinStorePostPurchase);
 			StoreUpgrade(footprint.storeUpgradeScreen);
+			Promo("promo-coin-store", false, 6);
 			Promo("promo-sale", false);
 			Promo("promo-vip", true);
 			PiggyBankWindow("PiggyBankWindow - mobius");
@@ -105,9 +106,9 @@ namespace Example
 
 		/// <summary>
 		/// A promo window (PromoV2) as a promo package holds it, named after the promo's package:
-		/// the offer of its first combo (coins, VIP points, price) with a buy button.
+		/// the offer of each of its first combos (coins, VIP points, price) with a buy button.
 		/// </summary>
-		static void Promo(string name, bool vipFlow)
+		static void Promo(string name, bool vipFlow, int offers = 1)
 		{
 			GameObject go = Prefab(name, true);
 			GameObject root = Build.Child(go, "Root");
@@ -118,17 +119,21 @@ namespace Example
 			promo._vipFlow = vipFlow;
 			promo._eventDuration = Build.Text(root, "Event Duration");
 			CloseButton(root, promo);
-			GameObject offer = Build.Child(root, "Offer");
-			DynamicPromoText text = offer.AddComponent<DynamicPromoText>();
-			text._coinAmount = PromoText(offer, "Coins");
-			text._vipAmount = PromoText(offer, "VIP Points");
-			text._bonusPercent = PromoText(offer, "Bonus");
-			text._strikeThrough = PromoText(offer, "Was");
-			text._price = PromoText(offer, "Price");
-			GameObject buy = Build.Child(offer, "Buy Button");
-			buy.AddComponent<Image>();
-			PersistentCall.Add(buy.AddComponent<WindowButton>(), text, "DoPurchase");
-			text._spinnerRoot = buy.transform;
+			for (int i = 0; i < offers; i++)
+			{
+				GameObject offer = Build.Child(root, offers == 1 ? "Offer" : "Offer " + (i + 1));
+				DynamicPromoText text = offer.AddComponent<DynamicPromoText>();
+				text._comboId = i;
+				text._coinAmount = PromoText(offer, "Coins");
+				text._vipAmount = PromoText(offer, "VIP Points");
+				text._bonusPercent = PromoText(offer, "Bonus");
+				text._strikeThrough = PromoText(offer, "Was");
+				text._price = PromoText(offer, "Price");
+				GameObject buy = Build.Child(offer, "Buy Button");
+				buy.AddComponent<Image>();
+				PersistentCall.Add(buy.AddComponent<WindowButton>(), text, "DoPurchase");
+				text._spinnerRoot = buy.transform;
+			}
 		}
 
 		static CustomFont PromoText(GameObject parent, string name)

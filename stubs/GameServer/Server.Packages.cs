@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the theme and promo packages it hosts, shipped under Assets/Server (packages/..., promos-2/...).
+// Stand-in for the game's server: the theme and promo packages and the pictures it hosts, shipped under Assets/Server (packages/..., promos-2/..., images/...).
 using System.IO;
 
 namespace GameServer
@@ -10,6 +10,13 @@ namespace GameServer
 		{
 			string file = Path.Combine(Path.GetDirectoryName(_dataFolder), "Server", path.TrimStart('/'));
 			return File.Exists(file) ? File.ReadAllText(file) : null;
+		}
+
+		/// <summary>A picture the server hosts (images/..., blank art), or null.</summary>
+		private byte[] Image(string path)
+		{
+			string file = Path.Combine(Path.GetDirectoryName(_dataFolder), "Server", path.TrimStart('/'));
+			return File.Exists(file) ? File.ReadAllBytes(file) : null;
 		}
 	}
 }

@@ -171,6 +171,12 @@ namespace GameServer
 			NameValueCollection query = request.QueryString;
 			NameValueCollection form = IsForm(request) ? HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body)) : new NameValueCollection();
 
+			byte[] image = path.StartsWith("/images/") ? Image(path) : null;
+			if (image != null)
+			{
+				Reply(context, 200, image);
+				return;
+			}
 			string answer;
 			lock (_lock)
 			{
@@ -203,7 +209,11 @@ namespace GameServer
 
 		private static void Reply(HttpListenerContext context, int status, string text)
 		{
-			byte[] bytes = Encoding.UTF8.GetBytes(text ?? "");
+			Reply(context, status, Encoding.UTF8.GetBytes(text ?? ""));
+		}
+
+		private static void Reply(HttpListenerContext context, int status, byte[] bytes)
+		{
 			context.Response.StatusCode = status;
 			context.Response.ContentType = "text/plain; charset=utf-8";
 			context.Response.ContentLength64 = bytes.Length;

@@ -13,22 +13,27 @@ namespace Game.Tests
 			Fresh.Run(() =>
 			{
 				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
 				Assert.True(GameStart.RunUntil(() => PromoManager.GetCoinStorePromo() != null, 30f));
 				Assert.Equal("$0.99", IapManager.instance.GetPriceForSku("coins1"));
 				double coins = (double)DataPersister.instance._data.numCoins;
 				foreach (string button in new[] { "bottom-bar(Clone)/Buy Button", "top-bar(Clone)/Buy Button" })
 				{
 					Assert.True(GameStart.Tap(button));
-					Assert.True(GameStart.RunUntil(() => IAPScreenV2.instance != null && IAPScreenV2.instance._isShown, 10f));
-					Assert.Equal(6, IAPScreenV2.instance._coinPackagesRoot.childCount);
+					Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<PromoV2>() != null && Object.FindObjectOfType<PromoV2>()._isShown, 10f));
+					PromoV2 store = Object.FindObjectOfType<PromoV2>();
+					Assert.Equal("coin-store", store._info._id);
+					// a Bronze player's packages carry the promo's coins
+					Assert.Equal("10,000", GameObject.Find("promo-coin-store(Clone)/Root/Offer 1/Coins").GetComponent<CustomFont>()._text);
+					Assert.Equal("60,000", GameObject.Find("promo-coin-store(Clone)/Root/Offer 2/Coins").GetComponent<CustomFont>()._text);
 					for (int i = 0; i < 2; i++)
 					{
-						Assert.True(GameStart.Tap("coin-store(Clone)/Root/Coins/coin-store-package(Clone)/Buy Button"));
-						Assert.True(IAPScreenV2.instance.IsBlocked());
-						Assert.True(GameStart.RunUntil(() => !IAPScreenV2.instance.IsBlocked(), 10f));
+						Assert.True(GameStart.Tap("promo-coin-store(Clone)/Root/Offer 1/Buy Button"));
+						Assert.True(store.IsBlocked());
+						Assert.True(GameStart.RunUntil(() => !store.IsBlocked(), 10f));
 					}
-					Assert.True(GameStart.Tap("coin-store(Clone)/Root/Close Button"));
-					Assert.True(GameStart.RunUntil(() => IAPScreenV2.instance == null, 10f));
+					Assert.True(GameStart.Tap("promo-coin-store(Clone)/Root/Close Button"));
+					Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<PromoV2>() == null, 10f));
 				}
 				Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
 				Assert.Equal(0, DataPersister.instance._data.numPurchases);
