@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -11,8 +12,6 @@ public class TournamentGameUiFCE : MonoBehaviour
 	public GameObject _progressivePanel;
 	public Transform _tournamentParent;
 	public TournamentSlotUi[] _slots;
-
-	private double _playerScore;
 
 	void Awake()
 	{
@@ -28,7 +27,8 @@ public class TournamentGameUiFCE : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fills the rows from the top of the leaderboard; rows without a rank stay on "Loading".
+	/// Fills the rows from the top of the leaderboard; rows without a rank stay on "Loading". The
+	/// player's row keeps the player and moves to the player's rank, as its score is the player's own.
 	/// </summary>
 	public void SetRanks(LeaderboardRank[] ranks)
 	{
@@ -36,26 +36,32 @@ public class TournamentGameUiFCE : MonoBehaviour
 		{
 			return;
 		}
-		for (int i = 0; i < _slots.Length && i < ranks.Length; i++)
+		List<TournamentSlotUi> rows = new List<TournamentSlotUi>(_slots);
+		int playerRow = rows.FindIndex(s => s != null && s.Data() != null && s.IsCurrentPlayer());
+		int playerRank = System.Array.FindIndex(ranks, r => r.IsCurrentPlayer());
+		if (playerRow >= 0 && playerRank >= 0 && playerRank < rows.Count)
 		{
-			if (_slots[i] == null)
+			TournamentSlotUi row = rows[playerRow];
+			rows.RemoveAt(playerRow);
+			rows.Insert(playerRank, row);
+		}
+		for (int i = 0; i < rows.Count && i < ranks.Length; i++)
+		{
+			if (rows[i] == null)
 			{
 				continue;
 			}
-			_slots[i].SetData(ranks[i], i);
-			if (ranks[i].IsCurrentPlayer())
-			{
-				_playerScore = ranks[i].s;
-			}
+			rows[i].transform.SetSiblingIndex(i);
+			rows[i].SetData(ranks[i], i);
 		}
 	}
 
 	/// <summary>
-	/// Adds points to the player's own row straight away, before the server's next answer.
+	/// Shows the player's score (the one posted to the server) on the player's own row once the
+	/// points are in, before the server's next answer.
 	/// </summary>
 	public void AddPlayerPoints(double points)
 	{
-		_playerScore += points;
 		if (_slots == null)
 		{
 			return;
@@ -64,7 +70,7 @@ public class TournamentGameUiFCE : MonoBehaviour
 		{
 			if (_slots[i] != null && _slots[i].Data() != null && _slots[i].IsCurrentPlayer())
 			{
-				_slots[i].SetScore(_playerScore);
+				_slots[i].SetScore(TournamentDataManager.instance._model._lastUpdateScore);
 				return;
 			}
 		}

@@ -43,13 +43,19 @@ namespace Game.Tests
 				Assert.Equal("showdown-timed", TournamentDataManager._data.key);
 				TapWhenUp("identity-screen(Clone)/Root/Guest Button");
 
-				Spins(4);
+				// at max bet the player's wins soon pass a rival: the rows change ranks
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Max Bet"));
 				TournamentDataManager manager = TournamentDataManager.instance;
+				System.Func<bool> passedARival = () => manager._model._leaderboardRanks != null && manager._model._leaderboardRanks.Any(r => r.IsCurrentPlayer() && r.r < 4);
+				for (int i = 0; i < 4 || i < 20 && !passedARival(); i++)
+					Spins(1);
 				GameStart.Wait(12f);
+				Assert.True(passedARival());
 				LeaderboardRank mine = manager._model._leaderboardRanks.Single(r => r.IsCurrentPlayer());
 				Assert.Equal(manager._model._lastSentScore, mine.s);
 				Assert.Equal(manager._model._leaderboardRanks.OrderByDescending(r => r.s).Select(r => r.r), manager._model._leaderboardRanks.Select(r => r.r));
 				Assert.Contains(TournamentGameUiFCE.instance._slots, s => s.Data() == mine && s._rankText.text == "#" + mine.r);
+				Assert.All(TournamentGameUiFCE.instance._slots, s => Assert.Equal(s.Data().s.ToString("N0"), s._coinsText.text));
 
 				GameStart.Command("change client time 1");
 				Assert.True(GameStart.RunUntil(() => manager._finalUserScore != null && TournamentResultsScreenFCE.instance != null, 60f));
