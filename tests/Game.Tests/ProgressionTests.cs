@@ -40,6 +40,9 @@ namespace Game.Tests
 
 		static bool ReadyToSpin(SlotMachine machine)
 		{
+			// paid bets of 10,000 win a roll of the dice game, whose window a player closes
+			if (Active("DiceGameDiceWindow-PiratesBooty(Clone)") && WindowManager.instance.GetCurrentWindow() is DiceGameDiceWindow && WindowManager.instance.GetCurrentWindow()._isShown)
+				GameStart.Tap("Canvas/Window Manager/Back Click Block");
 			return machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying && !UiManager.instance.IsShowingBackToLobbyLoading();
 		}
 
