@@ -114,6 +114,7 @@ namespace Example
 		{
 			FtueLobbyTutorial window = Prefab(name, true).AddComponent<FtueLobbyTutorial>();
 			window._trackingEventSub1 = TrackingEventSub1.ftue_lobby;
+			window._tryCloseFromBackClick = false;
 			GameObject root = Tutorial(window);
 			window._overlayButton = TapButton(root, "Overlay Button", window, "NextStep");
 			GameObject side = Build.Child(root, "Side Flip Root");

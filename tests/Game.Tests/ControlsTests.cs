@@ -25,9 +25,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A first session up to the first machine: the reward collected, the lobby tutorial's
-		/// first step (the coins count up) and a tap beside it, which opens the first machine,
-		/// whose tutorial then shows.
+		/// A first session up to the first machine: the reward collected, the lobby tutorial, which
+		/// a tap beside it does not close (its first step counts the coins shown up), through its
+		/// steps to the first machine, whose tutorial then shows.
 		/// </summary>
 		static SlotMachine IntoMachine()
 		{
@@ -38,9 +38,10 @@ namespace Game.Tests
 			Assert.True(GameStart.RunUntil(() => Shown<FtueLobbyTutorial>(), 30f));
 			Assert.Equal(0, CreditBalance.instanceTotalCredits._displayedCredits);
 			GameStart.Wait(1f);
+			Assert.False(GameStart.Tap(BackClick));
 			Assert.True(GameStart.Tap("ftuelobby-tutorial(Clone)/Root/Overlay Button"));
 			Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == Coins, 10f));
-			Assert.True(GameStart.Tap(BackClick));
+			FirstSession.LobbyTutorial(1);
 			Assert.True(GameStart.RunUntil(() => Shown<FtueSlotMachineTutorial>(), 60f));
 			Assert.Null(Object.FindObjectOfType<FtueLobbyTutorial>());
 			Assert.True(SlotMachine.instance._themeLoaded);

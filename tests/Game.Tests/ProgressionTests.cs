@@ -23,10 +23,7 @@ namespace Game.Tests
 		{
 			Assert.True(BootPastGates());
 			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueLobbyTutorial>() != null, 30f));
-			GameStart.Wait(1f);
-			Assert.True(GameStart.Tap("ftuelobby-tutorial(Clone)/Root/Overlay Button"));
-			GameStart.Wait(2f);
-			Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+			FirstSession.LobbyTutorial(0);
 			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null, 60f));
 			GameStart.Wait(1f);
 			Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));

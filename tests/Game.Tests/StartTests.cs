@@ -23,13 +23,10 @@ namespace Game.Tests
 				Assert.Equal(coins + 500, (double)DataPersister.instance._data.numCoins);
 
 				Assert.True(GameStart.Tap("reward-dialog(Clone)/Root/Collect Button"));
-				// a first session's lobby tutorial: its first step counts the coins up, a tap beside
-				// it closes it and opens the first machine, whose tutorial a tap beside it closes
+				// a first session's lobby tutorial: its first step counts the coins up, its last opens
+				// the first machine, whose tutorial a tap beside it closes
 				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueLobbyTutorial>() != null, 30f));
-				GameStart.Wait(1f);
-				Assert.True(GameStart.Tap("ftuelobby-tutorial(Clone)/Root/Overlay Button"));
-				GameStart.Wait(2f);
-				Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+				FirstSession.LobbyTutorial(0);
 				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null, 60f));
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));

@@ -100,11 +100,7 @@ namespace Game.Tests
 		public static void ToLobby()
 		{
 			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueLobbyTutorial>() != null && Object.FindObjectOfType<FtueLobbyTutorial>()._isShown, 30f));
-			foreach (string button in new[] { "Overlay Button", "Side Flip Root/Okay Button", "Overlay Button", "Reveal Area/Button" })
-			{
-				GameStart.Wait(1.5f);
-				Assert.True(GameStart.Tap(Lobby + button), button);
-			}
+			LobbyTutorial(0);
 			Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null && Object.FindObjectOfType<FtueSlotMachineTutorial>()._isShown, 60f));
 			GameStart.Wait(1.5f);
 			SpinsTests.NextPlainSpin();
@@ -112,6 +108,17 @@ namespace Game.Tests
 			Assert.True(GameStart.RunUntil(() => DataPersister.instance._data.numSpins == 1 && SlotMachine.instance._state == SlotMachine.State.Idle && !SlotMachine.instance.IsCountingUp() && !WindowManager.instance.IsShowingWindow(), 60f));
 			Assert.True(GameStart.Tap("Root/top-bar(Clone)/Back Button"));
 			Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !UiManager.instance._inStateTransition && !WindowManager.instance.IsShowingWindow(), 30f));
+		}
+
+		/// <summary>The lobby tutorial's steps from step on (a tap beside it does not close it); the last opens the first machine.</summary>
+		public static void LobbyTutorial(int step)
+		{
+			string[] buttons = { "Overlay Button", "Side Flip Root/Okay Button", "Overlay Button", "Reveal Area/Button" };
+			for (int i = step; i < buttons.Length; i++)
+			{
+				GameStart.Wait(1.5f);
+				Assert.True(GameStart.Tap(Lobby + buttons[i]), buttons[i]);
+			}
 		}
 	}
 }
