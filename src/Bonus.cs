@@ -124,7 +124,7 @@ public class Bonus : MonoBehaviour
 		}
 
 		pd.cardCollectStartTime = HelperMethods.ConvertToUnixTimestamp(ServerTimeManager.instance.GetServerTimeUtcNow());
-		Brain.instance._credits.AddCredits(amount, true, CreditBalanceModel.Giver.SlotMachineWin);
+		Brain.instance._credits.AddCredits(amount, false, CreditBalanceModel.Giver.SlotMachineWin);
 		DataPersister.instance.SaveData(true);
 
 		Transform from = origin != null ? origin : _coinSource;

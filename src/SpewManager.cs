@@ -6,8 +6,8 @@ using UnityEngine;
 
 /// <summary>
 /// Flies coins, stars and tournament points from where they are won to the balance that receives
-/// them. A coin loop also hands the amount to the receiving balance, which counts up over the
-/// loop's time; fake spews are only the flight. While anything flies, Shown is true.
+/// them. A coin loop or a fake spew also hands the amount to the receiving balance, which counts
+/// up over the spew's time. While anything flies, Shown is true.
 /// StartDisabling lets the flights in progress end but starts no new ones until the next
 /// DisableGameObject, which clears everything.
 /// </summary>
@@ -84,10 +84,15 @@ public class SpewManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Coins fly for time seconds with no balance change; cb runs when the last one lands.
+    /// Coins fly for time seconds while target counts amount up (a caller adds it to the bank);
+    /// cb runs when the last one lands.
     /// </summary>
     public void SpewFakeCoins(double amount, float time, Transform origin, Vector3 offset, CreditBalance target, float volume = 1f, bool playSound = true, Action cb = null, CoinSpewType type = CoinSpewType.Normal)
     {
+        if (target != null && amount > 0)
+        {
+            target.AddCredits(amount, false, false, CreditBalanceModel.Giver.SlotMachineWin, string.Empty, 0, time);
+        }
         if (_disabling)
         {
             if (cb != null)

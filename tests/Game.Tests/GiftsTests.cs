@@ -72,6 +72,7 @@ namespace Game.Tests
 				GameStart.Wait(4f);
 				double pinata = Coins() - coins - TuningDataManager._data.hourlyBase;
 				Assert.True(pinata == PinataUpgradeManager.GetNormalCoinTotalForRank(1) || pinata == PinataUpgradeManager.GetEpicCoinTotalForRank(1));
+				Assert.Equal(Coins(), CreditBalance.instanceTotalCredits._displayedCredits);
 				Assert.True(GameStart.Tap("bottom-bar(Clone)/Bonuses/Pinata Button"));
 				Assert.Null(GameObject.Find("hourly-bonus-window(Clone)"));
 
