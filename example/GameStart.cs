@@ -109,7 +109,8 @@ namespace Example
 			tk2dButton button = go.GetComponent<tk2dButton>();
 			if (button != null)
 			{
-				button.Click();
+				try { button.Click(); }
+				catch (Exception e) { Debug.LogException(e); }
 				handled = true;
 			}
 			if (!handled && go.GetComponent<Collider>() != null)
@@ -175,7 +176,11 @@ namespace Example
 				if (handlers.Count == 0)
 					continue;
 				foreach (T handler in handlers)
-					call(handler);
+				{
+					// as the engine's event system, a handler's exception is logged and the rest go on
+					try { call(handler); }
+					catch (Exception e) { Debug.LogException(e); }
+				}
 				return true;
 			}
 			return false;

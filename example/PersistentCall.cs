@@ -39,7 +39,7 @@ namespace Example
 				object[] args = new object[parameters.Length];
 				for (int i = 0; i < args.Length; i++)
 					args[i] = i == 0 && argument != null ? argument : parameters[i].DefaultValue;
-				method.Invoke(target, args);
+				method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
 				return;
 			}
 		}

@@ -13,8 +13,9 @@ namespace Example
 	{
 		/// <summary>
 		/// "rate-us" is loaded two ways: as a plain window (the questionnaire, which the window
-		/// manager finds on the prefab) and as a full-screen window (ReviewScreen, which shows
-		/// itself when it wakes); both sit on the prefab, each with its own buttons.
+		/// manager finds on the prefab and which shows its root) and as a full-screen window
+		/// (ReviewScreen, which shows itself when it wakes); both sit on the prefab, each with its
+		/// own buttons.
 		/// </summary>
 		static void Review(PrefabFootprintConfig footprint)
 		{
@@ -23,6 +24,7 @@ namespace Example
 			Build.Text(root, "Question");
 			WindowButton(root, "Yes Button", questionnaire, "YesPressed");
 			WindowButton(root, "No Button", questionnaire, "NoPressed");
+			root.SetActive(false);
 
 			ReviewScreen review = questionnaire.gameObject.AddComponent<ReviewScreen>();
 			GameObject stars = Build.Child(questionnaire.gameObject, "Star Rating");

@@ -16,6 +16,13 @@ public class ReviewQuestionnaireScreen : WindowV2
         return !_showing && ReviewScreen.ShouldShowPopUpReviewScreen();
     }
 
+    protected override void OnBeforeShow()
+    {
+        base.OnBeforeShow();
+        // The rating screen shares the prefab; the questions show only when this is shown as a window.
+        _root.gameObject.SetActive(true);
+    }
+
     public void YesPressed()
     {
         TryHide();

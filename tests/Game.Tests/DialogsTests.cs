@@ -129,6 +129,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheLobbysRatingScreenHasNoQuestionsAThrowingTapIsLoggedAndTheRewardIsShown()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Review Button"));
+				Assert.True(GameStart.RunUntil(() => ReviewScreen.instance != null && ReviewScreen.instance.Shown(), 10f));
+				Assert.Null(GameObject.Find("rate-us(Clone)/Root/Yes Button"));
+				// a tap whose handler throws (the questions' button outside its window) is logged and the run goes on
+				string logged = null;
+				Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) logged = text; };
+				ReviewScreen.instance.GetComponent<ReviewQuestionnaireScreen>()._root.gameObject.SetActive(true);
+				Assert.True(GameStart.Tap("rate-us(Clone)/Root/No Button"));
+				Assert.StartsWith("NullReferenceException", logged);
+				Assert.True(GameStart.Tap("rate-us(Clone)/Star Rating/Star 5"));
+				Assert.True(GameStart.Tap("rate-us(Clone)/Star Rating/Submit Button"));
+				Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == (double)DataPersister.instance._data.numCoins, 5f));
+			});
+		}
+
+		[Fact]
 		public void TheFirstStartsGatesRefuseNoConsentNoAgeAndAnUnderAgeAnswer()
 		{
 			Fresh.Run(() =>
