@@ -21,8 +21,10 @@ namespace Example
 			PersistentCall.Add(menu.GetComponent<Button>(), typeof(global::UiManager), "SidebarButtonPressed");
 
 			OptionsScreen options = Window<OptionsScreen>(footprint.options);
-			ToggleCall.Add(Build.Child<Toggle>(options._root.gameObject, "Sound Toggle"), options, "SoundToggled");
-			ToggleCall.Add(Build.Child<Toggle>(options._root.gameObject, "Music Toggle"), options, "MusicToggled");
+			options._soundToggle = Build.Child<Toggle>(options._root.gameObject, "Sound Toggle");
+			ToggleCall.Add(options._soundToggle, options, "SoundToggled");
+			options._musicToggle = Build.Child<Toggle>(options._root.gameObject, "Music Toggle");
+			ToggleCall.Add(options._musicToggle, options, "MusicToggled");
 			WindowButton(options._root.gameObject, "Feedback Button", options, "FeedbackPressed");
 			WindowButton(options._root.gameObject, "Close Button", options, "CloseButton");
 

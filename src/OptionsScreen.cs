@@ -1,7 +1,8 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
-/// The options window: sound and music switches, free spins without auto-play, feedback by mail.
+/// The options window: sound and music switches showing the saved settings, feedback by mail.
 /// _allowAdmin lets admin devices use the admin tools until an admin switches it off.
 /// </summary>
 public class OptionsScreen : WindowV2
@@ -12,9 +13,14 @@ public class OptionsScreen : WindowV2
     public static bool _nonAutoFreeSpin;
     public static bool _sendingFeedback;
 
+    public Toggle _soundToggle;
+    public Toggle _musicToggle;
+
     protected override void OnBeforeShow()
     {
         instance = this;
+        _soundToggle.SetIsOnWithoutNotify(DataPersister.instance._data.sounds);
+        _musicToggle.SetIsOnWithoutNotify(DataPersister.instance._data.music);
     }
 
     protected override void OnDestroy()
@@ -54,10 +60,5 @@ public class OptionsScreen : WindowV2
         DataPersister.instance._data.music = on;
         AudioPlayer.instance.SetGroupEnabled(AudioPlayer.SoundGroup.Music, on, true);
         DataPersister.instance.SaveData();
-    }
-
-    public void NonAutoFreeSpinToggled(bool on)
-    {
-        _nonAutoFreeSpin = on;
     }
 }

@@ -33,6 +33,13 @@ namespace Game.Tests
 				Assert.True(BootPastGates());
 				Assert.False(DataPersister.instance._data.music);
 				Assert.False(AudioPlayer.instance.GetGroupEnabled(AudioPlayer.SoundGroup.Important));
+				// the window shows the saved settings: a tap turns sound back on
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("top-bar(Clone)/Options Button"));
+				Assert.True(GameStart.RunUntil(() => OptionsScreen.instance != null && OptionsScreen.instance._isShown, 5f));
+				Assert.False(OptionsScreen.instance._musicToggle.isOn);
+				Assert.True(GameStart.Tap("options(Clone)/Root/Sound Toggle"));
+				Assert.True(DataPersister.instance._data.sounds);
 			});
 		}
 
