@@ -40,6 +40,28 @@ namespace Example
 			PersistentCall.Add(Button(ui.gameObject, "Auto Spin Button").GetComponent<Button>(), ui, "ToggleAutoSpin");
 		}
 
+		/// <summary>
+		/// Cymerio's machine UI (the 3x6 layout's extra): a copy of the finished machine UI whose max
+		/// bet asks first, with the game's setting on; OK sets the top bet and spins, Cancel leaves it.
+		/// </summary>
+		static void ConfirmMaxBet(PrefabFootprintConfig footprint)
+		{
+			Settings._confirmMaxBet = true;
+			GameObject ui = Object.Instantiate(Get("slot-machine-ui"), Prefab("slot-machine-ui - confirm max bet").transform);
+			ui.name = "slot-machine-ui";
+			MessageBoxDialog dialog = Prefab("confirm-max-bet", true).AddComponent<MessageBoxDialog>();
+			GameObject panel = Build.Child(dialog.gameObject, "Panel");
+			dialog._panel = panel.transform;
+			dialog._title = Build.Text(panel, "Title");
+			dialog._message = Build.Text(panel, "Message");
+			PersistentCall.Add(UiButton(panel, "OK Button"), dialog, "OkPressed");
+			PersistentCall.Add(UiButton(panel, "Cancel Button"), dialog, "CancelPressed");
+			ui.GetComponent<UiManagerSlotMachine>()._confirmMaxBetDialogPrefab = dialog;
+			foreach (ReelsConfig reels in Get(footprint.reelsConfigData).GetComponent<global::ReelsConfigData>()._configs)
+				if (reels._configuration == ReelsConfig.ReelsConfiguration.Reels3x6)
+					reels._SlotMachineExtras._objects = new[] { ui };
+		}
+
 		/// <summary>A window's button: a click goes to target's method while the window takes clicks.</summary>
 		static GameObject TapButton(GameObject parent, string name, Component target, string method)
 		{

@@ -77,6 +77,7 @@ namespace Example
 			RegisterMastery(footprint);
 			RegisterProgression(footprint);
 			RegisterLights(footprint);
+			ConfirmMaxBet(footprint);
 
 			foreach (GameObject prefab in _prefabs.Values)
 				Build.Serialized(prefab);

@@ -128,6 +128,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CymeriosMaxBetAsksFirstCancelLeavesTheBetAndOkSpinsAtTheTopBet()
+		{
+			Fresh.Run(() =>
+			{
+				EnterAtLevel4("Cymerio");
+				SlotMachineModel model = SlotMachine.instance._model;
+				double bet = model.GetBetAmount();
+				Assert.True(GameStart.Tap(Ui + "Max Bet"));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("confirm-max-bet(Clone)/Panel/Cancel Button"));
+				GameStart.Wait(1f);
+				Assert.Equal(bet, model.GetBetAmount());
+				Assert.True(GameStart.Tap(Ui + "Max Bet"));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("confirm-max-bet(Clone)/Panel/OK Button"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Spinning, 5f));
+				Assert.Equal(model._maxBetAmount, (double)model._lastBetAmount);
+			});
+		}
+
+		[Fact]
 		public void AutoSpinGoesOnThroughWinsUntilSpinIsTapped()
 		{
 			Fresh.Run(() =>
