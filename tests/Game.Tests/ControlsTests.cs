@@ -54,8 +54,10 @@ namespace Game.Tests
 			Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow() && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
 		}
 
+		/// <summary>A plain spin (a dealt one that starts no feature) tapped and played out.</summary>
 		static void Spin(SlotMachine machine)
 		{
+			SpinsTests.NextPlainSpin();
 			Assert.True(GameStart.Tap(Ui + "Spin Button"));
 			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine.IsCountingUp(), 60f));
 		}
@@ -104,7 +106,6 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap(Ui + "Bet Plus"));
 				Assert.Equal(model.GetBetAmountForIndex(2), model.GetBetAmount());
 				double before = Coins;
-				SpinsTests.NextPlainSpin();
 				Spin(machine);
 				Assert.Equal(model.GetBetAmountForIndex(2), (double)model._lastBetAmount);
 				Assert.Equal(before - model.GetBetAmountForIndex(2) + model._currentSpinResultSummary._totalPayout, Coins);
