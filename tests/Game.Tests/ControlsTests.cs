@@ -25,9 +25,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A first session up to the first machine: the reward collected, the lobby tutorial's
-		/// first step (the coins count up) and a tap beside it, which opens the first machine,
-		/// whose tutorial then shows.
+		/// A first session up to the first machine: the reward collected, the lobby tutorial, which
+		/// a tap beside it does not close (its first step counts the coins shown up), through its
+		/// steps to the first machine, whose tutorial then shows.
 		/// </summary>
 		static SlotMachine IntoMachine()
 		{
@@ -38,9 +38,10 @@ namespace Game.Tests
 			Assert.True(GameStart.RunUntil(() => Shown<FtueLobbyTutorial>(), 30f));
 			Assert.Equal(0, CreditBalance.instanceTotalCredits._displayedCredits);
 			GameStart.Wait(1f);
+			Assert.False(GameStart.Tap(BackClick));
 			Assert.True(GameStart.Tap("ftuelobby-tutorial(Clone)/Root/Overlay Button"));
 			Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == Coins, 10f));
-			Assert.True(GameStart.Tap(BackClick));
+			FirstSession.LobbyTutorial(1);
 			Assert.True(GameStart.RunUntil(() => Shown<FtueSlotMachineTutorial>(), 60f));
 			Assert.Null(Object.FindObjectOfType<FtueLobbyTutorial>());
 			Assert.True(SlotMachine.instance._themeLoaded);
@@ -53,8 +54,10 @@ namespace Game.Tests
 			Assert.True(GameStart.RunUntil(() => !WindowManager.instance.IsShowingWindow() && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying, 30f));
 		}
 
+		/// <summary>A plain spin (a dealt one that starts no feature) tapped and played out.</summary>
 		static void Spin(SlotMachine machine)
 		{
+			SpinsTests.NextPlainSpin();
 			Assert.True(GameStart.Tap(Ui + "Spin Button"));
 			Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine.IsCountingUp(), 60f));
 		}
@@ -103,7 +106,6 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap(Ui + "Bet Plus"));
 				Assert.Equal(model.GetBetAmountForIndex(2), model.GetBetAmount());
 				double before = Coins;
-				SpinsTests.NextPlainSpin();
 				Spin(machine);
 				Assert.Equal(model.GetBetAmountForIndex(2), (double)model._lastBetAmount);
 				Assert.Equal(before - model.GetBetAmountForIndex(2) + model._currentSpinResultSummary._totalPayout, Coins);
@@ -123,6 +125,27 @@ namespace Game.Tests
 				Assert.StartsWith("2/", Object.FindObjectOfType<Paytable>()._pageNumber.text);
 				Assert.True(GameStart.Tap("paytable(Clone)/Root/Close Button"));
 				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<Paytable>() == null, 10f));
+			});
+		}
+
+		[Fact]
+		public void CymeriosMaxBetAsksFirstCancelLeavesTheBetAndOkSpinsAtTheTopBet()
+		{
+			Fresh.Run(() =>
+			{
+				EnterAtLevel4("Cymerio");
+				SlotMachineModel model = SlotMachine.instance._model;
+				double bet = model.GetBetAmount();
+				Assert.True(GameStart.Tap(Ui + "Max Bet"));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("confirm-max-bet(Clone)/Panel/Cancel Button"));
+				GameStart.Wait(1f);
+				Assert.Equal(bet, model.GetBetAmount());
+				Assert.True(GameStart.Tap(Ui + "Max Bet"));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("confirm-max-bet(Clone)/Panel/OK Button"));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Spinning, 5f));
+				Assert.Equal(model._maxBetAmount, (double)model._lastBetAmount);
 			});
 		}
 

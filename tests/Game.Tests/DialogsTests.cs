@@ -34,6 +34,13 @@ namespace Game.Tests
 				Assert.True(BootPastGates());
 				Assert.False(DataPersister.instance._data.music);
 				Assert.False(AudioPlayer.instance.GetGroupEnabled(AudioPlayer.SoundGroup.Important));
+				// the window shows the saved settings: a tap turns sound back on
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("top-bar(Clone)/Options Button"));
+				Assert.True(GameStart.RunUntil(() => OptionsScreen.instance != null && OptionsScreen.instance._isShown, 5f));
+				Assert.False(OptionsScreen.instance._musicToggle.isOn);
+				Assert.True(GameStart.Tap("options(Clone)/Root/Sound Toggle"));
+				Assert.True(DataPersister.instance._data.sounds);
 			});
 		}
 
@@ -126,6 +133,29 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap("rate-us(Clone)/App Store Review/Review Button"));
 				Assert.True(GameStart.Tap("rate-us(Clone)/App Store Review/Later Button"));
 				Assert.True(GameStart.RunUntil(() => ReviewScreen.instance == null, 5f));
+			});
+		}
+
+		[Fact]
+		public void TheLobbysRatingScreenHasNoQuestionsAThrowingTapIsLoggedAndTheRewardIsShown()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				FirstSession.ToLobby();
+				GameStart.Wait(2f);
+				Assert.True(GameStart.Tap("bottom-bar(Clone)/Review Button"));
+				Assert.True(GameStart.RunUntil(() => ReviewScreen.instance != null && ReviewScreen.instance.Shown(), 10f));
+				Assert.Null(GameObject.Find("rate-us(Clone)/Root/Yes Button"));
+				// a tap whose handler throws (the questions' button outside its window) is logged and the run goes on
+				string logged = null;
+				Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) logged = text; };
+				ReviewScreen.instance.GetComponent<ReviewQuestionnaireScreen>()._root.gameObject.SetActive(true);
+				Assert.True(GameStart.Tap("rate-us(Clone)/Root/No Button"));
+				Assert.StartsWith("NullReferenceException", logged);
+				Assert.True(GameStart.Tap("rate-us(Clone)/Star Rating/Star 5"));
+				Assert.True(GameStart.Tap("rate-us(Clone)/Star Rating/Submit Button"));
+				Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == (double)DataPersister.instance._data.numCoins, 5f));
 			});
 		}
 
