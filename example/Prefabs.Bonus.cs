@@ -24,7 +24,7 @@ namespace Example
 
 		static void RegisterBonus(PrefabFootprintConfig footprint)
 		{
-			SlotMachineThemeConfig theme = AddTheme(BonusThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, BonusSymbols, container => Build.Child<MiniGameFlow>(container, "Mini Game"));
+			SlotMachineThemeConfig theme = AddTheme(BonusThemeId, 1, ReelsConfig.ReelsConfiguration.Reels3x5, BonusSymbols, container => Build.Child<MiniGameFlow>(container, "Mini Game").executionOrder = -2);
 			theme._miniGameFromResources = true;
 			// the congratulations banner a bonus game ends with counts its win up for 2 s
 			RangedWinVariable congratulations = ScriptableObject.CreateInstance<RangedWinVariable>();

@@ -359,6 +359,8 @@ public class PinballGame : MiniGameBase
         if (SlotMachine.instance != null)
         {
             SlotMachine.instance._model.SetFreeSpins(totalFreeSpins);
+            SlotMachine.instance._model.EnableFreeSpinMode();
+            SlotMachine.instance.ActivateFreeSpinMode();
         }
 
         ShowResults(totalFreeSpins);

@@ -456,12 +456,17 @@ namespace UnityEngine
                 }
             foreach (GameObject g in tree)
             {
+                if (!Within(g._transform, go._transform)) continue;
                 foreach (Component c in g._components.ToArray())
                 {
                     MonoBehaviour mb = c as MonoBehaviour;
                     if (mb != null && !mb._destroyed && mb._awakeCalled) Call(mb, "OnDestroy");
                 }
             }
+            foreach (GameObject g in tree.FindAll(x => !Within(x._transform, go._transform)))
+                foreach (Component c in g._components.ToArray())
+                    if (c is MonoBehaviour) RefreshEnabled((MonoBehaviour)c);
+            tree.RemoveAll(x => !Within(x._transform, go._transform));
             Transform t = go._transform;
             if (t._parent != null) t._parent._children.Remove(t);
             t._parent = null;
@@ -477,6 +482,13 @@ namespace UnityEngine
                 g._activeApplied = false;
                 _gameObjects.Remove(g);
             }
+        }
+
+        static bool Within(Transform t, Transform root)
+        {
+            for (; t != null; t = t._parent)
+                if (t == root) return true;
+            return false;
         }
 
         static void ForgetBehaviour(MonoBehaviour mb)

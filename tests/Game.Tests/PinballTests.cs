@@ -23,6 +23,7 @@ namespace Game.Tests
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("bonus game - Treasure(Clone)/Panel/Pinball") != null, 30f));
+				double payout = machine._model._currentSpinResultSummary._totalPayout;
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("bonus game - Treasure(Clone)/Panel/Pinball"));
 				const string ui = "bonus game - pinball(Clone)/pinball-ui(Clone)/";
@@ -38,12 +39,30 @@ namespace Game.Tests
 				Assert.Equal(2.0, (double)game.result._multiplier);
 				Assert.True(GameStart.Tap(close));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("bonus game - Treasure(Clone)") == null && machine._state == SlotMachine.State.Idle && machine._uiManagerSlotMachine._slotMachineButtonStatus, 120f));
-				// the reels are back in the machine, which holds the base free spins plus the gate's 2 times the multiplier's 2
+				// the reels are back in the machine, alive, which holds the base free spins plus the gate's 2 times the multiplier's 2
 				Assert.Equal(reels, machine._reelsHolder.parent);
+				Assert.True(machine._reelsHolder.gameObject.activeInHierarchy);
 				Assert.Equal(5 + 2 * 2, machine._model._numFreeSpins);
-				double expected = coins - bet + machine._model._currentSpinResultSummary._totalPayout + 2 * bet;
+				double expected = coins - bet + payout + 2 * bet;
 				Assert.Equal(expected, (double)DataPersister.instance._data.numCoins);
-				Assert.True(GameStart.RunUntil(() => CreditBalance.instanceTotalCredits._displayedCredits == expected, 40f));
+				// the free spins play free, then the machine takes paid spins again
+				int paidSpins = DataPersister.instance._data.numSpins;
+				for (int spins = 0; spins < 30 && !machine._doneFreeSpinning; spins++)
+					if (GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._doneFreeSpinning, 20f))
+					{
+						SpinsTests.NextPlainSpin();
+						GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button");
+						GameStart.Wait(1f);
+					}
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && machine._doneFreeSpinning && !machine.IsCountingUp(), 60f));
+				Assert.Equal(9, machine._model._freeSpinCnt);
+				Assert.Equal(paidSpins, DataPersister.instance._data.numSpins);
+				GameStart.Wait(3f);
+				Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());
+				SpinsTests.NextPlainSpin();
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && DataPersister.instance._data.numSpins == paidSpins + 1, 60f));
+				Assert.Equal(SlotMachineModel.SpinType.Paid, machine._model._spinType);
 			});
 		}
 	}
