@@ -501,7 +501,7 @@ public static class DiceGameManager
         Debug.Log("DiceGameManager.IngameDownloadComplete: " + download._filename);
         // A queued download runs as a new request, so the one that completed is the one kept.
         _eventAssetBundles[ASSET_BUNDLE_INGAME_PREFIX + eventId.ToLower()] = download;
-        if (_loadAbOnDownloadCompleteInGame)
+        if (_loadAbOnDownloadCompleteInGame && SlotMachine.instance._uiManagerSlotMachine != null)
         {
             download.LoadAssetBundle(DownloadRequestSource.DiceGame);
         }

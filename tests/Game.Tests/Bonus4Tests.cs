@@ -24,11 +24,26 @@ namespace Game.Tests
 		{
 			Fresh.Run(() =>
 			{
-				// the lobby's dice tile sets the event up; the machine shows its side bar once its bundle is in
-				Enter("Showdown");
+				// the lobby's dice tile sets the event up; the machine shows its side bar once its bundle is in,
+				// here one that comes in after the player has left the first machine for the lobby
+				bool downloaded = false;
+				Application.logMessageReceived += (message, stack, type) => downloaded |= message.StartsWith("DiceGameManager.IngameDownloadComplete");
+				Assert.True(BootPastGates());
+				GameStart.Command("download pause");
+				FirstSession.ToLobby();
+				GameStart.Command("download pause");
+				Assert.True(GameStart.RunUntil(() => downloaded, 60f));
+				Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)/Art/lobbycard-Showdown(Clone)"));
+				Assert.True(GameStart.RunUntil(() => MachineReady("Showdown"), 60f));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("DiceGameSideBar-PiratesBooty(Clone)") != null, 120f));
 				DiceGameManager.DiceGameSave save = DiceGameManager.GetSave();
+				save._barBetProgress = 0;
+				SpinsTests.NextPlainSpin();
+				Assert.True(GameStart.Tap(Spin));
+				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._state == SlotMachine.State.Idle && SlotMachine.instance._uiManagerSlotMachine._slotMachineButtonStatus, 60f));
+				Assert.Equal((double)SlotMachine.instance._model._currentBetAmount, (double)save._barBetProgress);
 				save._barBetProgress = 9900;
+				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap(Spin));
 				Assert.True(GameStart.RunUntil(() => GameObject.Find("DiceGameDiceWindow-PiratesBooty(Clone)/Root/Launch Button") != null, 60f));
 				Assert.Equal(1, (int)save._numDiceRolls);
