@@ -43,6 +43,13 @@ public class BonusChoiceDialog : MonoBehaviour
 			respins._useBonusRespinReels = true;
 			model._currentSpinResultSummary._freeSpins = 1;
 			model._numFreeSpins = 1;
+			// the dealt sequence ends with the respin's spin, which pays its alternative ratio instead of its own
+			ServerSpin respin = ServerSpinsManager.UseServerSpins ? ServerSpinsManager.GetLinkedNextSpin() : null;
+			if (respin != null)
+			{
+				respin._nextSpin = null;
+				model._freeSpinPayoutIgnoreVerify += (respin._altWinRatio - respin._winRatio) * (double)model._lastBetAmount;
+			}
 		}
 		Destroy(gameObject);
 	}

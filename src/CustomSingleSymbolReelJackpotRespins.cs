@@ -166,6 +166,8 @@ public class CustomSingleSymbolReelJackpotRespins : SingleSymbolReelRespinsBase
 		_usedBonusReels = bonus;
 		_triggered = true;
 		summary.SetMechanicData("LIGHTNING_LINK_RESPINS", true);
+		if (bonus)
+			summary.SetMechanicData("ALT_WIN_RATIO", true);
 
 		// With bonus reels every cell spins; otherwise the jackpot symbols on the board stay.
 		List<SymbolPosition> held = bonus ? new List<SymbolPosition>() : jackpots;

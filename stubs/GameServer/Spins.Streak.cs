@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the dealing of the win streak (Shinobi) and of the rounds drawn by the jackpot and insta-pay respins (DragonsPearl, SMB1).
+// Stand-in for the game's server: the dealing of the win streak (Shinobi) and of the rounds drawn by the jackpot and insta-pay respins (DragonsPearl, SMB1), with the bonus choice's alternative.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -17,6 +17,8 @@ namespace GameServer
 
 		/// <summary>The seed of the round drawn on the board resolved last (field 8), or -1.</summary>
 		private static int _roundSeed = -1;
+		/// <summary>Whether the board resolved next is a trigger's first free spin, which also deals the bonus choice's alternative.</summary>
+		private static bool _alternative;
 		private static int[] _streakStops;
 
 		/// <summary>
@@ -87,6 +89,8 @@ namespace GameServer
 				SpinResultSummary summary = model.GenerateSpinResultsSummary(model._spinType, results, board);
 				if (drawn._triggered)
 					_roundSeed = seed;
+				if (_alternative && drawn is CustomSingleSymbolReelJackpotRespins)
+					Alternative(model, (CustomSingleSymbolReelJackpotRespins)drawn, board, seed);
 				return summary;
 			}
 			finally
@@ -94,6 +98,19 @@ namespace GameServer
 				ServerSpinsManager._useServerSpinsOverride = false;
 				CurrentThemeSpins.SetValue(null, current);
 			}
+		}
+
+		/// <summary>
+		/// What the first free spin pays when the bonus choice trades the free spins for the respin
+		/// on the bonus reels (field 11, the ratio times 100), its round drawn from the same seed.
+		/// </summary>
+		private static void Alternative(SlotMachineModel model, CustomSingleSymbolReelJackpotRespins jackpot, SymbolSpriteData[][] board, byte seed)
+		{
+			JackpotClear.Invoke(jackpot, null);
+			jackpot._useBonusRespinReels = true;
+			SpinResultSummary alternative = model.GenerateSpinResultsSummary(model._spinType, model.GetSpinResults(board), board);
+			Field(11, BitConverter.GetBytes((int)Math.Round(alternative._totalPayout / model._lastBetAmount * 100.0)));
+			_roundSeed = seed;
 		}
 
 		/// <summary>The streak's locked reels and the model's summary, put back by the action returned.</summary>

@@ -228,7 +228,9 @@ namespace GameServer
 						left--;
 					SetState(model, freeSpinning, left, respin);
 					SpinResultSummary free;
+					_alternative = chained == 0 && summary._freeSpins > 0;
 					byte[] freeStops = Spin(model, width, out free);
+					_alternative = false;
 					int record = bytes.Count;
 					Record(bytes, false, tag, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
 					if (won != null)
