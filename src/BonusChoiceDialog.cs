@@ -43,12 +43,21 @@ public class BonusChoiceDialog : MonoBehaviour
 			respins._useBonusRespinReels = true;
 			model._currentSpinResultSummary._freeSpins = 1;
 			model._numFreeSpins = 1;
-			// the dealt sequence ends with the respin's spin, which pays its alternative ratio instead of its own
+			// the respin's spin pays its alternative ratio instead of its own; the dealt sequence goes on with the
+			// free spins its board wins (they are the ones dealt after it, on the same board) and ends with them
 			ServerSpin respin = ServerSpinsManager.UseServerSpins ? ServerSpinsManager.GetLinkedNextSpin() : null;
 			if (respin != null)
 			{
-				respin._nextSpin = null;
 				model._freeSpinPayoutIgnoreVerify += (respin._altWinRatio - respin._winRatio) * (double)model._lastBetAmount;
+				System.Action end = null;
+				end = () =>
+				{
+					if (model._numFreeSpins > 0)
+						return;
+					ServerSpinsManager.GetCurrentSpin()._nextSpin = null;
+					model.OnEndOfSpin -= end;
+				};
+				model.OnEndOfSpin += end;
 			}
 		}
 		Destroy(gameObject);

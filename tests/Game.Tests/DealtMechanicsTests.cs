@@ -116,7 +116,7 @@ namespace Game.Tests
 			});
 		}
 
-		/// <summary>DragonsPearl's dealt free spins trigger answered with Respins: the one respin on the bonus reels plays as dealt (its alternative ratio).</summary>
+		/// <summary>DragonsPearl's dealt free spins trigger answered with Respins: the one respin on the bonus reels plays as dealt (its alternative ratio), and so do the free spins its board wins.</summary>
 		[Fact]
 		public void ADealtDragonsPearlTriggerAnsweredWithRespinsPlaysAsDealt()
 		{
@@ -131,25 +131,18 @@ namespace Game.Tests
 				EnterAtLevel4("DragonsPearl");
 				SlotMachine machine = SlotMachine.instance;
 				DragonsPearlMechanic respins = machine._model.GetCustomMechanics<DragonsPearlMechanic>();
-				// a respin whose board wins free spins plays them from the list, which no dealt sequence covers: the next trigger is taken
-				int index = -1;
-				bool played = false;
-				for (int tries = 0; tries < 5 && !played; tries++)
-				{
-					while (ServerSpinsManager.GetSpinAtIndex(++index)._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins)
-						;
-					GameStart.Command("sssi " + index);
-					GameStart.Wait(1f);
-					errors.Clear();
-					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
-					Assert.True(GameStart.RunUntil(() => GameObject.Find("bonus choice(Clone)/Respins Button") != null, 60f));
-					GameStart.Wait(1f);
-					Assert.True(GameStart.Tap("bonus choice(Clone)/Respins Button"));
-					Assert.True(GameStart.RunUntil(() => respins._usedBonusReels, 60f));
-					Assert.True(GameStart.RunUntil(() => Ready(machine) && !machine._inFreeSpinModeOrWonFreeSpins, 600f));
-					played = machine._model._freeSpinCnt == 1;
-				}
-				Assert.True(played);
+				int index = 0;
+				while (ServerSpinsManager.GetSpinAtIndex(index)._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins)
+					index++;
+				GameStart.Command("sssi " + index);
+				GameStart.Wait(1f);
+				errors.Clear();
+				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+				Assert.True(GameStart.RunUntil(() => GameObject.Find("bonus choice(Clone)/Respins Button") != null, 60f));
+				GameStart.Wait(1f);
+				Assert.True(GameStart.Tap("bonus choice(Clone)/Respins Button"));
+				Assert.True(GameStart.RunUntil(() => respins._usedBonusReels, 60f));
+				Assert.True(GameStart.RunUntil(() => Ready(machine) && !machine._inFreeSpinModeOrWonFreeSpins, 600f));
 				GameStart.Wait(3f);
 				Assert.Empty(errors);
 				Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());
