@@ -239,8 +239,45 @@ namespace Example
 			GameObject ui = SpecificUi(theme);
 			ui.AddComponent<DarkSymbolsWhenNotInPaylines>();
 			Wired(ui.AddComponent<CustomRespinsView>());
-			Wired(ui.AddComponent<SurvivorsBonusTriggerView>());
+			ui.AddComponent<SymbolAnimationSkinOverrides>();
+			SurvivorsBonusTriggerView trigger = ui.AddComponent<SurvivorsBonusTriggerView>();
+			GameObject selected = Build.Child(ui, "Selected Survivor");
+			Build.Set(trigger, "_selectedSurvivorImage", selected.AddComponent<UnityEngine.UI.Image>());
+			PersistentCall.Add(selected.AddComponent<UnityEngine.UI.Button>(), trigger, "ShowSelectNewSurvivor");
+			Build.Set(trigger, "_selectionPrefab", SurvivorSelect(trigger));
+			Wired(trigger);
 			Wired(ui.AddComponent<SurvivorsHordeView>());
+		}
+
+		/// <summary>
+		/// The survivor pick: four survivors, each a button that picks it (the view shows the one
+		/// picked by its skin symbol), and the skip button it shows then.
+		/// </summary>
+		static SurvivorsIntro SurvivorSelect(SurvivorsBonusTriggerView trigger)
+		{
+			GameObject go = Prefab("survivors select", true);
+			SurvivorsIntro select = go.AddComponent<SurvivorsIntro>();
+			SpriteRenderer[] sprites = new SpriteRenderer[4];
+			SkeletonAnimationPlayer[] players = new SkeletonAnimationPlayer[4];
+			SurvivorsBonusTriggerView.Survivor[] survivors = new SurvivorsBonusTriggerView.Survivor[4];
+			for (int i = 0; i < 4; i++)
+			{
+				survivors[i] = new SurvivorsBonusTriggerView.Survivor { _symbolValue = SymbolValue.Mid7 - i, _name = "Survivor " + (i + 1) };
+				GameObject survivor = Build.Child(go, "Survivor " + (i + 1));
+				sprites[i] = survivor.AddComponent<SpriteRenderer>();
+				players[i] = survivor.AddComponent<SkeletonAnimationPlayer>();
+				survivor.AddComponent<UnityEngine.UI.Image>();
+				PersistentCall.Add(survivor.AddComponent<UnityEngine.UI.Button>(), select, "OnSelect", i);
+			}
+			Build.Set(select, "_survivorDeselectedSprites", sprites);
+			Build.Set(select, "_survivorAnimationPlayers", players);
+			Build.Set(trigger, "_survivors", survivors);
+			GameObject skip = Build.Child(go, "Skip Button");
+			skip.AddComponent<UnityEngine.UI.Image>();
+			PersistentCall.Add(skip.AddComponent<UnityEngine.UI.Button>(), select, "SkipAnimation");
+			skip.SetActive(false);
+			Build.Set(select, "_skipButton", skip);
+			return select;
 		}
 
 		/// <summary>Shinobi: the wild duel's win streak turns reels wild one at a time while spins keep paying.</summary>

@@ -69,6 +69,21 @@ namespace Game.Tests
 					case "DragonsPearl":
 						Assert.NotEmpty(machine._model.GetCustomMechanics<DragonsPearlMechanic>()._respinResults);
 						break;
+					case "Survivors":
+						// the selection shows when asked and its pick releases the machine: Back leaves it, twice
+						Assert.True(GameStart.Tap("Root/slot-machine(Clone)/specific ui - survivors(Clone)/Selected Survivor"));
+						Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("survivors select(Clone)") != null, 10f));
+						Assert.True(GameStart.Tap("Root/slot-machine(Clone)/survivors select(Clone)/Survivor 2"));
+						Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("survivors select(Clone)") == null && !WindowManager.instance.IsBlocked(), 30f));
+						for (int back = 0; back < 2; back++)
+						{
+							Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("Root/top-bar(Clone)/Back Button").GetComponent<UnityEngine.UI.Button>().IsInteractable(), 30f));
+							Assert.True(GameStart.Tap("Root/top-bar(Clone)/Back Button"));
+							Assert.True(GameStart.RunUntil(() => UiManager.instance._state == UiState.Lobby && !WindowManager.instance.IsShowingWindow(), 30f));
+							GameStart.Wait(2f);
+							Assert.True(back == 1 || GameStart.Tap("lobbycard-Survivors(Clone)") && GameStart.RunUntil(() => MachineReady("Survivors"), 60f));
+						}
+						break;
 					case "SMB1":
 						Assert.True(DataPersister.instance._data.genericKeyValueCollection.ContainsKey(SuperMonkeyBonusTriggerView.PD_HERO_KEY));
 						break;
