@@ -47,6 +47,8 @@ namespace Game.Tests
 				Assert.Equal(expected, (double)DataPersister.instance._data.numCoins);
 				// the free spins play free, then the machine takes paid spins again
 				int paidSpins = DataPersister.instance._data.numSpins;
+				// each free spin waits for its tap, so that each plays the plain dealt spin picked for it
+				OptionsScreen._nonAutoFreeSpin = true;
 				for (int spins = 0; spins < 30 && !machine._doneFreeSpinning; spins++)
 					if (GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._doneFreeSpinning, 20f))
 					{
