@@ -87,6 +87,8 @@ namespace Example
 			finally
 			{
 				Application.Quit();
+				// the quit's save and tracking post get their answers before the server stops
+				GameStart.RunUntil(() => !EngineLoop.IoPending, 10f);
 				GameStart.Shutdown();
 			}
 		}

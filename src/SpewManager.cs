@@ -66,7 +66,7 @@ public class SpewManager : MonoBehaviour
     /// </summary>
     public void SpewCoinsLoop(float delay, Transform origin, Vector3 originOffsetSourceTransform, CreditBalance currentCreditsObject, Vector3 target, double win = 0, bool usingPowerUpCoins = false, bool fromSpecialOffer = false, string popParameter = "", bool playSound = true)
     {
-        if (currentCreditsObject != null && win > 0)
+        if (currentCreditsObject != null && win != 0)
         {
             currentCreditsObject.AddCredits(win, false, false, CreditBalanceModel.Giver.SlotMachineWin, popParameter ?? string.Empty, 0, delay, false, true);
         }

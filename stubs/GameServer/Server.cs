@@ -146,7 +146,9 @@ namespace GameServer
 				}
 				catch (Exception e)
 				{
-					Console.Error.WriteLine("GameServer: " + context.Request.Url.AbsolutePath + " failed: " + e);
+					// a request that the server's own stop cut off is not a failure
+					if (listener.IsListening)
+						Console.Error.WriteLine("GameServer: " + context.Request.Url.AbsolutePath + " failed: " + e);
 					try
 					{
 						Reply(context, 500, e.Message);

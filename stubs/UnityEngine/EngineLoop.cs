@@ -42,6 +42,12 @@ namespace UnityEngine
         /// <summary>True once Application.Quit was called.</summary>
         public static bool QuitRequested { get; internal set; }
 
+        /// <summary>True while a request (WWW) waits for its answer.</summary>
+        public static bool IoPending
+        {
+            get { lock (_pendingIo) return _pendingIo.Exists(t => !t.IsCompleted); }
+        }
+
         // ---- host API ----
 
         public static void RunFrame()

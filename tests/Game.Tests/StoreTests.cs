@@ -87,5 +87,38 @@ namespace Game.Tests
 				Assert.Equal(coins, (double)data.numCoins);
 			});
 		}
-	}
+
+		[Fact]
+		public void OutOfCoinsASpinOpensTheCoinStoreAndTheBalanceShownFollowsTheGrants()
+		{
+			Fresh.Run(() =>
+			{
+				Assert.True(BootPastGates());
+				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueLobbyTutorial>() != null && Object.FindObjectOfType<FtueLobbyTutorial>()._isShown, 30f));
+				FirstSession.LobbyTutorial(0);
+				Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<FtueSlotMachineTutorial>() != null && Object.FindObjectOfType<FtueSlotMachineTutorial>()._isShown, 60f));
+				GameStart.Wait(1.5f);
+				Assert.True(GameStart.Tap("Canvas/Window Manager/Back Click Block"));
+				Assert.True(GameStart.RunUntil(() => MachineReady(Prefabs.ThemeId) && !WindowManager.instance.IsShowingWindow(), 30f));
+				PersistedData data = DataPersister.instance._data;
+				foreach (double grant in new[] { -(double)data.numCoins, 550d })
+				{
+					GameStart.Command("grant coins " + grant.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					Assert.True(GameStart.RunUntil(() => GameObject.Find("reward-dialog(Clone)/Root/Collect Button") != null, 10f));
+					GameStart.Wait(1f);
+					Assert.True(GameStart.Tap("reward-dialog(Clone)/Root/Collect Button"));
+					Assert.True(GameStart.RunUntil(() => !CreditBalance.instanceTotalCredits._uiIsUpdating && GameObject.Find("reward-dialog(Clone)") == null, 10f));
+					Assert.Equal((double)data.numCoins, CreditBalance.instanceTotalCredits._displayedCredits);
+					if (grant < 0)
+					{
+						Assert.Equal(0d, (double)data.numCoins);
+						Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+						Assert.True(GameStart.RunUntil(() => Object.FindObjectOfType<PromoV2>() != null && Object.FindObjectOfType<PromoV2>()._isShown, 30f));
+						Assert.Equal("coin-store", Object.FindObjectOfType<PromoV2>()._info._id);
+					}
+				}
+				Assert.Equal(550d, (double)data.numCoins);
+			});
+		}
+}
 }
