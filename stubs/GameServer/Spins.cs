@@ -43,6 +43,8 @@ namespace GameServer
 
 		private const int FeatureSpins = 10;
 		private const int FeatureBoards = 1000;
+		/// <summary>Free spins and respins chained after a board at most: far above any round the themes' strips give.</summary>
+		private const int ChainCap = 10000;
 
 		private static readonly PropertyInfo FreeSpinning = typeof(SlotMachineModel).GetProperty("_isFreeSpinningOrWonFreeSpins");
 		private static readonly MethodInfo RespinsBefore = typeof(CustomRespins).GetMethod("OnBeforeFinalBoardGeneration", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -216,10 +218,10 @@ namespace GameServer
 					StripPicked.SetValue(stripPick, picked);
 				// free and special spins (respins) as the game plays them: a respin first, leaving
 				// the free-spin count alone, and a free spin takes one off the count before its
-				// board is resolved; what a board wins adds to them (a chain longer than the block ends it)
+				// board is resolved; what a board wins adds to them, until they are used up
 				bool freeSpinning = summary._freeSpins > 0;
 				SpinResultSummary won = summary;
-				for (int left = summary._freeSpins, respins = summary._specialSpins, chained = 0; left + respins > 0 && chained < count; chained++)
+				for (int left = summary._freeSpins, respins = summary._specialSpins, chained = 0; left + respins > 0 && chained < ChainCap; chained++)
 				{
 					bool respin = respins > 0;
 					if (respin)
