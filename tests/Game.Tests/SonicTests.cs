@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -6,7 +7,8 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Sonic's bonus game: forced spins fill the animal bar, the bonus game plays its server-dealt
-	/// boards as capsules are tapped, and pays its winnings into the balance.
+	/// boards as capsules are tapped, and pays its winnings into the balance. A dealt game may pay 0
+	/// (strikes take the lives before any animal), so the test keeps the first dealt game that pays.
 	/// </summary>
 	public class SonicTests : TestEngine
 	{
@@ -21,6 +23,10 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => MachineReady("Sonic"), 60f));
 				SlotMachine machine = SlotMachine.instance;
 				GameStart.Wait(2f);
+				List<ServerSpin> games = MiniGameBase.LoadGames(3);
+				ServerSpin game = games.Find(g => g.GetRoundedWinRatioForSequence() > 0);
+				games.Clear();
+				games.Add(game);
 				double coins = 0;
 				for (int spin = 0; spin < 3 && SonicBonusGame.instance == null; spin++)
 				{
