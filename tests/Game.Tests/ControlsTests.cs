@@ -164,8 +164,8 @@ namespace Game.Tests
 				Assert.True(GameStart.Tap(Ui + "Auto Spin Button"));
 				Assert.True(machine._isAutoSpinning);
 				Assert.True(GameStart.RunUntil(() => machine._model._gotBigWin, 10f));
-				Assert.True(GameStart.RunUntil(() => DataPersister.instance._data.numSpins >= spins + 10, 240f));
 				Assert.True(Coins > before);
+				Assert.True(GameStart.RunUntil(() => DataPersister.instance._data.numSpins >= spins + 10, 240f));
 				Assert.True(GameStart.Tap(Ui + "Spin Button"));
 				Assert.False(machine._isAutoSpinning);
 				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
