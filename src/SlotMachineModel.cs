@@ -523,6 +523,8 @@ public class SlotMachineModel
          return this._spinType;
       }
 
+      this._view._prevNumFreeSpins = this._numFreeSpins;
+
       if (this._numSpecialSpins > 0)
       {
          this._numSpecialSpins--;
@@ -539,8 +541,6 @@ public class SlotMachineModel
          this._specialSpinTournamentPoints = 0;
          this._specialSpinXp = 0;
       }
-
-      this._view._prevNumFreeSpins = this._numFreeSpins;
 
       if (!this._isFreeSpinningOrWonFreeSpins)
       {

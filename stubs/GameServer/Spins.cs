@@ -237,8 +237,7 @@ namespace GameServer
 					Record(bytes, false, tag, model, free, freeStops, chained == 0 ? picked : SymbolValue.None);
 					if (won != null)
 						LightsSelections(bytes, record, width, model, won);
-					// the game shows it again after each respin until a free spin is played
-					won = !freeSpinning && free._freeSpins > 0 ? free : respin ? won : null;
+					won = !freeSpinning && free._freeSpins > 0 ? free : null;
 					left += free._freeSpins;
 					respins += free._specialSpins;
 					freeSpinning |= free._freeSpins > 0;

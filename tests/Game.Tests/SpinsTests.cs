@@ -29,14 +29,16 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && !machine._introPlaying && ServerSpinsManager.HasSpinsForTheme, 30f));
 				errors.Clear();
 
-				// the first dealt spin that starts free spins, played next
-				int index = 0;
-				while (ServerSpinsManager.GetSpinAtIndex(index)._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins)
-					index++;
-				ServerSpin trigger = ServerSpinsManager.GetSpinAtIndex(index);
-				int chained = 0;
-				for (ServerSpin spin = trigger._nextSpin; spin != null; spin = spin._nextSpin)
-					chained++;
+				// the first dealt spin that starts free spins whose retriggers run them past ten, played next
+				int index = -1, chained = 0;
+				while (chained <= 10)
+				{
+					chained = 0;
+					while (ServerSpinsManager.GetSpinAtIndex(++index)._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins)
+						;
+					for (ServerSpin spin = ServerSpinsManager.GetSpinAtIndex(index)._nextSpin; spin != null; spin = spin._nextSpin)
+						chained++;
+				}
 				GameStart.Command("sssi " + index);
 				GameStart.Wait(1f);
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
