@@ -561,6 +561,15 @@ public class SlotMachine : MonoBehaviour
 
         SlotMachineIsEntered();
 
+        // Free spins kept in the save resume their round at the bet now set, with no trigger spin.
+        if (_model.EnableFreeSpinMode(true))
+        {
+            ActivateFreeSpinMode();
+            _inFreeSpinModeVfx = true;
+            FreeSpinsStartFlow._freeSpinTriggerSpin = null;
+            EmitOnStartFreeSpins(_model._numFreeSpins);
+        }
+
         WindowManager.instance.RemoveWindowBlock("SlotMachine Loaded");
 
         // wait for reels & intro anim to settle

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Example;
 using UnityEngine;
@@ -6,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Clear save, cloud sync and a theme download, through the start.</summary>
+	/// <summary>Clear save, cloud sync, a round kept in the save and a theme download, through the start.</summary>
 	public class SavesTests : TestEngine
 	{
 		[Fact]
@@ -65,6 +66,71 @@ namespace Game.Tests
 					Assert.True(GameStart.Tap("downloading-and-error(Clone)/Root/Buttons/One Button/Button"));
 					Assert.True(GameStart.RunUntil(() => GameStart.Loaded, 30f));
 					Assert.NotNull(GameStart.Server.GetSaveJson(DataPersister.instance._data.guid));
+				});
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("GAME_SERVER_SAVES_PATH", null);
+			}
+		}
+
+		const string SavedRoundPath = "SAVED_ROUND_PATH";
+
+		[Fact]
+		public void FreeSpinsKeptInTheSavePlayTheirRoundInTheNextStartWithNoNewBet()
+		{
+			Environment.SetEnvironmentVariable(SavedRoundPath, _dataPath);
+			Environment.SetEnvironmentVariable("GAME_SERVER_SAVES_PATH", Path.Combine(_dataPath, "server"));
+			try
+			{
+				// the program stops while a dealt trigger's free spins wait
+				Fresh.Run(() =>
+				{
+					Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", Environment.GetEnvironmentVariable(SavedRoundPath));
+					Assert.True(BootPastGates());
+					FirstSession.ToLobby();
+					Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+					Assert.True(GameStart.RunUntil(() => MachineReady(Prefabs.ThemeId), 60f));
+					int index = -1;
+					while (ServerSpinsManager.GetSpinAtIndex(++index)._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins)
+						;
+					GameStart.Command("sssi " + index);
+					GameStart.Wait(1f);
+					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+					Assert.True(GameStart.RunUntil(() => SlotMachine.instance._model._numFreeSpins > 0, 30f));
+					GameStart.Command("force save");
+					GameStart.Wait(1f);
+				});
+				// the next start plays them on entering the machine, with the bet set and a dealt win
+				Fresh.Run(() =>
+				{
+					Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", Environment.GetEnvironmentVariable(SavedRoundPath));
+					List<string> errors = new List<string>();
+					Application.logMessageReceived += (message, stack, type) =>
+					{
+						if (type == LogType.Exception || message.Contains("ismatch") || message.StartsWith("SpinReels: Paid"))
+							errors.Add(message);
+					};
+					Assert.True(BootPastGates());
+					GameStart.Wait(5f);
+					double coins = DataPersister.instance._data.numCoins;
+					Assert.True(GameStart.Tap("Canvas/tiled-lobby(Clone)/Scroll/lobby-tile(Clone)"));
+					Assert.True(GameStart.RunUntil(() => SlotMachine.instance != null && SlotMachine.instance._themeLoaded && ServerSpinsManager.HasSpinsForTheme, 60f));
+					SlotMachine machine = SlotMachine.instance;
+					int win = 0;
+					while (ServerSpinsManager.GetSpinAtIndex(win)._winRatio <= 0 || ServerSpinsManager.GetSpinAtIndex(win)._nextSpin != null)
+						win++;
+					ServerSpinsManager.SetIndex(win);
+					double paid = -1;
+					machine.OnEndFreeSpins += payout => paid = payout;
+					Assert.True(GameStart.RunUntil(() => paid >= 0 && machine._state == SlotMachine.State.Idle && !machine.IsCountingUp(), 300f));
+					Assert.True(paid > 0);
+					Assert.Empty(errors);
+					Assert.Equal(coins + paid, (double)DataPersister.instance._data.numCoins);
+					Assert.Equal((double)DataPersister.instance._data.numCoins, CreditBalance.instanceTotalCredits.GetCredits());
+					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+					Assert.True(GameStart.RunUntil(() => errors.Count > 0, 10f));
+					Assert.StartsWith("SpinReels: Paid", errors[0]);
 				});
 			}
 			finally
