@@ -141,8 +141,8 @@ public class FreeSpinsEndFlow : FlowMechanics, IRequireSlotMachine, IRequireBigW
             if (ServerSpinsManager.UseServerSpins && FreeSpinsStartFlow._freeSpinTriggerSpin != null)
             {
                 // Compares against the win ratio stored on the spin that triggered free spins,
-                // which FreeSpinsStartFlow sets (a round restored from the save has none). It allows 1%: at a ratio of 20 and a bet of 10,
-                // the expected 200 accepts from 198 to 202.
+                // which FreeSpinsStartFlow sets (a round restored from the save has none). It allows
+                // 1%: at a ratio of 20 and a bet of 10, the expected 200 accepts from 198 to 202.
                 double winRatio = FreeSpinsStartFlow._freeSpinTriggerSpin.GetRoundedWinRatioForSequence();
                 double expectedWin = winRatio * (double)_model._lastBetAmount;
 
