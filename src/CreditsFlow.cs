@@ -93,8 +93,8 @@ public class CreditsFlow : FlowMechanics, IRequireSlotMachine
 		double payout = _model._currentSpinResultSummary._totalPayout;
 		
 		// On the spin that triggers free spins, the free-spin payout is added to the amount
-		// credited.
-		if(_slotMachine._prevNumFreeSpins == 0 && _model._currentSpinResultSummary._freeSpins > 0)
+		// credited (not on a retrigger by a respin after the last free spin).
+		if(!_model._retriggerOnFinalFreeSpin && _slotMachine._prevNumFreeSpins == 0 && _model._currentSpinResultSummary._freeSpins > 0)
 		{
 			payout += _model._freeSpinPayout;
 		}

@@ -109,6 +109,25 @@ namespace Game.Tests
 					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 				}
 				Assert.True(GameStart.RunUntil(() => Ready(machine) && !ServerSpinsManager.InSpinSequence(), 600f));
+				if (id == "SMB1")
+				{
+					// three scatters start 5 free spins, the last lands three Mid7 that lock and respin, and the
+					// first respin's scatters win 5 more: a retrigger, the meter keeping the round's win once
+					string plain = "[9,4,6,6,7],'_winRatio':0", chain = "";
+					string[] boards = { "[7,6,3,0,0],'_winRatio':1", plain, plain, plain, plain, "[14,14,14,3,0],'_winRatio':2", "[7,6,2,0,0],'_winRatio':1", plain, plain, plain, plain, plain, plain, plain };
+					for (int i = boards.Length - 1; i >= 0; i--)
+						chain = "{'_reelIndexes':" + boards[i] + (chain.Length > 0 ? ",'_nextSpin':" + chain : "") + "}";
+					GameStart.Command("replay spin " + chain.Insert(1, "'_paidSpin':true,"));
+					GameStart.Wait(1f);
+					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
+					bool retrigger = false;
+					Assert.True(GameStart.RunUntil(() =>
+					{
+						retrigger |= machine._model._retriggerOnFinalFreeSpin && machine._model._specialSpinCount > 0;
+						return Ready(machine) && machine._doneFreeSpinning;
+					}, 600f));
+					Assert.True(retrigger);
+				}
 				GameStart.Wait(3f);
 				Assert.True(started);
 				Assert.Empty(errors);
