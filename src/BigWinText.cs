@@ -143,14 +143,17 @@ public class BigWinText:MonoBehaviour, IRequireSlotMachine, IRequireGameSettings
 		}
 		else
 		{
-			HOTween.To(bigWin, 0.3f, new TweenParms().Prop("position", _bigWinEndPos).Ease(EaseType.Linear));
+			HOTween.To(bigWin, 0.3f, new TweenParms().Prop("position", _bigWinEndPos).Ease(EaseType.Linear).Id("default"));
 			if (bigWin == _customBigWin._t)
 			{
 				FinalizeCustomBannerAnimation();
 			}
 			HideLight();
 			yield return new WaitForSeconds(0.3f);
-			bigWin.gameObject.SetActive(false);
+			if (bigWin != _currentBigWin)
+			{
+				bigWin.gameObject.SetActive(false);
+			}
 		}
 	}
 
@@ -880,7 +883,7 @@ public class BigWinText:MonoBehaviour, IRequireSlotMachine, IRequireGameSettings
 		float congratsCloseTime = 0;
 		if (_slotMachine._isAutoSpinning && message._source == CustomBigWin.Message.Source.FreeSpinsSummary)
 		{
-			congratsCloseTime = Time.unscaledTime + _bigWinAnimator._congratsAutoCloseDelay;
+			congratsCloseTime = Time.unscaledTime + (_bigWinAnimator != null ? _bigWinAnimator._congratsAutoCloseDelay : stage2Time);
 		}
 
 		//this while loop is where the banner idles until action is taken (by the user or auto)
@@ -1656,6 +1659,7 @@ public class BigWinText:MonoBehaviour, IRequireSlotMachine, IRequireGameSettings
 					// Each instantiation replaces _instantiatedObject, but the earlier instance is
 					// not destroyed here.
 					_instantiatedObject = rLabel._instantiatedObjectPrefab.InstantiateAsChild(_t, true);
+					_currentLabel = _instantiatedObject.gameObject;
 				}
 
 				_instantiatedObject.gameObject.SetActive(true);
