@@ -106,9 +106,9 @@ public class BonusWheel : BonusWheelBase
 			_stopButton.gameObject.SetActive(true);
 		HideSpinButton();
 		
-		// DoSpin is started but not waited for, so the landing effects and sounds below run
-		// straight away.
-		StartCoroutine(DoSpin());
+		// DoSpin is waited for, so the landing effects and sounds below run once the wheel
+		// has stopped.
+		yield return StartCoroutine(DoSpin());
 
 		_duringSpinVFX.gameObject.SetActive(false);
 		_postSpinVFX.gameObject.SetActive(true);
