@@ -60,7 +60,7 @@ public class CardManagerOLD : MonoBehaviour
         {
             FC.Debug.LogError("CollectableCardOLD.SetupTuning: invalid coin data");
         }
-        _coinAmounts = data.Select(line => line.Split(HelperMethods.SPLIT_TAB, System.StringSplitOptions.RemoveEmptyEntries).Select(double.Parse).ToArray()).ToArray();
+        _coinAmounts = data.Select(line => line.Split(HelperMethods.SPLIT_TAB, System.StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).ToArray();
 
         // Tuning - parse lootTuning
         _lootTuning = tuningData.cdd.Split(HelperMethods.SPLIT_NEWLINES, System.StringSplitOptions.RemoveEmptyEntries).Select(LootTuning.Parse).ToArray();
@@ -139,10 +139,10 @@ public class CardManagerOLD : MonoBehaviour
         {
             var cards = GetCardsOfRarity(drop._rarity);
             var pickedCards = new List<int>();
-            for (int i = 0; i < drop._numCards.Count; ++i)
+            for (int i = 0; i < drop._numCards.Count && pickedCards.Count < cards.Length; ++i)
             {
                 // Redraws until it finds an unpicked index, so each drop gets distinct cards. If a
-                // drop asks for more cards than its rarity has, this never ends.
+                // drop asks for more cards than its rarity has, it stops once all are picked.
                 var cardIndex = Random.Range(0, cards.Length);
                 if (pickedCards.Contains(cardIndex))
                 {
