@@ -154,6 +154,7 @@ public class CoinPileController : MonoBehaviour
             // Settings are cached before the wind check, so a refused call still overwrites the
             // cache.
             CacheSettings();
+            _selfReset = true;
         }
 
         if (!_windZoneStatus)
