@@ -76,6 +76,7 @@ public class CollectionBonus : CustomMechanics
 		base.Unload();
 		OptionsScreenDebugButtons._debugButtonsFirstPageOverride -= AddDebugButtons;
 		_model.OnEndOfSpin -= OnEndSpin;
+		SlotMachine.instance.OnEndMinigame -= OnEndMiniGame;
 	}
 
 	private void AddDebugButtons(OptionsScreenDebugButtons debug, DebugButtonsHandler h, List<DebugButton> buttons)
