@@ -175,6 +175,19 @@ public class ConsoleLog : MonoBehaviour
     void Start()
     {
         enabled = false;
+        StartCoroutine( WaitForException() );
+    }
+
+    private System.Collections.IEnumerator WaitForException()
+    {
+        while (true)
+        {
+            if (_sender != null)
+            {
+                enabled = true;
+            }
+            yield return null;
+        }
     }
 
     public void AddMessage(string msg)
