@@ -163,7 +163,10 @@ public class CreditBalance : MonoBehaviour
             SlotMachine.instance._model.OnBeforeSpinStart -= CreditBalance.CheckModelViewBalanceMatch;
         }
         // Runs after unsubscribing, so any gap left from the last animation is still reported.
-        CheckModelViewBalanceMatch();
+        if (SlotMachine.instance != null && instanceTotalCredits != null)
+        {
+            CheckModelViewBalanceMatch();
+        }
     }
 
 	/// <summary>
@@ -463,8 +466,8 @@ public class CreditBalance : MonoBehaviour
             }
             UpdateUiText();
 			
-			// The loop ends as soon as nothing positive remains to show.
-			if (_pendingCredits > 0)
+			// The loop ends as soon as nothing remains to show.
+			if (_pendingCredits != 0)
 			{
                 if (GameSettings.instance != null && GameSettings.instance._isClassic && !GameSettings.instance._isLights)
                 {
