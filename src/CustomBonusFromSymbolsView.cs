@@ -124,7 +124,7 @@ public sealed class CustomBonusFromSymbolsView : MonoBehaviour
 			
 				FCUtils.InstantiateAsChild(_landVfx, _bar._targetPos);
 				
-				StartCoroutine(AnimateBar(newBonus, newProgress));
+				yield return StartCoroutine(AnimateBar(newBonus, newProgress));
 			}
 		}
 		
