@@ -88,15 +88,15 @@ public sealed class CustomCombinationPayouts : CustomMechanics {
                     didMatch = true;
                 }
                 if (!didMatch) {
-                    // Every symbol in the group is tried without breaking. numWilds can then count
-                    // more than once for one position, and the last symbol that substitutes is the
-                    // one recorded.
+                    // Symbols in the group are tried until one can be substituted. numWilds counts
+                    // once per position, and the first symbol that substitutes is the one recorded.
                     foreach (SymbolValue retriggerSymbol in _symbols[i]._s) {
                         if (model._spinResolver.CanSubstitute(data._symbols[i], retriggerSymbol, i)) {
                             didMatch = true;
                             retValue._didSubstitution = true;
                             retValue._replacedSymbols[i] = retriggerSymbol;
                             numWilds++;
+                            break;
                         }
                     }
                 }

@@ -319,11 +319,13 @@ namespace Game.Tests
 		[InlineData("ABWBA", false, 20)] // a wild fills a place
 		[InlineData("WWWWW", false, 0)] // a line of wilds only with _allowFullWilds
 		[InlineData("WWWWW", true, 20)]
-		public void CombinationPayouts_PayALineOfTheCombinationsGroups(string top, bool allowFullWilds, double payout)
+		[InlineData("WWWWW", false, 0, true)] // groups of two: a wild still counts once per place
+		public void CombinationPayouts_PayALineOfTheCombinationsGroups(string top, bool allowFullWilds, double payout, bool pairs = false)
 		{
 			Machine(pays: "{\"symbol\":\"Low1\",\"pays\":[0,0,50,100,250]},{\"symbol\":\"Low2\",\"pays\":[0,0,50,100,250]}");
 			var a = new CustomCombinationPayouts.Combination.SymbolGroup { _s = new List<SymbolValue> { SymbolValue.Low1 } };
 			var b = new CustomCombinationPayouts.Combination.SymbolGroup { _s = new List<SymbolValue> { SymbolValue.Low2 } };
+			if (pairs) { a._s.Add(SymbolValue.Low2); b._s.Add(SymbolValue.Low1); }
 			var mechanic = new GameObject("Mechanics").AddComponent<CustomCombinationPayouts>();
 			mechanic._combinations.Add(new CustomCombinationPayouts.Combination
 			{
