@@ -67,6 +67,11 @@ public sealed class CustomFreeSpinSymbolRewardView : CustomMechanics
 
     void OnBonusSpinsDone()
     {
+        if (_usesSameSlotWithWinArea)
+        {
+            SetWinAreaStatus(false);
+        }
+
         if (_uiLights != null)
         {
             _uiLights.SetBonusDataInitial(_mechanics._coinRewardForSymbol, _symbolSprite);
