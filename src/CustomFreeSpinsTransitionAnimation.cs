@@ -247,6 +247,11 @@ public class CustomFreeSpinsTransitionAnimation : MonoBehaviour
         // Relies on _reelsNormalPos set by TransitionToMiniGame; called on its own it uses
         // whatever the last transition stored.
         yield return _reelsRoot.DOLocalMoveY(_reelsNormalPos, _reelAnimTime).SetEase(_reelEaseIn, _offshoot).WaitForCompletion();
+
+        if (_resetSymbolPositionsOnFreeSpin)
+        {
+            _slotMachine._model._symbolCollectionManagerModel._forceFreeSpinReels = false;
+        }
     }
 
     /// <summary>
