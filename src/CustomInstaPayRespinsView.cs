@@ -368,6 +368,14 @@ public class CustomInstaPayRespinsView : MonoBehaviour
             yield return new WaitForSeconds(1f + (extraDelay > 0f ? extraDelay : 0f));
         }
 
+        // Restores the jackpot symbols from the last spin before the respin cells are hidden.
+        if (RespinReset != null)
+        {
+            RespinReset();
+        }
+
+        RespinReset = null;
+
         // Loop out any reels that did not get "respin symbols" this outcome
         for (int i = spinningReels.Count - 1; i >= 0; i--)
         {
