@@ -93,6 +93,10 @@ public class CustomReelShift : CustomMechanics
 
                 int newIndex = -1;
                 SymbolSpriteData[][] newBoard = GetShiftedBoard(board, shiftedReel, out newIndex);
+                if (newIndex == -1)
+                {
+                    return;
+                }
 
                 for (int j = 0, length2 = board.Length; j < length2; j++)
                 {
