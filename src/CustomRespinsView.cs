@@ -174,12 +174,12 @@ public class CustomRespinsView : MonoBehaviour {
 			}
 
 			if (_replayLockedSymAnim) {
+				OffScreenCameras.instance.DisableSpecificAnimation(_model._symbol);
 				for (int i = 0, j = _lockedAnimations.Count; i < j; i++) {
 					SymbolPosition symPos = _lockedAnimations[i];
 					// The cast requires every locked symbol to be a ReelSymbol2D while replay is
 					// on.
 					ReelSymbol2D sym = (ReelSymbol2D)ReelManagerView.instance.GetSymbols(symPos._reel)[symPos._position];
-					OffScreenCameras.instance.DisableSpecificAnimation(_model._symbol);
 					OffScreenCameras.instance.PlayAnimation(sym);
 				}
 			}
@@ -418,15 +418,17 @@ public class CustomRespinsView : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// reelOne is not read; the start reel outline is always destroyed with the rest.
+	/// The start reel outline is destroyed only when reelOne is true.
 	/// </summary>
 	IEnumerator DestroyOutlineVfx(bool reelOne, float delay) {
 		if (_destroyOutlineVFXEvent != null) {
 			_destroyOutlineVFXEvent.Raise();
 		}
-		yield return new WaitForSeconds(delay);
+		if (delay > 0f) {
+			yield return new WaitForSeconds(delay);
+		}
 
-		if (_instantiatedOutlineVfxReelOne != null) {
+		if (reelOne && _instantiatedOutlineVfxReelOne != null) {
 			Destroy(_instantiatedOutlineVfxReelOne.gameObject);
 			_instantiatedOutlineVfxReelOne = null;
 		}
