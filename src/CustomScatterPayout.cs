@@ -128,9 +128,9 @@ public sealed class CustomScatterPayout : CustomMechanics {
 						if (line._symbol == _symbol && line._match != PaylineResultMatchType.Scatter) {
 							double estimatedPayout = payout;
 							if (_normalizePayout) {
-								// With _normalizePayout this needs paylineForScatter to be set;
-								// when no scatter result was found it is null here.
-								estimatedPayout = paylineForScatter.NormalizePayout(payout);
+								// With _normalizePayout this needs a scatter result; when none was
+								// found a temporary one stands in for it here.
+								estimatedPayout = (paylineForScatter ?? new PaylineResult(_model, PaylineResultMatchType.Scatter, _symbol, positions.Count, false, string.Empty, 0, 1)).NormalizePayout(payout);
 							}
 
 							if (line._payOut > estimatedPayout) {
@@ -147,8 +147,10 @@ public sealed class CustomScatterPayout : CustomMechanics {
 
 			// Lines are removed only after the loops so the lists are not changed while being
 			// walked.
-			foreach (var lineToDestroy in linesToDestroy) {
-				lineToDestroy._container.Remove(lineToDestroy._line);
+			if (!abort_us) {
+				foreach (var lineToDestroy in linesToDestroy) {
+					lineToDestroy._container.Remove(lineToDestroy._line);
+				}
 			}
 
 			if (abort_us) {
