@@ -99,8 +99,8 @@ public class CustomWildMultiplierBigBonus : CustomMechanics
             }
         }
 
-        // The loop keeps the last range whose bound exceeds the pay; for example, with ranges {10,
-        // 50, 100} and a pay of 5, the index is 2. Pays at or above every bound use the last
+        // The loop picks the first range whose bound exceeds the pay; for example, with ranges {10,
+        // 50, 100} and a pay of 5, the index is 0. Pays at or above every bound use the last
         // range.
         int winIndex = _winRanges.Length - 1;
         for (int iWinRange = 0; iWinRange < _winRanges.Length; iWinRange++)
@@ -108,6 +108,7 @@ public class CustomWildMultiplierBigBonus : CustomMechanics
             if (preTotalPay < _winRanges[iWinRange])
             {
                 winIndex = iWinRange;
+                break;
             }
         }
 
