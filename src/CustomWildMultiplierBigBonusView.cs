@@ -133,7 +133,7 @@ public class CustomWildMultiplierBigBonusView : CustomMechanicsView
             symb.HideSymbol();
             _lockedSymbols.Add(symb);
 
-            if (FCSoundClip.IsValid(_spinSound))
+            if (i == 0 && FCSoundClip.IsValid(_spinSound))
             {
                 AudioPlayer.instance.PlaySoundEffect(_spinSound, 0f, 1f, (source) =>
                 {
