@@ -22,7 +22,7 @@ public class DailyChallengeLobbyProgressBar : MonoBehaviour
 
     private void Awake()
     {
-        // The timer subscription has no matching removal in OnDestroy below.
+        // Each subscription here has a matching removal in OnDestroy below.
         DailyChallengeManager.AddOnChallengesUpdatedCb(OnDailyChallengeDataLoaded);
         DailyChallengeManager.OnChallengesReset += OnDailyChallengeDataLoaded;
         DailyChallengeManager.OnTimerTick += OnTimerTick;
@@ -40,6 +40,7 @@ public class DailyChallengeLobbyProgressBar : MonoBehaviour
     {
         DailyChallengeManager.RemoveOnChallengesUpdatedCb(OnDailyChallengeDataLoaded);
         DailyChallengeManager.OnChallengesReset -= OnDailyChallengeDataLoaded;
+        DailyChallengeManager.OnTimerTick -= OnTimerTick;
         BrainForPausing.instance.RemoveBackFromPauseCallback(OnDailyChallengeDataLoaded);
         DailyChallengeManager.OnCheckForComplete -= OnCheckForComplete;
     }
