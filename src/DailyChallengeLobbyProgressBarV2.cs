@@ -81,6 +81,10 @@ public class DailyChallengeLobbyProgressBarV2 : MonoBehaviour
         DailyChallengeManager.OnChallengesReset -= OnChallengesReset;
         DailyChallengeManager.OnCheckForComplete -= OnCheckForComplete;
         BrainForPausing.instance.RemoveBackFromPauseCallback(OnChallengesUpdated);
+        if (QuestManager.instance != null)
+        {
+            QuestManager.instance.OnQuestCompleteLevelUp -= OnQuestCompleteLevelUp;
+        }
     }
     #endregion
 
@@ -227,11 +231,11 @@ public class DailyChallengeLobbyProgressBarV2 : MonoBehaviour
     {
         _iconLock.SetActive(true);
         _iconProgress.SetActive(true);
+        // Exit removes this handler, so it is registered only while the state is Locked.
+        QuestManager.instance.OnQuestCompleteLevelUp += OnQuestCompleteLevelUp;
         // The check runs on entry because the player may already be at the unlock level. After
         // that, each level-up checks again.
         CheckForUnlock();
-        // Exit removes this handler, so it is registered only while the state is Locked.
-        QuestManager.instance.OnQuestCompleteLevelUp += OnQuestCompleteLevelUp;
     }
 
     private void StateLockedExit()
