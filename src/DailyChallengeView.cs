@@ -27,6 +27,7 @@ public class DailyChallengeView : MonoBehaviour
 
     private Quest _quest;
     private float _progressBarFillWidth;
+    private bool _progressBarFillWidthRead;
 
     public event Action<Quest> OnCollect;
 
@@ -57,11 +58,12 @@ public class DailyChallengeView : MonoBehaviour
         UpdateState();
         _descriptionText.text = GetDescriptionText();
 
-        if(_progressBarFill != null)
+        if(_progressBarFill != null && !_progressBarFillWidthRead)
         {
-            // The authored fill width is read before UpdateProgress resizes the bar, and is used
-            // as the full-bar width.
+            // The authored fill width is read once, before UpdateProgress first resizes the bar,
+            // and is used as the full-bar width.
             _progressBarFillWidth = _progressBarFill.sizeDelta.x;
+            _progressBarFillWidthRead = true;
         }
 
         UpdateProgress();
