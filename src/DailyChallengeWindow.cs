@@ -105,6 +105,7 @@ public class DailyChallengeWindow : WindowV2
         if (_giveAward)
         {
             _coinWinAmount = q.GetCoinWinnings();           
+            _hasGivenAward = false;
         }
 
         AudioPlayer.instance.PlaySoundEffect(new AudioPlayer.PlayParams(_soundCollectRewardStart));
