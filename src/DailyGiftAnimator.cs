@@ -76,7 +76,7 @@ public class DailyGiftAnimator : MonoBehaviour
 
                     // The hit animation plays at once; the 0.7 s delay on the slide-out gives it
                     // time to show first.
-                    if (_anim.state != null)
+                    if (_anim != null && _anim.state != null)
                     {
                         _anim.Reset();
                         _anim.state.ClearTracks();
@@ -84,7 +84,10 @@ public class DailyGiftAnimator : MonoBehaviour
                     }
 
                     _animated.DOAnchorPos(_hiddenPos.anchoredPosition, 0.6f).SetDelay(0.7f).SetId(_animated).OnComplete(() => {
-                        _anim.gameObject.SetActive(false);
+                        if (_anim != null)
+                        {
+                            _anim.gameObject.SetActive(false);
+                        }
                     
                         _static.gameObject.SetActive(true);
                         // Put 100 units low each time so the static gift always rises the same
