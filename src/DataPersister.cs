@@ -388,7 +388,7 @@ public class DataPersister
 		else
 		{
 			// A separate copy is kept because loading the downloaded save overwrites _json.
-			workingJson = string.Copy(_json);
+			workingJson = _json.GetValidatingMessageHash() + _json;
 		}
 
 		bool success = false;

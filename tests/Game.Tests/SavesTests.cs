@@ -74,6 +74,45 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void ACloudSaveThatFailsToLoadKeepsTheLocalProgress()
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_SAVES_PATH", Path.Combine(_dataPath, "server"));
+			try
+			{
+				Fresh.Run(() =>
+				{
+					Assert.True(BootPastGates());
+					FirstSession.ToLobby();
+					GameStart.Command("force save");
+					GameStart.Wait(2f);
+					string guid = DataPersister.instance._data.guid;
+					// the server's copy is damaged: its checksum no longer matches its JSON
+					string file = Path.Combine(GameStart.Server.SavesFolder, "saves.json");
+					File.WriteAllText(file, File.ReadAllText(file).Replace(GameStart.Server.GetSaveJson(guid).GetValidatingMessageHash(), "000000000000"));
+					GameStart.Server.SavesFolder = GameStart.Server.SavesFolder;
+					// this device falls behind the cloud, with coins of its own
+					DataPersister.instance._data.versionNumber -= 2;
+					GameStart.Command("grant coins 12345");
+					GameStart.Wait(1f);
+					Assert.True(GameStart.Tap("reward-dialog(Clone)/Root/Collect Button"));
+					GameStart.Wait(1f);
+					double coins = DataPersister.instance._data.numCoins;
+					GameStart.Command("force cloud sync");
+					GameStart.Wait(1f);
+					Assert.True(GameStart.RunUntil(() => CloudSyncDialog.instance != null, 10f));
+					Assert.True(GameStart.Tap("cloud-sync(Clone)/Root/Cloud Button"));
+					Assert.True(GameStart.RunUntil(() => !UiManager.instance._getNewestSave, 30f));
+					Assert.Equal(guid, DataPersister.instance._data.guid);
+					Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
+				});
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("GAME_SERVER_SAVES_PATH", null);
+			}
+		}
+
 		const string SavedRoundPath = "SAVED_ROUND_PATH";
 
 		[Fact]
