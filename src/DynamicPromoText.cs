@@ -89,7 +89,7 @@ public class DynamicPromoText : MonoBehaviour
 				{
 					UpdateText(_strikeThrough, 0);
 				}
-				else
+				else if (_strikeThrough != null)
 				{
 					_strikeThrough.SetPriceText(price);
 				}
