@@ -205,6 +205,7 @@ public class DynamicTuningManager
             }
 
             // currently payer protected spins, see if it's time to disable
+            if (td._pp == null) _payerProtectionDt = null;
             if (_payerProtectionDt != null)
             {
                 PersistedData data = DataPersister.instance._data;
