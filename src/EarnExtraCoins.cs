@@ -12,10 +12,10 @@ public class EarnExtraCoins : FullScreenWindow
   {
     base.Awake();
 
-    // Every iteration instantiates the first prefab, so all children are copies of element 0.
+    // Every iteration instantiates the prefab at the same index, so each element yields one child.
     for (int i = 0; i < _childPrefabs.Length; i++)
     {
-      var prefab = _childPrefabs[0];
+      var prefab = _childPrefabs[i];
       var item = Instantiate(prefab);
       _children.Add(item);
       item._parent = this;
