@@ -48,12 +48,14 @@ public class FCCacheMemory<T> where T : class
 
 	/// <summary>
 	/// The key must not already be present, because Dictionary.Add throws on a duplicate. The
-	/// slot's previous entry is evicted and passed to the removal callback first.
+	/// slot's previous entry, if still live for its key, is evicted and passed to the removal
+	/// callback first.
 	/// </summary>
 	public void Add(string key, T obj, string debug = null)
 	{
 		FCLRUCacheObject<T> fclruCacheObject = _cache[_cacheIdx];
-		if (fclruCacheObject != null)
+		FCLRUCacheObject<T> liveCacheObject;
+		if (fclruCacheObject != null && _cacheDict.TryGetValue(fclruCacheObject._key, out liveCacheObject) && liveCacheObject == fclruCacheObject)
 		{
 			_cacheDict.Remove(fclruCacheObject._key);
 			if (_objectRemovedCallback != null)
