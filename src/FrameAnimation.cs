@@ -95,7 +95,7 @@ public class FrameAnimation : MonoBehaviour {
                         break;
 
                         case 2:
-                        obj._startPos = new Vector3(obj._initPos.x, obj._initPos.y + boxHeight / 2, 0);
+                        obj._startPos = new Vector3(obj._initPos.x - boxWidth / 2, obj._initPos.y + boxHeight / 2, 0);
 							obj._t.localPosition = obj._startPos;
 
                         step1 = new Vector3(boxWidth, 0, 0);
@@ -115,7 +115,7 @@ public class FrameAnimation : MonoBehaviour {
                         break;
 
                         case 4:
-                        obj._startPos = new Vector3(obj._initPos.x + boxWidth / 2, obj._initPos.y, 0);
+                        obj._startPos = new Vector3(obj._initPos.x + boxWidth / 2, obj._initPos.y - boxHeight / 2, 0);
 							obj._t.localPosition = obj._startPos;
 
                         step1 = new Vector3(-boxWidth, 0, 0);
