@@ -51,6 +51,8 @@ public class FreeSpinsBackgroundChangeController : MonoBehaviour
 
 	private SpriteRenderer[] _usednormalBgPieces;
 
+	private float[] _vfxMeshAlphas;
+
 	private SlotMachine _slotMachine;
 
 	private void Awake()
@@ -98,6 +100,15 @@ public class FreeSpinsBackgroundChangeController : MonoBehaviour
 
 		// This is chosen once here, so a later change to Brain._widescreen is not picked up.
 		_usednormalBgPieces = Brain._widescreen ? _normalBg : _normalBgTablet;
+
+		if (_vfxMeshes != null)
+		{
+			_vfxMeshAlphas = new float[_vfxMeshes.Length];
+			for (int i = 0, length = _vfxMeshes.Length; i < length; i++)
+			{
+				_vfxMeshAlphas[i] = _vfxMeshes[i].material.GetColor("_GlobalTint").a;
+			}
+		}
 	} 	
 	
 	private void OnDestroy()
@@ -198,8 +209,9 @@ public class FreeSpinsBackgroundChangeController : MonoBehaviour
 				Color originalColour = vfxMaterial.GetColor("_GlobalTint");
 				Color newColour = new Color(originalColour.r, originalColour.g, originalColour.b, 0);
 				
-				// From() animates from zero alpha up to the material's current tint, so the meshes
+				// From() animates from zero alpha up to the material's starting tint, so the meshes
 				// fade in.
+				vfxMaterial.SetColor("_GlobalTint", new Color(originalColour.r, originalColour.g, originalColour.b, _vfxMeshAlphas[i]));
 				vfxMaterial.DOColor(newColour, "_GlobalTint", VFXAnimationTime).From();
 			}
 
