@@ -131,12 +131,9 @@ public class FreeSpinsStartFlow : FlowMechanics, IRequireSlotMachine, IRequireUi
 		if (showBanner)
 		{
 			CustomFreeSpinsBanner banner = _slotMachine.GetMechanicsView<CustomFreeSpinsBanner>();
-			// With no banner view, the coroutine ends here, and a new round also skips its start
-			// screen state.
-			if (banner == null)
-				yield break;
-
-			banner.ShowBanner(_model._currentSpinResultSummary._freeSpins, _slotMachine.WonMoreFreeSpins());
+			// With no banner view, no banner is shown.
+			if (banner != null)
+				banner.ShowBanner(_model._currentSpinResultSummary._freeSpins, _slotMachine.WonMoreFreeSpins());
 			while (_bigWin._isBlockingFlow)
 				yield return null;
 		}
