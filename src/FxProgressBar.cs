@@ -103,7 +103,12 @@ public class FxProgressBar : MonoBehaviour
     {
         // Reads the current fill from the reference marker's x, so a reset bar starts from 0; the
         // result is clamped to a 0..1 fraction.
-        float amount = (_RefValue.transform.localPosition.x + value) / _maxValue;
+        float current = _RefValue.transform.localPosition.x / _RefBarImage.transform.localScale.x;
+        if (_useNonZeroMin)
+        {
+            current -= _minValue;
+        }
+        float amount = (current + value) / _range;
         this.SetValue(Mathf.Clamp(amount, 0f, 1f), false, true);
     }
 
