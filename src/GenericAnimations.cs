@@ -80,9 +80,9 @@ public class GenericAnimation : MonoBehaviour
 	{
 		if (_animator != null)
 		{
-			// Layer -1 asks for the first layer that has a state; replaying that state at
+			// Layer 0 is the base layer; replaying its current state at
 			// normalized time 1 jumps straight to its last frame.
-			AnimatorStateInfo currentAnimatorStateInfo = _animator.GetCurrentAnimatorStateInfo(-1);
+			AnimatorStateInfo currentAnimatorStateInfo = _animator.GetCurrentAnimatorStateInfo(0);
 			_animator.Play(currentAnimatorStateInfo.fullPathHash, -1, 1f);
 		}
 	}
@@ -169,5 +169,15 @@ public class GenericAnimationSoundEventStop : MonoBehaviour
 	private void UnmuteSound()
 	{
 		_event._dontPlaySound = false;
+	}
+
+	private void OnDestroy()
+	{
+		if (SlotMachine.instance != null)
+		{
+			SlotMachine.instance.OnEarlyLoad -= OnEnterSlotMachine;
+		}
+		DailyWheelWindow.OnWheelOpen -= MuteSoundTemporarily;
+		DailyWheelWindow.OnWheelClose -= UnmuteSound;
 	}
 }
