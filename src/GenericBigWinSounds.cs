@@ -181,8 +181,8 @@ public class GenericBigWinSounds : MonoBehaviour
 		SpinResultSummary summary = _slotMachine._model._currentSpinResultSummary;
 
         //Only play these sounds at the appropriate times
-        if (summary._freeSpins == 0 && (_playSoundOnBonusSpin || summary._minigamePlays == 0) && 
-            !_playSoundOnFreeSpinsAvailable)
+        if ((_playSoundOnFreeSpinsAvailable || summary._freeSpins == 0) &&
+            (_playSoundOnBonusSpin || summary._minigamePlays == 0))
         {
             double currentCreditsGained = TournamentDataManager.instance.CheckPointsToCoinsGuam(summary._totalPayout);
 
