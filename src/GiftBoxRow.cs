@@ -92,6 +92,7 @@ public class GiftBoxRow : MonoBehaviour
                     break;
                 default:
                     FC.Debug.LogError("Not supported gift type: " + _gift.prizeId);
+                    Destroy(gameObject);
                     break;
             }
         }
