@@ -152,8 +152,9 @@ public class HeroCollectChestWindow : WindowV2
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
-		// Clears the static reference when this window is destroyed.
-		instance = null;
+		// Clears the static reference when the registered window is destroyed.
+		if(instance == this)
+			instance = null;
 	}
 
 	public void Init(ChestType type, int numChests, Dictionary<HeroModel, float> heroesAndExp, HeroExtrasChestView extrasChestView, ExtrasChestModel extrasChestModel, CreditBalance fuelText, float fuelCountUpTime, int fuelAdded, bool gotSeasonComplete, double maxedHeroesCoinRewards)
@@ -479,7 +480,7 @@ public class HeroCollectChestWindow : WindowV2
 			for(int i = 0 ; i < hero._gainedLevels.Length ; i++)
 			{
 				// Coin and fuel rewards are looked up with CurrentSeason-1. DoSeasonComplete
-				// indexes _seasonData with CurrentSeason directly.
+				// indexes _seasonData with CurrentSeason-1 as well.
 				double coinReward = _tuning.GetCoinRewardForLevel(_tuning.CurrentSeason-1, _tuning._tuningPerHero[id]._rarity, hero._gainedLevels[i]);
 				coins += coinReward;
 
@@ -568,7 +569,7 @@ public class HeroCollectChestWindow : WindowV2
 		_seasonCompleteRoot.transform.localScale = Vector3.zero;
 		_seasonCompleteRoot.gameObject.SetActive(true);
 
-		_seasonCompleteReward.text = _tuning._seasonData[_tuning.CurrentSeason]._coinReward.ToString("N0");
+		_seasonCompleteReward.text = _tuning._seasonData[_tuning.CurrentSeason-1]._coinReward.ToString("N0");
 		_seasonCompleteNumber.text = _tuning.CurrentSeason.ToString("N0");
 
 		// The pop animation overshoots to 1.02, dips to 0.99, then settles at 1 over about a third
@@ -587,7 +588,7 @@ public class HeroCollectChestWindow : WindowV2
 		
 		yield return new WaitForSeconds(_seasonCompleteSpewDelay);
 		// This coin burst is credited through the same pipeline as the chest coins.
-		CreditCoinsFromChest(_seasonCompleteReward.transform.position, _tuning._seasonData[_tuning.CurrentSeason]._coinReward); // This already updates in the credit pipeline, no need to have countup do it
+		CreditCoinsFromChest(_seasonCompleteReward.transform.position, _tuning._seasonData[_tuning.CurrentSeason-1]._coinReward); // This already updates in the credit pipeline, no need to have countup do it
 	}
 
 	public void HideSeasonComplete()
@@ -633,7 +634,7 @@ public class HeroCollectChestWindow : WindowV2
 		_coinPile.SetTarget(target);
 
 		// The pile is a shared SpewManager object. Its wind and minimum explosion power are cached
-		// before being overridden, and neither value is put back in this routine.
+		// before being overridden, and both values are put back once the coins have flown.
 		_coinPileMainCache = _coinPile._windZone.windMain;
 		_coinPile._windZone.windMain = _coinPileWindForce;
 
@@ -645,6 +646,9 @@ public class HeroCollectChestWindow : WindowV2
 		_coinPile.Explode(0.0f, origin, _sortingLayer, _orderInLayer);
 
 		yield return new WaitForSeconds(_coinPileTravelTime);
+
+		_coinPile._windZone.windMain = _coinPileMainCache;
+		_coinPile._explosionPower._min = _coinPileCoinAmountCache;
 
 		// Credits are added only after the coins have had _coinPileTravelTime to fly, so the
 		// balance count-up starts as they land.
