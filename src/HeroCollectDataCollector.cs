@@ -17,11 +17,11 @@ public class HeroCollectDataCollector : MonoBehaviour
 
 	private void Awake()
 	{
-		// A second copy destroys itself but still registers the callbacks below, so each duplicate
-		// adds another set of handlers.
+		// A second copy destroys itself and registers none of the callbacks below.
 		if (instance != null)
 		{
 			Destroy(gameObject);
+			return;
 		}
 		else
 		{
