@@ -88,7 +88,7 @@ public class HeroMainWindow : WindowV2
     {
         base.OnDestroy();
         // Clears the static reference so a later window can register itself in Awake.
-        instance = null;
+        if (instance == this) { instance = null; }
     }
 
     void Update()
@@ -119,9 +119,9 @@ public class HeroMainWindow : WindowV2
         // Subscribed on show and removed in OnAfterHide so a hidden window stops refreshing chest
         // buttons.
         _pd.OnFreeChestBecameAvailable += SetUpChestDisplay;
-        // A fresh id set each show, so CreateHeroViews creates views again for every hero of the
-        // current season.
-        _instantiatedHeroIds = new HashSet<int>();
+        // The id set is kept across shows, so CreateHeroViews only adds views for heroes not yet
+        // shown.
+        if (_instantiatedHeroIds == null) { _instantiatedHeroIds = new HashSet<int>(); }
         CreateHeroViews();
         SetUpChestDisplay();
         _fuelCountCredits.AddStartCredits(_pd._currentFuel);
