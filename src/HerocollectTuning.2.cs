@@ -273,14 +273,14 @@ public class HeroCollectTuning : ScriptableObject {
 	}
 
 	public void GiveSeasonReward() {
-		Brain.instance._credits.AddCredits(_seasonData[_currentSeason]._coinReward, false, CreditBalanceModel.Giver.SlotMachineWin, 0d, false);
+		Brain.instance._credits.AddCredits(_seasonData[_currentSeason - 1]._coinReward, false, CreditBalanceModel.Giver.SlotMachineWin, 0d, false);
 		FC.Debug.Log("HeroCollectTuning.GiveSeasonReward: Season " + _currentSeason + " complete!");
 
         TrackingEngine.UploadEvent(new TrackingEvent(TrackingEventCategory.collect, TrackingEventType.hero_collect)
         {
             action = "season_completed",
             sub2 = TrackingEventSub2.got_coins,
-            coin_source = (ulong)_seasonData[_currentSeason]._coinReward,
+            coin_source = (ulong)_seasonData[_currentSeason - 1]._coinReward,
         }, true);    
     }
 
