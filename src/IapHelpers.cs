@@ -47,7 +47,7 @@ public static class IapHelpers
         for (int i = 0, max = skuSplit.Length; i < max; i += 2)
         {
             string sku = "" + skuSplit[i];
-            float p = float.Parse(skuSplit[i + 1]);
+            float p = float.Parse(skuSplit[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 #if UNITY_IOS && !SPIN_IT_CHEAP
             if (p >= 100.0f)
             {
