@@ -61,6 +61,8 @@ public class IapPackage : MonoBehaviour
   public string _bonusPercentPreText;
   public RectTransform _spinnerPosition;
   IAPScreenV2 _iapScreen;
+  string _totalCreditsTemplate;
+  string _gemAmountTemplate;
 
   void Awake()
   {
@@ -217,9 +219,12 @@ public class IapPackage : MonoBehaviour
     }
     else if ( _totalCredits != null )
     {
-      // This edits the text in place, so the token is gone after the first call and a later
-      // RefreshData leaves the old amount showing.
-      _totalCredits.text = _totalCredits.text.Replace( COIN_TOTAL_REPLACE, totalCoinAmount.ToString( "##,#" ) );
+      // The original text is kept on the first call, so a later RefreshData still finds the token.
+      if ( _totalCreditsTemplate == null )
+      {
+        _totalCreditsTemplate = _totalCredits.text;
+      }
+      _totalCredits.text = _totalCreditsTemplate.Replace( COIN_TOTAL_REPLACE, totalCoinAmount.ToString( "##,#" ) );
     }
 
     if ( _gemAmountText != null )
@@ -228,7 +233,11 @@ public class IapPackage : MonoBehaviour
     }
     else if ( _gemAmount != null )
     {
-      _gemAmount.text = _gemAmount.text.Replace( GEM_TOTAL_REPLACE, data.gemAmount.ToString( "N0" ) );
+      if ( _gemAmountTemplate == null )
+      {
+        _gemAmountTemplate = _gemAmount.text;
+      }
+      _gemAmount.text = _gemAmountTemplate.Replace( GEM_TOTAL_REPLACE, data.gemAmount.ToString( "N0" ) );
     }
 
     // data was already dereferenced above, so this null test cannot stop a null from throwing
