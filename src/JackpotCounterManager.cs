@@ -147,9 +147,9 @@ public class JackpotCounterManager : MonoBehaviour
         }
         else
         {
-            // Seconds is only the seconds field of the span (0-59), not total seconds, and is 0
-            // when the poll is the first since the key was created.
-            _counterList[key].SetPrizePool(prizePool, (now - _lastSync).Seconds);
+            // Whole elapsed seconds since the last sync, and 0 when the poll is the first since
+            // the key was created.
+            _counterList[key].SetPrizePool(prizePool, (float)Math.Floor((now - _lastSync).TotalSeconds));
         }
 
         _counterList[key]._themeId = themeId;
