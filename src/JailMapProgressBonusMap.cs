@@ -164,7 +164,8 @@ public class JailMapProgressBonusMap : MapProgressBonusMap
 				_playerChars[c].gameObject.SetActive(false);
 			}
 
-			_steps[step + 1]._staticMultSign.SetActive(false);
+			if (_steps[step + 1]._staticMultSign != null)
+				_steps[step + 1]._staticMultSign.SetActive(false);
 			_steps[step + 1]._keyAnim.gameObject.SetActive(true);
 			_steps[step + 1].KeyStepIdleAnim();
 		}
