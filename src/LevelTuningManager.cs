@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -41,7 +42,7 @@ public static class LevelTuningManager
 			foreach (Match match in Regex.Matches(tuningData._lcm, @"(\d+)\t(\d+\.?\d*)"))
 			{
 				int level = int.Parse(match.Groups[1].Value);
-				float value = float.Parse(match.Groups[2].Value);
+				float value = float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
 				_levelToCoinMultipliers.Add(level, value);
 			}
 
@@ -49,7 +50,7 @@ public static class LevelTuningManager
 			foreach (Match match in Regex.Matches(tuningData._lsga, @"(\d+)\t(\d+\.?\d*)"))
 			{
 				int level = int.Parse(match.Groups[1].Value);
-				float value = float.Parse(match.Groups[2].Value);
+				float value = float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
 				_levelToStoreGiftAmount.Add(level, value);
 			}
 
@@ -57,7 +58,7 @@ public static class LevelTuningManager
 			foreach (Match match in Regex.Matches(tuningData._linm, @"(\d+)\t(\d+\.?\d*)"))
 			{
 				int level = int.Parse(match.Groups[1].Value);
-				float value = float.Parse(match.Groups[2].Value);
+				float value = float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
 				_levelToIncentNotifMultipliers.Add(level, value);
 			}
 			
@@ -65,7 +66,7 @@ public static class LevelTuningManager
 			foreach (Match match in Regex.Matches(tuningData._lfga, @"(\d+)\t(\d+\.?\d*)"))
 			{
 				int level = int.Parse(match.Groups[1].Value);
-				float value = float.Parse(match.Groups[2].Value);
+				float value = float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
 				_levelToHourlyAmount.Add(level, value);
 			}
 		}
