@@ -432,7 +432,7 @@ public class LightsWheelSelection : MonoBehaviour, iWindow {
     /// created here, and all of them are switched to their spin look.
     /// </summary>
     private void SkipIntro() {
-        DOTween.KillAll(true, INTRO_TWEEN_ID);
+        DOTween.Kill(INTRO_TWEEN_ID, true);
         _clickThroughButton.gameObject.SetActive(false);
         // This cleanup runs only while the intro coroutine is still alive. Once Spin has started,
         // _introCor is null and the block is skipped.
