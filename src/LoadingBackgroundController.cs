@@ -54,7 +54,10 @@ public class LoadingBackgroundController : MonoBehaviour
 		if (_buttonsCanvasGroup != null && !SocialNetworkFacebook._loggedIn)
 		{
 			_buttonsCanvasGroup.gameObject.SetActive(true);
-			_progressBar.value = 1.5f;
+			if (_progressBar != null)
+			{
+				_progressBar.value = 1.5f;
+			}
 			_buttonsCanvasGroup.DOFade(1f, 0.3f);
 		}
 		else
