@@ -147,7 +147,7 @@ public class LobbyBottomBar : MonoBehaviour
     {
         // The resting position is captured once. Show returns to it and Hide moves to it plus
         // _hideOffset.
-        _initialPos = new Vector2(_rect.position.x, _rect.position.y);
+        _initialPos = new Vector2(_rect.localPosition.x, _rect.localPosition.y);
 
         _initialized = true;
         _scaler._onInitialized -= Initialize;
