@@ -358,9 +358,11 @@ public class MachineSymbolTutorial : FullScreenWindow
 			List<SymbolValue> list = new List<SymbolValue>();
 			for (int k = 0; k < _symbols.Count; k++)
 			{
-				// This assumes every entry has a symbol; an entry whose _symbol is null would
-				// throw here.
-				list.Add(_symbols[k]._symbol._SymbolValue);
+				// Entries whose _symbol is null are skipped.
+				if (_symbols[k]._symbol != null)
+				{
+					list.Add(_symbols[k]._symbol._SymbolValue);
+				}
 			}
 			IEnumerable<SymbolValue> source = SlotMachine.instance._themeConfig._helpScreenSymbols.Except(list);
 			List<string> list2 = new List<string>();
