@@ -211,8 +211,8 @@ public class MultiStagePickGame
             }
             
             // On levels before the last, two different hidden prizes are relabelled: one as
-            // ADVANCE and one as COLLECT_ALL. This needs at least two remaining items, or the loop
-            // never exits.
+            // ADVANCE and one as COLLECT_ALL. With a single remaining item, both labels fall on it
+            // and COLLECT_ALL is kept.
             if(currLevel != _picksPerLevel.Count - 1)
             {
                 int tempIndex = -1;
@@ -220,7 +220,7 @@ public class MultiStagePickGame
                 do
                 {
                     tempIndex = Random.Range(0, tempPicks.Count);
-                } while (tempIndex == firstIndex);
+                } while (tempIndex == firstIndex && tempPicks.Count > 1);
                 PickInfo advanceTemp = tempPicks[firstIndex];
                 advanceTemp._prizeType = PrizeType.ADVANCE;
                 tempPicks[firstIndex] = advanceTemp;
@@ -250,14 +250,13 @@ public class MultiStagePickGame
         PickInfo pickInfo = new PickInfo();
 
         pickInfo._prize = _prizeList[level].GetRandomItem();
-        // Earlier levels hold each prize once, keyed by value, and the key is cast to int to
+        // Earlier levels hold each prize once, keyed by value, and that key is used to
         // decrement its count. The last level removes one matching entry from its weighted list
         // instead.
         if (level < _prizeList.Count - 1)
         {
-            // This indexes the dictionary by the prize cast to int, so it only finds the entry
-            // when the tuning value is a whole number.
-            _prizeList[level]._items[(int)pickInfo._prize]--;
+            // This indexes the dictionary by the exact prize value drawn from it.
+            _prizeList[level]._items[pickInfo._prize]--;
         }
         else
         {
