@@ -84,7 +84,7 @@ public class OptionsScreenDebugButtons : MonoBehaviour
 
 	/// <summary>
 	/// Persisted, so it may point past the page list if pages were removed since it was saved;
-	/// Start and SetButtonVis index with it unchecked.
+	/// SetButtonVis resets it to the first page when it is out of range.
 	/// </summary>
 	private int _pageIndex
 	{
@@ -326,7 +326,7 @@ public class OptionsScreenDebugButtons : MonoBehaviour
 	private void AddPage(List<DebugButton> buttons)
 	{
 		// With no page prefab the buttons are never parented, and _pages stays short, which the
-		// page index lookups do not guard against.
+		// page index lookups must allow for.
 		if (!(_pagePrefab == null))
 		{
 			DebugPage debugPage = UnityEngine.Object.Instantiate(_pagePrefab);
@@ -460,6 +460,14 @@ public class OptionsScreenDebugButtons : MonoBehaviour
 	/// </summary>
 	private void SetButtonVis()
 	{
+		if (_pageIndex < 0 || _pageIndex >= _pages.Count)
+		{
+			_pageIndex = 0;
+		}
+		if (_pages.Count == 0)
+		{
+			return;
+		}
 		DebugPage debugPage = _pages[_pageIndex];
 		DebugButton[] componentsInChildren = debugPage.GetComponentsInChildren<DebugButton>(true);
 		foreach (DebugButton debugButton in componentsInChildren)
