@@ -129,11 +129,10 @@ public class PaylineController : MonoBehaviour {
 			for (int pulseNum = 0; pulseNum < _numPulses; pulseNum++) {
 				state._pulseNumber = pulseNum;
 				if (firstItemFirstLoop) {
-					firstItemFirstLoop = false;
-					// firstItemFirstLoop was cleared just above, so _firstItem is always false
-					// here.
+					// _firstItem is copied before firstItemFirstLoop is cleared.
 					state._firstLoop = _firstAnimLoop;
 					state._firstItem = firstItemFirstLoop;
+					firstItemFirstLoop = false;
 					// Animates the first payline without its text; it is shown again with text
 					// after the rest.
 					if (_skipFirstPaylineText) {
