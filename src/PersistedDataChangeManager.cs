@@ -265,6 +265,10 @@ public class PersistedDataChangeManager : MonoBehaviour
         // interval.
         if (RemoteSaves.instance._ApiLocked)
         {
+            if (advance && _changeQueue.Count > 0)
+                _changeQueue.Dequeue();
+            if (retry || advance)
+                _currentChangeBeingVerified = null;
             _processQueueTime = Time.time + QUEUE_TIMER_LONG;
             yield break;
         }
