@@ -59,7 +59,7 @@ public class PiggyBankModel
         get
         {
             if (GameSettings.instance._isDorbetorOrCymerio)
-                return IapManager.instance.GetSkuForPrice("coin", float.Parse(_currentLevelInfo.s));
+                return IapManager.instance.GetSkuForPrice("coin", float.Parse(_currentLevelInfo.s, System.Globalization.CultureInfo.InvariantCulture));
             else
                 return SKU_PREFIX + _currentLevelInfo.s.Replace(".", "_");
         }

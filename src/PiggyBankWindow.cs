@@ -99,7 +99,7 @@ public class PiggyBankWindow : WindowV2
 		// value based on coins in the piggy bank
 		val = piggyBankModel.CalculateCoinValue();
 
-		float price = checkOOCMultiplier ? float.Parse(piggyBankModel.CurrentDollarValue) * piggyBankModel.CurrentOocMultiplier : float.Parse(piggyBankModel.CurrentDollarValue);
+		float price = checkOOCMultiplier ? float.Parse(piggyBankModel.CurrentDollarValue, System.Globalization.CultureInfo.InvariantCulture) * piggyBankModel.CurrentOocMultiplier : float.Parse(piggyBankModel.CurrentDollarValue, System.Globalization.CultureInfo.InvariantCulture);
 
 		// floating point values are sometimes off by an epsilon, so give it a little extra on the lower side.
 		if (val > price + 1)
@@ -216,7 +216,7 @@ public class PiggyBankWindow : WindowV2
 		{
 			interaction = "purchase",
 			sku = _currentSku,
-			usd = float.Parse(_model.CurrentDollarValue),
+			usd = float.Parse(_model.CurrentDollarValue, System.Globalization.CultureInfo.InvariantCulture),
 			vip_exp_source = (ulong)_model.CurrentVipPointsForPurchase,
 			coin_source = (ulong)_model.PiggyBankCoinTotal,
 			secs = Time.time - _windowOpenTime,
