@@ -13,6 +13,10 @@ public class PromoTile : MonoBehaviour
 		{
 			_actions = combo._promoActions ?? new PromoAction[0];
 		}
+		else
+		{
+			_actions = new PromoAction[0];
+		}
 
 		var dpts = GetComponentsInChildren<DynamicPromoText>();
 
