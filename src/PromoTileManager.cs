@@ -126,6 +126,7 @@ public class PromoTileManager : MonoBehaviour
 		else
 		{
 			FC.Debug.Log("PromoTileManager.OnTileDownloaded: tile hidden or destroyed, not loading bundle");
+			_isDownloading = false;
 			request.DoneWithAssetBundle(DownloadRequestSource.PromoTile, true);
 		}
 
