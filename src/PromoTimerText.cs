@@ -88,7 +88,8 @@ public class PromoTimerText : MonoBehaviour
         if (_text != null)
         {
             // If _replaceText does not occur in _originalText, the label keeps its original text.
-            _text.text = _originalText.Replace(_replaceText, replacement);
+            // An empty _replaceText shows the time alone.
+            _text.text = string.IsNullOrEmpty(_replaceText) ? replacement : _originalText.Replace(_replaceText, replacement);
         }
     }
 }
