@@ -359,7 +359,7 @@ public class Quest {
 	/// </summary>
 	/// <returns>The progress key.</returns>
 	public string GetProgressKey() {
-		if (_timedEventKey != null) {
+		if (_timedEventKey.IsNotEmpty()) {
 			// Example: key "T", type SpinX and level 3 give "T-SpinX-3". A symbol suffix keeps
 			// apart quests that differ only in the symbol they track. This needs SetupSymbolValues
 			// to have run first.
