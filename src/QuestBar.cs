@@ -224,6 +224,9 @@ public class QuestBar : MonoBehaviour
     private void OnDestroy()
     {
         QuestManager.instance.OnQuestStart -= OnQuestStart;
+        QuestManager.instance.OnQuestUpdate -= UpdateProgress;
+        QuestManager.instance.OnQuestEnd -= OnQuestEnd;
+        SlotMachine.instance.OnBetAmountChange -= OnBetAmountChange;
         OptionsScreenDebugButtons.RemoveAdminUiStatusCallback(SetAdminUiActive);
         UiManager.instance._onLobbyShow -= OnLobbyShow;
         PromoAction.OnPassiveActionsUpdated -= HandleDoubleXp;
