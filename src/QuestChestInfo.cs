@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -35,8 +36,8 @@ public class QuestChestInfo
             int index = 0;
             info._id = id;
             info._name = tokens[index++];
-            // float.Parse and int.Parse use the current culture.
-            info._collectTime = float.Parse(tokens[index++]);
+            // float.Parse uses the invariant culture; int.Parse uses the current culture.
+            info._collectTime = float.Parse(tokens[index++], CultureInfo.InvariantCulture);
             info._gemCost = int.Parse(tokens[index++]);
             info._unlockLevel = int.Parse(tokens[index++]);
             info._coinRewardText = tokens[index++];
