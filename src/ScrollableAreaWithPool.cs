@@ -278,9 +278,9 @@ public class ScrollableAreaWithPool<PoolItemType, ItemType> : tk2dUIScrollableAr
 	}
 
 	public virtual void ScrollTo(float pos) {
-		// Value is normalized, so pos is divided by ContentLength. With zero content this becomes
-		// a division by zero.
-		Value = pos / ContentLength;
+		// Value is normalized, so pos is divided by the scrollable length. When content equals the
+		// visible length this becomes a division by zero.
+		Value = pos / (ContentLength - VisibleAreaLength);
 		OnScrollMethod();
 	}
 	
@@ -288,7 +288,7 @@ public class ScrollableAreaWithPool<PoolItemType, ItemType> : tk2dUIScrollableAr
 		// OnUpdate re-runs recycling on every tween frame, because setting Value through the tween
 		// bypasses the normal scroll path.
 		HOTween.To(this, duration, new TweenParms()
-			.Prop("Value",(pos/ContentLength))
+			.Prop("Value",(pos/(ContentLength - VisibleAreaLength)))
 			.Ease(EaseType.Linear)
 			.OnComplete(()=>{ if(cb != null) { cb(); }})
 			.OnUpdate(OnScrollMethod)
