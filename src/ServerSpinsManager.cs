@@ -328,7 +328,7 @@ public static class ServerSpinsManager
 				", availableSpins=",
 				ServerSpinsManager._currentFeatureSpins.AvailableSpins(),
 				", totalSpinsInTheme=",
-				ServerSpinsManager._currentThemeSpins._themeSpin[0]
+				(ServerSpinsManager._currentThemeSpins != null) ? (object)ServerSpinsManager._currentThemeSpins._themeSpin[0] : string.Empty
 			}));
 		}
 		// Runs on every load, so a low or empty set immediately triggers a request for more spins.
