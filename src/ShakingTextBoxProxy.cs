@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 [ExecuteInEditMode]
@@ -17,6 +18,7 @@ public class ShakingTextBoxProxy : TextBoxProxy {
 			_amplitude = 0;
 			// This is reassigned every frame once idle, which refreshes every target.
 			text = _originalValue;
+			_amplitude = _defaultAmplitude;
 		}
 	}
 	void OnEnable() {
@@ -33,7 +35,7 @@ public class ShakingTextBoxProxy : TextBoxProxy {
 			
 			// add voffset markup
 			float randomOffset = Random.Range(-_amplitude, _amplitude);
-			string markupOpen = "<voffset=" + randomOffset.ToString("0.00") + "em>";
+			string markupOpen = "<voffset=" + randomOffset.ToString("0.00", CultureInfo.InvariantCulture) + "em>";
 			string markupClose = "</voffset>";
 			
 			// make sure it isn't 0 (we use "0.00" as the way to remove the effect when it's not in use)
