@@ -682,7 +682,7 @@ public class SlotMachineModel
       // The fraction between the two neighbouring bets is rounded with ties going up. With [100,
       // 200], an input of 150 gives 0.5, which becomes 1 and then 200. An input of 140 gives 0.4,
       // which becomes 0 and then 100.
-      double pct = (amount - min) / range;
+      double pct = System.Math.Min((amount - min) / range, 1);
       double pctRound = System.Math.Round(pct, MidpointRounding.AwayFromZero);
       double val = (pctRound * range) + min;
 
@@ -704,7 +704,7 @@ public class SlotMachineModel
       this._currentBetAmountIndex = index;
 
       // A tournament for this theme narrows the range to the indices of its min and max bets. When
-      // it has no max bet, the max index becomes 0.
+      // it has no max bet, the max index is the last bet amount.
       if (TournamentDataManager.instance.TournamentActive(true))
       {
          Tournament tournament = TournamentDataManager.instance.GetTournamentForTheme(this._themeConfig._id);
@@ -712,8 +712,8 @@ public class SlotMachineModel
          {
             this._minBetIndex = this.GetBetIndexForAmount(tournament.minBetAmount);
 
-            int maxIndex = this._betAmountsForLevel.Length - 1;
-            int indexTourn = 0;
+            int maxIndex = this._betAmounts.Length - 1;
+            int indexTourn = maxIndex;
 
             if (tournament.maxBetAmount > 0)
             {
@@ -724,14 +724,14 @@ public class SlotMachineModel
          }
       }
 
-      // The new index is clamped to [_minBetIndex, _maxBetIndex]. An index equal to the max also
-      // takes the else branch, so dropToLowestIfOutOfRange sends it to 0.
+      // The new index is clamped to [_minBetIndex, _maxBetIndex]. Only an index above the max
+      // takes the else branch, where dropToLowestIfOutOfRange sends it to 0.
       if (this._currentBetAmountIndex < this._minBetIndex)
       {
          this._currentBetAmountIndex = this._minBetIndex;
       }
       else
-      if (this._currentBetAmountIndex >= this._maxBetIndex)
+      if (this._currentBetAmountIndex > this._maxBetIndex)
       {
          if (dropToLowestIfOutOfRange)
          {

@@ -27,7 +27,14 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => machine._uiManagerSlotMachine._slotMachineButtonStatus && machine._state == SlotMachine.State.Idle, 60f));
 				SpinsTests.NextPlainSpin();
 				Assert.True(GameStart.Tap(Spin));
-				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle, 60f));
+				Assert.True(GameStart.RunUntil(() => machine._state == SlotMachine.State.Idle || UnityEngine.GameObject.Find("quest-reward-screen(Clone)") != null, 60f));
+				// spins at max bet end bet quests: the reward screen closes before the next spin
+				if (UnityEngine.GameObject.Find("quest-reward-screen(Clone)") != null)
+				{
+					Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("quest-reward-screen(Clone)/Root/Tap To Continue") != null, 30f));
+					Assert.True(GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button"));
+					TapWhenUp("quest-overview-screen(Clone)/Root/Overlay Button");
+				}
 			}
 		}
 
@@ -45,6 +52,7 @@ namespace Game.Tests
 
 				// at max bet the player's wins soon pass a rival: the rows change ranks
 				Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Max Bet"));
+				Assert.Equal(SlotMachine.instance._model._maxBetAmount, SlotMachine.instance._model.GetBetAmount());
 				TournamentDataManager manager = TournamentDataManager.instance;
 				System.Func<bool> passedARival = () => manager._model._leaderboardRanks != null && manager._model._leaderboardRanks.Any(r => r.IsCurrentPlayer() && r.r < 4);
 				for (int i = 0; i < 4 || i < 20 && !passedARival(); i++)
