@@ -133,7 +133,8 @@ public class SonicBigWinAnimator : BigWinAnimator
             }
 
             // When track 0 is empty nothing is replaced.
-            if( _title._spineAnimation.state.GetCurrent( 0 ) != null &&
+            if( _title._spineAnimation.state != null &&
+                _title._spineAnimation.state.GetCurrent( 0 ) != null &&
                 _title._spineAnimation.state.GetCurrent( 0 ).animation.name != lastTrackAnimationName )
             {
                 _title._spineAnimation.state.ClearTracks();
