@@ -62,6 +62,8 @@ public class SpinTracking
 			newTournName = true;
 		}
 
+		float prevBet = _betPerSpin;
+
 		// Zero means no spin since the last Reset, so the first spin after a send is reported as a
 		// bet change without flushing anything.
 		if (_betPerSpin == 0)
@@ -90,9 +92,9 @@ public class SpinTracking
 		{
 			TrackingEvent te = new TrackingEvent(TrackingEventCategory.play, TrackingEventType.change_bet);
 			te.bet = (ulong)betAmount;
-			// At this point _betPerSpin still holds the previous bet (zero for the first bet after
+			// prevBet holds the bet from before any send above (zero for the first bet after
 			// a Reset).
-			te.val = _betPerSpin;
+			te.val = prevBet;
 			// With no clamp, a long gap such as a sleeping device would report hours; e.g. 300
 			// seconds is sent as 60.
 			te.secs = Mathf.Min(60f, Time.time - _timeOfLastBetChange); // clamp crazy time jumps (e.g., going to sleep)
@@ -187,10 +189,10 @@ public class SpinTracking
 		}
 
 		// The multiplier is capped at 40 so the index stays in range; a zero bet divides to
-		// infinity or NaN, and NaN fails the test below so nothing is sent.
+		// infinity or NaN, so the test below skips zero bets and nothing is sent.
 		float winMultiplier = Mathf.Min(40, (float)(winAmt / betAmount));
 
-		if (winMultiplier >= 5)
+		if (betAmount > 0 && winMultiplier >= 5)
 		{
 			// E.g. a 23x win gives index 4, multiple 20, slot 3; a 40x or larger win gives slot 7.
 			int index = Mathf.FloorToInt(winMultiplier / 5);
