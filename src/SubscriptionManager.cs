@@ -162,10 +162,10 @@ public static class SubscriptionManager
 
         foreach (string sub in _subs)
         {
-            if (HasSubscriptionForSku(sub))
+            if (HasSubscriptionForSku(sub) && _subData.ContainsKey(sub))
             {
-                // Assumes every subscribed SKU has combo data. GetDataForSku returns null when it
-                // does not.
+                // Subscribed SKUs without combo data are skipped. GetDataForSku returns null for
+                // them.
                 total += GetDataForSku(sub).GetIAPPackageData().FinalCoinAmount();
             }
         }
@@ -184,7 +184,7 @@ public static class SubscriptionManager
 
         foreach (string sub in _subs)
         {
-            if (HasSubscriptionForSku(sub))
+            if (HasSubscriptionForSku(sub) && _subData.ContainsKey(sub))
             {
                 total += GetDataForSku(sub).GetIAPPackageData().GetFinalVIPPointsAmount();
             }
