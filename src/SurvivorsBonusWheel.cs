@@ -71,6 +71,7 @@ public class SurvivorsBonusWheel : BonusWheelBaseV2
     private CoinPileController _coinPile;
     private float _coinPileMainCache;
     private CoinPileController.Range _coinPileAmountCache;
+    private bool _coinPileSettingsCached;
 
     public Action SpinStart;
     public Action SpinComplete;
@@ -141,12 +142,15 @@ public class SurvivorsBonusWheel : BonusWheelBaseV2
 
     /// <summary>
     /// Restores the shared coin pile that SetCoinPileSettings overrode; if no win was ever paid,
-    /// the cached fields are still zero and those values get written back.
+    /// nothing was cached and the pile is left as it is.
     /// </summary>
     private void OnDestroy()
     {
-        _coinPile._windZone.windMain = _coinPileMainCache;
-        _coinPile._explosionPower = _coinPileAmountCache;
+        if (_coinPileSettingsCached)
+        {
+            _coinPile._windZone.windMain = _coinPileMainCache;
+            _coinPile._explosionPower = _coinPileAmountCache;
+        }
     }
 
     /// <summary>
@@ -502,14 +506,18 @@ public class SurvivorsBonusWheel : BonusWheelBaseV2
     }
 
     /// <summary>
-    /// Caches the pile's current values each time. Two overlapping wins would cache the overridden
-    /// values, and those would then be written back as the restore.
+    /// Caches the pile's original values on the first win only, so overlapping wins keep the
+    /// original values for the restore.
     /// </summary>
     private void SetCoinPileSettings()
     {
         _coinPile.SetTarget(_winningsText.transform.position);
-        _coinPileMainCache = _coinPile._windZone.windMain;
-        _coinPileAmountCache = _coinPile._explosionPower;
+        if (!_coinPileSettingsCached)
+        {
+            _coinPileMainCache = _coinPile._windZone.windMain;
+            _coinPileAmountCache = _coinPile._explosionPower;
+            _coinPileSettingsCached = true;
+        }
         _coinPile._windZone.windMain = _coinPileWindForce;
         _coinPile._explosionPower = _coinPileAmount;
     }
