@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -147,7 +148,7 @@ public class SurvivorsBonusWheelMechanic : CustomMechanics
                 // Column = 2 + 3 × round. For example, round 1 reads its type from column 5, its
                 // value from 6 and its weight from 7.
                 Int32 survivorOffset = survivor * 3;
-                _parsedTuningData[rowSurvivor, rowSlice, survivor] = new WheelSliceData((BonusWheelPrizeType)Enum.Parse(typeof(BonusWheelPrizeType), data[2 + survivorOffset], true), double.Parse(data[3 + survivorOffset]), int.Parse(data[4 + survivorOffset]));
+                _parsedTuningData[rowSurvivor, rowSlice, survivor] = new WheelSliceData((BonusWheelPrizeType)Enum.Parse(typeof(BonusWheelPrizeType), data[2 + survivorOffset], true), double.Parse(data[3 + survivorOffset], CultureInfo.InvariantCulture), int.Parse(data[4 + survivorOffset], CultureInfo.InvariantCulture));
             }
         }
     }
