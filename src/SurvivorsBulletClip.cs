@@ -28,6 +28,7 @@ public class SurvivorsBulletClip : MonoBehaviour
 
     private Vector3 _bulletContainerStartPos = Vector3.zero;
     private Vector2 _springStartSize;
+    private Coroutine _countRoutine;
 
     private void Awake()
     {
@@ -59,7 +60,11 @@ public class SurvivorsBulletClip : MonoBehaviour
 
     public void SetBulletCount(int count, bool animate = true)
     {
-        StartCoroutine(SetBulletCountRoutine(count, animate));
+        if (_countRoutine != null)
+        {
+            StopCoroutine(_countRoutine);
+        }
+        _countRoutine = StartCoroutine(SetBulletCountRoutine(count, animate));
     }
 
     public void ResetBulletCount()
