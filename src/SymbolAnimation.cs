@@ -717,6 +717,9 @@ public class SymbolAnimation : MonoBehaviour
 
         FCUtils.SafeSetStatus(_animatedGameObject, false);
         FCUtils.SafeSetStatus(_fx, false);
+
+        if (OnPause != null)
+            OnPause(this);
     }
 
 	public void Rewind()
