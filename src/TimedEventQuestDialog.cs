@@ -55,9 +55,16 @@ public class TimedEventQuestDialog : WindowV2
         Sprite image = null;
         if (_genericAssets != null && _genericAssets._overrideThemeSprites)
         {
-            // When overriding, a theme id missing from the assets throws before the null check
-            // below can log it.
-            image = _genericAssets.GetThemeSprites(id)._unlockedImage;
+            // When overriding, a theme id missing from the assets leaves the image null so the
+            // null check below logs it.
+            try
+            {
+                image = _genericAssets.GetThemeSprites(id)._unlockedImage;
+            }
+            catch (KeyNotFoundException)
+            {
+                image = null;
+            }
         }
         else
         {

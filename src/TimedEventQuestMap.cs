@@ -50,9 +50,17 @@ public class TimedEventQuestMap : MonoBehaviour
             string themeId = TimedEventQuestsManager.instance.GetThemeIdForLevel( _enterPromo._eventId, index );
             if( _enterPromo._genericAssets != null && _enterPromo._genericAssets._overrideThemeSprites )
             {
-                TimedEventQuestAssets.ThemeSprites themeSprites = _enterPromo._genericAssets.GetThemeSprites( themeId );
-                image = themeSprites._unlockedImage;
-                lockedImage = themeSprites._lockedImage;
+                // A theme id missing from the assets leaves both images null so the null check
+                // below logs it.
+                try
+                {
+                    TimedEventQuestAssets.ThemeSprites themeSprites = _enterPromo._genericAssets.GetThemeSprites( themeId );
+                    image = themeSprites._unlockedImage;
+                    lockedImage = themeSprites._lockedImage;
+                }
+                catch( KeyNotFoundException )
+                {
+                }
             }
             else
             {
