@@ -233,7 +233,7 @@ public class TimedEventQuestEnterPromo : WindowV2
                 _wholeScreenAnim.state.AddAnimation( 0, _maps[_mapIndex]._islandAnimationPrefix + _shownIdle, true, 0f );
 
             }
-            else if( _maps[_mapIndex - 1]._islandAnimation != null && _maps[_mapIndex - 1]._islandAnimation.state != null )
+            else if( _maps[_mapIndex]._islandAnimation != null && _maps[_mapIndex]._islandAnimation.state != null )
             {
                 _maps[_mapIndex]._islandAnimation.state.SetAnimation( 0, _maps[_mapIndex]._islandAnimationPrefix + _showAnim, false );
                 if( _maps[_mapIndex]._islandShowEffectObject != null )
