@@ -92,7 +92,11 @@ public class TimedEventQuestProgressBar : MonoBehaviour {
                     ShowCompleteAnimation();
                 }
             } else {
-                _progressBar.SetValue((float)_quest.GetProgressPercent(), immediate);
+                if (_progressBar != null) {
+                    _progressBar.SetValue((float)_quest.GetProgressPercent(), immediate);
+                } else {
+                    _filledImage.DOFillAmount((float)_quest.GetProgressPercent(), immediate ? 0f : _fillTime);
+                }
                 if (immediate) {
                     _completedProgressBar.gameObject.SetActive(true);
                 } else {
@@ -100,7 +104,7 @@ public class TimedEventQuestProgressBar : MonoBehaviour {
                     // cover a bar that is still filling.
                     HelperMethods.CallAfterDelay(() => {
                         _completedProgressBar.gameObject.SetActive(true);
-                    }, _progressBar._easeTime, true);  
+                    }, _progressBar != null ? _progressBar._easeTime : _fillTime, true);  
                 }
             }
 
