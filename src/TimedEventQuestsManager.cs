@@ -720,7 +720,7 @@ public class TimedEventQuestsManager : MonoBehaviour
 		{
 			if(_currentQuests[i].IsComplete())
 			{
-				return;
+				continue;
 			}
 			// Only WinX and WinXBonusGame quests take the bonus prize as progress, but every bar
 			// is refreshed.
@@ -956,6 +956,10 @@ public class TimedEventQuestsManager : MonoBehaviour
 		{
 			HelperMethods.CallAfterDelay(()=>
             {
+                if (_eventAssetBundles[IN_GAME_ASSET_BUNDLE_PREFIX + eventId] == null)
+                {
+                    return;
+                }
                 _eventAssetBundles[IN_GAME_ASSET_BUNDLE_PREFIX + eventId].DoneWithAssetBundle(DownloadRequestSource.TimedQuest, true);
                 _eventAssetBundles[IN_GAME_ASSET_BUNDLE_PREFIX + eventId] = null;
                 UiManager.instance.UnloadAssets(0, true);
