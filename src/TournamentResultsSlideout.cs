@@ -409,6 +409,7 @@ public class TournamentResultsSlideout : MonoBehaviour
 	void Hide()
 	{
 		DOTween.To(() => _slideoutRoot.anchoredPosition.y, (y) => _slideoutRoot.anchoredPosition = new Vector2(0, y), _slideoutRoot.sizeDelta.y, _slideAnimTime).SetEase(_easeType).OnComplete(() => {
+				_data = null;
 				Destroy(gameObject);
 				TournamentDataManager._showingResults = false;
 			} );
