@@ -93,8 +93,6 @@ public class TournamentStartWindowView : MonoBehaviour
             UILobby.instance.SelectTheme(_data.theme.Split('(')[0], true, 0, false, false, true, DownloadStatus);
         }, () => !UiManager.instance._inStateTransition);
 
-        UILobby.instance.SelectTheme(_data.theme.Split('(')[0], true, 0, false, false, true, DownloadStatus);
-
         // finally remove callback as we only need it once
         UiManager.instance._onLobbyShow -= ReturnToLobbyAndLoadTournament;
     }
