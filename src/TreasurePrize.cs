@@ -183,8 +183,13 @@ public sealed class TreasurePrize : MonoBehaviour {
 
   void GiveCoins(Action onPrizeGiveCb, SyncType syncType, CreditBalanceModel.Giver giver, bool playSounds = false) {
 
-    // With _giveCoinPrize false nothing happens at all, and onPrizeGiveCb is never called.
-    if(!_giveCoinPrize) return;
+    // With _giveCoinPrize false nothing is given, and onPrizeGiveCb is called right away.
+    if(!_giveCoinPrize) {
+      if (onPrizeGiveCb != null) {
+        onPrizeGiveCb();
+      }
+      return;
+    }
 
     // During free spins the win also goes into the free-spin payout, which the summary pays into
     // the shown balance; the bank takes it now, as it takes each free spin's win.
