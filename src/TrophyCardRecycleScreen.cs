@@ -74,6 +74,7 @@ public class TrophyCardRecycleScreen : WindowV2
 	private void UpdateCards()
 	{
 		var collectedCards = _data._collectedCards;
+		_availableStarTotal = 0;
 		// Keys are card numbers stored as strings; a key that is not an integer makes int.Parse
 		// throw.
 		foreach (var kv in collectedCards)
