@@ -48,9 +48,8 @@ public abstract class TweenProgressBarControl : ProgressBarControlBase
         {
             if (_showTextAsPercentage)
             {
-                // Divides by the span only, not by (current minus min), so the shown percent
-                // matches _percent only when the minimum is 0.
-                _text.text = ((_valueCur/(_valueMax - _valueMin)) * 100f).ToString("N0") + "%";
+                // Uses _percent, so the shown percent matches the bar's fraction of the range.
+                _text.text = (_percent * 100f).ToString("N0") + "%";
             }
             else
             {
