@@ -3164,6 +3164,7 @@ public void GotExistingGuidSoShowDialogAndLoadExistingSave(string guid, bool aut
         }
         else {
             ZENLANIX.Debug.LogWarning("LoadNewData fail! deserialized object was null.");
+            _getNewestSave = false;
         }
 
         DownloadingAndErrorDialog prevWindow = DownloadingAndErrorDialog.GetInstance(DownloadingAndErrorDialog.DialogState.DownloadedSaveReadyToLoad);
