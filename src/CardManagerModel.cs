@@ -156,7 +156,7 @@ public static class CardManagerModel
 	{
 		string value;
 		double result;
-		return _settings.TryGetValue(key, out value) && double.TryParse(value, out result) ? result : defaultValue;
+		return _settings.TryGetValue(key, out value) && double.TryParse(value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result) ? result : defaultValue;
 	}
 
 	private static string GetString(string key, string defaultValue)

@@ -317,7 +317,7 @@ public class HeroCollectDataCollector : MonoBehaviour
 			int captureCount = 1;
 
 			double minBet = double.Parse(m.Groups[captureCount++].Value);
-			config._spinChestChance = float.Parse(m.Groups[captureCount++].Value);
+			config._spinChestChance = float.Parse(m.Groups[captureCount++].Value, System.Globalization.CultureInfo.InvariantCulture);
 			config._spinChestDropData = ParseDropTablesAndCounts(m.Groups[captureCount++].Value);
 
 			// Keyed by minimum bet, so a duplicate bet value throws.

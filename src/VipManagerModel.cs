@@ -4,6 +4,7 @@ using FC;
 using System.Collections;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 public class VipManagerModel
 {
@@ -264,18 +265,18 @@ public class VipManagerModel
         int i = 0;
         foreach (Match m in Regex.Matches(data, pattern)) {
 			string name = m.Groups[1].Value;
-			int ptsForLevelUp = int.Parse(m.Groups[2].Value);
-			float coinPackageMultiplier = float.Parse(m.Groups[3].Value);
-			float vipPointMultiplier = float.Parse(m.Groups[4].Value);
+			int ptsForLevelUp = int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
+			float coinPackageMultiplier = float.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
+			float vipPointMultiplier = float.Parse(m.Groups[4].Value, CultureInfo.InvariantCulture);
 			// These four are stored in tuning as bonuses and turned into multipliers by adding 1.
-			float heroMetaMultiplier = float.Parse(m.Groups[5].Value) + 1;
-			float freeGiftMultiplier = float.Parse(m.Groups[6].Value) + 1;
-			float pushNotifMultiplier = float.Parse(m.Groups[7].Value) + 1;
-			float supplyRunMultiplier = float.Parse(m.Groups[8].Value) + 1;
+			float heroMetaMultiplier = float.Parse(m.Groups[5].Value, CultureInfo.InvariantCulture) + 1;
+			float freeGiftMultiplier = float.Parse(m.Groups[6].Value, CultureInfo.InvariantCulture) + 1;
+			float pushNotifMultiplier = float.Parse(m.Groups[7].Value, CultureInfo.InvariantCulture) + 1;
+			float supplyRunMultiplier = float.Parse(m.Groups[8].Value, CultureInfo.InvariantCulture) + 1;
 			// Stored as given, so its text shows no offset.
-			float storeGiftMultiplier = float.Parse(m.Groups[9].Value);
-			float vipPointLevelUpMultiplier = float.Parse(m.Groups[10].Value);
-			double vipLevelUpCoinReward = double.Parse(m.Groups[11].Value);
+			float storeGiftMultiplier = float.Parse(m.Groups[9].Value, CultureInfo.InvariantCulture);
+			float vipPointLevelUpMultiplier = float.Parse(m.Groups[10].Value, CultureInfo.InvariantCulture);
+			double vipLevelUpCoinReward = double.Parse(m.Groups[11].Value, CultureInfo.InvariantCulture);
 			list.Add(new VipLevelInfo(name, 
 				ptsForLevelUp, 
 				coinPackageMultiplier, 

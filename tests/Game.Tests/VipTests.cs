@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Reflection;
 using Example;
 using Xunit;
 
@@ -40,6 +42,29 @@ namespace Game.Tests
 				Assert.True(GameStart.RunUntil(() => UnityEngine.GameObject.Find("lobbycard-Zeus(Clone)") != null, 10f));
 				Assert.True(GameStart.Tap("lobbycard-Zeus(Clone)"));
 				Assert.True(GameStart.RunUntil(() => SlotMachine.instance._themeLoaded && SlotMachine.instance._themeConfig._id == "Zeus", 60f));
+			});
+		}
+
+		[Fact]
+		public void UnderADecimalCommaLocaleTheTierTableAndCardChanceReadTheTuningsDotDecimals()
+		{
+			Fresh.Run(() =>
+			{
+				CultureInfo culture = CultureInfo.CurrentCulture, uiCulture = CultureInfo.CurrentUICulture;
+				CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
+				try
+				{
+					Assert.True(BootPastGates());
+					Assert.True(GameStart.RunUntil(() => Brain.instance._vipManagerModel._allDataLoaded, 30f));
+					// Silver's row in tuning.json: "Silver,500,0.1,1.1,..." and spinCardChance 0.3
+					Assert.Equal(0.1f, Brain.instance._vipManagerModel._vipLevels[1]._coinPackageMultiplier, 3);
+					Assert.Equal(0.3, (double)typeof(CardManagerModel).GetMethod("GetDouble", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "spinCardChance", 0.0 }), 3);
+				}
+				finally
+				{
+					CultureInfo.CurrentCulture = culture;
+					CultureInfo.CurrentUICulture = uiCulture;
+				}
 			});
 		}
 
