@@ -149,8 +149,9 @@ public class VipSubscriptionNode : MonoBehaviour
 			_subTitle.text = string.Format("{0} Subscription", vipLevel._name);
 		}
 
-		// _subData is only assigned, never cleared, so a tier without a sku keeps the data from an
+		// _subData is cleared first, so a tier without a sku never keeps the data from an
 		// earlier Init on the same node.
+		_subData = null;
 		if (vipLevel._subscriptionSku.IsNotEmpty())
 		{
 			_subData = SubscriptionManager.GetDataForSku(vipLevel._subscriptionSku);
