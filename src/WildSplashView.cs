@@ -192,8 +192,8 @@ public class WildSplashView : CustomMechanicsView
 		}
 
 		// Both tall symbols must be found here, otherwise GetPosition is called on null.
-		var mermaidBubbleVFX = Instantiate(_bubbleVFXDolphin, mermaidSymbol.GetPosition(), Quaternion.identity);
-		var dolphinVFX = Instantiate(_bubbleVFXMermaid, dolphinSymbol.GetPosition(), Quaternion.identity);
+		var mermaidBubbleVFX = Instantiate(_bubbleVFXMermaid, mermaidSymbol.GetPosition(), Quaternion.identity);
+		var dolphinVFX = Instantiate(_bubbleVFXDolphin, dolphinSymbol.GetPosition(), Quaternion.identity);
 
 		if (FCSoundClip.IsValid(_wildSplashTriggerSFX))
 			AudioPlayer.instance.PlaySoundEffect(_wildSplashTriggerSFX);
