@@ -279,13 +279,13 @@ public class WindowV2 : MonoBehaviour
                 yield return _rootCg.DOFade(0, 0.35f).WaitForCompletion();
                 break;
             case TransitionType.custom:
-                // This block is never removed. The window is destroyed or deactivated afterwards,
-                // so input stays blocked until ResetButtonBlock is called.
+                // Input is blocked while the custom close animation plays and unblocked once it ends.
                 AddButtonBlock("Hide animation start");
                 if (_customAnimator != null)
                 {
                     yield return _customAnimator.Hide(this);
                 }
+                RemoveButtonBlock("Hide animation complete");
                 break;
         }
 
