@@ -67,10 +67,10 @@ namespace Example
 			RegisterBonus(footprint);
 			RegisterThemes(footprint);
 			RegisterGifts(footprint);
-			RegisterBonus2(footprint);
-			RegisterBonus3(footprint);
+			RegisterThemeBonuses(footprint);
+			RegisterFeatureGames(footprint);
 			RegisterPinball(footprint);
-			RegisterBonus4(footprint);
+			RegisterDiceAndMap(footprint);
 			RegisterSonic(footprint);
 			RegisterCards(footprint);
 			RegisterHeroes(footprint);

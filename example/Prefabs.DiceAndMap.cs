@@ -10,7 +10,7 @@ namespace Example
 	/// </summary>
 	public static partial class Prefabs
 	{
-		static void RegisterBonus4(PrefabFootprintConfig footprint)
+		static void RegisterDiceAndMap(PrefabFootprintConfig footprint)
 		{
 			UITileNew tile = Tile("tile-dice-game");
 			DiceGameLauncher launcher = tile.gameObject.AddComponent<DiceGameLauncher>();

@@ -10,7 +10,7 @@ namespace Example
 	/// </summary>
 	public static partial class Prefabs
 	{
-		static void RegisterBonus2(PrefabFootprintConfig footprint)
+		static void RegisterThemeBonuses(PrefabFootprintConfig footprint)
 		{
 			ProgressiveWheel(footprint);
 			SuperMonkeyBonus();

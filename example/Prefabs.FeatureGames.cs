@@ -10,7 +10,7 @@ namespace Example
 	/// </summary>
 	public static partial class Prefabs
 	{
-		static void RegisterBonus3(PrefabFootprintConfig footprint)
+		static void RegisterFeatureGames(PrefabFootprintConfig footprint)
 		{
 			InformationBar();
 			SurvivorsWheel();
