@@ -357,7 +357,7 @@ public class Brain : MonoBehaviour
             _realScreenHeight = Screen.width;
             _realScreenWidth = Screen.height;
         }
-        if (_aspectRatio >= 1.5f)
+        if (_aspectRatio >= ASPECT_RATIO_FOR_WIDESCREEN)
         {
             _widescreen = true;
             _slotMachineMiddle = 420f;
@@ -369,7 +369,7 @@ public class Brain : MonoBehaviour
             _slotMachineMiddle = 512f;
             // Below 1.5 the ratio is scaled against widescreen. For example, 4:3 gives 1.3333 /
             // 1.5 ≈ 0.889.
-            _aspectRatioMultiplierToWidescreen = _aspectRatio / 1.5f;
+            _aspectRatioMultiplierToWidescreen = _aspectRatio / ASPECT_RATIO_FOR_WIDESCREEN;
         }
     }
     public Action<string> _alertButtonClicked;

@@ -389,16 +389,16 @@ public class GameLoadingManager : MonoBehaviour {
 		{
             if (_gameSettings._isLights)
             {
-                _tabletSlotMachine = Brain._aspectRatio >= 1.7377778f ? false : true;
+                _tabletSlotMachine = Brain._aspectRatio >= Brain.ASPECT_RATIO_FOR_WIDESCREEN_SLOTMACHINE_LIGHTS ? false : true;
             }
             else
             {
-                _tabletSlotMachine = Brain._aspectRatio >= 1.6f ? false : true;
+                _tabletSlotMachine = Brain._aspectRatio >= Brain.ASPECT_RATIO_FOR_WIDESCREEN_SLOTMACHINE ? false : true;
             }
         }
 		else
 		{
-			_tabletSlotMachine = Brain._aspectRatio >= 1.6f ? false : true;
+			_tabletSlotMachine = Brain._aspectRatio >= Brain.ASPECT_RATIO_FOR_WIDESCREEN_SLOTMACHINE ? false : true;
 		}
 		
         //Create slot machine

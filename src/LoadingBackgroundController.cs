@@ -216,7 +216,7 @@ public class LoadingBackgroundController : MonoBehaviour
 
 		float aspectRatio = (float)Screen.width / (float)Screen.height;
 		bool wideScreen = false;
-		if (aspectRatio >= 1.5f)
+		if (aspectRatio >= Brain.ASPECT_RATIO_FOR_WIDESCREEN)
 		{
 			wideScreen = true;
 		}
