@@ -3448,11 +3448,11 @@ public void PlayGameLoadedAnimations() {
 /// </summary>
 public void SetPhysicsSettings() {
     if (_state == UiState.Lobby || _needsPhysics == true) {
-        Time.maximumDeltaTime = 1f;
-        Time.fixedDeltaTime = 0.0333f;                    // default is 0.02, we set it to 0.0333, which is 30 fps equivalent
+        Time.maximumDeltaTime = Brain.PHYSICS_MAXDELTA_ENABLED;
+        Time.fixedDeltaTime = Brain.PHYSICS_TIMESTEP_ENABLED;       // default is 0.02, we set it to 0.0333, which is 30 fps equivalent
     } else {
-        Time.maximumDeltaTime = 0.3333333f;               // default is 0.3, we round it up to 0.333
-        Time.fixedDeltaTime = 0.0333f;                    // default is 0.02, we set it to 0.0333, which is 30 fps equivalent
+        Time.maximumDeltaTime = Brain.PHYSICS_MAXDELTA_DISABLED;    // default is 0.3, we round it up to 0.333
+        Time.fixedDeltaTime = Brain.PHYSICS_TIMESTEP_DISABLED;      // default is 0.02, we set it to 0.0333, which is 30 fps equivalent
     }
 }
 
