@@ -40,7 +40,7 @@ public class LoadingBackgroundController : MonoBehaviour
 	{
 		if (_instance._progressBar != null && DataPersister.instance != null && DataPersister.instance._log != null && DataPersister.instance._log.llt <= 0f)
 		{
-			_instance._progressBar.value = System.Math.Max(0.055f, progress);
+			_instance._progressBar.value = System.Math.Max(MIN_LOADING_VAL, progress);
 		}
 	}
 
@@ -322,7 +322,7 @@ public class LoadingBackgroundController : MonoBehaviour
 					// Fill is Time.time/llt, capped at 1 and scaled to 100% with buttons or 90%
 					// without, with a floor of 0.055. Example: llt 6.85, Time.time 3.4, no buttons
 					// gives about 0.45 of maxValue. Time.time counts from game start.
-					_progressBar.value = Mathf.Max(0.055f, Mathf.Min(1f, Time.time / log.llt) * (_progressBar.maxValue * maxValue));
+					_progressBar.value = Mathf.Max(MIN_LOADING_VAL, Mathf.Min(1f, Time.time / log.llt) * (_progressBar.maxValue * maxValue));
 				}
 				yield return null;
 			}
