@@ -162,7 +162,7 @@ public class DownloadRequest
 
 		while (this._isUnloading)
 		{
-			yield return (object)1;
+			yield return 1;
 		}
 
 		// wait until bundle is MADE.  in some cases, notably background download priority changing, an asset bundle cleanup coroutine may be in progress.
@@ -363,7 +363,7 @@ public class DownloadRequest
 				yield break;
 			}
 
-			yield return (object)1;
+			yield return 1;
 			if (this == null || BrainForPausing._appIsQuitting)
 			{
 				yield break;
@@ -377,7 +377,7 @@ public class DownloadRequest
 			assetBundle.Unload(true);
 		}
 
-		yield return (object)1;
+		yield return 1;
 		if (this == null || BrainForPausing._appIsQuitting)
 		{
 			yield break;
@@ -391,7 +391,7 @@ public class DownloadRequest
 				yield break;
 			}
 
-			yield return (object)1;
+			yield return 1;
 			if (this == null || BrainForPausing._appIsQuitting)
 			{
 				yield break;

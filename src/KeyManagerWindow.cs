@@ -153,7 +153,7 @@ public class KeyManagerWindow : FullScreenWindow
 			tournament = TournamentDataManager.instance.IsTournamentLiveOnTheme(_themeId)? "tournament" : string.Empty,
 			sku = _currentSku,
 			machine = _themeId,
-			val = (double)1
+			val = 1
 		}, true);
 
 		//keep the key manager as visible
@@ -354,7 +354,7 @@ public class KeyManagerWindow : FullScreenWindow
 		{
 			interaction = "click",
 			machine = _themeId,
-			val = (double)1,
+			val = 1,
 			tournament = TournamentDataManager.instance.IsTournamentLiveOnTheme(_themeId)? "tournament" : string.Empty,
 			sku = _currentSku,
 			secs = Time.time - _windowOpenTime

@@ -30,7 +30,7 @@ public class MasteryStarsView : MonoBehaviour
     {
         get
         {
-            return (float)(10 * 60);    //  10 minutes in seconds.
+            return 10 * 60;    //  10 minutes in seconds.
         }
     }
 

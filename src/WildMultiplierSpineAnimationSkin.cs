@@ -23,7 +23,7 @@ public class WildMultiplierSpineAnimationSkin : MonoBehaviour
 			string[] animNames = _animationNamesNormal;
 			// A multiplier of 3 gives skin "x3"; missing mechanic data leaves wmResult 0 and the
 			// default skin.
-			if(wmResult > (float)(1))
+			if(wmResult > 1)
 			{
 				skinName = "x" + wmResult;
 				animNames = _animationNamesMult;
