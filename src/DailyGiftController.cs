@@ -397,7 +397,7 @@ public class DailyGiftController : MonoBehaviour
             // Only the date is kept, so the next gift opens at local midnight of the next day, not
             // 24 hours after collecting.
             DateTime date = ServerTimeManager.instance.GetServerTimeLocal().Date;
-            float B = (float)TuningDataManager._data.dailyBase;
+            float B = TuningDataManager._data.dailyBase;
             float R = 0;
             float Rmult = 0;
             // The VIP extra is what the multiplier adds on top of the base: base 1000 with a 1.5
@@ -521,7 +521,7 @@ public class DailyGiftController : MonoBehaviour
         if (DataPersister.instance._data.lastDayPlayed.Date == date.AddDays(-1).Date)
         {
             DataPersister.instance._data.daysPlayedInARow++;
-            multDailyBonus = (float)TuningDataManager._data.dailyReturningMultiplier;
+            multDailyBonus = TuningDataManager._data.dailyReturningMultiplier;
             _gotReturnBonus = true;
         }
         else
@@ -537,7 +537,7 @@ public class DailyGiftController : MonoBehaviour
         // ends.
         if (_lowLevelBonusLevel > 0 && currLevel < _lowLevelBonusLevel)
         {
-            while (((_prizes[_winningIndex]._value / (float)TuningDataManager._data.dailyBase) < _lowLevelBonusMultiplierLimit) ||
+            while (((_prizes[_winningIndex]._value / TuningDataManager._data.dailyBase) < _lowLevelBonusMultiplierLimit) ||
                     _winningIndex == 0)
             {
                 _winningIndex = _prizeWeights.Next();
@@ -588,7 +588,7 @@ public class DailyGiftController : MonoBehaviour
             {
                 float prizeMult = float.Parse(prizeLine[i]);
                 // Prize values are stored as coins, the multiplier times the daily base.
-                _prizes.Add(new BonusWheelPrize(prizeMult * (float)TuningDataManager._data.dailyBase));
+                _prizes.Add(new BonusWheelPrize(prizeMult * TuningDataManager._data.dailyBase));
                 _prizeWeights.Add(i, int.Parse(weightLine[i]));
             }
 
@@ -616,7 +616,7 @@ public class DailyGiftController : MonoBehaviour
             int winningIndex = _prizeWeights.Next();
             if (_lowLevelBonusLevel > 0 && currLevel < _lowLevelBonusLevel)
             {
-                while (((_prizes[winningIndex]._value / (float)TuningDataManager._data.dailyBase) < _lowLevelBonusMultiplierLimit) ||
+                while (((_prizes[winningIndex]._value / TuningDataManager._data.dailyBase) < _lowLevelBonusMultiplierLimit) ||
                         winningIndex == 0)
                 {
                     winningIndex = _prizeWeights.Next();

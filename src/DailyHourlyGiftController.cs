@@ -108,14 +108,14 @@ public class DailyHourlyGiftController : MonoBehaviour {
 			return;
 		}
 
-		float B = (float)TuningDataManager._data.dailyBase;
+		float B = TuningDataManager._data.dailyBase;
 		float R = 0;
 		DateTime date = ServerTimeManager.instance.GetServerTimeLocal().Date;
 		// Returning on the next day adds the extra part of the multiplier: base 1000 with 1.5
 		// gives R 500.
 		if (DataPersister.instance._data.lastDayPlayed.Date == date.AddDays(-1).Date)
 		{
-			R = B * ((float)TuningDataManager._data.dailyReturningMultiplier - 1.0f);
+			R = B * (TuningDataManager._data.dailyReturningMultiplier - 1.0f);
 		}
 		float Rmult = 0;
 		if (Brain.instance._vipManagerModel.GetCurrentLevel() > 0)
@@ -140,11 +140,11 @@ public class DailyHourlyGiftController : MonoBehaviour {
 			return;
 		}
 
-		float B = (float)TuningDataManager._data.hourlyBase;
+		float B = TuningDataManager._data.hourlyBase;
 		float R = 0;
 		if (DataPersister.instance._data.daysPlayedInARow > 0)
 		{
-			R = B * ((float)TuningDataManager._data.hourlyReturningMultiplier - 1.0f);
+			R = B * (TuningDataManager._data.hourlyReturningMultiplier - 1.0f);
 		}
 
 		// This VIP amount is computed and never used; GetBonus receives none of these values.

@@ -497,7 +497,7 @@ public static class DiceGameManager
 
     private static bool IngameDownloadComplete(DownloadRequest download)
     {
-        string eventId = (string)download._userData;
+        string eventId = download._userData;
         Debug.Log("DiceGameManager.IngameDownloadComplete: " + download._filename);
         // A queued download runs as a new request, so the one that completed is the one kept.
         _eventAssetBundles[ASSET_BUNDLE_INGAME_PREFIX + eventId.ToLower()] = download;
@@ -551,7 +551,7 @@ public static class DiceGameManager
 
     private static bool BoardGameDownloadComplete(DownloadRequest download)
     {
-        string eventId = (string)download._userData;
+        string eventId = download._userData;
         Debug.Log("DiceGameManager.BoardGameDownloadComplete: " + download._filename);
         _eventAssetBundles[ASSET_BUNDLE_PREFIX + eventId.ToLower()] = download;
         if (_loadAbOnDownloadComplete)

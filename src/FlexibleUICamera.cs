@@ -118,8 +118,8 @@ public class FlexibleUICamera : MonoBehaviour
   /// </summary>
   static void SetupResolution()
   {
-    var width = (int) FacebookCanvasConstants.defaultWidth;
-    var height = (int) FacebookCanvasConstants.defaultHeight;
+    var width = FacebookCanvasConstants.defaultWidth;
+    var height = FacebookCanvasConstants.defaultHeight;
 
     SetResolution(CameraLocator.instance._uiTk2d, width, height);
     SetResolution(CameraLocator.instance._reels, width, height);

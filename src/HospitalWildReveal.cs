@@ -251,7 +251,7 @@ public class HospitalWildReveal : CustomMechanics
             {
                 // A locked-reel value of 255 marks this server spin as a collection reveal, not a
                 // credit reveal.
-                if ((byte)curSpind._newlyLockedReel == 255)
+                if (curSpind._newlyLockedReel == 255)
                 {
                     _doCollectionReveal = true;
                     _collectionPositions = curSpind._changedSymbols.Map(b => b).ToList();

@@ -36,7 +36,7 @@ public class InstaPayJackpotValueDisplay : MonoBehaviour
 	/// </summary>
 	private void UpdateJackpotAmount(double betAmount)
 	{
-		_textBox.text = (betAmount * (double)_prizeBase).ToString("N0");
+		_textBox.text = (betAmount * _prizeBase).ToString("N0");
 	}
 
 }

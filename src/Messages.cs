@@ -15,7 +15,7 @@ public class FacebookPost : ValidatingMessage
 		postGuid = DataPersister.instance._data.guid + "_" + postTime.Ticks;
 		this.postDate = postTime;
 		this.prizeId = (int)prize;
-		this.prizeAmount = (ulong)prizeAmount;
+		this.prizeAmount = prizeAmount;
 		playerFbId = DataPersister.instance._FacebookUserId;
 		playerGuid = DataPersister.instance._data.guid;
 		playerFN = DataPersister.instance._FirstName;
@@ -680,7 +680,7 @@ public class FacebookRequest
 			var trackingEvent = new TrackingEvent(TrackingEventCategory.channel)
 			{
                 sub2 = TrackingEventSub2.gift,
-                sub3 = ((TreasurePrizeType)prizeId).ToString(),
+                sub3 = prizeId.ToString(),
 				sub5 = "facebook",
 				sub4 = "client",
 				sub6 = TrackingEventSub6.claim.ToString(),

@@ -140,8 +140,8 @@ public class QuestBar : MonoBehaviour
 
         // Uses the big variant only when the bonus level index rose since the last bet change. For
         // example, from 1 to 2 it is big, but from 2 to 2 it is the normal one.
-        var prefab = QuestManager.instance._bonusProgressLevelIndex > _previousBonusLevel ? (_betUpVfxBigPrefab as Transform)
-            : (_betUpVfxPrefab as Transform);
+        var prefab = QuestManager.instance._bonusProgressLevelIndex > _previousBonusLevel ? _betUpVfxBigPrefab
+            : _betUpVfxPrefab;
 
         // Recorded before spawning, so the next bet change compares against this level.
         _previousBonusLevel = QuestManager.instance._bonusProgressLevelIndex;
@@ -174,8 +174,8 @@ public class QuestBar : MonoBehaviour
             return;
 
         // Mirror of bet-up: the big variant only when the bonus level index dropped.
-        var prefab = QuestManager.instance._bonusProgressLevelIndex < _previousBonusLevel ? (_betDownVfxBigPrefab as Transform)
-            : (_betDownVfxPrefab as Transform);
+        var prefab = QuestManager.instance._bonusProgressLevelIndex < _previousBonusLevel ? _betDownVfxBigPrefab
+            : _betDownVfxPrefab;
 
         _previousBonusLevel = QuestManager.instance._bonusProgressLevelIndex;
 

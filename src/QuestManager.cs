@@ -752,7 +752,7 @@ public class QuestManager : MonoBehaviour
         // later level-ups read the real count.
         if (log.levelUp142)
         {
-            spinsThisLevel = (int)pd._spinsThisLevel;
+            spinsThisLevel = pd._spinsThisLevel;
         }
         else
         {

@@ -216,7 +216,7 @@ public static class SocialNetworkFacebook
 			FC.Debug.Log("Facebook: tried to login but we're not init'd yet.");
 			// Before init the login is queued and runs after init through the parameterless
 			// overload, so requirePublish is dropped on that path.
-			_onInitCallback = (Action)FacebookLoginInternal;
+			_onInitCallback = FacebookLoginInternal;
 			return;
 		}
 		TrackingEngine.UploadEvent(new TrackingEvent(TrackingEventCategory.debug, TrackingEventType.info) { sub1 = TrackingEventSub1.fb_connect, sub3 = "LoginStart", cnt = 1d, success = true }, true);

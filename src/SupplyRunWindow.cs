@@ -120,7 +120,7 @@ public class SupplyRunWindow : WindowV2
         // as busy.
         for (int i = 0; i < _pd._supplyRunModels.Count; i++)
         {
-            _busyHeroes.Add((int)_pd._supplyRunModels[i]._data._heroId);
+            _busyHeroes.Add(_pd._supplyRunModels[i]._data._heroId);
         }
 
         if (_buttonsCreated == false)

@@ -207,7 +207,7 @@ public class TournamentDataManager : MonoBehaviour
 
 	public int GetUnlockLevel()
 	{
-		return TuningDataManager._data != null ? (int)TuningDataManager._data.tournaments : 0;
+		return TuningDataManager._data != null ? TuningDataManager._data.tournaments : 0;
 	}
 
 	#endregion

@@ -26,7 +26,7 @@ public class TournamentPointsFlow : FlowMechanics, IRequireSlotMachine {
     public override IEnumerator ReelsHaveStopped() {
         SpinResultSummary summary = _model._currentSpinResultSummary;
         // Zero or negative points leave the view untouched.
-        double points = (double)summary._tournamentPoints;
+        double points = summary._tournamentPoints;
         if (points > 0) {
             TournamentDataManager.instance.AddPointsToView(points);
         }
