@@ -158,8 +158,8 @@ using UnityEngine;
 		{
 			FCSoundClip voClip = null;
 			
-			AudioVoPack scallywag = AudioPlayer.instance._globalVo;
-			if(scallywag == null) 
+			AudioVoPack globalVo = AudioPlayer.instance._globalVo;
+			if(globalVo == null) 
 			{
 				return voClip;
 			}
@@ -169,12 +169,12 @@ using UnityEngine;
 			{
 				case (int)BigWinType.Epic:
 				{
-					voClip = scallywag._lights_VO_epic_win;
+					voClip = globalVo._lights_VO_epic_win;
 				}
 				break;
 				case (int)BigWinType.Mega:
 				{
-					voClip = scallywag._lights_VO_mega_win;
+					voClip = globalVo._lights_VO_mega_win;
 				}
 				break;
 				case (int)BigWinType.Big:
@@ -183,11 +183,11 @@ using UnityEngine;
 					// GetRandomPercent can return a negative value.
 					if (_reelSpinManager.GetRandomPercent() < 0)
 					{
-						voClip = scallywag.GetRandomExclamation();
+						voClip = globalVo.GetRandomExclamation();
 					}
 					else
 					{
-						voClip = scallywag._lights_VO_big_win;
+						voClip = globalVo._lights_VO_big_win;
 					}
 
 				}
@@ -209,22 +209,22 @@ using UnityEngine;
 		/// </summary>
 		public FCSoundClip GetBigWinVO(int bigWinType)
 		{
-			AudioVoPack scallywag = AudioPlayer.instance._globalVo;
-			if(scallywag != null) 
+			AudioVoPack globalVo = AudioPlayer.instance._globalVo;
+			if(globalVo != null) 
 			{				
 				switch(bigWinType) 
 				{
 					case (int)BigWinType.Epic:
 					{
-						return scallywag._bigWinVOEpic;
+						return globalVo._bigWinVOEpic;
 					}
 					case (int)BigWinType.Mega:
 					{
-						return scallywag._bigWinVOMega;
+						return globalVo._bigWinVOMega;
 					}
 					case (int)BigWinType.Big:
 					{
-						return scallywag._bigWinVOBig;
+						return globalVo._bigWinVOBig;
 					}
 				}
 			}
@@ -244,29 +244,29 @@ using UnityEngine;
 		/// </summary>
 		public void SetupSoundDict()
 		{
-			AudioPlayerGlobalAudio scallywag = AudioPlayer.instance._globalAudio;
+			AudioPlayerGlobalAudio globalAudio = AudioPlayer.instance._globalAudio;
 			Dictionary<ReelSpinSFX, List<FCSoundClip>> sfxToSoundDict = new Dictionary<ReelSpinSFX, List<FCSoundClip>> ()
 			{
-				{ReelSpinSFX.Riser1, new List<FCSoundClip> {scallywag._lights_SFX_Riser_1}},
-				{ReelSpinSFX.Riser2, new List<FCSoundClip> {scallywag._lights_SFX_Riser_2}},
-				{ReelSpinSFX.Riser3, new List<FCSoundClip> {scallywag._lights_SFX_Riser_3}},
-				{ReelSpinSFX.Riser4, new List<FCSoundClip> {scallywag._lights_SFX_Riser_4}},
-				{ReelSpinSFX.BonusLand, scallywag._defaultBonusSymbolHits.ToList ()},
-				{ReelSpinSFX.ScatterTrigger, new List<FCSoundClip> {scallywag._lights_bonus_trigger}},
-				{ReelSpinSFX.NormalReelStop, scallywag._lights_normal_stop._audioClip == null ? scallywag._normal_stop_random.ToList () : new List<FCSoundClip> {scallywag._lights_normal_stop}},
-				{ReelSpinSFX.Shing, new List<FCSoundClip> {scallywag._lights_shing}},
-				{ReelSpinSFX.WildLand, new List<FCSoundClip> {scallywag._defaultWildSymbolHit}},
-				{ReelSpinSFX.Nudge1, new List<FCSoundClip> {scallywag._lights_nudge_1}},
-				{ReelSpinSFX.Nudge2, new List<FCSoundClip> {scallywag._lights_nudge_2}},
-				{ReelSpinSFX.Nudge3, new List<FCSoundClip> {scallywag._lights_nudge_3}},
-				{ReelSpinSFX.Nudge4, new List<FCSoundClip> {scallywag._lights_nudge_4}},
-				{ReelSpinSFX.Nudge5, new List<FCSoundClip> {scallywag._lights_nudge_5}},
-				{ReelSpinSFX.Rumble, new List<FCSoundClip> {scallywag._lights_rumble}},
-				{ReelSpinSFX.Cascade, new List<FCSoundClip> {scallywag._lights_cascade}},
-				{ReelSpinSFX.RiserEnd, new List<FCSoundClip> {scallywag._lights_riser_end}},
-				{ReelSpinSFX.RumbleV2, new List<FCSoundClip> {scallywag._lights_rumble_v2}},
-				{ReelSpinSFX.RumbleV3, new List<FCSoundClip> {scallywag._lights_rumble_v3}},
-				{ReelSpinSFX.ScatterLand, scallywag._defaultScatterSymbolHits.Length > 0 ? scallywag._defaultScatterSymbolHits.ToList() : new List<FCSoundClip> {scallywag._lights_nudge_1, scallywag._lights_nudge_2, scallywag._lights_nudge_3, scallywag._lights_nudge_4, scallywag._lights_nudge_5}}
+				{ReelSpinSFX.Riser1, new List<FCSoundClip> {globalAudio._lights_SFX_Riser_1}},
+				{ReelSpinSFX.Riser2, new List<FCSoundClip> {globalAudio._lights_SFX_Riser_2}},
+				{ReelSpinSFX.Riser3, new List<FCSoundClip> {globalAudio._lights_SFX_Riser_3}},
+				{ReelSpinSFX.Riser4, new List<FCSoundClip> {globalAudio._lights_SFX_Riser_4}},
+				{ReelSpinSFX.BonusLand, globalAudio._defaultBonusSymbolHits.ToList ()},
+				{ReelSpinSFX.ScatterTrigger, new List<FCSoundClip> {globalAudio._lights_bonus_trigger}},
+				{ReelSpinSFX.NormalReelStop, globalAudio._lights_normal_stop._audioClip == null ? globalAudio._normal_stop_random.ToList () : new List<FCSoundClip> {globalAudio._lights_normal_stop}},
+				{ReelSpinSFX.Shing, new List<FCSoundClip> {globalAudio._lights_shing}},
+				{ReelSpinSFX.WildLand, new List<FCSoundClip> {globalAudio._defaultWildSymbolHit}},
+				{ReelSpinSFX.Nudge1, new List<FCSoundClip> {globalAudio._lights_nudge_1}},
+				{ReelSpinSFX.Nudge2, new List<FCSoundClip> {globalAudio._lights_nudge_2}},
+				{ReelSpinSFX.Nudge3, new List<FCSoundClip> {globalAudio._lights_nudge_3}},
+				{ReelSpinSFX.Nudge4, new List<FCSoundClip> {globalAudio._lights_nudge_4}},
+				{ReelSpinSFX.Nudge5, new List<FCSoundClip> {globalAudio._lights_nudge_5}},
+				{ReelSpinSFX.Rumble, new List<FCSoundClip> {globalAudio._lights_rumble}},
+				{ReelSpinSFX.Cascade, new List<FCSoundClip> {globalAudio._lights_cascade}},
+				{ReelSpinSFX.RiserEnd, new List<FCSoundClip> {globalAudio._lights_riser_end}},
+				{ReelSpinSFX.RumbleV2, new List<FCSoundClip> {globalAudio._lights_rumble_v2}},
+				{ReelSpinSFX.RumbleV3, new List<FCSoundClip> {globalAudio._lights_rumble_v3}},
+				{ReelSpinSFX.ScatterLand, globalAudio._defaultScatterSymbolHits.Length > 0 ? globalAudio._defaultScatterSymbolHits.ToList() : new List<FCSoundClip> {globalAudio._lights_nudge_1, globalAudio._lights_nudge_2, globalAudio._lights_nudge_3, globalAudio._lights_nudge_4, globalAudio._lights_nudge_5}}
 		
 			};
 
@@ -274,27 +274,27 @@ using UnityEngine;
 			// overrides before reapplying them.
 			_sfxDict = sfxToSoundDict;
 
-			AudioVoPack scallywag2 = AudioPlayer.instance._globalVo;
-			if (scallywag2 != null)
+			AudioVoPack globalVo = AudioPlayer.instance._globalVo;
+			if (globalVo != null)
 			{
-				_sfxDict.Add(ReelSpinSFX.VOBonus, new List<FCSoundClip> {scallywag2._lights_VO_bonus});
-				_sfxDict.Add(ReelSpinSFX.VOFreeSpins, new List<FCSoundClip> {scallywag2._lights_VO_bonus});
-				_sfxDict.Add(ReelSpinSFX.VOOneMore, new List<FCSoundClip> {scallywag2._lights_VO_onemore});
-				_sfxDict.Add(ReelSpinSFX.VOChance, new List<FCSoundClip> {scallywag2._lights_VO_chance});
-				_sfxDict.Add(ReelSpinSFX.VODoubleWildChance, new List<FCSoundClip> {scallywag2._lights_VO_doublewildchance});
-				_sfxDict.Add(ReelSpinSFX.VO1Bonus, new List<FCSoundClip> {scallywag2._lights_VO_1_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO2Bonus, new List<FCSoundClip> {scallywag2._lights_VO_2_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO3Bonus, new List<FCSoundClip> {scallywag2._lights_VO_3_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO4Bonus, new List<FCSoundClip> {scallywag2._lights_VO_4_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO5Bonus, new List<FCSoundClip> {scallywag2._lights_VO_5_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO6Bonus, new List<FCSoundClip> {scallywag2._lights_VO_6_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO7Bonus, new List<FCSoundClip> {scallywag2._lights_VO_7_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO8Bonus, new List<FCSoundClip> {scallywag2._lights_VO_8_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO9Bonus, new List<FCSoundClip> {scallywag2._lights_VO_9_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VO10Bonus, new List<FCSoundClip> {scallywag2._lights_VO_10_Bonus});
-				_sfxDict.Add(ReelSpinSFX.VORetrigger, new List<FCSoundClip> {scallywag2._lights_VO_Retrigger});
-				_sfxDict.Add(ReelSpinSFX.VOTwoMore, new List<FCSoundClip> {scallywag2._lights_VO_twomore});
-				_sfxDict.Add(ReelSpinSFX.VOBonusToWild, new List<FCSoundClip> {scallywag2._lights_VO_bonus_to_wild});
+				_sfxDict.Add(ReelSpinSFX.VOBonus, new List<FCSoundClip> {globalVo._lights_VO_bonus});
+				_sfxDict.Add(ReelSpinSFX.VOFreeSpins, new List<FCSoundClip> {globalVo._lights_VO_bonus});
+				_sfxDict.Add(ReelSpinSFX.VOOneMore, new List<FCSoundClip> {globalVo._lights_VO_onemore});
+				_sfxDict.Add(ReelSpinSFX.VOChance, new List<FCSoundClip> {globalVo._lights_VO_chance});
+				_sfxDict.Add(ReelSpinSFX.VODoubleWildChance, new List<FCSoundClip> {globalVo._lights_VO_doublewildchance});
+				_sfxDict.Add(ReelSpinSFX.VO1Bonus, new List<FCSoundClip> {globalVo._lights_VO_1_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO2Bonus, new List<FCSoundClip> {globalVo._lights_VO_2_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO3Bonus, new List<FCSoundClip> {globalVo._lights_VO_3_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO4Bonus, new List<FCSoundClip> {globalVo._lights_VO_4_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO5Bonus, new List<FCSoundClip> {globalVo._lights_VO_5_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO6Bonus, new List<FCSoundClip> {globalVo._lights_VO_6_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO7Bonus, new List<FCSoundClip> {globalVo._lights_VO_7_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO8Bonus, new List<FCSoundClip> {globalVo._lights_VO_8_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO9Bonus, new List<FCSoundClip> {globalVo._lights_VO_9_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VO10Bonus, new List<FCSoundClip> {globalVo._lights_VO_10_Bonus});
+				_sfxDict.Add(ReelSpinSFX.VORetrigger, new List<FCSoundClip> {globalVo._lights_VO_Retrigger});
+				_sfxDict.Add(ReelSpinSFX.VOTwoMore, new List<FCSoundClip> {globalVo._lights_VO_twomore});
+				_sfxDict.Add(ReelSpinSFX.VOBonusToWild, new List<FCSoundClip> {globalVo._lights_VO_bonus_to_wild});
 			}
 			else
 			{
