@@ -352,8 +352,8 @@ public class MachineSymbolTutorial : FullScreenWindow
 				obj.gameObject.SetActive(false);
 			}
 		}
-		bool num2 = _symbols.Count == SlotMachine.instance._themeConfig._helpScreenSymbols.Length;
-		if (!num2)
+		bool foundAllSymbols = _symbols.Count == SlotMachine.instance._themeConfig._helpScreenSymbols.Length;
+		if (!foundAllSymbols)
 		{
 			List<SymbolValue> list = new List<SymbolValue>();
 			for (int k = 0; k < _symbols.Count; k++)
@@ -381,7 +381,7 @@ public class MachineSymbolTutorial : FullScreenWindow
 			string str2 = $"MachineSymbolTutorial: More symbols than description texts! Symbols: {_symbols.Count}, Descriptions: {_descriptions.Count}.";
 			FC.Debug.LogError(str2);
 		}
-		return num2;
+		return foundAllSymbols;
 	}
 
 	private void AnimationMoveToHelpPositions()
