@@ -133,7 +133,9 @@ namespace Game.Tests
 					int index = -1;
 					while (ServerSpinsManager.GetSpinAtIndex(++index)._specialSpinTag != ServerSpin.SpecialSpinTag.FreeSpins)
 						;
-					GameStart.Command("sssi " + index);
+					// set directly: the console's sssi would also raise numSpins to the index, which
+					// lets the sale promo cover the lobby in the next start
+					ServerSpinsManager.SetIndex(index);
 					GameStart.Wait(1f);
 					Assert.True(GameStart.Tap("Root/slot-machine(Clone)/slot-machine-ui(Clone)/Spin Button"));
 					Assert.True(GameStart.RunUntil(() => SlotMachine.instance._model._numFreeSpins > 0, 30f));
