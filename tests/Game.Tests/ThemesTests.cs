@@ -46,10 +46,11 @@ namespace Game.Tests
 					GameStart.Wait(1f);
 					Assert.True(GameStart.Tap(args[2]));
 				}
-				// a run of wins (Shinobi's streak) may finish the quest: its reward screens are tapped through
+				// a run of wins (Shinobi's streak) may finish the quest: its reward screens are tapped through;
+				// a dealt free-spin chain can retrigger into fifty spins and more
 				Assert.True(GameStart.RunUntil(() => (UnityEngine.GameObject.Find("quest-reward-screen(Clone)/Root/Tap To Continue") != null && GameStart.Tap("quest-reward-screen(Clone)/Root/Chest Button") && false)
 					|| (UnityEngine.GameObject.Find("quest-overview-screen(Clone)/Root/Overlay Button") != null && GameStart.Tap("quest-overview-screen(Clone)/Root/Overlay Button") && false)
-					|| machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._model._numSpecialSpins == 0 && !machine._inFreeSpinModeOrWonFreeSpins && !machine.IsCountingUp(), 900f));
+					|| machine._state == SlotMachine.State.Idle && !machine._isHandlingEndOfSpin && machine._model._numSpecialSpins == 0 && !machine._inFreeSpinModeOrWonFreeSpins && !machine.IsCountingUp(), 1800f));
 				GameStart.Wait(5f);
 				double paid = (double)DataPersister.instance._data.numCoins;
 				Assert.True(paid > coins - (double)machine._model._lastBetAmount);
