@@ -31,6 +31,16 @@ namespace Game.Tests
 			});
 		}
 
+		/// <summary>Syncs with the server, which holds a newer save, and takes the cloud's.</summary>
+		static void TakeTheCloudSave()
+		{
+			GameStart.Command("force cloud sync");
+			GameStart.Wait(1f);
+			Assert.True(GameStart.RunUntil(() => CloudSyncDialog.instance != null, 10f));
+			Assert.True(GameStart.Tap("cloud-sync(Clone)/Root/Cloud Button"));
+			Assert.True(GameStart.RunUntil(() => !UiManager.instance._getNewestSave, 30f));
+		}
+
 		[Fact]
 		public void ForceCloudSyncOffersTheNewerCloudSaveAndLoadsIt()
 		{
@@ -48,11 +58,7 @@ namespace Game.Tests
 					// this device's copy falls behind the cloud's, with coins of its own
 					DataPersister.instance._data.versionNumber -= 2;
 					DataPersister.instance._data.numCoins += 12345;
-					GameStart.Command("force cloud sync");
-					GameStart.Wait(1f);
-					Assert.True(GameStart.RunUntil(() => CloudSyncDialog.instance != null, 10f));
-					Assert.True(GameStart.Tap("cloud-sync(Clone)/Root/Cloud Button"));
-					Assert.True(GameStart.RunUntil(() => !UiManager.instance._getNewestSave, 30f));
+					TakeTheCloudSave();
 					Assert.Equal(JsonFx.Json.JsonReader.Deserialize<PersistedData>(cloud).numCoins, DataPersister.instance._data.numCoins);
 				});
 				// a second start on a new device folder finds the save the server kept, offers it and loads it
@@ -93,16 +99,9 @@ namespace Game.Tests
 					GameStart.Server.SavesFolder = GameStart.Server.SavesFolder;
 					// this device falls behind the cloud, with coins of its own
 					DataPersister.instance._data.versionNumber -= 2;
-					GameStart.Command("grant coins 12345");
-					GameStart.Wait(1f);
-					Assert.True(GameStart.Tap("reward-dialog(Clone)/Root/Collect Button"));
-					GameStart.Wait(1f);
+					DataPersister.instance._data.numCoins += 12345;
 					double coins = DataPersister.instance._data.numCoins;
-					GameStart.Command("force cloud sync");
-					GameStart.Wait(1f);
-					Assert.True(GameStart.RunUntil(() => CloudSyncDialog.instance != null, 10f));
-					Assert.True(GameStart.Tap("cloud-sync(Clone)/Root/Cloud Button"));
-					Assert.True(GameStart.RunUntil(() => !UiManager.instance._getNewestSave, 30f));
+					TakeTheCloudSave();
 					Assert.Equal(guid, DataPersister.instance._data.guid);
 					Assert.Equal(coins, (double)DataPersister.instance._data.numCoins);
 				});
