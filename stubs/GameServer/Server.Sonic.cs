@@ -13,7 +13,8 @@ namespace GameServer
 		/// record (round 1) with the later rounds chained after it as free records, all tagged Bonus;
 		/// a record's stops are the three picks' prize types, its ratio what they pay against the bet.
 		/// Rounds go on, as the game plays them, until the strikes take the lives or the Eggman hits
-		/// reach the jackpot; a game longer than the round multipliers is drawn again.
+		/// reach the jackpot; a game longer than the round multipliers, or one whose last board passes
+		/// the jackpot's hits (the game shows each hit on one of its Eggman health slots), is drawn again.
 		/// </summary>
 		internal static byte[] SonicBonusBlock(SlotMachineModel model)
 		{
@@ -63,6 +64,11 @@ namespace GameServer
 					}
 					rounds.Add(picks);
 					pays.Add(pay);
+				}
+				if (hits > tuning._hitsForJackpot)
+				{
+					game--;
+					continue;
 				}
 				if (hits >= tuning._hitsForJackpot)
 					pays[pays.Count - 1] += tuning._jackpotAmount * average;
