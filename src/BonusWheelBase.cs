@@ -292,15 +292,14 @@ public class BonusWheelBase : MonoBehaviour, iWheel
 	
 	protected void InvokeOnAllSpinsComplete()
 	{
+		// The last spin's single-spin event fires here, whether or not anyone listens for all spins.
+		if( OnSingleSpinComplete != null )
+		{
+			OnSingleSpinComplete( _prizeValues[_targetSlice[_currentSpin]]._value * _multiplier );
+		}
+
 		if( OnAllSpinsComplete != null )
 		{
-			// The last spin's single-spin event only fires here, and only when someone is
-			// listening for all spins.
-			if( OnSingleSpinComplete != null )
-			{
-				OnSingleSpinComplete( _prizeValues[_targetSlice[_currentSpin]]._value * _multiplier );
-			}
-			
 			double winnings = 0;
 			
 			for(int i = 0, n = _targetSlice.Length; i < n; i++)

@@ -125,9 +125,7 @@ public class CustomInstaPayRespinsView : MonoBehaviour
             {
                 if (_layOverrides[i].sfx == ReelSpinSFX.NormalReelStop)
                 {
-                    // Copies _reelStart, not an override clip, whenever a NormalReelStop override
-                    // exists.
-                    _reelStop = _sm._themeConfig._reelStart;
+                    _reelStop = _layOverrides[i].clip;
                 }
             }
         }

@@ -117,13 +117,13 @@ public class CustomSingleSymbolReelJackpotRespinsView : CustomMechanicsView
 
         if(sfxOverride != null && sfxOverride.Length > 0)
         {
-            // Any override for the normal reel stop makes the theme's reel start clip serve as the
-            // stop sound. Otherwise the global default stop sound is used below.
+            // An override for the normal reel stop gives the stop sound. Otherwise the global
+            // default stop sound is used below.
             for (int i = 0, ii = sfxOverride.Length; i < ii; i++)
             {
                 if (sfxOverride[i].sfx == ReelSpinSFX.NormalReelStop)
                 {
-                    _reelStop = _sm._themeConfig._reelStart;
+                    _reelStop = sfxOverride[i].clip;
                 }
             }
         }

@@ -475,9 +475,8 @@ public class DailyGiftController : MonoBehaviour
 
             if (RegularWinMessages.instance != null && willAddRegularWinMessage)
             {
-                // Offset places the win text below and in front of the coin source; _coinSource
-                // must be set here even though GetGift allows it to be null.
-                RegularWinMessages.instance.ShowWinAmount(totalBonus, _coinSource.transform.position + new Vector3(0, -50, -550), 1.15f, 3.0f, 2.8f);
+                // Offset places the win text below and in front of where the coins spew from.
+                RegularWinMessages.instance.ShowWinAmount(totalBonus, effectSpawnLoc.position + new Vector3(0, -50, -550), 1.15f, 3.0f, 2.8f);
             }
 
             // The streak wraps after day 7 back to day 1, matching the 0 to 6 range of the

@@ -56,14 +56,15 @@ public class DiceGameSideBar : MonoBehaviour
 
     private void OnMachineIntroComplete()
     {
-        // Extra left shift on very wide screens; it applies again on each intro, since _finalPos
-        // is changed in place.
+        // Extra left shift on very wide screens, taken from _finalPos without changing it, so a
+        // later intro does not shift it again.
+        Vector2 finalPos = _finalPos;
         if (LetterboxWidescreen.IsSuperWidescreen)
         {
-            _finalPos.x -= 60;
+            finalPos.x -= 60;
         }
         
-        _root.DOAnchorPos(_finalPos, .5f);
+        _root.DOAnchorPos(finalPos, .5f);
     }
 
     private void OnMachineDisable()

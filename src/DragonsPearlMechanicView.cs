@@ -104,7 +104,7 @@ public class DragonsPearlMechanicView : MonoBehaviour
 			{
 				if (sfxOverride[i].sfx == ReelSpinSFX.NormalReelStop)
 				{
-					_reelStop = _sm._themeConfig._reelStart;
+					_reelStop = sfxOverride[i].clip;
 				}
 			}
 		}

@@ -36,7 +36,7 @@ public class FCDiskUtility
 
 	/// <summary>
 	/// A cache file already recorded in _onDisk is not rewritten. Any IO failure shows an error,
-	/// returns false, and leaves the file out of _onDisk.
+	/// returns false, and leaves the file out of _onDisk; a failed write deletes what it wrote.
 	/// </summary>
 	public bool Add(string filename, byte[] bytes)
 	{
@@ -86,13 +86,17 @@ public class FCDiskUtility
 		{
 			try
 			{
-				FileStream fileStream = File.Create(fullPath);
-				fileStream.Write(bytes, 0, bytes.Length);
-				fileStream.Close();
+				using (FileStream fileStream = File.Create(fullPath))
+				{
+					fileStream.Write(bytes, 0, bytes.Length);
+				}
 			}
 			catch (Exception ex3)
 			{
 				useFile = false;
+				// A write cut short leaves a truncated file, which a later lookup would take as
+				// cached.
+				DeleteFile(filename);
 				HandleDiskFullException(ex3, fullPath);
 			}
 		}

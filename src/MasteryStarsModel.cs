@@ -194,6 +194,8 @@ public static class MasteryStarsModel
             return false;
 
         var highestWin = GetHighestWinForTheme(currentTheme);
+        // Taken before the new win is stored, so an uncached level and stars come from the old best.
+        var goal = GetNextGoal(currentTheme);
 
         if (highestWin > 0)
         {
@@ -210,8 +212,6 @@ public static class MasteryStarsModel
         {
             _pd.highestWinForTheme.Add(currentTheme, totalWin);
         }
-
-        var goal = GetNextGoal(currentTheme);
 
         // A goal of -1 means every star of the final level is already owned.
         if (totalWin >= goal && goal != -1)

@@ -80,21 +80,25 @@ public class MaterialPropAnimatorV2 : MonoBehaviour
 
     public void Fade(bool dirOut, float overrideDuration = 0f, Action onCompleteCb = null)
     {
-        if (_startingValueDict == null)
-            return;
-
         float durationToUse = _duration;
         if (overrideDuration != 0f)
         {
             durationToUse = overrideDuration;
         }
 
-        // Fading in on an inactive object activates it first so the fade can be seen.
+        // Fading in on an inactive object activates it first so the fade can be seen; an object
+        // that started inactive runs Awake here.
         if (_controlActive && !gameObject.activeSelf && !dirOut)
         {
             gameObject.SetActive(true);
         }
 
+        if (_startingValueDict == null)
+            return;
+
+        // A fade still running is stopped without its completion, so it neither fights this one
+        // nor hides the object afterwards.
+        DOTween.Kill(GetInstanceID());
         _tween = null;
 
         foreach (var e in _startingValueDict)

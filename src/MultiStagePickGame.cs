@@ -296,8 +296,10 @@ public class MultiStagePickGame
         PickInfo tempInfo;
 
         // The collect-all prize is itself a random pick that is taken out of the pool first. Its
-        // amount is stored so the view can show it separately from the total.
-        _collectAllPrizeAmount[level] = SelectRandomPrize(level)._prize;
+        // amount is stored so the view can show it separately from the total. A multiplier is
+        // valued against the win before this level, as a multiplier pick is.
+        PickInfo collectAllPick = SelectRandomPrize(level);
+        _collectAllPrizeAmount[level] = collectAllPick._prizeType == PrizeType.MULTIPLIER ? _totalWin * (collectAllPick._prize - 1) : collectAllPick._prize;
         tempPickInfo._prize += _collectAllPrizeAmount[level];
         foreach (KeyValuePair<double, double> entry in tempData)
         {

@@ -149,11 +149,11 @@ public class MultiStagePickGameView : MiniGameBase
         {
             _splashScreenAnimation[i].DOPlay();
         }
+        _showingDialog = true;
         AudioPlayer.instance.PlaySoundEffect(_bonusTriggerSfx);
         yield return new WaitForSeconds(1f);
-        _showingDialog = true;
         // RemoveMinigameDialog clears this flag, so the game waits for the player when input is
-        // required.
+        // required; it is set before the first second, so a dismissal in that second counts.
         if (_waitForInput)
         {
             while (_showingDialog)

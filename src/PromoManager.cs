@@ -760,11 +760,18 @@ public static class PromoManager
     public static void TryShowPromo(PromoV2 promo, PromoInfo info, DownloadRequest request = null, string refer = "")
     {
         // Nothing is shown in the middle of end-of-spin handling or a machine tile click, or while
-        // promos are disabled. The queue is not advanced in that case.
+        // promos are disabled. The queue is not advanced in that case; a loaded bundle is released
+        // and the show given up, so a later trigger downloads and shows the promo again.
         if (SlotMachine.instance._isHandlingEndOfSpin ||
             UITileNew.HandlingMachineClicked() ||
             !IsEnabled())
         {
+            if (request != null)
+            {
+                request.DoneWithAssetBundle(DownloadRequestSource.PromoShow, true);
+                _lastRequest = null;
+                SetReadyState();
+            }
             return;
         }
 

@@ -172,8 +172,8 @@ public class QuestRewardPopupCymerio : MonoBehaviour, IQuestRewardWindow, INewMa
     }
 
     /// <summary>
-    /// Called from outside before ShowQuestReward; ShowQuestReward calls ResetMachineUnlock first,
-    /// so a Set made before that is cleared.
+    /// Called from outside after ShowQuestReward (UiManager.ShowQuestRewardScreen), whose
+    /// ResetMachineUnlock clears the previous reward's unlock; a Set made before it is cleared.
     /// </summary>
     public void Set(string themeId, bool removeButtons, string mainText = "", bool showLobbyCard = false)
     {

@@ -269,8 +269,9 @@ public class VipPopUpWindow : FullScreenWindow
 							_subText.fontSize = 28;
 							_subText.text = string.Format("You've won {0} free keys!", keys);
 
-							// Only ten key images fit, so the shown count is capped at 10 while
-							// the subtitle above still states the full number.
+							// All keys are given (the last flight carries those past ten), but only
+							// ten key images fit, so the shown count is capped at 10.
+							_keysToGive = keys;
 							if (keys > 10)
 							{
 								FC.Debug.LogError("THIS WINDOW IS WIDE ENOUGH FOR 10 KEYS!");
@@ -283,7 +284,6 @@ public class VipPopUpWindow : FullScreenWindow
 							}
 
 							_givingKeys = true;
-							_keysToGive = keys;
 						}
 
 						// Grows the panel by 180 units to make room for the key row; it runs

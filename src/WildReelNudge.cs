@@ -373,12 +373,12 @@ public class WildReelNudge : CustomMechanics
                 if (nudge._reelStatus == WildStatus.NONE)
                 {
                     nudge._nudgeDelay = 1f;
+                    // ReelNudge is a struct, so the changed copy must be written back.
+                    _reelNudges[i] = nudge;
                     if(_winRatio < 20) {
                         break;
                     }
                 }
-                // ReelNudge is a struct, so the changed copy must be written back.
-                _reelNudges[i] = nudge;
             }
         }
     }
